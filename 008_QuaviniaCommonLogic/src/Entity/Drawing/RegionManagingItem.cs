@@ -1,0 +1,42 @@
+/*
+ * Lists the actions a region's menu can offer and describes a single menu entry. RegionMenuItem
+ * holds its action, caption, enabled state and check state, and nests further entries in SubItems
+ * to form a submenu. Because it is a struct, a copy shares the same SubItems list, and a default
+ * instance has SubItems set to null.
+ */
+using System.Collections.Generic;
+
+namespace Quavinia.Common.Logic.Entity.Drawing
+{
+    public enum RegionManagingItem
+    {
+        miRegionChangeName,
+        miRegionChangeColor,
+        miRegionDelete,
+        miRegionInsertPoint,
+        miRegionDeletePoint,
+        miRegionEditCaption,
+        miRegionShowHashMarks,
+        miRegionNerveDiameter,
+        miRegionNerveDiameterItem,
+        miRegionSeparator,
+        miRegionDeleteAll,
+        miRegionGoTo,
+        miRegionVisible,
+        miRegionWAC,
+        miRegionShowControlPoints,
+        miRegionAngleMeasureUnit,
+        miRegionAngleMeasureUnitItem,
+        miRegionHUProfileGraph
+    }
+
+    public struct RegionMenuItem
+    {
+        public RegionManagingItem ItemName;
+        public string ItemCaption;
+        public bool Enabled;
+        public bool CheckOnClick;
+        public bool Checked;
+        public List<RegionMenuItem> SubItems;
+    }
+}

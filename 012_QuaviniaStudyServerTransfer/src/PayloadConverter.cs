@@ -1,0 +1,84 @@
+using System.IO;
+
+using System.Runtime.Serialization.Formatters.Binary;
+
+using DICOMLib;
+
+namespace Quavinia.StudyServer.Transfer
+{
+  public static class PayloadConverter
+  {
+    #region Public Members
+
+    public static byte[] Serialize(object objectToSerializeToBytes)
+    {
+      BinaryFormatter formatter = new BinaryFormatter();
+
+      using (MemoryStream bytes = new MemoryStream())
+      {
+        formatter.Serialize(bytes, objectToSerializeToBytes);
+
+        return bytes.ToArray();
+      }
+    }
+
+    public static object Deserialize(byte[] bytesToDeserialize)
+    {
+      BinaryFormatter formatter = new BinaryFormatter();
+
+      using (Stream bytes = new MemoryStream(bytesToDeserialize))
+      {
+        return formatter.Deserialize(bytes);
+      }
+    }
+
+    public static byte[] CompressAndSerialize(ServerFrame inputObject)
+    {
+      // Create compression method params
+
+      if (inputObject.CompMethod == DICOMLib.CompressionMethod.None)
+      {
+        inputObject.CompMethod           = DICOMLib.CompressionMethod.Wavelet;
+        inputObject.CompressionQuality   = 20;
+      }
+
+      inputObject.SizeX                = inputObject.FrameResult.GetLength(0);
+      inputObject.SizeY                = inputObject.FrameResult.GetLength(1);
+
+      // Compress
+      byte[] outArray;
+      int length = DICOMLib.Compression.CompressFrame(inputObject.FrameResult, out outArray, inputObject.CompMethod,
+        inputObject.CompressionQuality);
+
+      // Now replace the source frame and the compressed frame inside the serializable object
+      inputObject.FrameResult     = null;
+      inputObject.CompressedFrame = outArray;
+
+      // Serialize the object and return the serialized bytes
+      return Serialize(inputObject);
+    }
+
+    public static byte[] CompressAndSerialize(ServerFrame2 inputObject)
+    {
+      return Serialize(inputObject);
+    }
+
+    public static object DeserializeAndDecompress(byte[] inputBytes)
+    {
+      ServerFrame inputObject = (ServerFrame)Deserialize(inputBytes);
+
+      ushort[,] tyArray = new ushort [inputObject.SizeX, inputObject.SizeY];
+
+      int length = DICOMLib.Compression.UncompressFrame(inputObject.CompressedFrame, ref tyArray,
+        inputObject.CompMethod, inputObject.CompressionQuality);
+
+      inputObject.FrameResult     = tyArray;
+      inputObject.CompressedFrame = null;
+
+      return inputObject;
+    }
+
+    #endregion
+
+  }
+}
