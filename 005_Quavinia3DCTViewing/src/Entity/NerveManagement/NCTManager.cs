@@ -13,17 +13,7 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
 {
     #region Custom Delegates
 
-    public delegate void NCTManagerPanoramicPointsDelegate(SliceType sliceType, string panoramicID, out float[,] panoramicArea);
-    public delegate void NCTManagerCrossSectionPointsDelegate(SliceType sliceType, string panoramicID, float locationX, out float[,] crossSectionArea);
-
-    public delegate void NCTManagerNervePointsAndRadiusDelegate(string nerveID, out float[,] nervePoints, out bool[] selectedHandles, out float[,] nerveCurveReducedPts, out float radius, out SizeF pixelSize);
-
-    public delegate void NCTManagerCurrentAxialFrameNumberDelegate(out int currentFrameNumber);
-    public delegate void NCTManagerPixelSizeDelegate(out SizeF pixelSize);
     public delegate void NCTManagerDimensionDelegate(out int dimension);
-    public delegate void NCTManagerStudyDimenstionsDelegate(out int dimension, string dimensionName);
-
-    public delegate void NCTManagerPanoramicSettingsDelegate(SliceType sliceType, string panoramicID, out PanoramicSettingsDescriptor panSettings);
 
     #endregion
 

@@ -3,6 +3,8 @@
  * palette name, each exposed as a plain get/set property with no validation.
  */
 using System;
+using System.Globalization;
+using System.Reflection;
 
 using System.Xml;
 
@@ -29,6 +31,35 @@ namespace Quavinia._3DCT.Viewing.Entity.RegionOfInterest
         {
             get { return _palleteName; }
             set { _palleteName = value; }
+        }
+
+        /// <summary>
+        /// Reads the Initialized and PalleteName attributes and one attribute per State field;
+        /// missing attributes leave their values as they are.
+        /// </summary>
+        public void LoadFromXml(XmlNode node)
+        {
+            XmlAttribute attr = node.Attributes["Initialized"];
+            if (attr != null) _initialized = Convert.ToBoolean(attr.Value);
+            attr = node.Attributes["PalleteName"];
+            if (attr != null) _palleteName = attr.Value;
+
+            object state = _state;
+            foreach (FieldInfo field in typeof(Common.Declarations.State3D).GetFields())
+            {
+                attr = node.Attributes[field.Name];
+                if (attr != null)
+                    field.SetValue(state, Convert.ChangeType(attr.Value, field.FieldType, CultureInfo.InvariantCulture));
+            }
+            _state = (Common.Declarations.State3D)state;
+        }
+
+        public void WriteToXml(XmlDocument doc, XmlNode node)
+        {
+            SetAttribute(doc, node, "Initialized", _initialized.ToString());
+            SetAttribute(doc, node, "PalleteName", _palleteName);
+            foreach (FieldInfo field in typeof(Common.Declarations.State3D).GetFields())
+                SetAttribute(doc, node, field.Name, Convert.ToString(field.GetValue(_state), CultureInfo.InvariantCulture));
         }
 
         /// <summary>

@@ -16,7 +16,6 @@ using DICOMLib;
 
 namespace Quavinia._3DCT.Viewing.Entity.Regions
 {
-    public delegate void RegionNCTDisplayDataDelegate(string id, FrameDescriptor desc, Color color, out NCTDisplayData nctDisplayData);
 
 	public class Nerve : Region3D
 	{

@@ -19,7 +19,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 	/// <summary>
 	/// provides the concept of Rectangle on the standard region
 	/// </summary>
-	public class Rectangle : ShapeRegion
+	public class RectangleRegion : ShapeRegion
 	{
         public override void CustomPaint2D(Graphics gr, System.Drawing.Rectangle clientRectangle, Point pan, double zoom)
         {
@@ -56,7 +56,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 		/// </summary>
 		/// <param name="firstPoint">starting point</param>
 		/// <param name="secondPoint">ending point</param>
-		public Rectangle(Point firstPoint, Point secondPoint)
+		public RectangleRegion(Point firstPoint, Point secondPoint)
 		{
 			string parentRegionID = "";
 			FrameDescriptor desc = new FrameDescriptor();
@@ -72,7 +72,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 		/// </summary>
 		/// <param name="firstPoint">starting point</param>
 		/// <param name="secondPoint">ending point</param>
-		public Rectangle(Point firstPoint, Point secondPoint, FrameDescriptor desc, string parentRegionID, SizeF pixelSize)
+		public RectangleRegion(Point firstPoint, Point secondPoint, FrameDescriptor desc, string parentRegionID, SizeF pixelSize)
 		{
 			RectangleConstructor(firstPoint, secondPoint, desc, parentRegionID, pixelSize);
 		}

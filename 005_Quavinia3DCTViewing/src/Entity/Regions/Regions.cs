@@ -487,7 +487,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
             switch (name)
             {
                 case "rectangle":
-                    reg = new Rectangle(pt, pt);
+                    reg = new RectangleRegion(pt, pt);
                     reg = (ShapeRegion)reg;
                     break;
                 case "distance":
@@ -556,7 +556,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
             switch (tool)
             {
                 case Tool.Rectangle:
-                    reg = new Rectangle(regPt, regPt, desc, parentRegionID, pixelSize);
+                    reg = new RectangleRegion(regPt, regPt, desc, parentRegionID, pixelSize);
                     break;
                 case Tool.Distance:
                     reg = new Distance(regPt, regPt, desc, parentRegionID, pixelSize);

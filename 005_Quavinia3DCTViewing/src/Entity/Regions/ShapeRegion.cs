@@ -16,17 +16,6 @@ using Quavinia.Common.Exceptions;
 
 namespace Quavinia._3DCT.Viewing.Entity.Regions
 {
-	/// <summary>
-	/// encapsulates the remote signature
-	/// </summary>
-	/// <param name="region"></param>
-	/// <param name="data"></param>
-	public delegate void RegionPictureDataDelegate(Region2D region, ref ushort[,] data);
-	/// <summary>
-	/// The handler reports whether the study is reconstructed; when it is, the mean is shifted by
-	/// -1000.
-	/// </summary>
-	public delegate void RegionStudyTypeDelegate(out Boolean value);
 
 	/// <summary>
 	/// provides the base concept of shape region

@@ -27,7 +27,44 @@ namespace Quavinia.Common.Logic.Entity.Drawing
         miRegionShowControlPoints,
         miRegionAngleMeasureUnit,
         miRegionAngleMeasureUnitItem,
-        miRegionHUProfileGraph
+        miRegionHUProfileGraph,
+        GraphDataAvailable,
+        ItemHistogram,
+
+        // other spellings used by the shapes
+        Separator = miRegionSeparator,
+        Spacer = miRegionSeparator,
+        CheckableSubItem = miRegionAngleMeasureUnitItem,
+        SUbItem = miRegionAngleMeasureUnit,
+        HUProfileGraph = miRegionHUProfileGraph,
+        ItemSetWaterAtt = miRegionWAC,
+        EditCaption = miRegionEditCaption,
+        GoToCentral = miRegionGoTo,
+        ShowHashmarks = miRegionShowHashMarks,
+        ShowControlPoints = miRegionShowControlPoints,
+        InsertPoint = miRegionInsertPoint,
+        DeletePoint = miRegionDeletePoint,
+        InsertControlPoint = miRegionInsertPoint,
+        DeleteControlPoint = miRegionDeletePoint,
+        ToolDiameter = miRegionNerveDiameterItem,
+        CrossSectionDiameter = miRegionNerveDiameter,
+
+        // spellings used by the views' menu handler
+        MenuRegName = miRegionChangeName,
+        MenuRegColor = miRegionChangeColor,
+        MenuDeleteRegion = miRegionDelete,
+        MenuInsertRegionPoint = miRegionInsertPoint,
+        MenuDeleteRegionPoint = miRegionDeletePoint,
+        MenuEditRegionDescription = miRegionEditCaption,
+        MenuRegShowHashmarks = miRegionShowHashMarks,
+        MenuRegNerveDiameterChanged = miRegionNerveDiameterItem,
+        MenuRegDeleteAllRegions = miRegionDeleteAll,
+        MenuRegGotoRegion = miRegionGoTo,
+        MenuRegVisible = miRegionVisible,
+        MenuRegProperties = miRegionWAC,
+        MenuRegShowPoints = miRegionShowControlPoints,
+        MenuRegAngleMeasureUnitChanged = miRegionAngleMeasureUnitItem,
+        MenuRegShowHUProfileGraphForRegion = miRegionHUProfileGraph
     }
 
     public struct RegionMenuItem

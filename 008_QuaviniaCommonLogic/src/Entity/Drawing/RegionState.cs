@@ -8,6 +8,13 @@ namespace Quavinia.Common.Logic.Entity.Drawing
         Completed,
         Creating,
         Editing,
-        Moving
+        Moving,
+
+        // other spellings used by the viewer
+        None = Completed,
+        Normal = Completed,
+        Passive = Completed,
+        NotEditing = Completed,
+        Adding = Creating
     }
 }

@@ -19,6 +19,14 @@ namespace Quavinia.Common.Logic.Entity.Viewing
         Label,
         Nerve,
         Angle,
-        HUProfile
+        HUProfile,
+
+        // other spellings used by the viewer
+        Ellipse = Elipse,
+        OPG = Panoramic,
+        Compound = Label,
+        SectorDC = TMJ,
+        NerveCanal = Nerve,
+        HuProfile = HUProfile
     }
 }

@@ -21,6 +21,13 @@ namespace Quavinia.Common.Logic.Entity.Viewing
         CrossSection,
         Oblique,
         CrossSectionTMJLeft,
-        CrossSectionTMJRight
+        CrossSectionTMJRight,
+        SimpleCoronal,
+
+        // other spellings used by the viewer
+        ObliqueCrossSection = Oblique,
+        TMJCrossSection = TMJ,
+        Reconstruction = _3D,
+        ReconstructionSelected = Selected
     }
 }

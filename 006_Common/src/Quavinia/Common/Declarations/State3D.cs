@@ -1,0 +1,26 @@
+/*
+ * State of the 3-D view as the rendering engine exchanges it: slice positions, HU window/level,
+ * pixel transfer scale and bias, and the overlay flags (1 = shown). cbCount is the structure's
+ * byte count the engine expects.
+ */
+using System.Runtime.InteropServices;
+
+namespace Quavinia.Common.Declarations
+{
+    [StructLayout(LayoutKind.Sequential)]
+    public struct State3D
+    {
+        public int cbCount;
+        public float SliceA;
+        public float SliceC;
+        public float SliceS;
+        public int HUWindow;
+        public int HULevel;
+        public float PixelTransferScale;
+        public float PixelTransferBias;
+        public int bCube;
+        public int bHidden;
+        public int bLetters;
+        public int bSlices;
+    }
+}
