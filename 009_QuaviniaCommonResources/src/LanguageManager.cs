@@ -17,7 +17,7 @@ namespace Quavinia.Common.Resources
     /// </summary>
     public static class LanguageManager
     {
-        private static ResourceManager _manager;       
+        private static System.Resources.ResourceManager _manager;       
         private static string _language;
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Quavinia.Common.Resources
                 resource = resource + "-" + _language;
             }
 
-            _manager = new ResourceManager(resource, Assembly.GetExecutingAssembly());
+            _manager = new System.Resources.ResourceManager(resource, Assembly.GetExecutingAssembly());
         }
 
         /// <summary>
