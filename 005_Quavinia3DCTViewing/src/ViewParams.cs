@@ -1,6 +1,4 @@
 #region ''Using'' directives
-
-using Quavinia.Common.DICOMLib.DataSet;
 using Quavinia.Common.Globalization;
 using System.Windows.Forms;
 

@@ -1,5 +1,4 @@
 using System.Drawing.Drawing2D;
-using Quavinia._3DCT.Viewing.Static;
 
 namespace Quavinia._3DCT.Viewing.Entity.Drawing
 {

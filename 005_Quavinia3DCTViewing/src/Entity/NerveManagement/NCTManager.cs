@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using Quavinia._3DCT.Viewing.Entity.Regions;
 using Quavinia.Common.Declarations;
 using Quavinia.Common.Logic.Entity.Drawing;
-using Quavinia.Common.Utilities;
 using DICOMLib;
 
 namespace Quavinia._3DCT.Viewing.Entity.NerveManagement

@@ -7,7 +7,6 @@ using System.Xml;
 using Quavinia.Common.Resources;
 using DICOMLib;
 using Quavinia.Common.Logic.Entity.Drawing;
-using Quavinia._3DCT.Viewing.Classes;
 using Quavinia.Common.Logic.Entity;
 using Quavinia.Common.Logic.Entity.Viewing;
 
@@ -252,7 +251,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
             p.AddLine(_points[2].X, _points[2].Y, _points[0].X, _points[0].Y);
             p.CloseFigure();
 
-            Region myReg = new Region(p);
+            System.Drawing.Region myReg = new System.Drawing.Region(p);
             return myReg.IsVisible(pt);
         }       
         private PointF GetLabelPoint(Graphics gr, Rectangle clientRectangle, Point pan, double zoom, string drawText, Font drawFont)

@@ -5,7 +5,6 @@ using System.Drawing;
 using Quavinia.Common.Logic.Entity.Drawing;
 using DICOMLib;
 using Quavinia.Common.Controls.CustomControls;
-using Quavinia.Common.Logic.Business;
 using Quavinia.Common.Resources;
 
 namespace Quavinia._3DCT.Viewing.Entity.Regions

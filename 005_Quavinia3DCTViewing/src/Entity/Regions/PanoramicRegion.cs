@@ -19,7 +19,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
         private bool _firstDisplay = true;
 
         private RegionDelegate _panoramicSettingsChanged;
-        private bool _showHashMarks;
+        protected bool _showHashMarks;
         public const double HermiteAlpha = 0.1;
         public const double TraceCurveStep = 1.0;
         public const int DeltaPanoramic = 3;

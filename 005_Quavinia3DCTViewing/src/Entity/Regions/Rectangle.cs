@@ -2,15 +2,11 @@ using System;
 using System.Drawing;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
-using Quavinia.Common.Logic.Entity.Serialization;
 using Quavinia.Common.Resources;
 using Quavinia.Common.Logic;
 using Quavinia.Common.Declarations;
 using Quavinia.Common.DICOMLib;
-using Quavinia.Common.Real.Service.Entity;
-using Quavinia.Common.Exceptions;
 using System.Runtime.InteropServices;
-using Quavinia.Common.Declarations.Constant;
 using Quavinia.Common.Logic.Entity;
 
 namespace Quavinia._3DCT.Viewing.Entity.Regions

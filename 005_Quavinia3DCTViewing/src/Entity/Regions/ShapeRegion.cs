@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Text;
 using Quavinia.Common.Logic.Entity.Drawing;
 using System.Drawing;
-using Quavinia.Common.Logic.Entity.Serialization;
 using Quavinia.Common.DICOMLib;
-using Quavinia.Common.Real.Service.Entity;
 using Quavinia.Common.Logic;
 using Quavinia.Common.Declarations;
 using System.Runtime.InteropServices;
-using Quavinia.Common.Declarations.Constant;
 using Quavinia.Common.Resources;
 using Quavinia.Common.Logic.Entity.Viewing;
-using Quavinia.Common.Exceptions;
 
 namespace Quavinia._3DCT.Viewing.Entity.Regions
 {

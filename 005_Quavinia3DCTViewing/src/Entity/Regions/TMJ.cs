@@ -5,7 +5,7 @@ using System.Xml;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
 using Quavinia.Common.Resources;
-using ViewParams;
+using static Quavinia._3DCT.Viewing.ViewParams;
 
 namespace Quavinia._3DCT.Viewing.Entity.Regions {
    // class for saving left and right TMJ CS cross section parameters
@@ -357,7 +357,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions {
           int pict_width = 0;
           FirePictureWidthNeeded(ref pict_width);
 
-          _type = StringLibrary.GetRegionType(RegionType.TMJ);
+          _type = "TMJ";
           // A new region starts with only the first line. CustomFinalizePanoramicRegion later
           // grows it to four points.
           Points = new Point[2];
@@ -372,7 +372,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions {
           _regionInterpolatedPointsRightOK = false;
           _regionInterpolatedPoinsRight = null;
           FrameDesc = desc;
-          ForeColor = RegionsManager.GetRegionDefaultColor(_type);
+          ForeColor = GetRegionDefaultColor(_type);
           PixelSize = pixelSize;
           _showHashMarks = false;
           // Each region gets a fresh GUID as its identity.

@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using System.Drawing;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Resources;
-using Quavinia.Common.Resources.XML;
 
 namespace Quavinia._3DCT.Viewing.Entity.Regions
 {
@@ -88,7 +87,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 
         private void TextConstructor(Point firstPoint, Point secondPoint, FrameDescriptor desc, string parentRegionID, SizeF pixelSize)
         {
-             _type = RegionTypeNames.Text;
+             _type = "Text";
             _points = new Point[2];
             _points[0] = new Point(firstPoint.X, firstPoint.Y);
             _points[1] = new Point(secondPoint.X, secondPoint.Y);

@@ -17,7 +17,7 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
         private bool _angleChanging = false;
         private Color _arrowColor = Color.White;
         private double _previousAngle = 0;
-        private Region _overArrowReg = new Region();
+        private System.Drawing.Region _overArrowReg = new System.Drawing.Region();
 
         public event AngleDelegate BeforeAngleChanging;//для определения изменения возможности изменения угла наклона плоскости. Необходимо, чтобы провести обновление плана облучения.
         public event AngleDelegate BeforeAngleChanged;
@@ -95,7 +95,7 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
 
             GraphicsPath overFor3GraphPath = new GraphicsPath();
             overFor3GraphPath.AddPolygon(overFor3Reg);
-            _overArrowReg = new Region(overFor3GraphPath);
+            _overArrowReg = new System.Drawing.Region(overFor3GraphPath);
 
             Brush br = new SolidBrush(Color.White);
             Pen p = new Pen(br, 2);

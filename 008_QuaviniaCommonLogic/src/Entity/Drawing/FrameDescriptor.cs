@@ -10,7 +10,7 @@ namespace Quavinia.Common.Logic.Entity.Drawing
     private AxialPanelLocation axialLocation;
     #region Private Fields
 		private int _frameNumber = 0; // number
-		private DICOMLib.SliceType _view = SliceType.Axial; // sliceType
+		private SliceType _view = SliceType.Axial; // sliceType
 		private string _regionID = ""; // used for axial/cross-sections
 		private string _content = "";
     #endregion
@@ -71,7 +71,7 @@ namespace Quavinia.Common.Logic.Entity.Drawing
 			}
 		}
 
-		public DICOMLib.SliceType View
+		public SliceType View
 		{
 			get
 			{

@@ -1,4 +1,3 @@
-using Quavinia.Common.Logic.Entity.DICOMRelated;
 
 namespace Quavinia.Common.Logic.Entity.Viewing
 {

@@ -1,7 +1,7 @@
 using System;
+using DICOMLib;
 using Quavinia.Common.Resources;
 using Quavinia.Common.Diagnostics;
-using Quavinia.Common.Logic.Exceptions;
 
 namespace Quavinia.Common.Logic.Entity.Viewing
 {
@@ -47,22 +47,22 @@ namespace Quavinia.Common.Logic.Entity.Viewing
 		/// Both Frame and RawFrame map to the Frame slice type; every other view falls back to
 		/// Axial.
 		/// </summary>
-		public static DICOMLib.SliceType ViewToSliceType(ViewType vt)
+		public static SliceType ViewToSliceType(ViewType vt)
 		{
 			switch(vt)
 			{
 				case ViewType.Axial:
-					return DICOMLib.SliceType.Axial; 
+					return SliceType.Axial; 
 				case ViewType.Coronal:
-					return DICOMLib.SliceType.Coronal;
+					return SliceType.Coronal;
 				case ViewType.Sagittal:
-					return DICOMLib.SliceType.Sagittal;
+					return SliceType.Sagittal;
 				case ViewType.Frame:
-					return DICOMLib.SliceType.Frame;
+					return SliceType.Frame;
 				case ViewType.RawFrame:
-					return DICOMLib.SliceType.Frame;
+					return SliceType.Frame;
 				default:
-					return DICOMLib.SliceType.Axial;
+					return SliceType.Axial;
 			}
 		}
         #region Static
