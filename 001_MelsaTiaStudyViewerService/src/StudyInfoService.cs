@@ -21,6 +21,7 @@ namespace MelsaTia.StudyViewerService
 
         public void OrderStudies(List<StudyInfo> stdInfoList)
         {
+            RendaBexStudyFetcher.QueueMng.OrderStudies(stdInfoList);
         }
     }
 }

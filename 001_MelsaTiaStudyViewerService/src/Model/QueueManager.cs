@@ -296,6 +296,7 @@ namespace MelsaTia.StudyViewerService.Model
             try
             {
                 bool transStarted = true;
+                List<StudyInfo> noParams = new List<StudyInfo>();
                 // Loops until the queue is empty or the limit is reached. Each study that gets
                 // parameters is downloaded on its own thread.
                 while (transStarted)
@@ -323,12 +324,13 @@ namespace MelsaTia.StudyViewerService.Model
                     }
                     else
                     {
-                        // With no parameters, the study goes back to None so a later pass can try
-                        // it again.
-                        stdInfo.TransferStatus = peTransferStatus.None;
+                        // With no parameters, the study goes back to None when this pass ends, so a
+                        // later pass can try it again.
+                        noParams.Add(stdInfo);
                     }
 
                 }
+                noParams.ForEach(std => std.TransferStatus = peTransferStatus.None);
             }
             catch (Exception ex)
             {

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using MelsaTia.StudyViewerService.Model;
+using Xunit;
+
+namespace Tests.Fetcher
+{
+    /// <summary>The fetcher service's jobs, through its WCF endpoint, as started by mono-service.</summary>
+    public class FetcherTests : IClassFixture<FetcherServers>
+    {
+        readonly FetcherServers _servers;
+
+        public FetcherTests(FetcherServers servers)
+        {
+            _servers = servers;
+        }
+
+        static byte[] Content(int size)
+        {
+            byte[] bytes = new byte[size];
+            new Random(size).NextBytes(bytes);
+            return bytes;
+        }
+
+        [Fact]
+        public void GetStudyDownloadsAStudyThatIsNotLocal()
+        {
+            byte[] content = Content(300000);
+            Guid id = _servers.AddStudy("remote.std", content);
+            StudyInfo ask = new StudyInfo { StudyId = id, Name = "remote.std" };
+            Assert.False(_servers.Client.GetStudy(ask).IsAvailable);
+
+            StudyInfo answer = null;
+            Assert.True(FetcherServers.Until(() => (answer = _servers.Client.GetStudy(ask)).IsAvailable, 30));
+            Assert.Equal(Path.Combine(_servers.Studies, "remote.std"), answer.LocalPath);
+            Assert.Equal(content, File.ReadAllBytes(answer.LocalPath));
+
+            File.WriteAllBytes(Path.Combine(_servers.Studies, "local.std"), Content(10));
+            answer = _servers.Client.GetStudy(new StudyInfo { StudyId = Guid.NewGuid(), Name = "local.std" });
+            Assert.True(answer.IsAvailable);
+            Assert.Equal(Path.Combine(_servers.Studies, "local.std"), answer.LocalPath);
+        }
+
+        [Fact]
+        public void OrderStudiesBringsEachIntoStudies()
+        {
+            byte[] first = Content(200000), second = Content(100000);
+            _servers.Client.OrderStudies(new List<StudyInfo>
+            {
+                new StudyInfo { StudyId = _servers.AddStudy("first.std", first), Name = "first.std" },
+                new StudyInfo { StudyId = _servers.AddStudy("second.std", second), Name = "second.std" },
+            });
+            string a = Path.Combine(_servers.Studies, "first.std"), b = Path.Combine(_servers.Studies, "second.std");
+            Assert.True(FetcherServers.Until(() => File.Exists(a) && File.Exists(b), 30));
+            Assert.Equal(first, File.ReadAllBytes(a));
+            Assert.Equal(second, File.ReadAllBytes(b));
+        }
+
+        [Fact]
+        public void UnknownStudyStaysUnavailableWithoutSpinningTheQueue()
+        {
+            StudyInfo unknown = new StudyInfo { StudyId = Guid.NewGuid(), Name = "unknown.std" };
+            Assert.False(_servers.Client.GetStudy(unknown).IsAvailable);
+            Assert.True(FetcherServers.Until(() => _servers.DispatcherCalls(unknown.StudyId) > 0, 10));
+            Thread.Sleep(1500);
+            StudyInfo answer = _servers.Client.GetStudy(unknown);
+            Assert.False(answer.IsAvailable);
+            Assert.InRange(_servers.DispatcherCalls(unknown.StudyId), 1, 3);
+
+            // The queue goes on serving other studies, and a later pass asks for the unknown one again.
+            StudyInfo known = new StudyInfo { StudyId = _servers.AddStudy("known.std", Content(1000)), Name = "known.std" };
+            Assert.True(FetcherServers.Until(() => _servers.Client.GetStudy(known).IsAvailable, 30));
+            Assert.True(_servers.DispatcherCalls(unknown.StudyId) > 1);
+            Assert.False(_servers.Client.GetStudy(unknown).IsAvailable);
+        }
+    }
+}
