@@ -101,6 +101,12 @@ namespace IStdImport
         public virtual extern bool WriteFrame([In, Out] ref Array Frame, [In, Out, Optional, DefaultParameterValue(0)] ref int Offset, [In, Out, Optional, DefaultParameterValue(0)] ref int StartCol, [In, Out, Optional, DefaultParameterValue(0)] ref int EndCol);
         [DispId(0x6003000f)]
         public virtual extern bool WriteFrameExt([In, Out] ref Array Frame, [In, Out] ref int Offset, [In, Out] ref int ToSizeX);
+        public virtual extern int SizeX { get; set; }
+        public virtual extern int SizeY { get; set; }
+        public virtual extern int SliceX { get; set; }
+        public virtual extern int SliceY { get; set; }
+        public virtual extern int SliceZ { get; set; }
+        public virtual extern string FileName { get; set; }
     }
 
     [ComImport, ClassInterface(ClassInterfaceType.None), TypeLibType(TypeLibTypeFlags.FCanCreate), Guid("197A1DF4-BFEF-4D41-B5C0-096D8DECB1EC")]

@@ -65,7 +65,7 @@ namespace DICOMLib
 
             System.Resources.ResourceManager rm = new ResourceManager("Quavinia.Common.DICOMLib.Properties.Resources", System.Reflection.Assembly.GetExecutingAssembly());
 
-            blnXML = Quavinia.Common.XML.SafeLoadDocumentFromString(XmlDICOMDefinitions, rm.GetString("DICOMDICTIONARY"));
+            blnXML = XML.SafeLoadDocumentFromString(XmlDICOMDefinitions, rm.GetString("DICOMDICTIONARY"));
             // A dictionary that fails to load ends the application. Application.Exit does not stop
             // this method, so the code below still runs on the empty document.
             if (!blnXML)
@@ -81,17 +81,17 @@ namespace DICOMLib
                 foreach (XmlNode node in VR.ChildNodes)
                 {
                     VRTemp = new ValueRepresentation();
-                    VRTemp.Name = Quavinia.Common.XML.SafeAttributeValue(node, "Name");
-                    VRTemp.VR = Quavinia.Common.XML.SafeAttributeValue(node, "VR");
-                    short.TryParse(Quavinia.Common.XML.SafeAttributeValue(node, "LengthMin"), out VRTemp.LengthMin);
-                    short.TryParse(Quavinia.Common.XML.SafeAttributeValue(node, "MaxLength"), out VRTemp.LengthMax);
+                    VRTemp.Name = XML.SafeAttributeValue(node, "Name");
+                    VRTemp.VR = XML.SafeAttributeValue(node, "VR");
+                    short.TryParse(XML.SafeAttributeValue(node, "LengthMin"), out VRTemp.LengthMin);
+                    short.TryParse(XML.SafeAttributeValue(node, "MaxLength"), out VRTemp.LengthMax);
                     // A missing or zero maximum length is stored as -1, meaning no upper limit.
                     // Callers must not treat it as zero.
                     if (VRTemp.LengthMax == 0)
                         VRTemp.LengthMax = -1;
-                    VRTemp.CSType = Quavinia.Common.XML.SafeAttributeValue(node, "CSType");
-                    VRTemp.CSMainType = Quavinia.Common.XML.SafeAttributeValue(node, "CSMainType");
-                    byte.TryParse(Quavinia.Common.XML.SafeAttributeValue(node, "PaddingChar"), out VRTemp.PaddingChar);
+                    VRTemp.CSType = XML.SafeAttributeValue(node, "CSType");
+                    VRTemp.CSMainType = XML.SafeAttributeValue(node, "CSMainType");
+                    byte.TryParse(XML.SafeAttributeValue(node, "PaddingChar"), out VRTemp.PaddingChar);
 
                     XmlDICOMValueRepresentations.Add(VRTemp.VR, VRTemp);
                 }
@@ -124,10 +124,10 @@ namespace DICOMLib
             ushort Mask;
             ushort Tag;
 
-            foreach (XmlNode x in Quavinia.Common.XML.SafeElementNode(XmlDICOMDefinitions.DocumentElement, CGroupsXMLPath).ChildNodes)
+            foreach (XmlNode x in XML.SafeElementNode(XmlDICOMDefinitions.DocumentElement, CGroupsXMLPath).ChildNodes)
             {
-                Mask = Convert.ToUInt16(Quavinia.Common.XML.SafeAttributeValue(x, "Mask"), 16);
-                Tag = Convert.ToUInt16(Quavinia.Common.XML.SafeAttributeValue(x, "Tag"), 16);
+                Mask = Convert.ToUInt16(XML.SafeAttributeValue(x, "Mask"), 16);
+                Tag = Convert.ToUInt16(XML.SafeAttributeValue(x, "Tag"), 16);
                 if ((groupTag & Mask) == Tag)
                 {
                     // A matching group that has no DataElements child makes the loop below throw.
@@ -135,24 +135,24 @@ namespace DICOMLib
 
                     foreach (XmlNode y in dataElementDefinitions.ChildNodes)
                     {
-                        Mask = Convert.ToUInt16(Quavinia.Common.XML.SafeAttributeValue(y, "Mask"), 16);
-                        Tag = Convert.ToUInt16(Quavinia.Common.XML.SafeAttributeValue(y, "Tag"), 16);
+                        Mask = Convert.ToUInt16(XML.SafeAttributeValue(y, "Mask"), 16);
+                        Tag = Convert.ToUInt16(XML.SafeAttributeValue(y, "Tag"), 16);
                         if ((tag & Mask) == Tag)
                         {
                             blnResult = true;
 
-                            Boolean.TryParse(Quavinia.Common.XML.SafeAttributeValue(y, "RET"), out retired);
-                            accessName = Quavinia.Common.XML.SafeAttributeValue(y, "AccessName");
+                            Boolean.TryParse(XML.SafeAttributeValue(y, "RET"), out retired);
+                            accessName = XML.SafeAttributeValue(y, "AccessName");
 
                             Parameter parameter;
                             foreach (XmlNode n in y.ChildNodes)
                             {
                                 parameter = new Parameter();
-                                parameter.VR = Quavinia.Common.XML.SafeAttributeValue(n, "VR");
-                                short.TryParse(Quavinia.Common.XML.SafeAttributeValue(n, "MinVM"), out parameter.MinVM);
+                                parameter.VR = XML.SafeAttributeValue(n, "VR");
+                                short.TryParse(XML.SafeAttributeValue(n, "MinVM"), out parameter.MinVM);
                                 // A missing or unparsable MaxVM becomes -1, which marks the upper
                                 // bound as open. A bad MinVM is left at 0.
-                                if (!short.TryParse(Quavinia.Common.XML.SafeAttributeValue(n, "MaxVM"), out parameter.MaxVM))
+                                if (!short.TryParse(XML.SafeAttributeValue(n, "MaxVM"), out parameter.MaxVM))
                                     parameter.MaxVM = -1;
 
                                 Util.AddItem(parameter, parameter.VR, definitions);
@@ -341,19 +341,19 @@ namespace DICOMLib
 
             XmlNode dataElementDefinitions;
 
-            dataElementDefinitions = Quavinia.Common.XML.SafeElementNode(XmlDICOMDefinitions.DocumentElement, CGroupsXMLPath + "/" + "Group" + "/" + "DataElements" + "/" + "DataElement[@accessName=\"" + accessName + "\"]");
+            dataElementDefinitions = XML.SafeElementNode(XmlDICOMDefinitions.DocumentElement, CGroupsXMLPath + "/" + "Group" + "/" + "DataElements" + "/" + "DataElement[@accessName=\"" + accessName + "\"]");
             if (dataElementDefinitions != null)
             {
-                deTag = Convert.ToUInt16(Quavinia.Common.XML.SafeAttributeValue(dataElementDefinitions, "Tag"), 16);
-                deMask = Convert.ToUInt16(Quavinia.Common.XML.SafeAttributeValue(dataElementDefinitions, "Mask"), 16);
+                deTag = Convert.ToUInt16(XML.SafeAttributeValue(dataElementDefinitions, "Tag"), 16);
+                deMask = Convert.ToUInt16(XML.SafeAttributeValue(dataElementDefinitions, "Mask"), 16);
                 XmlNode parentNode = dataElementDefinitions.ParentNode;
                 if (parentNode != null)
                 {
                     XmlNode parentNode2 = parentNode.ParentNode;
                     if (parentNode2 != null)
                     {
-                        groupTag = Convert.ToUInt16(Quavinia.Common.XML.SafeAttributeValue(parentNode2, "Tag"), 16);
-                        groupMask = Convert.ToUInt16(Quavinia.Common.XML.SafeAttributeValue(parentNode2, "Mask"), 16);
+                        groupTag = Convert.ToUInt16(XML.SafeAttributeValue(parentNode2, "Tag"), 16);
+                        groupMask = Convert.ToUInt16(XML.SafeAttributeValue(parentNode2, "Mask"), 16);
 
                         blnResult = true;
 
@@ -431,13 +431,13 @@ namespace DICOMLib
             ushort Mask;
             ushort Tag;
 
-            foreach (XmlNode x in Quavinia.Common.XML.SafeElementNode(XmlDICOMDefinitions.DocumentElement, CGroupsXMLPath).ChildNodes)
+            foreach (XmlNode x in XML.SafeElementNode(XmlDICOMDefinitions.DocumentElement, CGroupsXMLPath).ChildNodes)
             {
-                Mask = Convert.ToUInt16(Quavinia.Common.XML.SafeAttributeValue(x, "Mask"), 16);
-                Tag = Convert.ToUInt16(Quavinia.Common.XML.SafeAttributeValue(x, "Tag"), 16);
+                Mask = Convert.ToUInt16(XML.SafeAttributeValue(x, "Mask"), 16);
+                Tag = Convert.ToUInt16(XML.SafeAttributeValue(x, "Tag"), 16);
                 if ((groupTag & Mask) == Tag)
                 {
-                    groupAccessName = Quavinia.Common.XML.SafeAttributeValue(x, "AccessName");
+                    groupAccessName = XML.SafeAttributeValue(x, "AccessName");
                     groupMask = Mask;
                     blnResult = true;
                     break;

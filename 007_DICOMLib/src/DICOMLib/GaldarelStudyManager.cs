@@ -808,8 +808,8 @@ namespace DICOMLib
                     string blockName = "CRVP";
                     int blockID = 1;
                     object dataPtr = null;
-                    IStdImport.peDataType dataType = IStdImport.peDataType.DT_FLOAT;
-                    IStdImport.peCompressionMethod compMethod = IStdImport.peCompressionMethod.CM_NONE;
+                    IStdImport.peDataType dataType = IStdImport.peDataType.dtMatrix;
+                    IStdImport.peCompressionMethod compMethod = IStdImport.peCompressionMethod.cmNone;
                     string compMethodCustom = "";
                     int blockSize = 0;
                     // The coefficients are stored in segment "CRVP", block 1, as floats. The
@@ -1066,13 +1066,13 @@ namespace DICOMLib
         {
             switch (vt)
             {
-                case SliceType.Axial: return IStdImport.peViewType.pvtAxial;
-                case SliceType.Coronal: return IStdImport.peViewType.pvtCoronal;
-                case SliceType.Sagittal: return IStdImport.peViewType.pvtSagittal;
-                case SliceType.Frame: return IStdImport.peViewType.pvtFrame;
+                case SliceType.Axial: return IStdImport.peViewType.vtSlice;
+                case SliceType.Coronal: return IStdImport.peViewType.vtCoronal;
+                case SliceType.Sagittal: return IStdImport.peViewType.vtSagittal;
+                case SliceType.Frame: return IStdImport.peViewType.vtFrame;
             }
             // Any view type not listed falls back to axial.
-            return IStdImport.peViewType.pvtAxial;
+            return IStdImport.peViewType.vtSlice;
         }
 
         /// <summary>

@@ -2882,15 +2882,15 @@ namespace DICOMLib
 					if (_compressionMethod == CompressionMethod.JPEG13Bit)
 						_manager.Flush(
 							group: StudyManager.GetEmptyImageElement(
-								noOfImages: _numberOfImages,
-								groupId: PIXEL_DATA_GROUP_TAG,
-								element: PIXEL_DATA_TAG),
+								numFrames: _numberOfImages,
+								pixelDataGroupTag: PIXEL_DATA_GROUP_TAG,
+								pixelDataTag: PIXEL_DATA_TAG),
 							tempDestination: _fileNameTemp);
 					else
 						_manager.Flush(
 							group: StudyManager.GetEmptyUncompressedImageElement(
-								groupId: PIXEL_DATA_GROUP_TAG,
-								element: PIXEL_DATA_TAG),
+								pixelDataGroupTag: PIXEL_DATA_GROUP_TAG,
+								pixelDataTag: PIXEL_DATA_TAG),
 							tempDestination: _fileNameTemp);
 
 					_outStream = File.OpenWrite(_fileNameTemp);
@@ -3342,7 +3342,9 @@ namespace DICOMLib
 
 					if (_compressionMethod == CompressionMethod.None)
 					{
-						offset = _imageOffsetArray[ctr] + _imageOffset;
+						// frames follow the 12-byte OW element header (tag, VR, length)
+						offset = _imageOffsetArray[ctr] + _imageOffset
+							+ 2 * sizeof(ushort) + 2 * sizeof(int);
 
 						if (!_externalData)
 							reader.BaseStream.Position = offset;
@@ -3417,11 +3419,11 @@ namespace DICOMLib
 
 					int error_code = 
 						Compression.UncompressFrame(
-							source: data,
-							destination: ref _cube[ctr],
+							compressedFrame: data,
+							frame: ref _cube[ctr],
 							compressionMethod: _compressionMethod,
-							offsetValue: 20,
-							slopeValue: _dicomRescaleSlope);
+							compressionQuality: 20,
+							rescaleSlope: _dicomRescaleSlope);
 
 					// allocating memory space
 					_handleCubeData[ctr] =
@@ -3434,9 +3436,9 @@ namespace DICOMLib
 
 					bool interrupt_requested = false;
 					FireFrameLoaded(
-						currentFrame: ctr + 1,
+						frameNumber: ctr + 1,
 						totalFrames: _numberOfImages,
-						interruptRequested: ref interrupt_requested);
+						cancel: ref interrupt_requested);
 
 					if (interrupt_requested)
 					{

@@ -16,34 +16,6 @@ using Quavinia.Common.Declarations;
 
 namespace DICOMLib
 {
-    #region Public structures
-
-    /// <summary>
-    /// Raised once per loaded frame. The ref flag lets a handler stop loading by setting it to
-    /// true. FireFrameLoaded resets the flag to false before any handler sees it.
-    /// </summary>
-    public delegate void FrameLoadedDelegate(int frameNumber, int totalFrames, ref bool cancel);
-    public delegate void ParseHeaderDelegate(UInt16 groupID, string groupName, int groupNumber, int totalGroups);
-    /// <summary>
-    /// A handler chooses the next copy step through the out action. FireCopyFileProgress supplies
-    /// Continue when nobody is subscribed.
-    /// </summary>
-    public delegate void CopyFileProgressDelegate(object state, Int64 totalFileSize, Int64 totalBytesTransferred, out CopyFileCallbackAction action);
-    public delegate void LoadingStoppedDelegate();
-    /// <summary>
-    /// The flag is passed by ref so a handler can raise it. FireIsCanceled does not reset it, so
-    /// the caller's starting value is kept when nothing is subscribed.
-    /// </summary>
-    public delegate void IsCanceledDelegate(ref bool isCanceled);
-    /// <summary>
-    /// External data callbacks address bytes by a 64-bit offset and report success through the
-    /// return value. With no subscriber, the Fire helpers return false.
-    /// </summary>
-    public delegate bool GetExternalDataDelegate(Int64 offset, Int64 length, out byte[] data);
-    public delegate bool SetExternalDataDelegate(Int64 offset, byte[] data);
-
-    #endregion
-
     /// <summary>
     /// The fields are protected so subclasses can fill them while reading a study. This class only
     /// reads them back through properties and in PanoramicFrame.
@@ -81,7 +53,7 @@ namespace DICOMLib
         /// The loaded volume. PanoramicFrame reports InvalidStudy while it is null, and CloseStudy
         /// sets it back to null.
         /// </summary>
-        protected Array _cube;
+        protected ushort[][,] _cube;
         /// <summary>
         /// An array of native pointers into the cube's data. PanoramicFrame passes the address of
         /// the element at its offset to native code. UnsafeAddrOfPinnedArrayElement does not pin
