@@ -73,7 +73,7 @@ namespace Quavinia._3DCT.Viewing.UI.Forms
             }
         }
 
-        public Study Study { get; set; }
+        public Common.Logic.Entity.Study Study { get; set; }
 
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace Quavinia._3DCT.Viewing.UI.Forms
             // 
             // btnClose
             // 
-            this.btnClose.Image = ((Image)(resources.GetObject("btnClose.Image")));
+            this.btnClose.Image = ((System.Drawing.Image)(resources.GetObject("btnClose.Image")));
             this.btnClose.IsImageButton = false;
             this.btnClose.Location = new Point(450, 582);
             this.btnClose.Name = "btnClose";

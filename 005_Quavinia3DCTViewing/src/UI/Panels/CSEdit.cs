@@ -1,7 +1,6 @@
 using Quavinia.Common.Logic.Entity.Viewing;
-using Quavinia.Common.Logic.Entity.MPR;
 using Quavinia._3DCT.Viewing.Entity;
-using Quavinia._3DCT.Viewing.Entity.Declarations;
+using static Quavinia._3DCT.Viewing.Entity.Declarations;
 
 using System;
 using System.Drawing;

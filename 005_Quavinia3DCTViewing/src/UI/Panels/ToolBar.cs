@@ -14,9 +14,6 @@ using Quavinia.Common.Controls.CustomControls;
 using Quavinia.Common.Declarations;
 using Quavinia.Common.Logic.Entity.Viewing;
 using Quavinia.Common.Resources;
-using Quavinia.Common.Settings;
-using Quavinia.Common.UI.Forms;
-using Quavinia._3DCT.Viewing.Settings;
 using Button = Quavinia.Common.Controls.CustomControls.Button;
 
 namespace Quavinia._3DCT.Viewing.UI.Panels

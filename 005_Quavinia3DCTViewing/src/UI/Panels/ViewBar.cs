@@ -210,7 +210,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
 		private void btn_NeedTooltip(ToggleButton btn, ref string value)
 		{
 			ViewType view = (ViewType)btn.Tag;
-			value = Views.FullViewName(view);
+			value = Quavinia.Common.Logic.Entity.Viewing.Views.FullViewName(view);
 		}
 
 		protected override void OnResize(EventArgs e)

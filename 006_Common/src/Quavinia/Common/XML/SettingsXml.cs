@@ -247,6 +247,17 @@ namespace Quavinia.Common.XML
             return outVal;
         }
 
+        /// <summary>
+        /// The same read with the attribute triples given as the rows of a two-dimensional array (one row of
+        /// six values gives two columns); the values come back as [node, column], with no rows when no node
+        /// matches.
+        /// </summary>
+        public object[,] GetNodesArray(string nodesPath, object[,] paramArray)
+        {
+            object[] triples = paramArray.Cast<object>().ToArray();
+            return (GetNodesArray(nodesPath, triples) as object[,]) ?? new object[0, triples.Length / 3];
+        }
+
         public object GetValue(TypeCode returnType, string entry, string section, string attributeName, object defaultValue)
         {
 

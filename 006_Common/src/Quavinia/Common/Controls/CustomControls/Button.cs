@@ -15,7 +15,22 @@ namespace Quavinia.Common.Controls.CustomControls
         private DisplayStyle _displayStyle = DisplayStyle.ImageAndText;
         private bool _isImageButton;
 
-        public string ThemeName { get; set; }
+        private string _themeName;
+
+        /// <summary>The themes made for black backgrounds ("...OnBlack") give light text on a dark button.</summary>
+        public string ThemeName
+        {
+            get { return _themeName; }
+            set
+            {
+                _themeName = value;
+                if (value != null && value.EndsWith("OnBlack"))
+                {
+                    ForeColor = Color.Silver;
+                    BackColor = Color.FromArgb(48, 48, 48);
+                }
+            }
+        }
 
         /// <summary>Image: the image over the text; Text and ImageAndText: the image before the text.</summary>
         public DisplayStyle DisplayStyle
