@@ -1,7 +1,8 @@
 /*
  * The shapes of one frame as the user works on them with the current tool: a press with a shape
- * tool creates a shape (a Nerve through a 3-D point), dragging sets its last point, further
- * presses add points up to the shape's maximum, and a double click ends a many-point shape;
+ * tool creates a shape (a Nerve through a 3-D point) whose last point follows the mouse; each
+ * release adds a following point until the shape has its maximum, and a double click ends a
+ * many-point shape;
  * pressing a control point of a shape edits that point, pressing the shape moves it; a right
  * press reports the shape under the mouse. Paints the shapes that belong to the frame and
  * forwards the events of the shape list.
@@ -98,13 +99,10 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
             if (button != MouseButtons.Left) return false;
             _buttonDown = true;
 
-            // a shape still being drawn takes one more point
+            // a shape still being drawn: its following point is placed here
             if (_currentRegion != null && _currentRegion.RegState == RegionState.Creating)
             {
-                bool added = _currentRegion is Region3D
-                    ? ((Region3D)_currentRegion).AddPoint(To3D(p))
-                    : ((Region2D)_currentRegion).AddPoint(p);
-                if (!added) Complete(_currentRegion);
+                SetLastPoint(_currentRegion, p);
                 return true;
             }
 
@@ -132,8 +130,7 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
             Region reg = _currentRegion;
             if (reg != null && reg.RegState == RegionState.Creating)
             {
-                if (reg is Region3D) ((Region3D)reg).SetLastPoint(To3D(pt));
-                else ((Region2D)reg).SetLastPoint(pt);
+                SetLastPoint(reg, pt);
                 pos = CursorPosition.RegionEditProgress;
                 FireRefresh(reg);
                 return true;
@@ -181,7 +178,10 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
 
             if (reg.RegState == RegionState.Creating)
             {
+                // full: done; else a following point that the mouse moves until the next press
                 if (PointCount(reg) >= reg.MaxPoints) Complete(reg);
+                else if (reg is Region3D) ((Region3D)reg).AddPoint(To3D(pt));
+                else ((Region2D)reg).AddPoint(pt);
                 return;
             }
             if (reg.RegState == RegionState.Editing || reg.RegState == RegionState.Moving)
@@ -264,6 +264,12 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
             if (RegionAction != null) RegionAction(reg, state);
         }
 
+        private void SetLastPoint(Region reg, Point pt)
+        {
+            if (reg is Region3D) ((Region3D)reg).SetLastPoint(To3D(pt));
+            else ((Region2D)reg).SetLastPoint(pt);
+        }
+
         private static int PointCount(Region reg)
         {
             if (reg is Region3D) return ((Region3D)reg).Points.GetLength(0);
@@ -271,20 +277,34 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
         }
 
         /// <summary>
-        /// A double click first presses once more, which adds a point on the last one; that point
-        /// goes again before the shape is ended.
+        /// The release before a double click left a following point on the last one; it goes
+        /// before the shape is ended.
         /// </summary>
         private static void DropRepeatedLastPoint(Region reg)
         {
-            Region2D reg2D = reg as Region2D;
-            if (reg2D == null) return;
-            Point[] pts = reg2D.Points;
-            int n = pts.Length;
-            if (n > 2 && pts[n - 1] == pts[n - 2])
+            if (reg is Region2D)
             {
-                Point[] fewer = new Point[n - 1];
-                System.Array.Copy(pts, fewer, n - 1);
-                reg2D.Points = fewer;
+                Region2D reg2D = (Region2D)reg;
+                Point[] pts = reg2D.Points;
+                int n = pts.Length;
+                if (n > 2 && pts[n - 1] == pts[n - 2])
+                {
+                    Point[] fewer = new Point[n - 1];
+                    System.Array.Copy(pts, fewer, n - 1);
+                    reg2D.Points = fewer;
+                }
+            }
+            else if (reg is Region3D)
+            {
+                Region3D reg3D = (Region3D)reg;
+                float[,] pts = reg3D.Points;
+                int n = pts.GetLength(0);
+                if (n > 2 && pts[n - 1, 0] == pts[n - 2, 0] && pts[n - 1, 1] == pts[n - 2, 1] && pts[n - 1, 2] == pts[n - 2, 2])
+                {
+                    float[,] fewer = new float[n - 1, 3];
+                    System.Array.Copy(pts, fewer, (n - 1) * 3);
+                    reg3D.Points = fewer;
+                }
             }
         }
 
