@@ -10,7 +10,7 @@ using Quavinia.Common.Declarations;
 using System.Runtime.InteropServices;
 
 using Quavinia._3DCT.Viewing.Entity.Regions;
-using Quavinia._3DCT.Viewing.Entity.Declarations;
+using static Quavinia._3DCT.Viewing.Entity.Declarations;
 using DICOMLib;
 
 

@@ -9,14 +9,13 @@ using Quavinia.Common.Declarations;
 using Quavinia.Common.Logic.Entity;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
-using Quavinia._3DCT.Viewing.Entity.Declarations;
+using static Quavinia._3DCT.Viewing.Entity.Declarations;
 using DICOMLib;
 using Quavinia._3DCT.Viewing.UI.Panels;
 using Quavinia.Common.Controls.CustomControls;
 using Quavinia.Common.Resources;
 using Telerik.WinControls.UI;
 using Quavinia._3DCT.Viewing.Entity.RegionOfInterest;
-using Quavinia.Common.Logic.Entity.Exceptions;
 using Region = Quavinia.Common.Logic.Entity.Drawing.Region;
 
 namespace Quavinia._3DCT.Viewing.UI.Views

@@ -217,6 +217,14 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			set { _handleHairlinesChanging = value; }
 		}
 
+		/// <summary>
+		/// Height of the area the scroll bar runs along: the slice-thickness combo sits at its foot.
+		/// </summary>
+		private int ScrollControlHeight
+		{
+			get { return this.Height; }
+		}
+
 		public Color RulerColor
 		{
 			get 

@@ -8,19 +8,13 @@ using Quavinia.Common.Declarations;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia._3DCT.Viewing.Entity;
 using Quavinia.Common.Logic.Entity.Viewing;
-using Quavinia.Common.Logic.Entity._2D;
 using Quavinia._3DCT.Viewing.Entity.Regions;
-using Quavinia._3DCT.Viewing.Entity.CrossSection;
-using Quavinia._3DCT.Viewing.Entity.Export;
 using Quavinia.Common.Resources;
-using Quavinia.Common.ViewParams;
-using Quavinia.Common.Logic.Business;
 using Quavinia._3DCT.Viewing.Entity.PanoramicManagement;
-using ViewParams = Quavinia.Common.ViewParams.ViewParams;
+using ViewParams = Quavinia._3DCT.Viewing.ViewParams;
 using Region = Quavinia.Common.Logic.Entity.Drawing.Region;
 using Telerik.WinControls;
 using Telerik.WinControls.UI;
-using Quavinia.Common.Logic.Entity._3D;
 using Quavinia._3DCT.Viewing.Entity._3D;
 
 namespace Quavinia._3DCT.Viewing.UI.Views
@@ -147,7 +141,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             if (reg == null) return;
 
-            if (gn != null)
+            if (PictureSelectionChanged != null)
             {
                 FrameDescriptor desc = new FrameDescriptor();
                 desc.RegionID = reg.RegionID;
@@ -162,15 +156,15 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     desc.View = SliceType.Panoramic;
                 } else if (reg is TMJ)
                 {
-                    // A TMJ region has two panoramic views, so gn is raised once for the left side
+                    // A TMJ region has two panoramic views, so PictureSelectionChanged is raised once for the left side
                     // here and then again for the right side by the shared call below. The same
                     // descriptor object is reused for both calls.
                     desc.View = SliceType.TMJLeftPano;
-                    gn(desc);
+                    PictureSelectionChanged(desc);
                     desc.View = SliceType.TMJRightPano;
                 }
 
-                gn(desc);
+                PictureSelectionChanged(desc);
             }
             
         }
@@ -179,8 +173,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         private void mprView_SetWAC(ShapeRegion reg)
         {
-            if (go != null)
-                go(reg);
+            if (SetWAC != null)
+                SetWAC(reg);
         }
 
         private void view3D_PictureSelected(Selection3DState state, bool selected)
@@ -215,37 +209,37 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         private void view3D_Closed()
         {
-            if (hp != null)
-                hp();
+            if (Closed3D != null)
+                Closed3D();
         }
 
         private void view3D_LoadingCanceled()
         {
-            if (hq != null)
-                hq();
+            if (Canceled3D != null)
+                Canceled3D();
         }
 
         private void view3D_CurrentToolChanged()
         {
-            if (hd != null)
-                hd();
+            if (CurrentToolChanged != null)
+                CurrentToolChanged();
         }
 
         private void view3D_Displayed()
         {
-            if (ho != null)
-                ho();
+            if (Displayed3D != null)
+                Displayed3D();
         }
 
         private void view3D_WLChanged(int win, int lev)
         {
-            if (hm != null)
-                hm(win, lev);
+            if (WindowLevel3DChanged != null)
+                WindowLevel3DChanged(win, lev);
         }
         private void view3D_PresetChanged(Preset3D pr)
         {
-            if (hn != null)
-                hn(pr);
+            if (Preset3DChanged != null)
+                Preset3DChanged(pr);
         }
 
         protected override void OnLoad(EventArgs e)
@@ -271,8 +265,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         private void mprView_Rotated()
         {
-            if (hj != null)
-                hj();
+            if (Rotated != null)
+                Rotated();
             // The 3D tilt is applied before the study handles the cube rotation, and both use the
             // MPR rotation matrix as it is after the rotation.
             view3D.SetTilt(mprView.RotationMatrix);
@@ -461,8 +455,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         public string PatientID
         {
-            get { return ib; }
-            set { ib = value; }
+            get { return extraInfo; }
+            set { extraInfo = value; }
         }
 
         #endregion

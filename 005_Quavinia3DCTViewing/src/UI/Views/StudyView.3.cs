@@ -7,16 +7,11 @@ using System.Windows.Forms;
 using Quavinia._3DCT.Viewing.Entity;
 using Quavinia._3DCT.Viewing.Entity.Drawing;
 using Quavinia._3DCT.Viewing.Entity.Regions;
-using Quavinia._3DCT.Viewing.Entity.Panoramic;
 
 using Quavinia.Common.Diagnostics;
 using Quavinia.Common.Resources;
-using Quavinia.Common.Security;
-using Quavinia.Common.Logic.Entity.Storage;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
-using Quavinia.Common.Utility.Configuration;
-using Quavinia.Common.Utility.Errors;
 
 using DICOMLib;
 
@@ -444,17 +439,17 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         private void rawFrameView_CurrentToolChanged()
         {
-            if (this.hd != null) this.hd();
+            if (this.CurrentToolChanged != null) this.CurrentToolChanged();
         }
 
         private void rawFrameView_WindowLevelChanged()
         {
-            if (this.hg != null) this.hg();
+            if (this.WindowLevelChanged != null) this.WindowLevelChanged();
         }
 
         private void frameView_WindowLevelChanged()
         {
-            if (this.hg != null) this.hg();
+            if (this.WindowLevelChanged != null) this.WindowLevelChanged();
         }
 
         private void frameView_SelectionChanged(PictureView sender, FrameDescriptor desc)
@@ -471,7 +466,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         private void frameView_CurrentToolChanged()
         {
-            if (this.hd != null) this.hd();
+            if (this.CurrentToolChanged != null) this.CurrentToolChanged();
         }
 
         private void view_PictureNeeded(FrameDescriptor desc, ViewState vs,out Picture pic)
@@ -543,32 +538,32 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         private void selectedView_CurrentToolChanged()
         {
-            if (this.hd != null) this.hd();
+            if (this.CurrentToolChanged != null) this.CurrentToolChanged();
         }
 
         private void sagittalView_CurrentToolChanged()
         {
-            if (this.hd != null) this.hd();
+            if (this.CurrentToolChanged != null) this.CurrentToolChanged();
         }
 
         private void coronalView_CurrentToolChanged()
         {
-            if (this.hd != null) this.hd();
+            if (this.CurrentToolChanged != null) this.CurrentToolChanged();
         }
 
         private void axialView_CurrentToolChanged()
         {
-            if (this.hd != null) this.hd();
+            if (this.CurrentToolChanged != null) this.CurrentToolChanged();
         }
 
         private void mprView_CurrentToolChanged()
         {
-            if (this.hd != null) this.hd();
+            if (this.CurrentToolChanged != null) this.CurrentToolChanged();
         }
 
         private void selectedView_WindowLevelChanged()
         {
-            if (this.hg != null) this.hg();
+            if (this.WindowLevelChanged != null) this.WindowLevelChanged();
         }
 
         private void sagittalView_WindowLevelChanged()
@@ -579,7 +574,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             this.axialView.SetWindowLevel(this.sagittalView.ViewStateDesc.Window, this.sagittalView.ViewStateDesc.Level);
             this.mprView.SetWindowLevel(this.sagittalView.ViewStateDesc.Window, this.sagittalView.ViewStateDesc.Level);
 
-            if (this.hg != null) this.hg();
+            if (this.WindowLevelChanged != null) this.WindowLevelChanged();
         }
 
         private void coronalView_WindowLevelChanged()
@@ -590,7 +585,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             this.axialView.SetWindowLevel(this.coronalView.ViewStateDesc.Window, this.coronalView.ViewStateDesc.Level);
             this.mprView.SetWindowLevel(this.coronalView.ViewStateDesc.Window, this.coronalView.ViewStateDesc.Level);
 
-            if (this.hg != null) this.hg();
+            if (this.WindowLevelChanged != null) this.WindowLevelChanged();
         }
 
         private void axialView_WindowLevelChanged()
@@ -599,7 +594,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             this.sagittalView.SetWindowLevel(this.axialView.ViewStateDesc.Window, this.axialView.ViewStateDesc.Level);
             this.mprView.SetWindowLevel(this.axialView.ViewStateDesc.Window, this.axialView.ViewStateDesc.Level);
 
-            if (this.hg != null) this.hg();
+            if (this.WindowLevelChanged != null) this.WindowLevelChanged();
         }
 
         private void mprView_WindowLevelChanged()
@@ -612,7 +607,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 this.coronalView.SetWindowLevel(mprView.Window, mprView.Level);
                 this.sagittalView.SetWindowLevel(mprView.Window, mprView.Level);
 
-                if (this.hg != null) this.hg();
+                if (this.WindowLevelChanged != null) this.WindowLevelChanged();
             }
         }
 
@@ -867,7 +862,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         private void mprView_Info(SliceType vt, int x, int y, int value)
         {
-            if (this.gp != null) this.gp(vt, x, y, value);
+            if (this.Info != null) this.Info(vt, x, y, value);
         }
 
         #endregion

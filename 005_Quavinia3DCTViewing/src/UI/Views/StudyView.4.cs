@@ -11,25 +11,18 @@ using Telerik.WinControls.UI;
 using Quavinia.Common.Logic;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
-using Quavinia.Common.Logic.Entity.Data;
 using Quavinia.Common.Declarations;
 
-using Quavinia.Common.Controls.Methods;
-using Quavinia.Common.Controls.Structures;
 
 using Quavinia._3DCT.Viewing.Entity;
 using Quavinia._3DCT.Viewing.Entity.Drawing;
 using Quavinia._3DCT.Viewing.Entity.Regions;
 using Quavinia._3DCT.Viewing.Entity.RegionOfInterest;
 using Quavinia._3DCT.Viewing.Entity.NerveManagement;
-using Quavinia._3DCT.Viewing.Entity.Declarations;
+using static Quavinia._3DCT.Viewing.Entity.Declarations;
 
 
 using Quavinia.Common.Resources;
-using Quavinia.Common.Resources.Logic;
-using Quavinia.Common.Resources.Logic.Methods;
-using Quavinia.Common.Resources.Structures;
-using Quavinia.Common.Resources.Dictionaries;
 
 using DICOMLib;
 
@@ -497,11 +490,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			}
 			else
 			{
-				// Remote studies get frame data through the hy callback; without a handler
+				// Remote studies get frame data through the RemoteFrameNeeded callback; without a handler
 				// frameData stays null and the result is null.
-				if (hy != null)
+				if (RemoteFrameNeeded != null)
 				{
-					hy(desc, vs, mprView.RotationMatrix, out frameData);
+					RemoteFrameNeeded(desc, vs, mprView.RotationMatrix, out frameData);
 				}
 			}
 
@@ -655,8 +648,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		{
 			// Selection count drives the selected-pictures view before any repaint.
 			selectedView.NumAllPictures = _study.Selection.Count;
-			if(he!=null)
-				he();
+			if(SelectionChanged!=null)
+				SelectionChanged();
 			// Only the first visible view in this order is repainted; MPR also recomputes marks
 			// for all three planes.
 			if (mprView.Visible)
@@ -799,8 +792,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				{
 					bool isReconstructed = false;
 
-					if (hs != null)
-						hs(out isReconstructed);
+					if (DefaultPanoramicEnabled != null)
+						DefaultPanoramicEnabled(out isReconstructed);
 
 					Region defaultRegion = null;
 					if (isReconstructed)
@@ -809,20 +802,20 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 					}
 
 					// The flag is cleared so the default region is added at most once, even when
-					// hs reports a non-reconstructed study and nothing is created.
+					// DefaultPanoramicEnabled reports a non-reconstructed study and nothing is created.
 					_study.Regions.AddDefaultRegion = false;
 					if (defaultRegion != null)
 						GoToRegion(defaultRegion);
 				}
 			}
 
-			// Every region gets the study's pixel size before the gw callback sees it.
+			// Every region gets the study's pixel size before the RegionAdded callback sees it.
 			foreach (Region r in _study.Regions.List)
 			{
 				r.PixelSize = _study.PixelSize;
 
-				if (gw != null)
-					gw(r);
+				if (RegionAdded != null)
+					RegionAdded(r);
 			}
 
 			_study.Regions.Added += new RegionDelegate(Regions_Added);
@@ -861,29 +854,29 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			selectedView.Regions = _study.Regions;
 			selectedView.AddPictures(_study.Selection.Count);
 
-			if (hr != null)
-				hr();
+			if (StudyOpened != null)
+				StudyOpened();
 
 		}
 
 		private void Regions_DefaultViewStateNeeded(ViewType vt, ref ViewState vs)
 		{
-			if (hx != null)
+			if (DefaultViewStateNeeded != null)
 			{
-				hx(vt, ref vs);
+				DefaultViewStateNeeded(vt, ref vs);
 			}
 		}
 
 		private void Regions_RefreshDisplay(Region reg)
 		{
-			if (hb != null)
-				hb(reg);
+			if (RegionRefreshDisplay != null)
+				RegionRefreshDisplay(reg);
 		}
 
 		private void Regions_PanoramicSettingsChanged(Region reg)
 		{
-			if (hc != null)
-				hc(reg);
+			if (RegionPanoramicSettingsChanged != null)
+				RegionPanoramicSettingsChanged(reg);
 		}
 
 		private void Regions_IsReconstructed(out bool isReconstructed)

@@ -6,13 +6,11 @@ using DICOMLib;
 using Quavinia._3DCT.Viewing.Entity;
 using Quavinia._3DCT.Viewing.Entity.NerveManagement;
 using Quavinia._3DCT.Viewing.Entity.Regions;
-using Quavinia._3DCT.Viewing.UI.ControlObjects.Elements.Frames;
 using Telerik.WinControls.UI;
 using Quavinia.Common.Data;
 using Quavinia.Common.Declarations;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
-using Quavinia.Common.Logic.Entity.Measurements;
 using Region = Quavinia.Common.Logic.Entity.Drawing.Region;
 using Quavinia.Common.CustomData;
 
@@ -132,7 +130,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 _NCTManager.HandlePanoramicRegionChange(reg.RegionID);
             }
-            // Study update and picture rebuild run before RegionChanged, so listeners see the
+            // Study update and picture rebuild run before RegionEdited, so listeners see the
             // finished state.
             if (actionCompleted)
             {
@@ -143,15 +141,15 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 }
 
                 // Send to any container for updating.
-                if (RegionChanged != null)
-                    RegionChanged(reg);
+                if (RegionEdited != null)
+                    RegionEdited(reg);
             }
         }
 
         private void Regions_Cleared()
         {
-            if (RegionCleared != null)
-                RegionCleared();
+            if (RegionsCleared != null)
+                RegionsCleared();
         }
 
         /// <summary>
@@ -166,8 +164,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             }
             else if (reg is Nerve)
             {
-                if (RegionCompleted != null)
-                    RegionCompleted();
+                if (SetPanTool != null)
+                    SetPanTool();
             }
         }
 
@@ -177,8 +175,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         /// <param name="reg"></param>
         private void Regions_NameChanged(Region reg)
         {
-            if (NameChanged != null)
-                NameChanged(reg);
+            if (RegionNameChanged != null)
+                RegionNameChanged(reg);
         }
 
         /// <summary>
@@ -187,8 +185,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         /// <param name="reg"></param>
         private void Regions_ColorChanged(Region reg)
         {
-            if (ColorChanged != null)
-                ColorChanged(reg);
+            if (RegionColorChanged != null)
+                RegionColorChanged(reg);
         }
 
         /// <summary>
@@ -347,9 +345,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
             // The host may supply a stored profile. wasHandled tells whether its values should be
             // kept.
-            if (GetW_LProfile != null)
+            if (NeedDefaultWindowLevel != null)
             {
-                GetW_LProfile(vt, out win, out lev, out wasHandled);
+                NeedDefaultWindowLevel(vt, out win, out lev, out wasHandled);
             }
             if (!wasHandled && (_study != null))
             {
@@ -374,13 +372,13 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         /// </summary>
         public void Initialized()
         {
-            if (BeforeInitDisplay != null)
-                BeforeInitDisplay();
+            if (InitStart != null)
+                InitStart();
 
             SetInitialDisplay();
 
-            if (AfterInitDisplay != null)
-                AfterInitDisplay();
+            if (InitEnd != null)
+                InitEnd();
         }
 
         /// <summary>
@@ -593,7 +591,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             set
             {
                 // The leaving view saves its state only on a real change. CurrentViewChanged and
-                // ViewTypeChanged still run when the same view is set again, which refreshes the
+                // ViewChanged still run when the same view is set again, which refreshes the
                 // display.
                 if (value != _currentView)
                     CurrentViewChanging();
@@ -602,8 +600,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 ViewType oldView = _currentView;
                 _currentView = value;
                 CurrentViewChanged(oldView);
-                if (ViewTypeChanged != null)
-                    ViewTypeChanged();           
+                if (ViewChanged != null)
+                    ViewChanged();           
             }
         }
 
@@ -934,20 +932,20 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         void _study_BeforeStudyOpen()
         {
-            if (OpeningStudy != null)
-                OpeningStudy();
+            if (BeforeStudyOpen != null)
+                BeforeStudyOpen();
         }
 
         void _study_IsOpeningCanceled(ref bool isCanceled)
         {
-            if (CheckForCancel != null)
-                CheckForCancel(ref isCanceled);
+            if (IsOpeningCanceled != null)
+                IsOpeningCanceled(ref isCanceled);
         }
 
         void _study_LoadingStopped()
         {
-            if (FinishedLoading != null)
-                FinishedLoading();
+            if (LoadingStopped != null)
+                LoadingStopped();
         }
 
         void _study_FrameLoaded(int frameNumber, int totalFrames, ref bool cancel)
@@ -963,9 +961,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             // frameData stays null when no host handles the request.
             frameData = null;
-            if (RemoteCrossSectionFrameNeeded != null)
+            if (ia != null)
             {
-                RemoteCrossSectionFrameNeeded(panoramicPoints,
+                ia(panoramicPoints,
                     offsetCurvePoints1, offsetCurvePoints2, 
                     thickness, axFrameNumber, height, rotationMatrix,
                     isOriginalRotMatrix, mip, out frameData);
@@ -977,9 +975,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             float thickness, double[] rotationMatrix, bool isOriginalRotMatrix, bool mip, out ushort[,] frameData)
         {
             frameData = null;
-            if (RemotePanoramicFrameNeeded != null)
+            if (hz != null)
             {
-                RemotePanoramicFrameNeeded(panoramicPoints,
+                hz(panoramicPoints,
                     offsetCurvePoints1, offsetCurvePoints2,
                     thickness, rotationMatrix, isOriginalRotMatrix, mip, out frameData);
             }

@@ -5,14 +5,11 @@ using System.Windows.Forms;
 
 using Quavinia.Common.Controls.Forms;
 
-using Quavinia.Common.CrossCutting.Log;
 using Quavinia.Common.Declarations;
 using Quavinia.Common.DICOMLib;
 using Quavinia.Common.Drawing;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
-using Quavinia.Common.Logic.Layout.Contract;
-using Quavinia.Common.NetProcess;
 using Quavinia.Common.Resources;
 
 using Bitmap = System.Drawing.Bitmap;
@@ -23,16 +20,9 @@ using Quavinia._3DCT.Viewing.UI.Layers;
 using Quavinia._3DCT.Viewing.UI;
 using Quavinia._3DCT.Viewing.Entity.Regions;
 using System.Drawing;
-using Quavinia._3DCT.Viewing.Business;
-using Quavinia._3DCT.Viewing.From_MMelsafen_Namespace;
 using Quavinia._3DCT.Viewing.Entity.RegionOfInterest;
 using System.IO.IsolatedStorage;
 
-using Quavinia._3DCT.Viewing.Interface.Business;
-using Quavinia.Common.DICOMLib.Contract;
-using Quavinia.Common.Interface;
-using Quavinia.Common.Helpers.ExtensionMethods;
-using Quavinia.Common.CrossCutting.Helpers;
 
 namespace Quavinia._3DCT.Viewing.UI.Views
 {

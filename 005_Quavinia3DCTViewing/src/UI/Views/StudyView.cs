@@ -3,13 +3,10 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Generic;
 
-using Quavinia.Common.Properties;
 using Quavinia.Common.Declarations;
-using Quavinia.Common.Controls.Colors;
-using Quavinia.Common.Controls.Dialogs;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
-using Quavinia._3DCT.Viewing.Entity.Declarations;
+using static Quavinia._3DCT.Viewing.Entity.Declarations;
 
 namespace Quavinia._3DCT.Viewing.UI.Views
 {
@@ -261,8 +258,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             // This is invoked only when a handler is attached. The same handler relays
             // window/level dragging from every view that subscribes it.
-            if (hh != null)
-                hh(val1, val2);
+            if (WindowLevelChanging != null)
+                WindowLevelChanging(val1, val2);
         }
 
         private void mprView_HUProfileGraphNeeded(Quavinia.Common.Logic.Entity.Drawing.Region reg)
@@ -273,8 +270,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         private void view3D_SelectionFailed()
         {
             // This is invoked only when a handler is attached.
-            if (hw != null)
-                hw();
+            if (Selection3DFailed != null)
+                Selection3DFailed();
         }
 
         private void mprView_MPRVisibleNeeded(ref bool value)
@@ -295,8 +292,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             else if (sender.Equals(sagittalView))
                 mprView.SetSliceThickness(val, DICOMLib.SliceType.SAGITTAL);
 
-            if (ht != null)
-                ht();
+            if (SliceThicknessChanged != null)
+                SliceThicknessChanged();
         }
 
         /// <summary>
@@ -321,8 +318,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     break;
             }
 
-            if (ht != null)
-                ht();
+            if (SliceThicknessChanged != null)
+                SliceThicknessChanged();
         }
 
         private void selectedView_FrameDescAndViewStateNeeded(int ordinalNumber, out FrameDescriptor desc, out ViewState vs)
@@ -422,14 +419,14 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             // The panoramic and cross-section views report window/level changes through the same
             // handler call.
-            if (hg != null)
-                hg();
+            if (WindowLevelChanged != null)
+                WindowLevelChanged();
         }
 
         private void tmjView_WindowLevelChanged()
         {
-            if (hg != null)
-                hg();
+            if (WindowLevelChanged != null)
+                WindowLevelChanged();
         }
 
         #endregion // Event Handlers

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 using Quavinia._3DCT.Viewing.Entity;
-using Quavinia._3DCT.Viewing.Entity.Declarations;
+using static Quavinia._3DCT.Viewing.Entity.Declarations;
 using Quavinia.Common.Declarations;
 using Quavinia.Common.Logic.Entity.Drawing;
 using DICOMLib;
@@ -392,8 +392,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         public event VTypeViewStateNeededDelegate DefaultViewStateNeeded;
         public event RemoteFrameNeededDelegate RemoteFrameNeeded;
 
-        private RemotePanoramicFrameNeededDelegate RemotePanoramicFrameNeeded;
-        private RemoteCrossSectionFrameNeededDelegate RemoteCrossSectionFrameNeeded;
+        private Quavinia._3DCT.Viewing.Entity.RemotePanoramicFrameNeededDelegate hz;
+        private Quavinia._3DCT.Viewing.Entity.RemoteCrossSectionFrameNeededDelegate ia;
 
         private string extraInfo;
     }

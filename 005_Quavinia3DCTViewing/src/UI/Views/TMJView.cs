@@ -10,8 +10,7 @@ using Quavinia.Common.Logic.Entity.Viewing;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Drawing.Layers;
 using Quavinia._3DCT.Viewing.Entity.Regions;
-using Quavinia._3DCT.Viewing.Entity.Declarations;
-using Quavinia._3DCT.Viewing.Entity.Type;
+using static Quavinia._3DCT.Viewing.Entity.Declarations;
 using Quavinia._3DCT.Viewing.Entity.RegionOfInterest;
 
 using Quavinia.Common.Declarations;

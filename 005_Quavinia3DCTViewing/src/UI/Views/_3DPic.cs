@@ -27,9 +27,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 	/// preview is true when a finished snapshot is delivered from HandleStateChanged, and false
 	/// when a second click on the marker hands over the selection that was already captured.
 	/// </summary>
-	public delegate void Sel3DDelegate(Selection3DState state, bool preview);
-	public delegate void PresetDelegate(int preset);
-	public delegate void MouseMoveDelegate(int button, int x, int y);
 	#endregion
 
 	public partial class _3DPic: UserControl
@@ -1402,14 +1399,5 @@ namespace Quavinia._3DCT.Viewing.UI.Views
     }
 
     #region TYPES
-
-    public enum MouseState
-    {
-        Zoom,
-        WL,
-        Select,
-        Preset,
-        None
-    }
     #endregion
 }
