@@ -108,7 +108,7 @@ namespace Tests.Model
             RegionsLayer layer = NewLayer(regions);
 
             Draw(layer, Tool.Rectangle, false, new Point(10, 20), new Point(20, 30));
-            Draw(layer, Tool.Ellipse, false, new Point(40, 40), new Point(60, 60));
+            Draw(layer, Tool.Elipse, false, new Point(40, 40), new Point(60, 60));
             Paint(layer);
 
             RectangleRegion rect = Assert.IsType<RectangleRegion>(regions.List[0]);

@@ -99,24 +99,24 @@ namespace Quavinia._3DCT.Viewing.Entity
 
                 // The type read back from the manager decides which size parameters apply, not the
                 // "studytype" entry itself.
-                _studyType = (StudyType)GetParameter(StudyParameter.QuaviniaImageType);
+                _studyType = (StudyType)GetParameter(StudyParameter.StudyType);
                 if (StudyManager.IsReconstructed(_studyType))
                 {
-                    _numFrames = (int)GetParameter(StudyParameter.QuaviniaImageNumberOfSlices);
+                    _numFrames = (int)GetParameter(StudyParameter.CubeSizeZ);
                     if (_manager == null) _manager = new QuaviniaStudyManager();
                     // Reconstructed studies take pixel size from the QuaviniaImageSizeXInCM/YInCM
                     // values, which must already be floats for the direct cast.
-                    _pixelSize = new SizeF((float)GetParameter(StudyParameter.QuaviniaImageSizeXInCM), (float)GetParameter(StudyParameter.QuaviniaImageSizeYInCM));
-                    _width = (int)GetParameter(StudyParameter.QuaviniaImageSizeX);
-                    _height = (int)GetParameter(StudyParameter.QuaviniaImageSizeY);
+                    _pixelSize = new SizeF((float)GetParameter(StudyParameter.VoxelSizeX), (float)GetParameter(StudyParameter.VoxelSizeY));
+                    _width = (int)GetParameter(StudyParameter.CubeSizeX);
+                    _height = (int)GetParameter(StudyParameter.CubeSizeY);
                 }
                 else
                 {
-                    _numFrames = (int)GetParameter(StudyParameter.NumberOfImages);
+                    _numFrames = (int)GetParameter(StudyParameter.NumberOfFrames);
                     if (_manager == null) _manager = new QuaviniaStudyManagerRaw();
-                    _pixelSize = new SizeF((float)Convert.ToDouble(GetParameter(StudyParameter.ImagePixelSizeX)), (float)Convert.ToDouble(GetParameter(StudyParameter.ImagePixelSizeY)));
-                    _width = (int)GetParameter(StudyParameter.ImageSizeX);
-                    _height = (int)GetParameter(StudyParameter.ImageSizeY);
+                    _pixelSize = new SizeF((float)Convert.ToDouble(GetParameter(StudyParameter.PixelSizeX)), (float)Convert.ToDouble(GetParameter(StudyParameter.PixelSizeY)));
+                    _width = (int)GetParameter(StudyParameter.FrameSizeX);
+                    _height = (int)GetParameter(StudyParameter.FrameSizeY);
                 }
                 // The manager handlers are attached on each call that reaches here.
                 _manager.FrameLoaded += new FrameLoadedDelegate(_manager_FrameLoaded);
@@ -318,11 +318,11 @@ namespace Quavinia._3DCT.Viewing.Entity
 
         private OpenStudyResult OpenStudyLocal(string fileName)
         {
-            OpenStudyResult result = OpenStudyResult.FailedOpeningStudy;
+            OpenStudyResult result = OpenStudyResult.Failed;
 
             if (!File.Exists(fileName))
             {
-                result = OpenStudyResult.FileDoesNotExists;
+                result = OpenStudyResult.FileNotExists;
                 return result;
             }
 
@@ -331,7 +331,7 @@ namespace Quavinia._3DCT.Viewing.Entity
             
             if (_manager == null)
             {
-                result = OpenStudyResult.DICOMFactoryException;
+                result = OpenStudyResult.InvalidStudyFile;
                 return result;
             }
             _manager.FrameLoaded += new FrameLoadedDelegate(_manager_FrameLoaded);
@@ -347,7 +347,7 @@ namespace Quavinia._3DCT.Viewing.Entity
             
             result = _manager.OpenStudy();
 
-            if (result == OpenStudyResult.Opened)
+            if (result == OpenStudyResult.Success)
             {
                 _studyType = _manager.StudyType;
                 _width = _manager.ImageSizeX;
@@ -367,11 +367,11 @@ namespace Quavinia._3DCT.Viewing.Entity
 
         private OpenStudyResult OpenStudyRemote(string fileName)
         {
-            OpenStudyResult result = OpenStudyResult.FailedOpeningStudy;
+            OpenStudyResult result = OpenStudyResult.Failed;
 
             if (!File.Exists(fileName))
             {
-                result = OpenStudyResult.FileDoesNotExists;
+                result = OpenStudyResult.FileNotExists;
                 return result;
             }
 
@@ -379,7 +379,7 @@ namespace Quavinia._3DCT.Viewing.Entity
 
             if (sm == null)
             {
-                result = OpenStudyResult.DICOMFactoryException;
+                result = OpenStudyResult.InvalidStudyFile;
                 return result;
             }
             sm.FrameLoaded += new FrameLoadedDelegate(_manager_FrameLoaded);
@@ -402,7 +402,7 @@ namespace Quavinia._3DCT.Viewing.Entity
             // Both outputs start as failed/null. On the remote path loadResult stays FailedLoading
             // even when a frame is returned, and with no subscriber frameData stays null.
             frameData = null;
-            loadResult = LoadFrameStatus.FailedLoading;
+            loadResult = LoadFrameStatus.InvalidStudy;
             if (!_isRemote)
             {
                 frameData = PanoramicFrame(panoramicPoints, offsetCurvePoints1, offsetCurvePoints2, thickness, axFrameNumber, height, rotationMatrix, isOriginalRotMatrix, mip, out loadResult);
@@ -420,7 +420,7 @@ namespace Quavinia._3DCT.Viewing.Entity
         private void _panManager_PanoramicFrameNeeded(out ushort[,] frameData, float[,] panoramicPoints, float[,] offsetCurvePoints1, float[,] offsetCurvePoints2, float thickness, double[] rotationMatrix, bool isOriginalRotMatrix, bool mip, out LoadFrameStatus loadResult)
         {
             frameData = null;
-            loadResult = LoadFrameStatus.FailedLoading;
+            loadResult = LoadFrameStatus.InvalidStudy;
             if (!_isRemote)
             {
                 frameData = PanoramicFrame(panoramicPoints, offsetCurvePoints1, offsetCurvePoints2, thickness, rotationMatrix, isOriginalRotMatrix, mip, out loadResult);
@@ -558,16 +558,16 @@ namespace Quavinia._3DCT.Viewing.Entity
 
         public ushort[,] PanoramicFrame(float[,] panoramicPoints, float[,] offsetCurvePoints1, float[,] offsetCurvePoints2, float thickness, double[] rotationMatrix, bool isOriginalRotMatrix, bool mip, out LoadFrameStatus loadResult)
         {
-            loadResult = LoadFrameStatus.FailedLoading;
+            loadResult = LoadFrameStatus.InvalidStudy;
             ushort[,] frame = _manager.PanoramicFrame(panoramicPoints, offsetCurvePoints1, offsetCurvePoints2, thickness, rotationMatrix, isOriginalRotMatrix, mip, out loadResult);
             return frame;
         }
 
         public ushort[,] PanoramicFrame(float[,] panoramicPoints, float[,] offsetCurvePoints1, float[,] offsetCurvePoints2, float thickness, int axFrameNumber, int height, double[] rotationMatrix, bool isOriginalRotMatrix, bool mip, out LoadFrameStatus loadResult)
         {
-            loadResult = LoadFrameStatus.FailedLoading;
-            float voxelSize = Convert.ToSingle(_manager.GetParameter(StudyParameter.QuaviniaImageSizeXInCM));
-            int imageSizeZ = (int)_manager.GetParameter(StudyParameter.QuaviniaImageNumberOfSlices);
+            loadResult = LoadFrameStatus.InvalidStudy;
+            float voxelSize = Convert.ToSingle(_manager.GetParameter(StudyParameter.VoxelSizeX));
+            int imageSizeZ = (int)_manager.GetParameter(StudyParameter.CubeSizeZ);
             
             // The requested height is converted to a slice count, rounded to nearest. For example,
             // height 10 with a voxel size of 0.4 gives 10/0.4 + 0.5 = 25.5, which truncates to 25

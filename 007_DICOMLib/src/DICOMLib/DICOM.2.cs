@@ -212,7 +212,13 @@ namespace DICOMLib
         CrossSectionSelectionTMJRight = 32,
         CrossSectionSelectionOblique = 33,
 
-        _3D = 40
+        _3D = 40,
+
+        // views of the viewer's nerve canal with no counterpart above
+        Axial_Reversed = 41,
+        ThreeH = 42,
+        Fusion = 43,
+        Overlay = 44
     }
 
     public enum StudyCustomData

@@ -84,7 +84,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Drawing
             int level = 1;
             switch (studyType)
             {
-                case DICOMLib.StudyType.CTscan:
+                case DICOMLib.StudyType.Reconstructed:
                     level = -1000;
                     break;
                 default:
@@ -100,7 +100,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Drawing
             int window;
             switch (studyType)
             {
-                case DICOMLib.StudyType.CTscan:
+                case DICOMLib.StudyType.Reconstructed:
                     window = 6000;
                     break;
                 default:
@@ -116,7 +116,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Drawing
             int level;
             switch (studyType)
             {
-                case DICOMLib.StudyType.CTscan:
+                case DICOMLib.StudyType.Reconstructed:
                     level = 5000;
                     break;
                 default:

@@ -60,17 +60,17 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
 
             switch (desc.View)
             {
-                case SliceType.AxialReformat:
+                case SliceType.Axial:
                     pt3D[0] = pt.X;
                     pt3D[1] = pt.Y;
                     pt3D[2] = desc.FrameNumber;
                     break;
-                case SliceType.CoronalReformat:
+                case SliceType.Coronal:
                     pt3D[0] = pt.X;
                     pt3D[1] = desc.FrameNumber;
                     pt3D[2] = pt.Y;
                     break;
-                case SliceType.SagittalReformat:
+                case SliceType.Sagittal:
                     int dim = 0;
                     if (StudyDimensionNeeded != null)
                         StudyDimensionNeeded(out dim, "y");
@@ -84,9 +84,9 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
                     break;
 
                 case SliceType.Panoramic:
-                case SliceType.CrossSectionLeftPanoramic:
-                case SliceType.CrossSectionRightPanoramic:
-                case SliceType.CrossSectionCenterPanoramic:
+                case SliceType.TMJLeft:
+                case SliceType.TMJRight:
+                case SliceType.Oblique:
                     float[,] panArea = null;
                     if (PanoramicPointsNeeded != null)
                         PanoramicPointsNeeded(desc.View, string.Empty, out panArea);
@@ -107,10 +107,10 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
                     }
                     break;
 
-                case SliceType.RightCrossSection:
-                case SliceType.LeftCrossSection:
-                case SliceType.ISCrossSection:
-                case SliceType.CenterCrossSection:
+                case SliceType.CrossSectionTMJRight:
+                case SliceType.CrossSectionTMJLeft:
+                case SliceType.CrossSectionOblique:
+                case SliceType.CrossSection:
 
                     float[,] csArea = null;
 
@@ -280,28 +280,28 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
 
             switch (desc.View)
             {
-                case SliceType.AxialReformat:
+                case SliceType.Axial:
                     GetNerveDisplayForAxialView(ref nctData);
                     break;
-                case SliceType.CoronalReformat:
+                case SliceType.Coronal:
                     GetNerveDisplayForCoronalView(ref nctData);
                     break;
-                case SliceType.SagittalReformat:
+                case SliceType.Sagittal:
                     GetNerveDisplayForSagittalView(ref nctData);
                     break;
                 case SliceType.Panoramic:
-                case SliceType.CrossSectionCenterPanoramic:
-                case SliceType.CrossSectionLeftPanoramic:
-                case SliceType.CrossSectionRightPanoramic:
+                case SliceType.Oblique:
+                case SliceType.TMJLeft:
+                case SliceType.TMJRight:
                     GetNerveDisplayForPanoramicView(ref nctData);
                     break;
-                case SliceType.RightCrossSection:
-                case SliceType.LeftCrossSection:
-                case SliceType.ISCrossSection:
-                case SliceType.CenterCrossSection:
+                case SliceType.CrossSectionTMJRight:
+                case SliceType.CrossSectionTMJLeft:
+                case SliceType.CrossSectionOblique:
+                case SliceType.CrossSection:
                     GetNerveDisplayForCrossSectionView(ref nctData);
                     break;
-                case SliceType.ThreeDimension:
+                case SliceType._3D:
                     break;
                 case SliceType.ThreeH:
                     break;
@@ -591,7 +591,7 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
 
             // The IS cross-section mask is transposed, and Transpose is flagged so drawing swaps
             // axes to match.
-            if (sType == SliceType.ISCrossSection)
+            if (sType == SliceType.CrossSectionOblique)
             {
                 nctData.Transpose = true;
                 nctData.NCTMask = TransposeMatrix(nctMask);

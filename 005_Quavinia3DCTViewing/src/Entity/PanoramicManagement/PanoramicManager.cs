@@ -97,7 +97,7 @@ namespace Quavinia._3DCT.Viewing.Entity.PanoramicManagement
                if (region is Panoramic)
                {
                    Panoramic panRegion = (Panoramic)region;
-                   if (panDesc.Desc.View == SliceType.Source4 || panDesc.Desc.View == SliceType.Source10)//pan or Pan MaxMip
+                   if (panDesc.Desc.View == SliceType.Panoramic || panDesc.Desc.View == SliceType.Oblique)//pan or Pan MaxMip
                    {
 
                        float panThickness = panRegion.PanoramicSettings.ObliqueThickness;
@@ -123,7 +123,7 @@ namespace Quavinia._3DCT.Viewing.Entity.PanoramicManagement
                        }
 
                    }
-                   else if (panDesc.Desc.View == SliceType.Source17 || panDesc.Desc.View == SliceType.Source20)//CS or MaxMipCS
+                   else if (panDesc.Desc.View == SliceType.CrossSection || panDesc.Desc.View == SliceType.CrossSectionOblique)//CS or MaxMipCS
                    {
                        // The cross-section width is taken from the view state's Height.
                        int width = (int)panRegion.PanoramicSettings.PanoramicStateDescriptor.csViewState.Height;
@@ -154,19 +154,19 @@ namespace Quavinia._3DCT.Viewing.Entity.PanoramicManagement
                    TMJPoints pointFlag = TMJPoints.Left;
                    switch (panDesc.Desc.View)
                    {
-                       case SliceType.Source5:
-                       case SliceType.Source14:
+                       case SliceType.TMJLeft:
+                       case SliceType.CrossSectionTMJLeft:
                            pointFlag = TMJPoints.Left;
                            break;
-                       case SliceType.Source6:
-                       case SliceType.Source15:
+                       case SliceType.TMJRight:
+                       case SliceType.CrossSectionTMJRight:
                            pointFlag = TMJPoints.Right;
                            break;
                    }
                    TMJ tmjRegion = (TMJ)region;
                    // Only the pan views use the offset curves; the cross-section views below use
                    // the section points.
-                   if (panDesc.Desc.View == SliceType.Source5 || panDesc.Desc.View == SliceType.Source6)//left or right pan
+                   if (panDesc.Desc.View == SliceType.TMJLeft || panDesc.Desc.View == SliceType.TMJRight)//left or right pan
                    {
 
                        float panThickness = tmjRegion.GetPanoramicSettings(pointFlag).ObliqueThickness;
@@ -186,7 +186,7 @@ namespace Quavinia._3DCT.Viewing.Entity.PanoramicManagement
                        }
 
                    }
-                   else if (panDesc.Desc.View == SliceType.Source14 || panDesc.Desc.View == SliceType.Source15)//left or right CS
+                   else if (panDesc.Desc.View == SliceType.CrossSectionTMJLeft || panDesc.Desc.View == SliceType.CrossSectionTMJRight)//left or right CS
                    {
                        PanoramicSettingsDescriptor pSettings = tmjRegion.GetPanoramicSettings(pointFlag);
                        int width = (int)pSettings.PanoramicStateDescriptor.csViewState.Height;

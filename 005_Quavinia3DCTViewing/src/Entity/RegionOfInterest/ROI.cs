@@ -133,7 +133,7 @@ namespace Quavinia._3DCT.Viewing.Entity.RegionOfInterest
 									NerveEnabled(out enable);
 							if (enable)
 							{
-								region.RegState = RegionState.Normal;
+								region.RegState = RegionState.Completed;
 								_regions.Add(region);
 							}
 						}

@@ -40,7 +40,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
         public Distance(Point firstPoint, Point secondPoint)
         {
             string parentRegionID = ""; // because we create the region by the user and this is the parent 
-            FrameDescriptor desc = new FrameDescriptor() { FrameNumber = 0, View = SliceType.Unknown }; // because we create the region by the user and this is the parent 
+            FrameDescriptor desc = new FrameDescriptor() { FrameNumber = 0, View = SliceType.None }; // because we create the region by the user and this is the parent 
             // A region created by the user has no parent, so it gets an empty parent ID and a
             // frame descriptor of frame 0 with an unknown view.
             DistanceConstructor(firstPoint, secondPoint, desc, parentRegionID, base.PixelSize);

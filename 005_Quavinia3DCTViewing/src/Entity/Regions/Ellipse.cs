@@ -57,7 +57,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
         {
             FrameDescriptor fd = new FrameDescriptor();
             fd.FrameNumber = 0;
-            fd.View = SliceType.Transaxial;
+            fd.View = SliceType.Axial;
             string parentRegionID = "";
             EllipseConstructor(firstPoint, secondPoint, fd, parentRegionID, PixelSize);
         }

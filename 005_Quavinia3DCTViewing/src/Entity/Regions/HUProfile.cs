@@ -22,7 +22,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
             String parentRegionID = "";
             FrameDescriptor desc = new FrameDescriptor();
             desc.FrameNumber = 0;
-            desc.View = SliceType.TransverseView;
+            desc.View = SliceType.Axial;
             // The short constructor uses frame 0 of the transverse view, an empty parent ID and
             // the PixelSize the instance already holds.
             HUProfileConstructor(firstPoint, desc, parentRegionID, PixelSize);

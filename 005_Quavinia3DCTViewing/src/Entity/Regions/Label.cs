@@ -27,7 +27,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 		{
             // The creation of the Label is initiated by the user
             string parentRegionID = "";
-            FrameDescriptor desc = new FrameDescriptor(){FrameNumber = 0,View = DICOMLib.SliceType.Unknown};
+            FrameDescriptor desc = new FrameDescriptor(){FrameNumber = 0,View = DICOMLib.SliceType.None};
 			LabelConstructor(firstPoint, secondPoint, desc, parentRegionID, base.PixelSize);
 		}
 

@@ -128,7 +128,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 
 		private void DrawNervePoints(Graphics gr, Rectangle clientRectangle, Point pan, double zoom, PointF[] nctPoints, FrameDescriptor desc)
 		{
-			if (ShowControlPoints || Selected || RegState != RegionState.NotEditing)
+			if (ShowControlPoints || Selected || RegState != RegionState.Completed)
 			{
 				Color c = Color.GreenYellow;
 				for (int i = 0; i < nctPoints.Length; i++)
@@ -843,7 +843,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 				// The interpolation caches are cleared because the control points changed.
 				SaveRegionPointsState(false);
 				FireEdited();
-				FireActionFinished(RegionState.NotEditing);
+				FireActionFinished(RegionState.Completed);
 			}
 		}
 
@@ -888,7 +888,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 							Array.Copy(_points, index2 * 3, newPoints, (index2 + 1) * 3, (len - index2) * 3);
 							_points = newPoints;
 							FireEdited();
-							FireActionFinished(RegionState.NotEditing);
+							FireActionFinished(RegionState.Completed);
 							return true;
 						}
 				}

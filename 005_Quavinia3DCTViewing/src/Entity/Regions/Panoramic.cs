@@ -357,7 +357,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
                         Array.Copy(_points, j, newPoint, j + 1, m - j);
                         _points = newPoint;
                         FireEdited();
-                        FireActionFinished(RegionState.Passive);
+                        FireActionFinished(RegionState.Completed);
                     }
                 }
             }
@@ -383,7 +383,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
     			ReverseRegionPointsIfNecessary();
                 SaveRegionPointsState(false);
                 FireEdited();
-                FireActionFinished(RegionState.Passive);
+                FireActionFinished(RegionState.Completed);
             }           
         }
         #endregion mouseActions

@@ -561,7 +561,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
                 case Tool.Distance:
                     reg = new Distance(regPt, regPt, desc, parentRegionID, pixelSize);
                     break;
-                case Tool.Ellipse:
+                case Tool.Elipse:
                     reg = new Ellipse(regPt, regPt, desc, parentRegionID, pixelSize);
                     break;
                 // These three share one path: each fetches the default view state for its own
@@ -580,11 +580,11 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
                     }
                     else if (tool == Tool.Oblique)
                     {
-                        vType = ViewType.ObliqueCrossSection;
+                        vType = ViewType.Oblique;
                     }
                     else if (tool == Tool.TMJ)
                     {
-                        vType = ViewType.TMJCrossSection;
+                        vType = ViewType.TMJ;
                     }
 
                     ViewState vState = new ViewState();

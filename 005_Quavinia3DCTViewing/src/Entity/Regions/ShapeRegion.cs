@@ -100,7 +100,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
             // The flag forces fresh pixel data and statistics on the next paint; subclasses clear
             // it after printing.
             studyRotated = true;
-            this.FireActionFinished(RegionState.None);
+            this.FireActionFinished(RegionState.Completed);
         }
 
 		#region [specifics...]

@@ -343,7 +343,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions {
        public TMJ(Point firstPoint, Point secondPoint) {
           // The default frame is frame 0 in the triple view; PixelSize passed here is the value
           // the property holds before the body runs.
-          FrameDescriptor desc = new FrameDescriptor {FrameNumber = 0, View = DICOMLib.SliceType.Triple};
+          FrameDescriptor desc = new FrameDescriptor {FrameNumber = 0, View = DICOMLib.SliceType.Axial};
           TMJConstructor(firstPoint, secondPoint, desc, PixelSize);
        }
 

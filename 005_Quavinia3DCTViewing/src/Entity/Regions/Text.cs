@@ -19,7 +19,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
                 _points[1].Y), clientRectangle, pan, zoom);
             // The frame is drawn only after placement has finished. While the note is being added,
             // only the text is drawn.
-            if (RegState != RegionState.Adding)
+            if (RegState != RegionState.Creating)
             {
                 // The corners may be placed in any order, so the top-left corner is the minimum of
                 // each axis.

@@ -8,13 +8,6 @@ namespace Quavinia.Common.Logic.Entity.Drawing
         Completed,
         Creating,
         Editing,
-        Moving,
-
-        // other spellings used by the viewer
-        None = Completed,
-        Normal = Completed,
-        Passive = Completed,
-        NotEditing = Completed,
-        Adding = Creating
+        Moving
     }
 }

@@ -19,14 +19,6 @@ namespace Quavinia.Common.Logic.Entity.Viewing
         Label,
         Nerve,
         Angle,
-        HUProfile,
-
-        // other spellings used by the viewer
-        Ellipse = Elipse,
-        OPG = Panoramic,
-        Compound = Label,
-        SectorDC = TMJ,
-        NerveCanal = Nerve,
-        HuProfile = HUProfile
+        HUProfile
     }
 }

@@ -22,12 +22,6 @@ namespace Quavinia.Common.Logic.Entity.Viewing
         Oblique,
         CrossSectionTMJLeft,
         CrossSectionTMJRight,
-        SimpleCoronal,
-
-        // other spellings used by the viewer
-        ObliqueCrossSection = Oblique,
-        TMJCrossSection = TMJ,
-        Reconstruction = _3D,
-        ReconstructionSelected = Selected
+        SimpleCoronal
     }
 }
