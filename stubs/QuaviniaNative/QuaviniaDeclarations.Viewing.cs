@@ -180,8 +180,8 @@ namespace Quavinia.Common.Declarations
         }
 
         /// <summary>
-        /// Copies the values of the n (x, y) points of the rows x cols picture into outValues;
-        /// 0 when a point lies outside the picture.
+        /// Copies the values of the n (x, y) points of the picture [x, y] (rows x values along x,
+        /// cols along y) into outValues; 0 when a point lies outside the picture.
         /// </summary>
         public static int ExtractData(IntPtr pic, IntPtr outValues, IntPtr pts, ref int n, int rows, int cols)
         {
@@ -190,8 +190,8 @@ namespace Quavinia.Common.Declarations
             for (int i = 0; i < n; i++)
             {
                 int x = (int)xy[i * 2], y = (int)xy[i * 2 + 1];
-                if (x < 0 || y < 0 || x >= cols || y >= rows) return 0;
-                o[i] = p[y * cols + x];
+                if (x < 0 || y < 0 || x >= rows || y >= cols) return 0;
+                o[i] = p[x * cols + y];
             }
             return 1;
         }

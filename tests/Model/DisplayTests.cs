@@ -31,7 +31,7 @@ namespace Tests.Model
             // level 300, window 512: the level shows mid-grey, half a window below it black,
             // above it white
             WinLev.GetOffsetScaling(512, 300, 256, out offset, out scaling);
-            Picture picture = new Picture { Data = new ushort[,] { { 300, 44, 1000 } }, Offset = offset, Scaling = scaling };
+            Picture picture = new Picture { Data = new ushort[,] { { 300 }, { 44 }, { 1000 } }, Offset = offset, Scaling = scaling };
             picture.Refresh();
             Assert.Equal(new Size(3, 1), picture.Size);
             Assert.Equal(128, picture.Bitmap.GetPixel(0, 0).R);

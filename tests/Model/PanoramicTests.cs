@@ -132,13 +132,13 @@ namespace Tests.Model
             manager.PanoramicFrameNeeded += (out ushort[,] data, float[,] p, float[,] o1, float[,] o2, float t, double[] m, bool orig, bool mip, out LoadFrameStatus s) =>
             {
                 panoramics++;
-                data = new ushort[10, p.GetLength(0)];
+                data = new ushort[p.GetLength(0), 10];
                 s = LoadFrameStatus.OK;
             };
             manager.CrossSectionFrameNeeded += (out ushort[,] data, float[,] p, float[,] o1, float[,] o2, float t, int ax, int h, double[] m, bool orig, bool mip, out LoadFrameStatus s) =>
             {
                 sections++;
-                data = new ushort[h, p.GetLength(0)];
+                data = new ushort[p.GetLength(0), h];
                 s = LoadFrameStatus.OK;
             };
             double[] rotation = { 1, 0, 0, 0, 1, 0, 0, 0, 1 };
@@ -151,7 +151,7 @@ namespace Tests.Model
             };
 
             PanoramicDisplayData first = manager.GetPanoramicDisplay(request(SliceType.Panoramic, 0));
-            Assert.Equal(pan.NumInterpolatedPoints, first.PanoramicData.GetLength(1));
+            Assert.Equal(pan.NumInterpolatedPoints, first.PanoramicData.GetLength(0));
             Assert.Same(first, manager.GetPanoramicDisplay(request(SliceType.Panoramic, 0)));
             Assert.NotNull(manager.GetPanoramicDisplay(request(SliceType.CrossSection, 100)).PanoramicData);
             manager.GetPanoramicDisplay(request(SliceType.CrossSection, 100));

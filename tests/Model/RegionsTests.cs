@@ -102,7 +102,7 @@ namespace Tests.Model
             ushort[,] data = new ushort[100, 100];
             for (int y = 0; y < 100; y++)
                 for (int x = 0; x < 100; x++)
-                    data[y, x] = (ushort)(100 + x);
+                    data[x, y] = (ushort)(100 + x);
             Regions regions = new Regions();
             regions.PictureDataNeeded += (Region r, ref ushort[,] d) => d = data;
             RegionsLayer layer = NewLayer(regions);

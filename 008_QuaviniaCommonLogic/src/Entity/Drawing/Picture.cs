@@ -1,5 +1,5 @@
 /*
- * One frame as shown: its pixel values (Data[row, column]), shown through the display offset and
+ * One frame as shown: its pixel values (Data[x, y], as the study serves frames), shown through the display offset and
  * scaling (index = value / Scaling + Offset, clamped to 0..255) and a palette as a bitmap that
  * Paint draws with the pan and zoom of the view.
  */
@@ -31,7 +31,7 @@ namespace Quavinia.Common.Logic.Entity.Drawing
             set
             {
                 _data = value;
-                Size = value == null ? new Size(0, 0) : new Size(value.GetLength(1), value.GetLength(0));
+                Size = value == null ? new Size(0, 0) : new Size(value.GetLength(0), value.GetLength(1));
             }
         }
 
@@ -70,8 +70,8 @@ namespace Quavinia.Common.Logic.Entity.Drawing
         /// </summary>
         public int GetPixelValue(int x, int y)
         {
-            if (_data == null || x < 0 || y < 0 || y >= _data.GetLength(0) || x >= _data.GetLength(1)) return -1;
-            return _data[y, x];
+            if (_data == null || x < 0 || y < 0 || x >= _data.GetLength(0) || y >= _data.GetLength(1)) return -1;
+            return _data[x, y];
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace Quavinia.Common.Logic.Entity.Drawing
         public override void Refresh()
         {
             if (_data == null) return;
-            int h = _data.GetLength(0), w = _data.GetLength(1);
+            int w = _data.GetLength(0), h = _data.GetLength(1);
             if (w == 0 || h == 0) return;
             double scaling = _scaling == 0 ? 1 : _scaling;
             int[] argb = new int[Palette.NumColors];
@@ -93,7 +93,7 @@ namespace Quavinia.Common.Logic.Entity.Drawing
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
                 {
-                    double index = _data[y, x] / scaling + _offset;
+                    double index = _data[x, y] / scaling + _offset;
                     int i = index < 0 ? 0 : index > 255 ? 255 : (int)index;
                     pixels[y * stride + x] = argb[i];
                 }
