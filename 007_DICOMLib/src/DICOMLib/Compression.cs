@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.IO.Compression;
 using System.Runtime.InteropServices;
 
 namespace DICOMLib
@@ -21,13 +23,13 @@ namespace DICOMLib
         [DllImport("QuaviniaCompression.dll")]
         public static extern Int16 XCJ12bDecompressImage(ref byte compressedImage, Int32 compressedSize, ref UInt16 decompressedImage, ref Int32 imageWidth, ref Int32 imageHeight, Double scaler);
 
-        // DLL for ZLIB routines (http://www.gzip.org/zlib/)
+        // DLL for ZLIB routines (http://www.gzip.org/zlib/); the lengths are zlib's uLong, as wide as a pointer on 64-bit Linux
         [DllImport("zlibwapi.dll", EntryPoint = "compress")]
-        public static extern Int32 ZLIBCompress(ref byte outputBuffer, ref Int32 outputBufferSize, ref UInt16 inputBuffer, Int32 inputBufferSize);
+        public static extern Int32 ZLIBCompress(ref byte outputBuffer, ref UIntPtr outputBufferSize, ref UInt16 inputBuffer, UIntPtr inputBufferSize);
 
         // DLL for ZLIB routines (http://www.gzip.org/zlib/)
         [DllImport("zlibwapi.dll", EntryPoint = "uncompress")]
-        public static extern Int32 ZLIBUncompress(ref UInt16 outputBuffer, ref Int32 outputBufferSize, ref byte inputBuffer, Int32 inputBufferSize);
+        public static extern Int32 ZLIBUncompress(ref UInt16 outputBuffer, ref UIntPtr outputBufferSize, ref byte inputBuffer, UIntPtr inputBufferSize);
 
         // DLL for RLE routines
         [DllImport("QuaviniaRLE.dll")]
@@ -117,6 +119,10 @@ namespace DICOMLib
                 case CompressionMethod.JPEG2000Max:
                     break;
 
+                case CompressionMethod.Wavelet:
+                    compressedBytes = CompressFrameWavelet(frame, out compressedFrame, compressionQuality);
+                break;
+
                 default:
                     // Only values outside the enum reach here; known but unhandled methods return
                     // zero instead of throwing.
@@ -193,6 +199,10 @@ namespace DICOMLib
 
                 case CompressionMethod.JPEG2000Max:
                     break;
+
+                case CompressionMethod.Wavelet:
+                    compressedBytes = UncompressFrameWavelet(compressedFrame, ref frame);
+                break;
 
                 default:
                     throw new ArgumentOutOfRangeException("compressionMethod");
@@ -309,7 +319,9 @@ namespace DICOMLib
             byte[] destBuffer = new byte[compressedSize];
 
             // Compress data
-            Int32 res = ZLIBCompress(ref destBuffer[0], ref compressedSize, ref frame[0, 0], uncompressedSize);
+            UIntPtr zlibSize = (UIntPtr)(uint)compressedSize;
+            Int32 res = ZLIBCompress(ref destBuffer[0], ref zlibSize, ref frame[0, 0], (UIntPtr)(uint)uncompressedSize);
+            compressedSize = (Int32)(uint)zlibSize;
             // A nonzero zlib status means failure and yields zero with an empty output array.
             if (res != 0) return 0;
 
@@ -353,7 +365,9 @@ namespace DICOMLib
             if ((Int64)uncompressedSize != (Int64)imageX * imageY * 2) return 0;
 
             frame = new UInt16[imageX, imageY];
-            res   = ZLIBUncompress(ref frame[0, 0], ref uncompressedSize, ref compressedFrame[12], compressedSize);
+            UIntPtr zlibSize = (UIntPtr)(uint)uncompressedSize;
+            res   = ZLIBUncompress(ref frame[0, 0], ref zlibSize, ref compressedFrame[12], (UIntPtr)(uint)compressedSize);
+            uncompressedSize = (Int32)(uint)zlibSize;
 
             // uncompress overwrites uncompressedSize with the number of bytes it actually
             // produced, so that value is what this returns on success.
@@ -453,6 +467,129 @@ namespace DICOMLib
             var res              = RLEDecompress(ref compressedFrame[16], ref frame[0, 0], ref header);
 
             return (res > 0) ? uncompressedSize : 0;
+        }
+
+
+        /// <summary>
+        /// Compress a frame with an integer Haar wavelet (WaveletLevels levels), detail coefficients
+        /// divided by a step that grows as the quality falls (quality 100 keeps them all), then
+        /// deflated. Layout: Int32 first dimension, Int32 second dimension, Int32 step, deflate stream
+        /// of Int32 coefficients.
+        /// </summary>
+        /// <param name="frame">Input uncompressed frame.</param>
+        /// <param name="compressedFrame">Output compressed frame.</param>
+        /// <param name="quality">The lower this number is, the higher the compression is.</param>
+        public static int CompressFrameWavelet(UInt16[,] frame, out byte[] compressedFrame, Int16 quality)
+        {
+            compressedFrame = new byte[0];
+            if (frame == null || frame.Length == 0) return 0;
+            Int32 rows = frame.GetLength(0), cols = frame.GetLength(1);
+            Int32 step = 1 + Math.Max(0, 100 - (Int32)quality) / 20;
+            Int32[] coefficients = new Int32[frame.Length];
+            int i = 0;
+            foreach (UInt16 pixel in frame) coefficients[i++] = pixel;
+
+            Int32 w = cols, h = rows;
+            for (int level = 0; level < WaveletLevels; level++, w = (w + 1) / 2, h = (h + 1) / 2)
+                Haar(coefficients, cols, w, h, true);
+            for (i = 0; i < coefficients.Length; i++)
+                if (i % cols >= w || i / cols >= h)
+                    coefficients[i] = (Int32)Math.Round((double)coefficients[i] / step, MidpointRounding.AwayFromZero);
+
+            using (MemoryStream output = new MemoryStream())
+            {
+                output.Write(BitConverter.GetBytes(rows), 0, 4);
+                output.Write(BitConverter.GetBytes(cols), 0, 4);
+                output.Write(BitConverter.GetBytes(step), 0, 4);
+                byte[] raw = new byte[coefficients.Length * 4];
+                Buffer.BlockCopy(coefficients, 0, raw, 0, raw.Length);
+                using (DeflateStream deflate = new DeflateStream(output, CompressionMode.Compress, true))
+                    deflate.Write(raw, 0, raw.Length);
+                compressedFrame = output.ToArray();
+            }
+            return compressedFrame.Length;
+        }
+
+
+        /// <summary>
+        /// Uncompress a frame written by CompressFrameWavelet. The frame is replaced when its size
+        /// differs from the stored one.
+        /// </summary>
+        /// <param name="compressedFrame">Input compressed frame.</param>
+        /// <param name="frame">Output uncompressed frame.</param>
+        public static int UncompressFrameWavelet(byte[] compressedFrame, ref UInt16[,] frame)
+        {
+            if (compressedFrame == null || compressedFrame.Length <= 12) return 0;
+            Int32 rows = BitConverter.ToInt32(compressedFrame, 0), cols = BitConverter.ToInt32(compressedFrame, 4);
+            Int32 step = BitConverter.ToInt32(compressedFrame, 8);
+            if (rows <= 0 || cols <= 0 || step <= 0) return 0;
+
+            byte[] raw = new byte[(Int64)rows * cols * 4];
+            using (DeflateStream deflate = new DeflateStream(new MemoryStream(compressedFrame, 12, compressedFrame.Length - 12), CompressionMode.Decompress))
+            {
+                int read = 0, n;
+                while (read < raw.Length && (n = deflate.Read(raw, read, raw.Length - read)) > 0) read += n;
+                if (read != raw.Length) return 0;
+            }
+            Int32[] coefficients = new Int32[rows * cols];
+            Buffer.BlockCopy(raw, 0, coefficients, 0, raw.Length);
+
+            Int32[] widths = new Int32[WaveletLevels + 1], heights = new Int32[WaveletLevels + 1];
+            widths[0] = cols;
+            heights[0] = rows;
+            for (int level = 1; level <= WaveletLevels; level++)
+            {
+                widths[level] = (widths[level - 1] + 1) / 2;
+                heights[level] = (heights[level - 1] + 1) / 2;
+            }
+            for (int i = 0; i < coefficients.Length; i++)
+                if (i % cols >= widths[WaveletLevels] || i / cols >= heights[WaveletLevels])
+                    coefficients[i] *= step;
+            for (int level = WaveletLevels - 1; level >= 0; level--)
+                Haar(coefficients, cols, widths[level], heights[level], false);
+
+            if (frame == null || frame.GetLength(0) != rows || frame.GetLength(1) != cols)
+                frame = new UInt16[rows, cols];
+            for (int i = 0; i < coefficients.Length; i++)
+                frame[i / cols, i % cols] = (UInt16)Math.Min(UInt16.MaxValue, Math.Max(0, coefficients[i]));
+            return rows * cols * 2;
+        }
+
+
+        private const int WaveletLevels = 3;
+
+        // One level of the reversible integer Haar (S) transform over the top-left w x h block:
+        // rows, then columns (the inverse runs them the other way round).
+        private static void Haar(Int32[] c, Int32 stride, Int32 w, Int32 h, bool forward)
+        {
+            Int32[] line = new Int32[Math.Max(w, h)];
+            for (int pass = 0; pass < 2; pass++)
+            {
+                bool rowsPass = forward == (pass == 0);
+                int lines = rowsPass ? h : w, n = rowsPass ? w : h, along = rowsPass ? 1 : stride, across = rowsPass ? stride : 1;
+                for (int j = 0; j < lines; j++)
+                {
+                    for (int k = 0; k < n; k++) line[k] = c[j * across + k * along];
+                    int half = (n + 1) / 2;
+                    for (int k = 0; k < n / 2; k++)
+                    {
+                        if (forward)
+                        {
+                            Int32 d = line[2 * k] - line[2 * k + 1];
+                            c[j * across + k * along] = line[2 * k + 1] + (d >> 1);
+                            c[j * across + (half + k) * along] = d;
+                        }
+                        else
+                        {
+                            Int32 b = line[k] - (line[half + k] >> 1);
+                            c[j * across + 2 * k * along] = line[half + k] + b;
+                            c[j * across + (2 * k + 1) * along] = b;
+                        }
+                    }
+                    if (n % 2 == 1)
+                        c[j * across + (forward ? n / 2 : n - 1) * along] = line[forward ? n - 1 : n / 2];
+                }
+            }
         }
 
 

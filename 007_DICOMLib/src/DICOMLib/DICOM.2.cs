@@ -12,7 +12,7 @@ namespace DICOMLib
     }
 
     /// <summary>
-    /// Values 0 to 7 name the compression applied to study data. The numeric values may be stored,
+    /// Values 0 to 8 name the compression applied to study data. The numeric values may be stored,
     /// so existing numbers should not be reassigned.
     /// </summary>
     public enum CompressionMethod
@@ -25,7 +25,8 @@ namespace DICOMLib
         JPEG13Bit = 4,
         JPEG13BitMax = 5,
         JPEG2000 = 6,
-        JPEG2000Max = 7
+        JPEG2000Max = 7,
+        Wavelet = 8
     }
 
     /// <summary>
