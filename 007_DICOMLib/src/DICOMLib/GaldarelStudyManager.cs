@@ -973,9 +973,9 @@ namespace DICOMLib
             numberOfFramesUpper = 0;
 
             // Cephalometric data is read only when the HelicalData parameter is an array. Any
-            // other value leaves both outputs at 0 and the method returns false. The array is cast
-            // as float[], so other element types would throw.
-            if (helicalData.GetType().IsArray)
+            // other value, or none, leaves both outputs at 0 and the method returns false. The
+            // array is cast as float[], so other element types would throw.
+            if (helicalData != null && helicalData.GetType().IsArray)
             {
                 float[] segInfo = (float[])helicalData;
                 // The array must have at least _numberOfImages + 1 entries, because the scan

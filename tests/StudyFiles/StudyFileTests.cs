@@ -1,0 +1,235 @@
+using System;
+using System.IO;
+using DICOMLib;
+using Xunit;
+
+namespace Tests.StudyFiles
+{
+    /// <summary>The three study formats, written with the suite's own writers and read back through GetStudyManager.</summary>
+    public class StudyFileTests : IDisposable
+    {
+        private const int NX = 5, NY = 4, NZ = 6;
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "studyfiles-" + Guid.NewGuid().ToString("N"));
+
+        public StudyFileTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        private static ushort Voxel(int x, int y, int z) { return (ushort)(1000 * z + 10 * x + y); }
+
+        private static ushort[,] Slice(int z)
+        {
+            var slice = new ushort[NX, NY];
+            for (int x = 0; x < NX; x++)
+                for (int y = 0; y < NY; y++)
+                    slice[x, y] = Voxel(x, y, z);
+            return slice;
+        }
+
+        private string WriteVolume(string name, string compression)
+        {
+            string path = Path.Combine(_dir, name);
+            var writer = new QuaviniaStudyManager { FileName = path };
+            writer.SetParameter(StudyParameter.CompressionMethod, compression);
+            writer.SetParameter(StudyParameter.CubeSizeX, NX);
+            writer.SetParameter(StudyParameter.CubeSizeY, NY);
+            writer.SetParameter(StudyParameter.CubeSizeZ, NZ);
+            writer.SetParameter(StudyParameter.VoxelSizeX, 0.5f);
+            writer.SetParameter(StudyParameter.VoxelSizeY, 0.25f);
+            writer.SetParameter(StudyParameter.VoxelSizeZ, 0.4f);
+            writer.SetParameter(StudyParameter.PatientsFirstName, "Anna");
+            writer.SetParameter(StudyParameter.PatientsLastName, "Berg");
+            writer.SetParameter(StudyParameter.PatientsBirthDate, (DateTime?)new DateTime(1961, 7, 3));
+            Assert.True(writer.WriteHeader());
+            for (int z = 0; z < NZ; z++)
+                Assert.True(writer.WriteFrame(Slice(z)));
+            Assert.True(writer.CloseStudy());
+            return path;
+        }
+
+        private static ushort[,] Projection(int n, int columns, int rows)
+        {
+            var frame = new ushort[columns, rows];
+            for (int c = 0; c < columns; c++)
+                for (int r = 0; r < rows; r++)
+                    frame[c, r] = (ushort)(n * 500 + c * 7 + r);
+            return frame;
+        }
+
+        private string WriteRaw(string name, string compression, int frames, float[,,] coefficients)
+        {
+            string path = Path.Combine(_dir, name);
+            var writer = new QuaviniaStudyManagerRaw { FileName = path };
+            writer.SetParameter(StudyParameter.CompressionMethod, compression);
+            writer.SetParameter(StudyParameter.NumberOfFrames, frames);
+            writer.SetParameter(StudyParameter.FrameSizeX, 6);
+            writer.SetParameter(StudyParameter.FrameSizeY, 3);
+            writer.SetParameter(StudyParameter.PixelSizeX, 0.125);
+            var bad = new byte[frames];
+            bad[1] = 1;
+            writer.SetParameter(StudyParameter.BadFrames, bad);
+            Assert.True(writer.WriteHeader());
+            for (int n = 1; n <= frames; n++)
+                Assert.True(writer.WriteFrame(Projection(n, 6, 3)));
+            if (coefficients != null)
+                Assert.True(writer.WriteCustomData(StudyCustomData.ExtrapolationCoefficients, coefficients));
+            Assert.True(writer.CloseStudy());
+            return path;
+        }
+
+        private string WriteGaldarel(string name)
+        {
+            string path = Path.Combine(_dir, name);
+            var writer = new GaldarelStudyManager { FileName = path };
+            writer.SetParameter(StudyParameter.StudyType, StudyType.Raw);
+            writer.SetParameter(StudyParameter.PatientsLastName, "Carr");
+            writer.SetParameter(StudyParameter.NumberOfFrames, 2);
+            writer.SetParameter(StudyParameter.FrameSizeX, 3);
+            writer.SetParameter(StudyParameter.FrameSizeY, 2);
+            writer.SetParameter(StudyParameter.PixelSizeX, 0.2);
+            Assert.True(writer.WriteHeader());
+            Assert.True(writer.WriteFrame(new ushort[,] { { 1, 2, 3 }, { 4, 5, 60000 } }));
+            Assert.True(writer.WriteFrame(new ushort[,] { { 7, 8, 9 }, { 10, 11, 12 } }));
+            Assert.True(writer.CloseStudy());
+            return path;
+        }
+
+        [Fact]
+        public void EachFormatIsPickedByItsManagerAndOtherFilesByNone()
+        {
+            Assert.IsType<QuaviniaStudyManager>(StudyManager.GetStudyManager(WriteVolume("volume.dcm", "None")));
+            StudyManager raw = StudyManager.GetStudyManager(WriteRaw("raw.dcm", "None", 3, null));
+            Assert.IsType<QuaviniaStudyManagerRaw>(raw);
+            raw.CloseStudy();
+            Assert.IsType<GaldarelStudyManager>(StudyManager.GetStudyManager(WriteGaldarel("study.gal")));
+
+            string text = Path.Combine(_dir, "notes.txt");
+            File.WriteAllText(text, "not a study\n");
+            Assert.Null(StudyManager.GetStudyManager(text));
+            string noise = Path.Combine(_dir, "noise.bin");
+            var bytes = new byte[40000];
+            new Random(7).NextBytes(bytes);
+            File.WriteAllBytes(noise, bytes);
+            Assert.Null(StudyManager.GetStudyManager(noise));
+            Assert.Null(StudyManager.GetStudyManager(Path.Combine(_dir, "missing.dcm")));
+        }
+
+        [Fact]
+        public void VolumeComesBackWithItsParametersFramesAndSlices()
+        {
+            StudyManager study = StudyManager.GetStudyManager(WriteVolume("volume.dcm", "None"));
+            Assert.Equal(NX, study.GetParameter(StudyParameter.CubeSizeX));
+            Assert.Equal(NY, study.GetParameter(StudyParameter.CubeSizeY));
+            Assert.Equal(NZ, study.GetParameter(StudyParameter.CubeSizeZ));
+            Assert.Equal(0.25f, study.GetParameter(StudyParameter.VoxelSizeY));
+            Assert.Equal(0.4f, study.GetParameter(StudyParameter.VoxelSizeZ));
+            Assert.Equal("Anna", study.GetParameter(StudyParameter.PatientsFirstName));
+            Assert.Equal("Berg", study.GetParameter(StudyParameter.PatientsLastName));
+            Assert.Equal(new DateTime(1961, 7, 3), study.GetParameter(StudyParameter.PatientsBirthDate));
+            Assert.Equal(OpenStudyResult.Success, study.OpenStudy());
+            var cube = (ushort[][,])study.Cube;
+            for (int z = 0; z < NZ; z++)
+                Assert.Equal(Slice(z), cube[z]);
+
+            Assert.Equal(Slice(2), study.Frame(2, SliceType.Axial, 0, null, false));
+            ushort[,] coronal = study.Frame(1, SliceType.Coronal, 0, null, false);
+            ushort[,] sagittal = study.Frame(3, SliceType.Sagittal, 0, null, false);
+            // a slab 1.2 thick over 0.4 voxels: slices 1..3 combined
+            ushort[,] mean = study.Frame(2, SliceType.Axial, 1.2f, null, false);
+            ushort[,] mip = study.Frame(2, SliceType.Axial, 1.2f, null, true);
+            for (int x = 0; x < NX; x++)
+                for (int z = 0; z < NZ; z++)
+                    Assert.Equal(Voxel(x, 1, z), coronal[x, z]);
+            for (int y = 0; y < NY; y++)
+                for (int z = 0; z < NZ; z++)
+                    Assert.Equal(Voxel(3, y, z), sagittal[y, z]);
+            Assert.Equal(Voxel(4, 3, 2), mean[4, 3]);
+            Assert.Equal(Voxel(4, 3, 3), mip[4, 3]);
+
+            // turned half a turn about the slice normal: the same slice, mirrored in both directions
+            ushort[,] oblique = study.Frame(2, SliceType.Axial, 0, new double[] { -1, 0, 0, 0, -1, 0, 0, 0, 1 }, false);
+            for (int x = 0; x < NX; x++)
+                for (int y = 0; y < NY; y++)
+                    Assert.Equal(Voxel(NX - 1 - x, NY - 1 - y, 2), oblique[x, y]);
+            study.CloseStudy();
+        }
+
+        [Fact]
+        public void RawFramesBadFramesAndCoefficientsComeBack()
+        {
+            var coefficients = new float[3, 3, 8];
+            for (int i = 0; i < coefficients.Length; i++)
+                coefficients[i / 24, i / 8 % 3, i % 8] = i * 0.5f;
+            foreach (string compression in new[] { "None" })
+            {
+                StudyManager study = StudyManager.GetStudyManager(WriteRaw("raw-" + compression, compression, 3, coefficients));
+                Assert.Equal(3, study.NumFrames);
+                Assert.Equal(0.125, study.GetParameter(StudyParameter.PixelSizeX));
+                Assert.Equal(new byte[] { 0, 1, 0 }, study.GetParameter(StudyParameter.BadFrames));
+                for (int n = 1; n <= 3; n++)
+                {
+                    ushort[,] frame;
+                    Assert.True(study.LoadFrameFromFile(n, out frame));
+                    Assert.Equal(Projection(n, 6, 3), frame);
+                }
+                ushort[,] none;
+                Assert.False(study.LoadFrameFromFile(4, out none));
+                object data;
+                Assert.True(study.ReadCustomData(StudyCustomData.ExtrapolationCoefficients, out data));
+                Assert.Equal(coefficients, data);
+                study.CloseStudy();
+            }
+        }
+
+        [Fact]
+        public void StudyIsWrittenAndItsHeaderOverwrittenKeepingTheFrames()
+        {
+            foreach (string compression in new[] { "None" })
+            {
+                string path = WriteVolume("volume-" + compression, compression);
+                long length = new FileInfo(path).Length;
+                StudyManager study = StudyManager.GetStudyManager(path);
+                Assert.Equal(CompressionMethod.None.ToString() == compression ? CompressionMethod.None : CompressionMethod.JPEG13Bit,
+                    study.GetParameter(StudyParameter.CompressionMethod));
+                study.SetParameter(StudyParameter.PatientsLastName, "Dahl");
+                study.SetParameter(StudyParameter.InstitutionName, "North Clinic");
+                Assert.True(study.OverwriteHeader());
+                Assert.Equal(length, new FileInfo(path).Length);
+
+                StudyManager again = StudyManager.GetStudyManager(path);
+                Assert.Equal("Dahl", again.GetParameter(StudyParameter.PatientsLastName));
+                Assert.Equal("North Clinic", again.GetParameter(StudyParameter.InstitutionName));
+                Assert.Equal(OpenStudyResult.Success, again.OpenStudy());
+                var cube = (ushort[][,])again.Cube;
+                for (int z = 0; z < NZ; z++)
+                    Assert.Equal(Slice(z), cube[z]);
+                again.CloseStudy();
+            }
+        }
+
+        [Fact]
+        public void GaldarelStudyIsWrittenAndReadThroughTheDriver()
+        {
+            StudyManager study = StudyManager.GetStudyManager(WriteGaldarel("study.gal"));
+            Assert.Equal(StudyType.Raw, study.GetParameter(StudyParameter.StudyType));
+            Assert.Equal("Carr", study.GetParameter(StudyParameter.PatientsLastName));
+            Assert.Equal(2, study.GetParameter(StudyParameter.NumberOfFrames));
+            Assert.Equal(3, study.GetParameter(StudyParameter.FrameSizeX));
+            Assert.Equal(0.2, study.GetParameter(StudyParameter.PixelSizeX));
+            Assert.Equal(OpenStudyResult.Success, study.OpenStudy());
+            ushort[,] frame;
+            Assert.True(study.LoadFrameFromFile(1, out frame));
+            Assert.Equal(new ushort[,] { { 1, 2, 3 }, { 4, 5, 60000 } }, frame);
+            Assert.True(study.LoadFrameFromFile(2, out frame));
+            Assert.Equal(new ushort[,] { { 7, 8, 9 }, { 10, 11, 12 } }, frame);
+            Assert.False(study.LoadFrameFromFile(3, out frame));
+            study.CloseStudy();
+        }
+    }
+}
