@@ -808,8 +808,8 @@ namespace DICOMLib
                     string blockName = "CRVP";
                     int blockID = 1;
                     object dataPtr = null;
-                    IStdImport.peDataType dataType = IStdImport.peDataType.DT_FLOAT;
-                    IStdImport.peCompressionMethod compMethod = IStdImport.peCompressionMethod.CM_NONE;
+                    IStdImport.peDataType dataType = IStdImport.peDataType.dtMatrix;
+                    IStdImport.peCompressionMethod compMethod = IStdImport.peCompressionMethod.cmNone;
                     string compMethodCustom = "";
                     int blockSize = 0;
                     // The coefficients are stored in segment "CRVP", block 1, as floats. The
@@ -973,9 +973,9 @@ namespace DICOMLib
             numberOfFramesUpper = 0;
 
             // Cephalometric data is read only when the HelicalData parameter is an array. Any
-            // other value leaves both outputs at 0 and the method returns false. The array is cast
-            // as float[], so other element types would throw.
-            if (helicalData.GetType().IsArray)
+            // other value, or none, leaves both outputs at 0 and the method returns false. The
+            // array is cast as float[], so other element types would throw.
+            if (helicalData != null && helicalData.GetType().IsArray)
             {
                 float[] segInfo = (float[])helicalData;
                 // The array must have at least _numberOfImages + 1 entries, because the scan
@@ -1066,13 +1066,13 @@ namespace DICOMLib
         {
             switch (vt)
             {
-                case SliceType.Axial: return IStdImport.peViewType.pvtAxial;
-                case SliceType.Coronal: return IStdImport.peViewType.pvtCoronal;
-                case SliceType.Sagittal: return IStdImport.peViewType.pvtSagittal;
-                case SliceType.Frame: return IStdImport.peViewType.pvtFrame;
+                case SliceType.Axial: return IStdImport.peViewType.vtSlice;
+                case SliceType.Coronal: return IStdImport.peViewType.vtCoronal;
+                case SliceType.Sagittal: return IStdImport.peViewType.vtSagittal;
+                case SliceType.Frame: return IStdImport.peViewType.vtFrame;
             }
             // Any view type not listed falls back to axial.
-            return IStdImport.peViewType.pvtAxial;
+            return IStdImport.peViewType.vtSlice;
         }
 
         /// <summary>
