@@ -353,7 +353,7 @@ namespace Quavinia._3DCT.Viewing.Entity
                 _width = _manager.ImageSizeX;
                 _height = _manager.ImageSizeY;
                 _numFrames = _manager.NumberOfImages;
-                _pixelSize = new SizeF(Convert.ToSingle(_manager.ImagePixelSizeX), Convert.ToSingle(_manager.ImagePixelSizeX));
+                _pixelSize = new SizeF(Convert.ToSingle(_manager.ImagePixelSizeX), Convert.ToSingle(_manager.ImagePixelSizeY));
             
                 // A clone is kept so BadFramesChanged can compare against the values as loaded.
                 // Toggles made by SetBadFrame change only _badFrames.
