@@ -182,9 +182,17 @@ namespace Tests.Model
             rect.MenuItems(out items, new Point(20, 25), 1.0, layer.FrameDesc);
             Assert.Contains(items, i => i.ItemName == RegionManagingItem.ItemSetWaterAtt);
 
-            // a child goes with its parent
-            Region child = regions.CreateRegionByTool(Tool.Distance, new PointF(1, 1), layer.FrameDesc, rect.RegionID, Pixel);
-            regions.Add(child);
+            // the list reports each change of selection once
+            int selections = 0;
+            regions.SelectionChanged += r => selections++;
+            regions.UnselectAllRegions();
+            Assert.Equal(1, selections);
+
+            // a child, drawn while the view names a parent, goes with its parent
+            layer.ParentRegionIDNeeded += (ref string id) => id = rect.RegionID;
+            Draw(layer, Tool.Angle, false, new Point(100, 100), new Point(100, 150), new Point(150, 150));
+            Region child = regions.List[1];
+            Assert.Equal(rect.RegionID, child.ParentRegionID);
             List<Region> removed = new List<Region>();
             regions.Removed += r => removed.Add(r);
             regions.Remove(rect);

@@ -41,6 +41,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
             ForeColor = GetRegionDefaultColor(_type);
             FrameDesc = desc;
             RegionID = Guid.NewGuid().ToString();
+            ParentRegionID = parentRegionID;
             PixelSize = pixelSize;
 
         }

@@ -44,6 +44,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
             this.FrameDesc = desc;
             // Each marker gets a fresh GUID, so two markers at the same point stay distinct.
             this.RegionID = Guid.NewGuid().ToString();
+            this.ParentRegionID = parentRegionID;
             this.PixelSize = pixelSize;
         }
 

@@ -181,7 +181,6 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 
             reg.SelectionChanged += new RegionDelegate(reg_SelectionChanged);
             reg.Edited += new RegionDelegate(reg_Edited);
-            reg.SelectionChanged += new RegionDelegate(reg_SelectionChanged);
             reg.Moved += new RegionDelegate(reg_Moved);
             reg.Completed += new RegionDelegate(reg_Completed);
             reg.ColorChanged += new RegionDelegate(reg_ColorChanged);
