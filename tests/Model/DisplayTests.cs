@@ -111,6 +111,39 @@ namespace Tests.Model
         }
 
         [Fact]
+        public void RotationArrowFollowsTheDragUnlessVetoed()
+        {
+            RotationLayer rotation = new RotationLayer { ArrowColor = Color.Lime };
+            Rectangle client = new Rectangle(0, 0, 500, 400);
+            using (Bitmap bmp = new Bitmap(500, 400))
+            {
+                using (Graphics g = Graphics.FromImage(bmp)) rotation.Paint(g, client, new PointF(0, 0), 1.0);
+                bool drawn = false;
+                for (int x = 0; x < 500 && !drawn; x += 2)
+                    for (int y = 0; y < 400 && !drawn; y += 2)
+                        drawn = bmp.GetPixel(x, y).G > 200;
+                Assert.True(drawn);
+            }
+
+            double delta = 0;
+            bool veto = true;
+            int after = 0;
+            rotation.BeforeAngleChanging += (double d, ref bool ok) => { delta = d; ok = !veto; };
+            rotation.AfterAngleChanged += () => after++;
+            // the arc is centred at (315, 200): 100 right and 100 up is 45 degrees
+            MouseEventArgs drag = new MouseEventArgs(MouseButtons.Left, 1, 415, 100, 0);
+            CursorPosition pos = CursorPosition.None;
+            Assert.True(rotation.HandleMouseMove(drag, client, ref pos));
+            Assert.Equal(Math.PI / 4, delta, 5);
+            Assert.Equal(0, rotation.Angle);
+            veto = false;
+            rotation.HandleMouseMove(drag, client, ref pos);
+            Assert.Equal(45, rotation.Angle, 3);
+            rotation.HandleMouseUp(drag, client);
+            Assert.Equal(1, after);
+        }
+
+        [Fact]
         public void OverlayAsksForItsTextAndReportsClicksOnItsMarks()
         {
             Overlay overlay = new Overlay { ShowSelection = true, ShowBadFrame = true };
