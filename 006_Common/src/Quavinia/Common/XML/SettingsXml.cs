@@ -247,6 +247,14 @@ namespace Quavinia.Common.XML
             return outVal;
         }
 
+        /// <summary>
+        /// Same as GetNodesArray with params, the triples given as one row of a 2-D array.
+        /// </summary>
+        public object[,] GetNodesArray(string nodesPath, object[,] paramArray)
+        {
+            return (object[,])GetNodesArray(nodesPath, paramArray.Cast<object>().ToArray());
+        }
+
         public object GetValue(TypeCode returnType, string entry, string section, string attributeName, object defaultValue)
         {
 
