@@ -14,7 +14,8 @@ namespace Quavinia.Common.Diagnostics
         private static System.ComponentModel.BackgroundWorker formThread = null;
         private static TraceForm _currentForm = null;
         private static System.IntPtr _currentHandle = IntPtr.Zero;
-        private static int _textMessage = 1024 + 1;
+        // WM_APP + 1: Mono's Windows Forms uses WM_USER + 1 itself (mouse enter), so that id never reaches DefWndProc there.
+        private static int _textMessage = 0x8000 + 1;
         private static string _currentMessage = "";
 
         public TraceForm()
