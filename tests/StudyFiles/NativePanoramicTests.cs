@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using DICOMLib;
+using Xunit;
+
+namespace Tests.StudyFiles
+{
+    /// <summary>Panoramic images and cross-sections cut along curves through a volume opened by its study manager.</summary>
+    public class NativePanoramicTests : IDisposable
+    {
+        private const int N = 6, NZ = 5;
+        private readonly string _path = Path.Combine(Path.GetTempPath(), "panoramic-" + Guid.NewGuid().ToString("N") + ".dcm");
+        private readonly StudyManager _study;
+
+        // Slices are [x, y] with y the inner index; a curve point is (inner, outer) = (y, x).
+        private static ushort Voxel(double x, double y, int z) { return (ushort)(1000 * z + 10 * x + y); }
+
+        public NativePanoramicTests()
+        {
+            var writer = new QuaviniaStudyManager { FileName = _path };
+            writer.SetParameter(StudyParameter.CompressionMethod, "None");
+            writer.SetParameter(StudyParameter.CubeSizeX, N);
+            writer.SetParameter(StudyParameter.CubeSizeY, N);
+            writer.SetParameter(StudyParameter.CubeSizeZ, NZ);
+            writer.SetParameter(StudyParameter.VoxelSizeX, 0.5f);
+            writer.SetParameter(StudyParameter.VoxelSizeY, 0.5f);
+            writer.SetParameter(StudyParameter.VoxelSizeZ, 0.5f);
+            Assert.True(writer.WriteHeader());
+            for (int z = 0; z < NZ; z++)
+            {
+                var slice = new ushort[N, N];
+                for (int x = 0; x < N; x++)
+                    for (int y = 0; y < N; y++)
+                        slice[x, y] = Voxel(x, y, z);
+                Assert.True(writer.WriteFrame(slice));
+            }
+            Assert.True(writer.CloseStudy());
+            _study = StudyManager.GetStudyManager(_path);
+            Assert.Equal(OpenStudyResult.Success, _study.OpenStudy());
+        }
+
+        public void Dispose()
+        {
+            _study.CloseStudy();
+            File.Delete(_path);
+        }
+
+        private static readonly float[,] Curve = { { 1, 0 }, { 2, 1.5f }, { 3, 3 }, { 4, 5 } };
+
+        private static float[,] Shift(float[,] points, float dx)
+        {
+            var shifted = (float[,])points.Clone();
+            for (int i = 0; i < points.GetLength(0); i++)
+                shifted[i, 1] += dx;
+            return shifted;
+        }
+
+        [Fact]
+        public void PanoramicImageHoldsTheVoxelsUnderTheCurveFromTheTopMargin()
+        {
+            LoadFrameStatus status;
+            ushort[,] image = _study.PanoramicFrame(Curve, null, null, 0, 1, 3, null, true, false, out status);
+            Assert.Equal(LoadFrameStatus.OK, status);
+            Assert.Equal(new[] { 4, 3 }, new[] { image.GetLength(0), image.GetLength(1) });
+            for (int i = 0; i < 4; i++)
+                for (int h = 0; h < 3; h++)
+                    Assert.Equal(Voxel(Curve[i, 1], Curve[i, 0], 1 + h), image[i, h]);
+        }
+
+        [Fact]
+        public void ThickPanoramicCombinesTheBandBetweenTheOffsetCurves()
+        {
+            // thickness 1.5 over 0.5 voxels: one sample on each side of the curve
+            LoadFrameStatus status;
+            float[,] inner = Shift(Curve, -1f), outer = Shift(Curve, 1f);
+            inner[0, 1] = 0;
+            ushort[,] mip = _study.PanoramicFrame(Curve, inner, outer, 1.5f, 0, NZ, null, true, true, out status);
+            ushort[,] mean = _study.PanoramicFrame(Curve, inner, outer, 1.5f, 0, NZ, null, true, false, out status);
+            for (int i = 0; i < 4; i++)
+                for (int z = 0; z < NZ; z++)
+                {
+                    Assert.Equal(Voxel(Math.Min(Curve[i, 1] + 1, N - 1), Curve[i, 0], z), mip[i, z]);
+                    Assert.Equal(Voxel((inner[i, 1] + Math.Min(Curve[i, 1] + 1, N - 1)) / 2, Curve[i, 0], z), mean[i, z]);
+                }
+
+            Assert.Null(_study.PanoramicFrame(Curve, null, null, 1.5f, 0, NZ, null, true, false, out status));
+            Assert.Equal(LoadFrameStatus.CurveOffsetPointNull, status);
+        }
+
+        [Fact]
+        public void CrossSectionInTheTurnedVolumeFollowsTheRotation()
+        {
+            // a line across the arch at outer index 2, cut in the volume turned half a turn about z
+            var line = new float[N, 2];
+            for (int i = 0; i < N; i++)
+            {
+                line[i, 0] = i;
+                line[i, 1] = 2;
+            }
+            double[] halfTurn = { -1, 0, 0, 0, -1, 0, 0, 0, 1 };
+            LoadFrameStatus status;
+            ushort[,] section = _study.PanoramicFrame(line, null, null, 0, 2, 2, halfTurn, false, false, out status);
+            Assert.Equal(LoadFrameStatus.OK, status);
+            for (int i = 0; i < N; i++)
+                for (int h = 0; h < 2; h++)
+                    Assert.Equal(Voxel(N - 1 - 2, N - 1 - i, 2 + h), section[i, h]);
+
+            double[] identity = { 1, 0, 0, 0, 1, 0, 0, 0, 1 };
+            Assert.Equal(_study.PanoramicFrame(Curve, null, null, 0, 1, 3, null, true, false, out status),
+                _study.PanoramicFrame(Curve, null, null, 0, 1, 3, identity, false, false, out status));
+        }
+    }
+}
