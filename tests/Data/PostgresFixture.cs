@@ -46,6 +46,21 @@ namespace Tests.Data
             return Connect(name);
         }
 
+        /// <summary>The study tables, made by the README example's upgrade from version 1.0.</summary>
+        public Database StudyDatabase => _studyDatabase ?? (_studyDatabase = Upgraded("quavinia_jobs"));
+        private Database _studyDatabase;
+
+        private Database Upgraded(string name)
+        {
+            Database database = CreateDatabase(name);
+            Check(RunExample("upgrade", name, "1.0"), "upgrade");
+            return database;
+        }
+
+        /// <summary>Runs the README example (its own entry assembly) on database name; returns its exit code.</summary>
+        public static int RunExample(string verb, string name, string version = "") =>
+            Run("mono", $"\"{Path.Combine(Path.GetDirectoryName(typeof(PostgresFixture).Assembly.Location), "DataExample.exe")}\" {verb} \"{ConnectionString(name)}\" {version}");
+
         public static string ConnectionString(string name) =>
             $"Provider=SQLOLEDB;Data Source=127.0.0.1,{Port};Initial Catalog={name};User ID=postgres";
 

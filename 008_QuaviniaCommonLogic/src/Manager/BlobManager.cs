@@ -81,7 +81,7 @@ namespace Quavinia.Common.Logic.Manager
       // offset with the parameter value.
       string update = string.Format(".WRITE(?, {0}, {1})", offset, length);
       string where = string.Format("UPDATE {0} SET {1}{2} WHERE StudyID = {3}", StudyTable.Name, StudyTable.FileContentColumn.Name, update, studyId);
-      OleDbParameter param = GetBinaryOleDbParameter(StudyTable.FileContentColumn, bytes);
+      DbParameter param = GetBinaryOleDbParameter(StudyTable.FileContentColumn, bytes);
 
       Result result = Update(where, param);
 

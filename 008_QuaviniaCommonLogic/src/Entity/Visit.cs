@@ -1,0 +1,12 @@
+/*
+ * A visit of a patient.
+ */
+namespace Quavinia.Common.Logic.Entity
+{
+    public class Visit
+    {
+        #region Properties
+        public Patient Patient { get; set; }
+        #endregion
+    }
+}
