@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using Quavinia.Data;
 using Xunit;
 
@@ -9,26 +8,17 @@ namespace Tests.Data
 {
     /// <summary>
     /// A PostgreSQL server on 127.0.0.1:5433 behind the SQL Server stand-in: reused when one answers,
-    /// else a cluster of the tests' own in /tmp, started here (as the postgres user when run as root)
-    /// and stopped again at the end.
+    /// else started by the README example's postgres.sh and stopped again at the end.
     /// </summary>
     public sealed class PostgresFixture : IDisposable
     {
         public const int Port = 5433;
-        private readonly string _dataDir = "/tmp/quavinia-tests-pg";
         private readonly bool _started;
 
         public PostgresFixture()
         {
             if (Run("pg_isready", $"-h 127.0.0.1 -p {Port}") == 0) return;
-            string bin = Directory.GetDirectories("/usr/lib/postgresql").OrderBy(d => d).Last() + "/bin/";
-            if (!File.Exists(Path.Combine(_dataDir, "PG_VERSION")))
-            {
-                Directory.CreateDirectory(_dataDir);
-                if (IsRoot) Run("chown", "postgres " + _dataDir);
-                Check(AsServerUser(bin + "initdb", $"-A trust -U postgres -D {_dataDir}"), "initdb");
-            }
-            Check(AsServerUser(bin + "pg_ctl", $"-D {_dataDir} -l {_dataDir}/log -w -o \"-p {Port} -c listen_addresses=127.0.0.1 -k {_dataDir}\" start"), "pg_ctl start");
+            Check(Script("start"), "starting PostgreSQL");
             _started = true;
         }
 
@@ -68,13 +58,11 @@ namespace Tests.Data
 
         public void Dispose()
         {
-            if (_started) AsServerUser(Directory.GetDirectories("/usr/lib/postgresql").OrderBy(d => d).Last() + "/bin/pg_ctl", $"-D {_dataDir} -m fast -w stop");
+            if (_started) Script("stop");
         }
 
-        private static bool IsRoot => Environment.UserName == "root";
-
-        private static int AsServerUser(string file, string args) =>
-            IsRoot ? Run("runuser", $"-u postgres -- {file} {args}") : Run(file, args);
+        private static int Script(string verb) =>
+            Run("bash", $"\"{Path.Combine(Path.GetDirectoryName(typeof(PostgresFixture).Assembly.Location), "../../../examples/DataExample/postgres.sh")}\" {verb}");
 
         private static void Check(int exitCode, string what)
         {
