@@ -1,21 +1,38 @@
-/*
- * The suite's log: writes a line, or an exception with its stack, to the trace listeners.
- */
 using System;
-using System.Diagnostics;
+using System.IO;
 
 namespace Quavinia.Common.Diagnostics
 {
+    /// <summary>
+    /// Application log: each entry is appended, with its time, to Quavinia.log in the temp folder
+    /// and sent to the trace listeners. Failing to write the log never disturbs the caller.
+    /// </summary>
     public static class Log
     {
+        private static readonly object _sync = new object();
+
+        public static string FileName { get; set; } = Path.Combine(Path.GetTempPath(), "Quavinia.log");
+
         public static void Write(string message)
         {
-            Trace.WriteLine(string.Format("{0:yyyy-MM-dd HH:mm:ss} {1}", DateTime.Now, message));
+            string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + message;
+            System.Diagnostics.Trace.WriteLine(line);
+            lock (_sync)
+            {
+                try
+                {
+                    File.AppendAllText(FileName, line + Environment.NewLine);
+                }
+                catch (Exception)
+                {
+                }
+            }
         }
 
         public static void Write(Exception exception)
         {
-            Write(exception.ToString());
+            if (exception != null)
+                Write(exception.ToString());
         }
     }
 }
