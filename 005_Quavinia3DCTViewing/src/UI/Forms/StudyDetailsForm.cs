@@ -376,23 +376,23 @@ namespace Quavinia._3DCT.Viewing.UI.Forms
             {
                 case "@referringphysicianname":
                 {
-                    lastName = (string)_manager.GetParameter(StudyParameter.ReferringPhysicianLastName);
-                    firstName = (string)_manager.GetParameter(StudyParameter.ReferringPhysicianFirstName);
-                    middleName = (string)_manager.GetParameter(StudyParameter.ReferringPhysicianMiddleName);
+                    lastName = (string)_manager.GetParameter(StudyParameter.ReferringPhysiciansLastName);
+                    firstName = (string)_manager.GetParameter(StudyParameter.ReferringPhysiciansFirstName);
+                    middleName = (string)_manager.GetParameter(StudyParameter.ReferringPhysiciansMiddleName);
                 }
                 break;
                 case "@performingphysicianname":
                 {
-                    lastName = (string)_manager.GetParameter(StudyParameter.PerformingPhysicianLastName);
-                    firstName = (string)_manager.GetParameter(StudyParameter.PerformingPhysicianFirstName);
-                    middleName = (string)_manager.GetParameter(StudyParameter.PerformingPhysicianMiddleName);
+                    lastName = (string)_manager.GetParameter(StudyParameter.PerformingPhysiciansLastName);
+                    firstName = (string)_manager.GetParameter(StudyParameter.PerformingPhysiciansFirstName);
+                    middleName = (string)_manager.GetParameter(StudyParameter.PerformingPhysiciansMiddleName);
                 }
                 break;
                 case "@orderingphysicianname":
                 {
-                    lastName = (string)_manager.GetParameter(StudyParameter.OrderingPhysicianLastName);
-                    firstName = (string)_manager.GetParameter(StudyParameter.OrderingPhysicianFirstName);
-                    middleName = (string)_manager.GetParameter(StudyParameter.OrderingPhysicianMiddleName);
+                    lastName = (string)_manager.GetParameter(StudyParameter.RequestingPhysiciansLastName);
+                    firstName = (string)_manager.GetParameter(StudyParameter.RequestingPhysiciansFirstName);
+                    middleName = (string)_manager.GetParameter(StudyParameter.RequestingPhysiciansMiddleName);
                 }
                 break;
             }
@@ -440,7 +440,7 @@ namespace Quavinia._3DCT.Viewing.UI.Forms
                     // than a DateTime.
                     value = ViewParams.CurrentDataParser.FormatDateTime((DateTime)value);
                 }
-                else if (param == StudyParameter.SliceThickness)
+                else if (param == StudyParameter.VoxelSizeZ)
                 {
                     float sliceThickness = 0;
 
@@ -643,7 +643,7 @@ namespace Quavinia._3DCT.Viewing.UI.Forms
                                 // compared as it was entered, with no halving. They are then
                                 // boxed, and the != below compares the boxed references, not the
                                 // numbers.
-                                if (studyParameter == StudyParameter.SliceThickness)
+                                if (studyParameter == StudyParameter.VoxelSizeZ)
                                 {
                                     float v1 = 0;
                                     if (newValue != null) 
