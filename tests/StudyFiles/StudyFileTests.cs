@@ -46,6 +46,7 @@ namespace Tests.StudyFiles
             writer.SetParameter(StudyParameter.PatientsFirstName, "Anna");
             writer.SetParameter(StudyParameter.PatientsLastName, "Berg");
             writer.SetParameter(StudyParameter.PatientsBirthDate, (DateTime?)new DateTime(1961, 7, 3));
+            writer.SetParameter(StudyParameter.MaxValue, 4095);
             Assert.True(writer.WriteHeader());
             for (int z = 0; z < NZ; z++)
                 Assert.True(writer.WriteFrame(Slice(z)));
@@ -103,7 +104,10 @@ namespace Tests.StudyFiles
         [Fact]
         public void EachFormatIsPickedByItsManagerAndOtherFilesByNone()
         {
-            Assert.IsType<QuaviniaStudyManager>(StudyManager.GetStudyManager(WriteVolume("volume.dcm", "None")));
+            var groups = new System.Collections.Generic.List<ushort>();
+            Assert.IsType<QuaviniaStudyManager>(StudyManager.GetStudyManager(WriteVolume("volume.dcm", "None"),
+                (id, name, number, total) => { Assert.Equal(groups.Count + 1, number); groups.Add(id); }));
+            Assert.Equal(new ushort[] { 0x0002, 0x0008, 0x0010, 0x0018, 0x0019, 0x0020, 0x0028, 0x0032, 0x0040, 0x2050 }, groups);
             StudyManager raw = StudyManager.GetStudyManager(WriteRaw("raw.dcm", "None", 3, null));
             Assert.IsType<QuaviniaStudyManagerRaw>(raw);
             raw.CloseStudy();
@@ -132,6 +136,7 @@ namespace Tests.StudyFiles
             Assert.Equal("Anna", study.GetParameter(StudyParameter.PatientsFirstName));
             Assert.Equal("Berg", study.GetParameter(StudyParameter.PatientsLastName));
             Assert.Equal(new DateTime(1961, 7, 3), study.GetParameter(StudyParameter.PatientsBirthDate));
+            Assert.Equal((ushort)4095, study.GetParameter(StudyParameter.MaxValue));
             Assert.Equal(OpenStudyResult.Success, study.OpenStudy());
             var cube = (ushort[][,])study.Cube;
             for (int z = 0; z < NZ; z++)
@@ -211,6 +216,41 @@ namespace Tests.StudyFiles
                     Assert.Equal(Slice(z), cube[z]);
                 again.CloseStudy();
             }
+
+            // a header that no longer fits its size is not written
+            StudyManager raw = StudyManager.GetStudyManager(WriteRaw("raw.dcm", "None", 2, null));
+            byte[] before = File.ReadAllBytes(Path.Combine(_dir, "raw.dcm"));
+            raw.SetParameter(StudyParameter.Notes, new string('n', 20000));
+            Assert.False(raw.OverwriteHeader());
+            Assert.Equal(before, File.ReadAllBytes(Path.Combine(_dir, "raw.dcm")));
+        }
+
+        [Fact]
+        public void VolumeWrittenByHandImplicitAndWithoutPreambleIsRead()
+        {
+            // (0019,0009) header size, (0019,0030/31) sizes, (0028,0008) frames, implicit VR, no preamble;
+            // the OW pixel element at the header size
+            var stream = new MemoryStream();
+            var w = new BinaryWriter(stream);
+            Action<ushort, ushort, byte[]> element = (g, e, v) => { w.Write(g); w.Write(e); w.Write(v.Length); w.Write(v); };
+            element(0x0019, 0x0009, BitConverter.GetBytes(256));
+            element(0x0019, 0x0030, BitConverter.GetBytes(2));
+            element(0x0019, 0x0031, BitConverter.GetBytes(3));
+            element(0x0028, 0x0008, System.Text.Encoding.ASCII.GetBytes("2 "));
+            stream.SetLength(256);
+            stream.Position = 256;
+            w.Write((ushort)0x7FE0); w.Write((ushort)0x0010); w.Write((byte)'O'); w.Write((byte)'W'); w.Write((short)0); w.Write(24);
+            for (ushort v = 0; v < 12; v++)
+                w.Write(v);
+            string path = Path.Combine(_dir, "hand.dcm");
+            File.WriteAllBytes(path, stream.ToArray());
+
+            StudyManager study = StudyManager.GetStudyManager(path);
+            Assert.IsType<QuaviniaStudyManager>(study);
+            Assert.Equal(OpenStudyResult.Success, study.OpenStudy());
+            var cube = (ushort[][,])study.Cube;
+            Assert.Equal(new ushort[,] { { 6, 7, 8 }, { 9, 10, 11 } }, cube[1]);
+            study.CloseStudy();
         }
 
         [Fact]

@@ -92,7 +92,9 @@ namespace DICOMLib
                     return mainType == typeof(string) ? "" : null;
                 object value = null;
                 byte[] data = _data;
-                if (!DICOM.ConvertByteArrayToMainType(ref data, mainType, ref value, padding, (short)(mainType == typeof(string) ? 0 : 2)))
+                // several binary values come back as an array for the types the converter packs
+                bool packed = mainType == typeof(short) || mainType == typeof(int) || mainType == typeof(float) || mainType == typeof(double);
+                if (!DICOM.ConvertByteArrayToMainType(ref data, mainType, ref value, padding, (short)(packed ? 2 : 0)))
                     return null;
                 if (mainType == typeof(string))
                     value = ((string)value).TrimEnd('\0');
