@@ -171,7 +171,7 @@ namespace Tests.StudyFiles
             var coefficients = new float[3, 3, 8];
             for (int i = 0; i < coefficients.Length; i++)
                 coefficients[i / 24, i / 8 % 3, i % 8] = i * 0.5f;
-            foreach (string compression in new[] { "None" })
+            foreach (string compression in new[] { "None", "ZLib", "RLE" })
             {
                 StudyManager study = StudyManager.GetStudyManager(WriteRaw("raw-" + compression, compression, 3, coefficients));
                 Assert.Equal(3, study.NumFrames);
@@ -195,13 +195,13 @@ namespace Tests.StudyFiles
         [Fact]
         public void StudyIsWrittenAndItsHeaderOverwrittenKeepingTheFrames()
         {
-            foreach (string compression in new[] { "None" })
+            foreach (string compression in new[] { "None", "JPEG13Bit" })
             {
                 string path = WriteVolume("volume-" + compression, compression);
                 long length = new FileInfo(path).Length;
                 StudyManager study = StudyManager.GetStudyManager(path);
-                Assert.Equal(CompressionMethod.None.ToString() == compression ? CompressionMethod.None : CompressionMethod.JPEG13Bit,
-                    study.GetParameter(StudyParameter.CompressionMethod));
+                bool lossy = compression != "None";
+                Assert.Equal(lossy ? CompressionMethod.JPEG13Bit : CompressionMethod.None, study.GetParameter(StudyParameter.CompressionMethod));
                 study.SetParameter(StudyParameter.PatientsLastName, "Dahl");
                 study.SetParameter(StudyParameter.InstitutionName, "North Clinic");
                 Assert.True(study.OverwriteHeader());
@@ -212,8 +212,11 @@ namespace Tests.StudyFiles
                 Assert.Equal("North Clinic", again.GetParameter(StudyParameter.InstitutionName));
                 Assert.Equal(OpenStudyResult.Success, again.OpenStudy());
                 var cube = (ushort[][,])again.Cube;
+                // the 12-bit JPEG keeps the values halved (rescale slope 2)
                 for (int z = 0; z < NZ; z++)
-                    Assert.Equal(Slice(z), cube[z]);
+                    for (int x = 0; x < NX; x++)
+                        for (int y = 0; y < NY; y++)
+                            Assert.InRange(cube[z][x, y] - Voxel(x, y, z), lossy ? -1 : 0, lossy ? 1 : 0);
                 again.CloseStudy();
             }
 
