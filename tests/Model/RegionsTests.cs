@@ -102,13 +102,13 @@ namespace Tests.Model
             ushort[,] data = new ushort[100, 100];
             for (int y = 0; y < 100; y++)
                 for (int x = 0; x < 100; x++)
-                    data[y, x] = (ushort)(100 + x);
+                    data[x, y] = (ushort)(100 + x);
             Regions regions = new Regions();
             regions.PictureDataNeeded += (Region r, ref ushort[,] d) => d = data;
             RegionsLayer layer = NewLayer(regions);
 
             Draw(layer, Tool.Rectangle, false, new Point(10, 20), new Point(20, 30));
-            Draw(layer, Tool.Ellipse, false, new Point(40, 40), new Point(60, 60));
+            Draw(layer, Tool.Elipse, false, new Point(40, 40), new Point(60, 60));
             Paint(layer);
 
             RectangleRegion rect = Assert.IsType<RectangleRegion>(regions.List[0]);
