@@ -48,7 +48,7 @@ namespace Tests.Panels
             var bar = new ViewBar { Width = 300 };
             using (PanelHost.Show(bar))
             {
-                bar.AddViews(new List<ViewType> { ViewType.MPR, ViewType.Axial, ViewType.Reconstruction });
+                bar.AddViews(new List<ViewType> { ViewType.MPR, ViewType.Axial, ViewType._3D });
                 Assert.Equal(ViewType.MPR, bar.CurrentView);
                 var changes = new List<ViewType>();
                 bar.ViewChanged += v => changes.Add(v);

@@ -228,13 +228,13 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
                      names.Add("ToolDistanceOver"+s);
                      break;
 
-                case Tool.Ellipse:
+                case Tool.Elipse:
                      names.Add("ToolEllipseOff"+s);
                      names.Add("ToolEllipseOn"+s);
                      names.Add("ToolEllipseOver"+s);
                      break;
 
-                case Tool.OPG:
+                case Tool.Panoramic:
                      names.Add("ToolPanoramicOff"+s);
                      names.Add("ToolPanoramicOn"+s);
                      names.Add("ToolPanoramicOver"+s);
@@ -264,13 +264,13 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
                      names.Add("ToolTextOver"+s);
                      break;
 
-                case Tool.Compound:
+                case Tool.Label:
                      names.Add("ToolLabelOff"+s);
                      names.Add("ToolLabelOn"+s);
                      names.Add("ToolLabelOver"+s);
                      break;
 
-                case Tool.SectorDC:
+                case Tool.TMJ:
                      names.Add("ToolTMJOff"+s);
                      names.Add("ToolTMJOn"+s);
                      names.Add("ToolTMJOver"+s);
@@ -282,7 +282,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
                      names.Add("ToolWLOver"+s);
                      break;
 
-                case Tool.NerveCanal:
+                case Tool.Nerve:
                      names.Add("ToolNerveCanalOff"+s);
                      names.Add("ToolNerveCanalOn"+s);
                      names.Add("ToolNerveCanalOver"+s);
@@ -292,7 +292,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
                     names.Add("ToolAngleOn" + s);
                     names.Add("ToolAngleOver" + s);
                     break;
-                case Tool.HuProfile:
+                case Tool.HUProfile:
                     names.Add("ToolHUProfileOff" + s);
                     names.Add("ToolHUProfileOn" + s);
                     names.Add("ToolHUProfileOver" + s);

@@ -93,7 +93,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
 			List<string> offs = new List<string>();
 			switch (view)
 			{
-				case ViewType.Reconstruction:
+				case ViewType._3D:
 					offs.Add("View3DOff" + suffix);
 					offs.Add("View3DOn" + suffix);
 					offs.Add("View3DOver" + suffix);
@@ -130,7 +130,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
 					offs.Add("ViewSagittalOn" + suffix);
 					offs.Add("ViewSagittalOver" + suffix);
 					break;
-				case ViewType.ReconstructionSelected:
+				case ViewType.Selected:
 					offs.Add("ViewSelectedOff" + suffix);
 					offs.Add("ViewSelectedOn" + suffix);
 					offs.Add("ViewSelectedOver" + suffix);
