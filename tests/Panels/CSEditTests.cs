@@ -16,8 +16,9 @@ namespace Tests.Panels
         private static void Choose(CSEdit edit, string button, string menu, string entry)
         {
             PanelHost.Field<Button>(edit, button).PerformClick();
-            var items = PanelHost.Field<ContextMenu>(edit, menu).Items;
-            items.OfType<RadMenuItem>().Single(i => i.Text == entry).PerformClick();
+            var shown = PanelHost.Field<System.Windows.Forms.ContextMenuStrip>(PanelHost.Field<ContextMenu>(edit, menu), "_strip");
+            Assert.True(shown.Visible);
+            shown.Items.Cast<System.Windows.Forms.ToolStripItem>().Single(i => i.Text == entry).PerformClick();
         }
 
         [Fact]
