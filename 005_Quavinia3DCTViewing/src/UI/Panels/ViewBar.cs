@@ -93,7 +93,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
 			List<string> offs = new List<string>();
 			switch (view)
 			{
-				case ViewType.Reconstruction:
+				case ViewType._3D:
 					offs.Add("View3DOff" + suffix);
 					offs.Add("View3DOn" + suffix);
 					offs.Add("View3DOver" + suffix);
@@ -130,7 +130,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
 					offs.Add("ViewSagittalOn" + suffix);
 					offs.Add("ViewSagittalOver" + suffix);
 					break;
-				case ViewType.ReconstructionSelected:
+				case ViewType.Selected:
 					offs.Add("ViewSelectedOff" + suffix);
 					offs.Add("ViewSelectedOn" + suffix);
 					offs.Add("ViewSelectedOver" + suffix);
@@ -210,7 +210,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
 		private void btn_NeedTooltip(ToggleButton btn, ref string value)
 		{
 			ViewType view = (ViewType)btn.Tag;
-			value = Views.FullViewName(view);
+			value = Quavinia.Common.Logic.Entity.Viewing.Views.FullViewName(view);
 		}
 
 		protected override void OnResize(EventArgs e)
