@@ -81,6 +81,25 @@ namespace Tests.Model
             for (int z = 0; z < 100; z++)
                 for (int x = 0; x < mask.GetLength(1); x++)
                     if (mask[z, x] != 0) Assert.InRange(z, 16, 24);
+
+            // a 10 mm wide cross-section 20 mm along the curve, over a 20 mm slab centred on frame
+            // 20: the nerve crosses it as a ring round its middle
+            nct.CurrentAxialFrameNumberNeeded += (out int frame) => frame = 20;
+            nct.StudyPixelSizeNeeded += (out SizeF size) => size = RegionsTests.Pixel;
+            nct.CrossSectionPointsNeeded += (SliceType view, string id, float distance, out float[,] pts) => pan.GetRegionCrossSectionPoints(out pts, distance, 10f);
+            NCTDisplayData cross;
+            nct.GetNerveDisplay(nerve.RegionID, new FrameDescriptor { View = SliceType.CrossSection, FrameNumber = 40, RegionID = pan.RegionID }, pan.RegionID, 20, 10f, 20f, Color.Yellow, out cross);
+            mask = cross.NCTMask;
+            Assert.Equal(40, mask.GetLength(0));
+            Assert.True(Marked(mask) > 0);
+            int middle = mask.GetLength(1) / 2;
+            for (int z = 0; z < mask.GetLength(0); z++)
+                for (int x = 0; x < mask.GetLength(1); x++)
+                    if (mask[z, x] != 0)
+                    {
+                        Assert.InRange(z, 16, 24);
+                        Assert.InRange(x, middle - 4, middle + 4);
+                    }
         }
     }
 }
