@@ -69,6 +69,18 @@ namespace Tests.Model
         }
 
         [Fact]
+        public void ReconstructedStudiesStartWithADentalArch()
+        {
+            Regions regions = new Regions();
+            Assert.Null(regions.CreateDefaultRegion(400, 300, RegionsTests.Pixel));
+            regions.IsReconstructed += (out bool r) => r = true;
+            Panoramic arch = Assert.IsType<Panoramic>(regions.CreateDefaultRegion(400, 300, RegionsTests.Pixel));
+            Assert.Equal(new[] { new Point(100, 225), new Point(140, 105), new Point(180, 60), new Point(220, 60), new Point(260, 105), new Point(300, 225) }, arch.Points);
+            Assert.Same(arch, regions.List[0]);
+            Assert.Equal(arch.NumInterpolatedPoints / 2 * RegionsTests.Pixel.Width, arch.CrossSectionCurrent);
+        }
+
+        [Fact]
         public void ControlPointsAreInsertedAndDeleted()
         {
             Regions regions = new Regions();
