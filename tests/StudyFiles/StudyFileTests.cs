@@ -229,6 +229,27 @@ namespace Tests.StudyFiles
         }
 
         [Fact]
+        public void CopyWithProgressReportsAndCanBeCancelled()
+        {
+            foreach (CopyFileCallbackAction answer in new[] { CopyFileCallbackAction.Cancel, CopyFileCallbackAction.Continue })
+            {
+                string path = Path.Combine(_dir, "copy-" + answer);
+                var writer = new QuaviniaStudyManager { FileName = path, FireCopyFileProgressEvent = true };
+                long reported = 0;
+                writer.CopyFileProgress += (object state, long total, long done, out CopyFileCallbackAction action) => { reported = total; action = answer; };
+                writer.SetParameter(StudyParameter.CubeSizeX, 2);
+                writer.SetParameter(StudyParameter.CubeSizeY, 2);
+                writer.SetParameter(StudyParameter.CubeSizeZ, 1);
+                Assert.True(writer.WriteHeader());
+                Assert.True(writer.WriteFrame(new ushort[2, 2]));
+                bool cancelled = answer == CopyFileCallbackAction.Cancel;
+                Assert.Equal(!cancelled, writer.CloseStudy());
+                Assert.Equal(!cancelled, File.Exists(path));
+                Assert.Equal(524288 + 12 + 8, reported);
+            }
+        }
+
+        [Fact]
         public void VolumeWrittenByHandImplicitAndWithoutPreambleIsRead()
         {
             // (0019,0009) header size, (0019,0030/31) sizes, (0028,0008) frames, implicit VR, no preamble;
