@@ -298,7 +298,7 @@ namespace DICOMLib
                     value = ((Array)value).GetValue(0);
                 return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
             }
-            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
             {
                 return defaultValue;
             }
