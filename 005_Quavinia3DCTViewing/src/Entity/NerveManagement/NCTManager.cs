@@ -6,24 +6,13 @@ using System.Runtime.InteropServices;
 using Quavinia._3DCT.Viewing.Entity.Regions;
 using Quavinia.Common.Declarations;
 using Quavinia.Common.Logic.Entity.Drawing;
-using Quavinia.Common.Utilities;
 using DICOMLib;
 
 namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
 {
     #region Custom Delegates
 
-    public delegate void NCTManagerPanoramicPointsDelegate(SliceType sliceType, string panoramicID, out float[,] panoramicArea);
-    public delegate void NCTManagerCrossSectionPointsDelegate(SliceType sliceType, string panoramicID, float locationX, out float[,] crossSectionArea);
-
-    public delegate void NCTManagerNervePointsAndRadiusDelegate(string nerveID, out float[,] nervePoints, out bool[] selectedHandles, out float[,] nerveCurveReducedPts, out float radius, out SizeF pixelSize);
-
-    public delegate void NCTManagerCurrentAxialFrameNumberDelegate(out int currentFrameNumber);
-    public delegate void NCTManagerPixelSizeDelegate(out SizeF pixelSize);
     public delegate void NCTManagerDimensionDelegate(out int dimension);
-    public delegate void NCTManagerStudyDimenstionsDelegate(out int dimension, string dimensionName);
-
-    public delegate void NCTManagerPanoramicSettingsDelegate(SliceType sliceType, string panoramicID, out PanoramicSettingsDescriptor panSettings);
 
     #endregion
 
@@ -71,17 +60,17 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
 
             switch (desc.View)
             {
-                case SliceType.AxialReformat:
+                case SliceType.Axial:
                     pt3D[0] = pt.X;
                     pt3D[1] = pt.Y;
                     pt3D[2] = desc.FrameNumber;
                     break;
-                case SliceType.CoronalReformat:
+                case SliceType.Coronal:
                     pt3D[0] = pt.X;
                     pt3D[1] = desc.FrameNumber;
                     pt3D[2] = pt.Y;
                     break;
-                case SliceType.SagittalReformat:
+                case SliceType.Sagittal:
                     int dim = 0;
                     if (StudyDimensionNeeded != null)
                         StudyDimensionNeeded(out dim, "y");
@@ -95,9 +84,9 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
                     break;
 
                 case SliceType.Panoramic:
-                case SliceType.CrossSectionLeftPanoramic:
-                case SliceType.CrossSectionRightPanoramic:
-                case SliceType.CrossSectionCenterPanoramic:
+                case SliceType.TMJLeft:
+                case SliceType.TMJRight:
+                case SliceType.Oblique:
                     float[,] panArea = null;
                     if (PanoramicPointsNeeded != null)
                         PanoramicPointsNeeded(desc.View, string.Empty, out panArea);
@@ -118,10 +107,10 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
                     }
                     break;
 
-                case SliceType.RightCrossSection:
-                case SliceType.LeftCrossSection:
-                case SliceType.ISCrossSection:
-                case SliceType.CenterCrossSection:
+                case SliceType.CrossSectionTMJRight:
+                case SliceType.CrossSectionTMJLeft:
+                case SliceType.CrossSectionOblique:
+                case SliceType.CrossSection:
 
                     float[,] csArea = null;
 
@@ -291,28 +280,28 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
 
             switch (desc.View)
             {
-                case SliceType.AxialReformat:
+                case SliceType.Axial:
                     GetNerveDisplayForAxialView(ref nctData);
                     break;
-                case SliceType.CoronalReformat:
+                case SliceType.Coronal:
                     GetNerveDisplayForCoronalView(ref nctData);
                     break;
-                case SliceType.SagittalReformat:
+                case SliceType.Sagittal:
                     GetNerveDisplayForSagittalView(ref nctData);
                     break;
                 case SliceType.Panoramic:
-                case SliceType.CrossSectionCenterPanoramic:
-                case SliceType.CrossSectionLeftPanoramic:
-                case SliceType.CrossSectionRightPanoramic:
+                case SliceType.Oblique:
+                case SliceType.TMJLeft:
+                case SliceType.TMJRight:
                     GetNerveDisplayForPanoramicView(ref nctData);
                     break;
-                case SliceType.RightCrossSection:
-                case SliceType.LeftCrossSection:
-                case SliceType.ISCrossSection:
-                case SliceType.CenterCrossSection:
+                case SliceType.CrossSectionTMJRight:
+                case SliceType.CrossSectionTMJLeft:
+                case SliceType.CrossSectionOblique:
+                case SliceType.CrossSection:
                     GetNerveDisplayForCrossSectionView(ref nctData);
                     break;
-                case SliceType.ThreeDimension:
+                case SliceType._3D:
                     break;
                 case SliceType.ThreeH:
                     break;
@@ -602,7 +591,7 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
 
             // The IS cross-section mask is transposed, and Transpose is flagged so drawing swaps
             // axes to match.
-            if (sType == SliceType.ISCrossSection)
+            if (sType == SliceType.CrossSectionOblique)
             {
                 nctData.Transpose = true;
                 nctData.NCTMask = TransposeMatrix(nctMask);

@@ -2,15 +2,11 @@ using System;
 using System.Drawing;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
-using Quavinia.Common.Logic.Entity.Serialization;
 using Quavinia.Common.Resources;
 using Quavinia.Common.Logic;
 using Quavinia.Common.Declarations;
 using Quavinia.Common.DICOMLib;
-using Quavinia.Common.Real.Service.Entity;
-using Quavinia.Common.Exceptions;
 using System.Runtime.InteropServices;
-using Quavinia.Common.Declarations.Constant;
 using Quavinia.Common.Logic.Entity;
 
 namespace Quavinia._3DCT.Viewing.Entity.Regions
@@ -19,7 +15,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 	/// <summary>
 	/// provides the concept of Rectangle on the standard region
 	/// </summary>
-	public class Rectangle : ShapeRegion
+	public class RectangleRegion : ShapeRegion
 	{
         public override void CustomPaint2D(Graphics gr, System.Drawing.Rectangle clientRectangle, Point pan, double zoom)
         {
@@ -56,7 +52,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 		/// </summary>
 		/// <param name="firstPoint">starting point</param>
 		/// <param name="secondPoint">ending point</param>
-		public Rectangle(Point firstPoint, Point secondPoint)
+		public RectangleRegion(Point firstPoint, Point secondPoint)
 		{
 			string parentRegionID = "";
 			FrameDescriptor desc = new FrameDescriptor();
@@ -72,7 +68,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 		/// </summary>
 		/// <param name="firstPoint">starting point</param>
 		/// <param name="secondPoint">ending point</param>
-		public Rectangle(Point firstPoint, Point secondPoint, FrameDescriptor desc, string parentRegionID, SizeF pixelSize)
+		public RectangleRegion(Point firstPoint, Point secondPoint, FrameDescriptor desc, string parentRegionID, SizeF pixelSize)
 		{
 			RectangleConstructor(firstPoint, secondPoint, desc, parentRegionID, pixelSize);
 		}

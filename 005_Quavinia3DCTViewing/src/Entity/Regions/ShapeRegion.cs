@@ -3,30 +3,15 @@ using System.Collections.Generic;
 using System.Text;
 using Quavinia.Common.Logic.Entity.Drawing;
 using System.Drawing;
-using Quavinia.Common.Logic.Entity.Serialization;
 using Quavinia.Common.DICOMLib;
-using Quavinia.Common.Real.Service.Entity;
 using Quavinia.Common.Logic;
 using Quavinia.Common.Declarations;
 using System.Runtime.InteropServices;
-using Quavinia.Common.Declarations.Constant;
 using Quavinia.Common.Resources;
 using Quavinia.Common.Logic.Entity.Viewing;
-using Quavinia.Common.Exceptions;
 
 namespace Quavinia._3DCT.Viewing.Entity.Regions
 {
-	/// <summary>
-	/// encapsulates the remote signature
-	/// </summary>
-	/// <param name="region"></param>
-	/// <param name="data"></param>
-	public delegate void RegionPictureDataDelegate(Region2D region, ref ushort[,] data);
-	/// <summary>
-	/// The handler reports whether the study is reconstructed; when it is, the mean is shifted by
-	/// -1000.
-	/// </summary>
-	public delegate void RegionStudyTypeDelegate(out Boolean value);
 
 	/// <summary>
 	/// provides the base concept of shape region
@@ -115,7 +100,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
             // The flag forces fresh pixel data and statistics on the next paint; subclasses clear
             // it after printing.
             studyRotated = true;
-            this.FireActionFinished(RegionState.None);
+            this.FireActionFinished(RegionState.Completed);
         }
 
 		#region [specifics...]

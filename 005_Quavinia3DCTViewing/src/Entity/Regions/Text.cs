@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using System.Drawing;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Resources;
-using Quavinia.Common.Resources.XML;
 
 namespace Quavinia._3DCT.Viewing.Entity.Regions
 {
@@ -20,7 +19,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
                 _points[1].Y), clientRectangle, pan, zoom);
             // The frame is drawn only after placement has finished. While the note is being added,
             // only the text is drawn.
-            if (RegState != RegionState.Adding)
+            if (RegState != RegionState.Creating)
             {
                 // The corners may be placed in any order, so the top-left corner is the minimum of
                 // each axis.
@@ -88,7 +87,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 
         private void TextConstructor(Point firstPoint, Point secondPoint, FrameDescriptor desc, string parentRegionID, SizeF pixelSize)
         {
-             _type = RegionTypeNames.Text;
+             _type = "Text";
             _points = new Point[2];
             _points[0] = new Point(firstPoint.X, firstPoint.Y);
             _points[1] = new Point(secondPoint.X, secondPoint.Y);

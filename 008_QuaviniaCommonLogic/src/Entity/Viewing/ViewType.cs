@@ -21,6 +21,7 @@ namespace Quavinia.Common.Logic.Entity.Viewing
         CrossSection,
         Oblique,
         CrossSectionTMJLeft,
-        CrossSectionTMJRight
+        CrossSectionTMJRight,
+        SimpleCoronal
     }
 }
