@@ -46,17 +46,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
     }
 
     /// <summary>
-    /// Enumeration of the mouse states.
-    /// </summary>
-    public enum MouseState
-    {
-        Zoom = 0,
-        WL,
-        Select,
-        Preset
-    }
-
-    /// <summary>
     /// Possible stop state while downsampling.
     /// </summary>
     public enum StopState
