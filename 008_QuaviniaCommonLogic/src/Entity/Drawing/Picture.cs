@@ -75,6 +75,34 @@ namespace Quavinia.Common.Logic.Entity.Drawing
         }
 
         /// <summary>
+        /// Takes the bitmap from the pixel bits of a device-independent bitmap (no header; rows
+        /// bottom-up, 24 or 32 bits a pixel, rows padded to 4 bytes) of the picture's Size, as the
+        /// 3-D view's screenshot gives them.
+        /// </summary>
+        public void SetBitmap(byte[] dibPixels)
+        {
+            int w = Size.Width, h = Size.Height;
+            if (dibPixels == null || w <= 0 || h <= 0) return;
+            int stride = dibPixels.Length / h;
+            int bytesPerPixel = stride / w >= 4 ? 4 : 3;
+            Bitmap bmp = new Bitmap(w, h, PixelFormat.Format32bppArgb);
+            BitmapData bd = bmp.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+            int[] pixels = new int[bd.Stride / 4 * h];
+            for (int y = 0; y < h; y++)
+            {
+                int row = (h - 1 - y) * stride;
+                for (int x = 0; x < w; x++)
+                {
+                    int i = row + x * bytesPerPixel;
+                    pixels[y * (bd.Stride / 4) + x] = Color.FromArgb(dibPixels[i + 2], dibPixels[i + 1], dibPixels[i]).ToArgb();
+                }
+            }
+            Marshal.Copy(pixels, 0, bd.Scan0, pixels.Length);
+            bmp.UnlockBits(bd);
+            Bitmap = bmp;
+        }
+
+        /// <summary>
         /// Rebuilds the bitmap from the data, the offset, the scaling and the palette.
         /// </summary>
         public override void Refresh()
