@@ -100,6 +100,21 @@ namespace Tests.Model
                         Assert.InRange(z, 16, 24);
                         Assert.InRange(x, middle - 4, middle + 4);
                     }
+
+            // a control point is inserted where the axial frame shows the canal, and deleted again
+            regions.NerveDisplayDataNeeded += (string id, FrameDescriptor desc, Color color, out NCTDisplayData data) =>
+                nct.GetNerveDisplay(id, desc, pan.RegionID, 20, 10f, 20f, color, out data);
+            FrameDescriptor axialFrame = new FrameDescriptor { View = SliceType.Axial, FrameNumber = 20 };
+            int edited = 0;
+            regions.Edited += r => edited++;
+            nerve.InsertPoint(new Point(36, 50), axialFrame);
+            Assert.Equal(4, nerve.Points.GetLength(0));
+            Assert.Equal(new float[] { 36, 50, 20 }, new[] { nerve.Points[1, 0], nerve.Points[1, 1], nerve.Points[1, 2] });
+            Assert.Equal(1, edited);
+            nct.HandleNerveRegionChange(nerve.RegionID);
+            nerve.DeletePoint(new Point(36, 50), 1.0, axialFrame);
+            Assert.Equal(3, nerve.Points.GetLength(0));
+            Assert.Equal(2, edited);
         }
     }
 }

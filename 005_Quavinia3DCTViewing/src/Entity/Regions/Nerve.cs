@@ -903,7 +903,6 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 			if (inserted)
 			{
 				SaveRegionPointsState(false);
-				FireEdited();
 			}
 		}
 
