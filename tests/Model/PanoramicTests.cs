@@ -69,6 +69,18 @@ namespace Tests.Model
         }
 
         [Fact]
+        public void ReconstructedStudiesStartWithADentalArch()
+        {
+            Regions regions = new Regions();
+            Assert.Null(regions.CreateDefaultRegion(400, 300, RegionsTests.Pixel));
+            regions.IsReconstructed += (out bool r) => r = true;
+            Panoramic arch = Assert.IsType<Panoramic>(regions.CreateDefaultRegion(400, 300, RegionsTests.Pixel));
+            Assert.Equal(new[] { new Point(100, 225), new Point(140, 105), new Point(180, 60), new Point(220, 60), new Point(260, 105), new Point(300, 225) }, arch.Points);
+            Assert.Same(arch, regions.List[0]);
+            Assert.Equal(arch.NumInterpolatedPoints / 2 * RegionsTests.Pixel.Width, arch.CrossSectionCurrent);
+        }
+
+        [Fact]
         public void ControlPointsAreInsertedAndDeleted()
         {
             Regions regions = new Regions();
@@ -132,13 +144,13 @@ namespace Tests.Model
             manager.PanoramicFrameNeeded += (out ushort[,] data, float[,] p, float[,] o1, float[,] o2, float t, double[] m, bool orig, bool mip, out LoadFrameStatus s) =>
             {
                 panoramics++;
-                data = new ushort[10, p.GetLength(0)];
+                data = new ushort[p.GetLength(0), 10];
                 s = LoadFrameStatus.OK;
             };
             manager.CrossSectionFrameNeeded += (out ushort[,] data, float[,] p, float[,] o1, float[,] o2, float t, int ax, int h, double[] m, bool orig, bool mip, out LoadFrameStatus s) =>
             {
                 sections++;
-                data = new ushort[h, p.GetLength(0)];
+                data = new ushort[p.GetLength(0), h];
                 s = LoadFrameStatus.OK;
             };
             double[] rotation = { 1, 0, 0, 0, 1, 0, 0, 0, 1 };
@@ -151,7 +163,7 @@ namespace Tests.Model
             };
 
             PanoramicDisplayData first = manager.GetPanoramicDisplay(request(SliceType.Panoramic, 0));
-            Assert.Equal(pan.NumInterpolatedPoints, first.PanoramicData.GetLength(1));
+            Assert.Equal(pan.NumInterpolatedPoints, first.PanoramicData.GetLength(0));
             Assert.Same(first, manager.GetPanoramicDisplay(request(SliceType.Panoramic, 0)));
             Assert.NotNull(manager.GetPanoramicDisplay(request(SliceType.CrossSection, 100)).PanoramicData);
             manager.GetPanoramicDisplay(request(SliceType.CrossSection, 100));

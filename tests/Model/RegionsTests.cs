@@ -102,13 +102,13 @@ namespace Tests.Model
             ushort[,] data = new ushort[100, 100];
             for (int y = 0; y < 100; y++)
                 for (int x = 0; x < 100; x++)
-                    data[y, x] = (ushort)(100 + x);
+                    data[x, y] = (ushort)(100 + x);
             Regions regions = new Regions();
             regions.PictureDataNeeded += (Region r, ref ushort[,] d) => d = data;
             RegionsLayer layer = NewLayer(regions);
 
             Draw(layer, Tool.Rectangle, false, new Point(10, 20), new Point(20, 30));
-            Draw(layer, Tool.Ellipse, false, new Point(40, 40), new Point(60, 60));
+            Draw(layer, Tool.Elipse, false, new Point(40, 40), new Point(60, 60));
             Paint(layer);
 
             RectangleRegion rect = Assert.IsType<RectangleRegion>(regions.List[0]);
@@ -182,9 +182,17 @@ namespace Tests.Model
             rect.MenuItems(out items, new Point(20, 25), 1.0, layer.FrameDesc);
             Assert.Contains(items, i => i.ItemName == RegionManagingItem.ItemSetWaterAtt);
 
-            // a child goes with its parent
-            Region child = regions.CreateRegionByTool(Tool.Distance, new PointF(1, 1), layer.FrameDesc, rect.RegionID, Pixel);
-            regions.Add(child);
+            // the list reports each change of selection once
+            int selections = 0;
+            regions.SelectionChanged += r => selections++;
+            regions.UnselectAllRegions();
+            Assert.Equal(1, selections);
+
+            // a child, drawn while the view names a parent, goes with its parent
+            layer.ParentRegionIDNeeded += (ref string id) => id = rect.RegionID;
+            Draw(layer, Tool.Angle, false, new Point(100, 100), new Point(100, 150), new Point(150, 150));
+            Region child = regions.List[1];
+            Assert.Equal(rect.RegionID, child.ParentRegionID);
             List<Region> removed = new List<Region>();
             regions.Removed += r => removed.Add(r);
             regions.Remove(rect);

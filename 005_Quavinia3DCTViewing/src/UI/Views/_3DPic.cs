@@ -1399,5 +1399,13 @@ namespace Quavinia._3DCT.Viewing.UI.Views
     }
 
     #region TYPES
-    #endregion
+
+    public enum MouseState
+    {
+        Zoom,
+        WL,
+        Select,
+        Preset,
+        None
+    }    #endregion
 }

@@ -1,5 +1,5 @@
 /*
- * One frame as shown: its pixel values (Data[row, column]), shown through the display offset and
+ * One frame as shown: its pixel values (Data[x, y], as the study serves frames), shown through the display offset and
  * scaling (index = value / Scaling + Offset, clamped to 0..255) and a palette as a bitmap that
  * Paint draws with the pan and zoom of the view.
  */
@@ -31,7 +31,7 @@ namespace Quavinia.Common.Logic.Entity.Drawing
             set
             {
                 _data = value;
-                Size = value == null ? new Size(0, 0) : new Size(value.GetLength(1), value.GetLength(0));
+                Size = value == null ? new Size(0, 0) : new Size(value.GetLength(0), value.GetLength(1));
             }
         }
 
@@ -70,8 +70,36 @@ namespace Quavinia.Common.Logic.Entity.Drawing
         /// </summary>
         public int GetPixelValue(int x, int y)
         {
-            if (_data == null || x < 0 || y < 0 || y >= _data.GetLength(0) || x >= _data.GetLength(1)) return -1;
-            return _data[y, x];
+            if (_data == null || x < 0 || y < 0 || x >= _data.GetLength(0) || y >= _data.GetLength(1)) return -1;
+            return _data[x, y];
+        }
+
+        /// <summary>
+        /// Takes the bitmap from the pixel bits of a device-independent bitmap (no header; rows
+        /// bottom-up, 24 or 32 bits a pixel, rows padded to 4 bytes) of the picture's Size, as the
+        /// 3-D view's screenshot gives them.
+        /// </summary>
+        public void SetBitmap(byte[] dibPixels)
+        {
+            int w = Size.Width, h = Size.Height;
+            if (dibPixels == null || w <= 0 || h <= 0) return;
+            int stride = dibPixels.Length / h;
+            int bytesPerPixel = stride / w >= 4 ? 4 : 3;
+            Bitmap bmp = new Bitmap(w, h, PixelFormat.Format32bppArgb);
+            BitmapData bd = bmp.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+            int[] pixels = new int[bd.Stride / 4 * h];
+            for (int y = 0; y < h; y++)
+            {
+                int row = (h - 1 - y) * stride;
+                for (int x = 0; x < w; x++)
+                {
+                    int i = row + x * bytesPerPixel;
+                    pixels[y * (bd.Stride / 4) + x] = Color.FromArgb(dibPixels[i + 2], dibPixels[i + 1], dibPixels[i]).ToArgb();
+                }
+            }
+            Marshal.Copy(pixels, 0, bd.Scan0, pixels.Length);
+            bmp.UnlockBits(bd);
+            Bitmap = bmp;
         }
 
         /// <summary>
@@ -80,7 +108,7 @@ namespace Quavinia.Common.Logic.Entity.Drawing
         public override void Refresh()
         {
             if (_data == null) return;
-            int h = _data.GetLength(0), w = _data.GetLength(1);
+            int w = _data.GetLength(0), h = _data.GetLength(1);
             if (w == 0 || h == 0) return;
             double scaling = _scaling == 0 ? 1 : _scaling;
             int[] argb = new int[Palette.NumColors];
@@ -93,7 +121,7 @@ namespace Quavinia.Common.Logic.Entity.Drawing
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
                 {
-                    double index = _data[y, x] / scaling + _offset;
+                    double index = _data[x, y] / scaling + _offset;
                     int i = index < 0 ? 0 : index > 255 ? 255 : (int)index;
                     pixels[y * stride + x] = argb[i];
                 }
