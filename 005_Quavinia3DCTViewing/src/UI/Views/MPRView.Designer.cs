@@ -79,7 +79,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // 
             // axialView
             // 
-            this.axialView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Zoom;
+            this.axialView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
             this.axialView.Cursor = System.Windows.Forms.Cursors.Arrow;
             this.axialView.ForeColor = System.Drawing.Color.Green;
             this.axialView.FrameNumber = 1;
@@ -97,12 +97,12 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             this.axialView.SliceThickness = 0.4F;
             this.axialView.TabIndex = 0;
             this.axialView.VerticalHairlinePosition = 0;
-            this.axialView.View = DICOMLib.SliceType.Transverse;
+            this.axialView.View = DICOMLib.SliceType.Axial;
             this.axialView.Zoom = 1;
             // 
             // sagittalView
             // 
-            this.sagittalView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Zoom;
+            this.sagittalView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
             this.sagittalView.Cursor = System.Windows.Forms.Cursors.Arrow;
             this.sagittalView.ForeColor = System.Drawing.Color.Green;
             this.sagittalView.FrameNumber = 1;
@@ -120,12 +120,12 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             this.sagittalView.SliceThickness = 0.4F;
             this.sagittalView.TabIndex = 0;
             this.sagittalView.VerticalHairlinePosition = 0;
-            this.sagittalView.View = DICOMLib.SliceType.Transverse;
+            this.sagittalView.View = DICOMLib.SliceType.Axial;
             this.sagittalView.Zoom = 1;
             // 
             // coronalView
             // 
-            this.coronalView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Zoom;
+            this.coronalView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
             this.coronalView.Cursor = System.Windows.Forms.Cursors.Arrow;
             this.coronalView.ForeColor = System.Drawing.Color.Green;
             this.coronalView.FrameNumber = 1;
@@ -143,7 +143,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             this.coronalView.SliceThickness = 0.4F;
             this.coronalView.TabIndex = 0;
             this.coronalView.VerticalHairlinePosition = 0;
-            this.coronalView.View = DICOMLib.SliceType.Transverse;
+            this.coronalView.View = DICOMLib.SliceType.Axial;
             this.coronalView.Zoom = 1;
             // 
             // pnl3D

@@ -122,7 +122,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		double[] _rotationMatrix = new double[9];
 		_3DView view3D = null;
 
-		Tool _currentTool = Tool.Zoom;
+		Tool _currentTool = Tool.Pan;
 
 		Regions _regions = null;
 
@@ -136,7 +136,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // and sagittalView shows SliceType.Coronal. Every switch on SliceType in this class
             // follows this mapping, so a Sagittal case drives coronalView and a Coronal case
             // drives sagittalView.
-            axialView.View = SliceType.Transverse;
+            axialView.View = SliceType.Axial;
             coronalView.View = SliceType.Sagittal;
             sagittalView.View = SliceType.Coronal;
 
@@ -257,7 +257,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			PictureView view = (PictureView)sender;
 			switch (view.View)
 			{
-			case SliceType.Transverse:
+			case SliceType.Axial:
 				value = Math.Max(1, Math.Min(sagittalView.NumFrames, value));
 				sagittalView.FrameNumber = value;
 				break;
@@ -286,7 +286,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			PictureView view = (PictureView)sender;
 			switch (view.View)
 			{
-			case SliceType.Transverse:
+			case SliceType.Axial:
 				value = Math.Max(1, Math.Min(coronalView.NumFrames, value));
 				coronalView.FrameNumber = value;
 				break;
@@ -451,7 +451,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		{
 			switch (sender.View)
 			{
-			case SliceType.Transverse:
+			case SliceType.Axial:
 				axialView.RefreshAll();
 				coronalView.RefreshAll();
 				sagittalView.RefreshAll();
@@ -574,7 +574,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			int direction = 0;
 			switch (view)
 			{
-			case SliceType.Transverse:
+			case SliceType.Axial:
 				direction = 2;
 				break;
 			case SliceType.Sagittal:
@@ -754,7 +754,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
             switch (view.View)
             {
-                case SliceType.Transverse:
+                case SliceType.Axial:
                     slice1 = Math.Max(1, Math.Min(coronalView.NumFrames, horz));
                     slice2 = Math.Max(1, Math.Min(sagittalView.NumFrames, vert));
                     if (redoFrames)
@@ -833,7 +833,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 			switch (view.View)
 			{
-			case SliceType.Transverse:
+			case SliceType.Axial:
 				value = Math.Max(1, Math.Min(coronalView.NumFrames, value));
 				if (view.HandleHairlinesChanging)
 					coronalView.FrameNumber = value;
@@ -867,7 +867,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			PictureView view = (PictureView)sender;
 			switch (view.View)
 			{
-			case SliceType.Transverse:
+			case SliceType.Axial:
 				value = Math.Max(1, Math.Min(sagittalView.NumFrames, value));
 				if (view.HandleHairlinesChanging)
 					sagittalView.FrameNumber = value;
@@ -933,7 +933,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				if (value != null)
 				{
 					value.FrameDesc.RegionID = "";
-					value.AxialLocation = AxialPanelLocation.Main;
+					value.AxialLocation = AxialPanelLocation.MPR;
                     value.CurrentTool = _currentTool;
 					// The view is detached from its previous parent and placed in this control,
 					// and then the layout is recomputed so it fills the axial area.
@@ -958,7 +958,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			{
 			// This follows the crossed mapping: a Sagittal request reads coronalView and a Coronal
 			// request reads sagittalView.
-			case SliceType.Transverse:
+			case SliceType.Axial:
 				return axialView.FrameNumber;
 			case SliceType.Sagittal:
 				return coronalView.FrameNumber;
@@ -1127,7 +1127,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			coronalView.SetHairlinesPosition(axialView.FrameNumber, sagittalView.FrameNumber);
 			sagittalView.SetHairlinesPosition(axialView.FrameNumber,coronalView.NumFrames - coronalView.FrameNumber + 1);
 			if (CurrentFrameChanged != null)
-				CurrentFrameChanged(SliceType.Transverse, axialView.FrameNumber); 
+				CurrentFrameChanged(SliceType.Axial, axialView.FrameNumber); 
 		}
 
 		/// <summary>
@@ -1151,7 +1151,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		{
 			switch (reg.FrameDesc.View)
 			{
-			case SliceType.Transverse:
+			case SliceType.Axial:
 				if(axialView.FrameNumber != reg.FrameDesc.FrameNumber)
 					axialView.FrameNumber = reg.FrameDesc.FrameNumber;
 				break;
@@ -1190,7 +1190,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		{
 			switch (view)
 			{
-			case SliceType.Transverse:
+			case SliceType.Axial:
 				axialView.SelectionMarksLayer.HorizontalMarksList = horizontalMarks;
 				axialView.SelectionMarksLayer.VerticalMarksList = verticalMarks;
 				break;
@@ -1503,7 +1503,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			// GetValue falls back to them.
 			if (NeedDefaultWindowLevel != null)
 			{
-				NeedDefaultWindowLevel(ViewType.View2D, out win, out lev);
+				NeedDefaultWindowLevel(ViewType.MPR, out win, out lev);
 			}
 			//--restoring window/level
 			
@@ -1767,7 +1767,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		{
 			switch (sliceType)
 			{
-				case SliceType.Transverse:
+				case SliceType.Axial:
 					axialView.SliceThickness = val;
 					break;
 				case SliceType.Sagittal:

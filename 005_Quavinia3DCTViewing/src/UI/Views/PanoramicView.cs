@@ -128,14 +128,14 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			// Set oblique view settings
 
 			otpView.ShowOverlay = _showOverlay;
-			otpView.FrameDesc.View = SliceType.TransveresPanoramic;
+			otpView.FrameDesc.View = SliceType.Panoramic;
 			vertSplit.MouseDown += new MouseEventHandler(vertSplit_MouseDown);
 			vertSplit.MouseMove += new MouseEventHandler(vertSplit_MouseMove);
 			vertSplit.MouseUp += new MouseEventHandler(vertSplit_MouseUp);
 			horSplit.MouseDown += new MouseEventHandler(horSplit_MouseDown);
 			horSplit.MouseMove += new MouseEventHandler(horSplit_MouseMove);
 			horSplit.MouseUp += new MouseEventHandler(horSplit_MouseUp);
-			otpView.View = SliceType.TransveresPanoramic;
+			otpView.View = SliceType.Panoramic;
 			otpView.ShowSliceThickness = true;
 			otpView.ShowSelection = true;
 			otpView.ShowHairlines = true;
@@ -165,7 +165,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			csView.DisplayDistance = true;
 			csView.DisplaySelection = false;
 			csView.ShowZoom = false;
-			csView.ViewStateDesc.VType = ViewType.CSOblique;
+			csView.ViewStateDesc.VType = ViewType.CrossSection;
 			csView.PictureNeeded += new PictureNeededDelegate(csView_PictureNeeded);
 			csView.FrameDescAndViewStateNeeded += new SelectedPicFrameDescAndViewStateNeeded(csView_FrameDescAndViewStateNeeded);
 			csView.MarkedPictureChanged += new BaseDelegate(csView_MarkedPictureChanged);
@@ -264,7 +264,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			// set.
 			desc.RegionID = _currentRegion.RegionID;
 			desc.FrameNumber = ordinalNumber;
-            desc.View = _currentRegion is Oblique ? SliceType.CrossSectionalOblique : SliceType.CrossSectional;
+            desc.View = _currentRegion is Oblique ? SliceType.CrossSectionOblique : SliceType.CrossSection;
 		}
 		private void csView_PictureNeeded(FrameDescriptor desc, ViewState vs, out Picture pictrue)
 		{
@@ -327,7 +327,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		}
 		private void otpView_SelectionMarksNeeded(ref List<int> marksList, SliceType marksView)
 		{
-			if (marksView == SliceType.CrossSectional || marksView == SliceType.CrossSectionalOblique)
+			if (marksView == SliceType.CrossSection || marksView == SliceType.CrossSectionOblique)
 			{
 				marksList = csView.SelectedPictures;
 			}
@@ -340,7 +340,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			{
 				FrameDescriptor frameDesc2 = new FrameDescriptor();
 				frameDesc2.RegionID = _currentRegion.RegionID;
-			    frameDesc2.View = _currentRegion is Oblique ? SliceType.TransveresObliquePanoramic : SliceType.TransveresPanoramic;
+			    frameDesc2.View = _currentRegion is Oblique ? SliceType.Oblique : SliceType.Panoramic;
 				CheckSelected(sender,frameDesc2,out sel);
 			}
 		}
@@ -353,7 +353,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				frameDesc2.RegionID = _currentRegion.RegionID;
 				// Assumes the extruded view holds a single picture, so the frame is always 1.
 				frameDesc2.FrameNumber = 1; // We suppose that on extruded view there is one picture
-				frameDesc2.View = _currentRegion is Oblique ? SliceType.TransveresObliquePanoramic : SliceType.TransveresPanoramic;
+				frameDesc2.View = _currentRegion is Oblique ? SliceType.Oblique : SliceType.Panoramic;
 				SelectionChanged(sender,frameDesc2);
 				sender.Invalidate();
 			}
@@ -462,8 +462,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			PictureView pictureView = (PictureView)sender;
 			switch (pictureView.View)
 			{
-				case SliceType.TransveresObliquePanoramic:
-				case SliceType.TransveresPanoramic:					
+				case SliceType.Oblique:
+				case SliceType.Panoramic:					
 					// Clamps to the panoramic's interpolated point range, then snaps to the
 					// nearest step boundary counted from 1. Example: PictureStep 4, value 7 gives
 					// m = 2, which is not above 2, so value becomes 5; value 8 gives m = 3, so
@@ -511,8 +511,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             PictureView pictureView = (PictureView)sender;
 			switch (pictureView.View)
 			{
-				case SliceType.TransveresObliquePanoramic:
-				case SliceType.TransveresPanoramic:					
+				case SliceType.Oblique:
+				case SliceType.Panoramic:					
 					// The horizontal hairline indexes axial frames, so it is clamped to
 					// 1..NumFrames of the axial view. This reads _axialView without a null check,
 					// so an axial view must be attached before hairlines move.
@@ -599,7 +599,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				Picture pic;
                 FrameDescriptor desc2 = new FrameDescriptor();
                 desc2.Copy(desc);
-                desc2.View = _currentRegion is Oblique ? SliceType.TransveresObliquePanoramic : SliceType.TransveresPanoramic;
+                desc2.View = _currentRegion is Oblique ? SliceType.Oblique : SliceType.Panoramic;
 				desc2.RegionID = this._currentRegion.RegionID;
 
                 NeedPicture(desc2, vs, out pic);
@@ -673,7 +673,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				FrameDescriptor desc2 = new FrameDescriptor();
 				desc2.RegionID = _currentRegion.RegionID;
 				desc2.FrameNumber = ordinalNumber;
-                desc2.View = _currentRegion is Oblique ? SliceType.CrossSectionalOblique : SliceType.CrossSectional;
+                desc2.View = _currentRegion is Oblique ? SliceType.CrossSectionOblique : SliceType.CrossSection;
 				NeedPicture(desc2, vs, out pic);
 			}
 			else
@@ -681,7 +681,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				pic = null;
 			}
 
-			desc.View = _currentRegion is Oblique ? SliceType.CrossSectionalOblique : SliceType.CrossSectional;
+			desc.View = _currentRegion is Oblique ? SliceType.CrossSectionOblique : SliceType.CrossSection;
 			desc.FrameNumber = ordinalNumber;
 		}
 
@@ -702,7 +702,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				foreach (int frameNumber in csSelection)
 				{
 					frameDesc = new FrameDescriptor();
-                    frameDesc.View = _currentRegion is Oblique ? SliceType.CrossSectionalOblique : SliceType.CrossSectional;
+                    frameDesc.View = _currentRegion is Oblique ? SliceType.CrossSectionOblique : SliceType.CrossSection;
 					frameDesc.FrameNumber = frameNumber;
 					frameDesc.RegionID = _currentRegion.RegionID;
 					descList.Add(frameDesc);
@@ -776,9 +776,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 					if (this._currentRegion != null)
 						AxialView.FrameDesc.RegionID = _currentRegion.RegionID;
 
-					(value).AxialLocation = AxialPanelLocation.AxialPanel;
+					(value).AxialLocation = AxialPanelLocation.Panoramic;
 					if (_currentRegion != null && _currentRegion is Oblique)
-						(value).AxialLocation = AxialPanelLocation.AxialPanelFromOblique;
+						(value).AxialLocation = AxialPanelLocation.Oblique;
 					
 					_axialView.CurrentFrameChanged += new BaseDelegate(_axialView_CurrentFrameChanged);
 					_axialView.PicturePanChanged += new BaseDelegate(_axialView_PicturePanChanged);
@@ -1013,9 +1013,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 					if (AxialView != null)
 					{
 						if (_currentRegion is Oblique)
-							AxialView.FrameDesc.AxialLocation = AxialPanelLocation.AxialPanelFromOblique;
+							AxialView.FrameDesc.AxialLocation = AxialPanelLocation.Oblique;
 						else
-							AxialView.FrameDesc.AxialLocation = AxialPanelLocation.AxialPanel;
+							AxialView.FrameDesc.AxialLocation = AxialPanelLocation.Panoramic;
 						AxialView.FrameDesc.RegionID = value.RegionID;
 					}
 					_currentRegion.ActionCompleted += new RegionDelegate(_currentRegion_ActionCompleted);
@@ -1090,9 +1090,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		{
 			ViewState vsInitial = new ViewState();
 			if (_currentRegion is Oblique)
-				vsInitial.VType = ViewType.OTPOblique;
+				vsInitial.VType = ViewType.Oblique;
 			else
-				vsInitial.VType = ViewType.OTP;
+				vsInitial.VType = ViewType.Panoramic;
 			if (_currentRegion.PanoramicSettings.PanoramicStateDescriptor != null)
 			{
 				vsInitial = _currentRegion.PanoramicSettings.PanoramicStateDescriptor;
@@ -1505,7 +1505,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			this.csView.Thickness = 0.4f;
 			csViewState1.Level = 0;
 			csViewState1.Mip = false;
-			csViewState1.VType = Quavinia.Common.Logic.Entity.Viewing.ViewType.Real;
+			csViewState1.VType = Quavinia.Common.Logic.Entity.Viewing.ViewType.CrossSection;
 			csViewState1.Window = 0;
 			this.csView.ViewStateDesc = csViewState1;
 			//
@@ -1554,7 +1554,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			this.otpView.TabIndex = 1;
 			this.otpView.TopMark = "";
 			this.otpView.VerticalHairlinePosition = 0;
-			this.otpView.View = DICOMLib.SliceType.Unknown;
+			this.otpView.View = DICOMLib.SliceType.None;
 			this.otpView.Zoom = 1;
             //
             // csSelectAllItem

@@ -56,10 +56,10 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			scroll.ValueChanged += new System.EventHandler(scroll_ValueChanged);
 
 			_overlay.NeedInfo += new Quavinia._3DCT.Viewing.UI.Layers.InfoDelegate(_selectionLayer_NeedInfo);
-			_overlay.SelectionClicked += new SelectionDelegate(_overlay_SelectionClicked);
+			_overlay.SelectionClicked += new Quavinia._3DCT.Viewing.UI.Layers.SelectionDelegate(_overlay_SelectionClicked);
 			_overlay.CheckSelected += new SelectedDelegate(_overlay_CheckSelected);
 			_overlay.CheckBadFrame += new SelectedDelegate(_overlay_CheckBadFrame);
-			_overlay.BadFrameClicked += new SelectionDelegate(_overlay_BadFrameClicked);
+			_overlay.BadFrameClicked += new Quavinia._3DCT.Viewing.UI.Layers.SelectionDelegate(_overlay_BadFrameClicked);
 			scroll.MouseDown += new MouseEventHandler(scroll_MouseDown);
 
 			_hairlines.HorizontalMoved += new IntDelegate(_hairlines_HorizontalMoved);
@@ -511,7 +511,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 if (_frameDesc != null)
                     return _frameDesc.AxialLocation;
-                return AxialPanelLocation.None;
+                return AxialPanelLocation.MPR;
             }
             set
             {
@@ -573,7 +573,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         }
 
         #region CurrentTool 
-        private Tool _currentTool = Tool.Hand;
+        private Tool _currentTool = Tool.Pan;
         public Tool CurrentTool
         {
             get { return _currentTool; }
@@ -1099,7 +1099,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		// Complete a region
 		private void _regions_Completed(Quavinia.Common.Logic.Entity.Drawing.Region reg)
 		{
-			this.CurrentTool = Tool.Hand;
+			this.CurrentTool = Tool.Pan;
 		}
 
 		private void _regions_Removed(Quavinia.Common.Logic.Entity.Drawing.Region reg)
@@ -1886,20 +1886,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		{
 			get
 			{
-				// Color analyzer, length and ellipse tools act only on axial views, and the volume
-				// tool only on MProjection views. All other tools act everywhere.
-				if (_currentTool == Tool.ShapeColorAnalyzer || _currentTool == Tool.ShapeLength || _currentTool == Tool.ShapeEllipse)
-				{
-					if (_frameDesc.View != SliceType.Axial) return false;
-				}
-				else if (_currentTool == Tool.ShapeVolume)
-				{
-					SliceType vt = _frameDesc.View;
-					if (vt != SliceType.MProjection)
-					{
-						return false;
-					}
-				}
+				// The shape tools (colour analyzer, length, ellipse, volume) that were limited to
+				// some views are not among the tools; every tool acts everywhere.
 				return true;
 			}
 		}
@@ -1929,7 +1917,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
             // For these views the raw pixel value is reduced by 1000 before display. Coordinates
             // are shown one-based.
-            if (View == SliceType.Axial || View == SliceType.Coronal || View == SliceType.Sagittal || View == SliceType.MProjection || View == SliceType.MaximumIntensity || View == SliceType.OrthogonalCoronal || View == SliceType.OrthogonalSagittal)
+            if (View == SliceType.Axial || View == SliceType.Coronal || View == SliceType.Sagittal)
                 value -= 1000;
 
 			string newTooltip = "X: " + Convert.ToString(x + 1) +", Y: " + Convert.ToString(y + 1) + ", Value: " + Convert.ToString(value);
@@ -1978,7 +1966,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 						{
 							handled = HandleHairlinesMouseMove(e, ref curPos);
 						}
-						if (!handled && _currentTool == Tool.Hand)
+						if (!handled && _currentTool == Tool.Pan)
 						{
 							ShowTooltipInfo(new Point(e.X, e.Y));
 							showTooltip = true;
@@ -2082,7 +2070,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     Refresh();
                     FinishWindowLevelChanging();
                 }
-				else if (_currentTool == Tool.Hand)
+				else if (_currentTool == Tool.Pan)
 				{
 					// A real move marks _moved, so the mouse-up does not also zoom. The pan offset
 					// is divided by the voxel ratio to stay in picture units.
@@ -2191,7 +2179,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		{
 			switch (this._currentTool)
 			{
-				case Tool.Hand:
+				case Tool.Pan:
 					switch (e.Button)
 					{
 						case System.Windows.Forms.MouseButtons.Left:
@@ -2425,7 +2413,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				_viewStateDesc.Level = level;
 				if (Picture != null)
 				{
-					if ((_viewStateDesc.VType != ViewType.Overlay) && (_viewStateDesc.VType != ViewType.Frame))
+					if ((_viewStateDesc.VType != ViewType.RawFrame) && (_viewStateDesc.VType != ViewType.Frame))
 					{
 						// Every view type except Overlay and Frame has its level shifted up by
 						// 1000 before the offset and scale are computed. The stored level keeps

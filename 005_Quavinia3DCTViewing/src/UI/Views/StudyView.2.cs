@@ -29,8 +29,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             List<FrameDescriptor> res = null;
             switch (view)
             {
-                case SliceType.ObliqueCS:
-                case SliceType.PanoCsOblique:
+                case SliceType.CrossSectionOblique:
+                case SliceType.CrossSectionSelectionOblique:
                     Panoramic panPan = panoramicView.CurrentRegion as Panoramic;
                     // For the oblique views, the region currently in the panoramic view is used
                     // only when it is an Oblique. Otherwise the study's first "Oblique" region is
@@ -50,7 +50,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                             {
                                 int iNumFrame = m;
                                 FrameDescriptor fDesc = new FrameDescriptor();
-                                fDesc.View = SliceType.ObliqueCS;
+                                fDesc.View = SliceType.CrossSectionOblique;
                                 fDesc.FrameNumber = iNumFrame;
                                 fDesc.RegionID = panPan.RegionID;
                                 res.Add(fDesc);
@@ -60,8 +60,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     }
                     return res;
 
-                case SliceType.PanoramicCS:
-                case SliceType.PanoCsPan:
+                case SliceType.CrossSection:
+                case SliceType.CrossSectionSelection:
                     Panoramic pan = panoramicView.CurrentRegion as Panoramic;
                     // This is the mirror of the oblique case: an Oblique region is rejected here,
                     // so a plain panoramic selection never reads oblique settings.
@@ -79,7 +79,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                             {
                                 int iNumFrame = m;
                                 FrameDescriptor fDesc = new FrameDescriptor();
-                                fDesc.View = SliceType.PanoramicCS;
+                                fDesc.View = SliceType.CrossSection;
                                 fDesc.FrameNumber = iNumFrame;
                                 fDesc.RegionID = pan.RegionID;
                                 res.Add(fDesc);
@@ -89,13 +89,13 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     }
                     return res;
 
-                case SliceType.TMJLeftCS:
-                case SliceType.TMJRightCS:
-                case SliceType.PanoCsTMJLeft:
-                case SliceType.PanoCsTMJRight:
+                case SliceType.CrossSectionTMJLeft:
+                case SliceType.CrossSectionTMJRight:
+                case SliceType.CrossSectionSelectionTMJLeft:
+                case SliceType.CrossSectionSelectionTMJRight:
 
                     TMJPoints tmjPt;
-                    if (view == SliceType.TMJLeftCS || view == SliceType.PanoCsTMJLeft)
+                    if (view == SliceType.CrossSectionTMJLeft || view == SliceType.CrossSectionSelectionTMJLeft)
                         tmjPt = TMJPoints.Left;
                     else
                         tmjPt = TMJPoints.Right;
@@ -120,9 +120,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                                 // Both TMJ slice types for a side, including the PanoCs variants,
                                 // are reported as the plain TMJ left or right cross-section view.
                                 if (tmjPt == TMJPoints.Left)
-                                    fDesc.View = SliceType.TMJLeftCS;
+                                    fDesc.View = SliceType.CrossSectionTMJLeft;
                                 else
-                                    fDesc.View = SliceType.TMJRightCS;
+                                    fDesc.View = SliceType.CrossSectionTMJRight;
                                 fDesc.FrameNumber = iNumFrame;
                                 fDesc.RegionID = tmjReg.RegionID;
                                 res.Add(fDesc);
@@ -159,9 +159,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     // A TMJ region has two panoramic views, so PictureSelectionChanged is raised once for the left side
                     // here and then again for the right side by the shared call below. The same
                     // descriptor object is reused for both calls.
-                    desc.View = SliceType.TMJLeftPano;
+                    desc.View = SliceType.TMJLeft;
                     PictureSelectionChanged(desc);
-                    desc.View = SliceType.TMJRightPano;
+                    desc.View = SliceType.TMJRight;
                 }
 
                 PictureSelectionChanged(desc);
@@ -180,7 +180,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         private void view3D_PictureSelected(Selection3DState state, bool selected)
         {
             FrameDescriptor desc = new FrameDescriptor();
-            desc.View = SliceType.Raw3D;
+            desc.View = SliceType._3D;
             desc.RegionID = state.ID;
 
             if (selected)
@@ -286,8 +286,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             panSettings = null;
             switch (view)
             {
-                case SliceType.PanoramicCS:
-                case SliceType.ObliqueCS:
+                case SliceType.CrossSection:
+                case SliceType.CrossSectionOblique:
                     Panoramic pan;
                     // An empty ID means the region currently shown is used. A non-empty ID is cast
                     // directly, so it must name a region of the matching type, or the cast throws.
@@ -298,13 +298,13 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     if (pan != null)
                         panSettings = pan.PanoramicSettings;
                     break;
-                case SliceType.TMJLeftCS:
-                case SliceType.TMJRightCS:
+                case SliceType.CrossSectionTMJLeft:
+                case SliceType.CrossSectionTMJRight:
                     TMJ tmjReg;
                     TMJPoints tmjPt = TMJPoints.None;
-                    if (view == SliceType.TMJLeftCS)
+                    if (view == SliceType.CrossSectionTMJLeft)
                         tmjPt = TMJPoints.Left;
-                    else if (view == SliceType.TMJRightCS)
+                    else if (view == SliceType.CrossSectionTMJRight)
                         tmjPt = TMJPoints.Right;
                     if (panoramicID != "")
                         tmjReg = (TMJ)this.Study.Regions.GetRegionByID(panoramicID);
@@ -323,8 +323,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             crossSectionPoints = null;
             switch (view)
             {
-                case SliceType.PanoramicCS:
-                case SliceType.ObliqueCS:
+                case SliceType.CrossSection:
+                case SliceType.CrossSectionOblique:
                     Panoramic pan;
                     if (panoramicID != "")
                         pan = (Panoramic)this.Study.Regions.GetRegionByID(panoramicID);
@@ -336,13 +336,13 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     if (pan != null)
                         pan.GetRegionCrossSectionPoints(out crossSectionPoints, crossSectionDistance, pan.PanoramicSettings.PanoramicStateDescriptor.csViewState.Width);
                     break;
-                case SliceType.TMJLeftCS:
-                case SliceType.TMJRightCS:
+                case SliceType.CrossSectionTMJLeft:
+                case SliceType.CrossSectionTMJRight:
                     TMJ tmjReg;
                     TMJPoints tmjPt = TMJPoints.None;
-                    if (view == SliceType.TMJLeftCS)
+                    if (view == SliceType.CrossSectionTMJLeft)
                         tmjPt = TMJPoints.Left;
-                    else if (view == SliceType.TMJRightCS)
+                    else if (view == SliceType.CrossSectionTMJRight)
                         tmjPt = TMJPoints.Right;
                     if (panoramicID != "")
                         tmjReg = (TMJ)this.Study.Regions.GetRegionByID(panoramicID);
@@ -360,8 +360,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         private void _NCTManager_StudyPixelSizeNeeded(out SizeF pixelSize)
         {
-            float width = Convert.ToSingle(_study.GetParameter(StudyParameter.PixelWidth));
-            float height = Convert.ToSingle(_study.GetParameter(StudyParameter.PixelHeight));
+            float width = Convert.ToSingle(_study.GetParameter(StudyParameter.PixelSizeX));
+            float height = Convert.ToSingle(_study.GetParameter(StudyParameter.PixelSizeY));
             pixelSize = new SizeF(width, height);
         }
 
@@ -378,13 +378,13 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     // The value is unboxed directly as an int, so the SizeX, SizeY and SizeZ
                     // parameters must be stored as int; any other boxed type throws. An unknown
                     // dimension yields 0.
-                    numFrames = (int)_study.GetParameter(StudyParameter.SizeX);
+                    numFrames = (int)_study.GetParameter(StudyParameter.CubeSizeX);
                     break;
                 case "y":
-                    numFrames = (int)_study.GetParameter(StudyParameter.SizeY);
+                    numFrames = (int)_study.GetParameter(StudyParameter.CubeSizeY);
                     break;
                 case "z":
-                    numFrames = (int)_study.GetParameter(StudyParameter.SizeZ);
+                    numFrames = (int)_study.GetParameter(StudyParameter.CubeSizeZ);
                     break;
                 default:
                     numFrames = 0;
@@ -407,14 +407,14 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     if (pan != null)
                         pan.GetRegionInterpolatedPoints(out curveReducedPts);
                     break;
-                case SliceType.TMJLeftPano:
-                case SliceType.TMJRightPano:
+                case SliceType.TMJLeft:
+                case SliceType.TMJRight:
 
                     TMJ tmjReg;
                     TMJPoints tmjPt = TMJPoints.None;
-                    if (view == SliceType.TMJLeftPano)
+                    if (view == SliceType.TMJLeft)
                         tmjPt = TMJPoints.Left;
-                    else if (view == SliceType.TMJRightPano)
+                    else if (view == SliceType.TMJRight)
                         tmjPt = TMJPoints.Right;
                     if (panoramicID != "")
                         tmjReg = (TMJ)this.Study.Regions.GetRegionByID(panoramicID);
@@ -445,8 +445,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 nr.GetRegionInterpolatedPoints(out curveReducedPts);
             }
             SizeF ps = new SizeF(
-                    Convert.ToSingle(_study.GetParameter(StudyParameter.PixelWidth)),
-                    Convert.ToSingle(_study.GetParameter(StudyParameter.PixelHeight)));
+                    Convert.ToSingle(_study.GetParameter(StudyParameter.PixelSizeX)),
+                    Convert.ToSingle(_study.GetParameter(StudyParameter.PixelSizeY)));
             pixelSize = ps;
         }
 
@@ -482,14 +482,14 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             }
             else
             {
-                value1 = Convert.ToString(_study.GetParameter(StudyParameter.Name)) + ", " + Convert.ToString(_study.GetParameter(StudyParameter.Surname));
+                value1 = Convert.ToString(_study.GetParameter(StudyParameter.PatientsFirstName)) + ", " + Convert.ToString(_study.GetParameter(StudyParameter.PatientsLastName));
 
                 if (!string.IsNullOrEmpty(PatientID))
                     value1 += "\t[" + PatientID + "]";
 
                 object ob;
 
-                ob = _study.GetParameter(StudyParameter.PatientBirthDate);
+                ob = _study.GetParameter(StudyParameter.PatientsBirthDate);
                 if (ob != null)
                 {
                     value1 += "\r\nDOB: " + ViewParams.CurrentDataParser.FormatDate((DateTime)ob);
@@ -505,13 +505,13 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
                 // The mAs figure is printed from Milliampers, but it is only shown when
                 // StudyCurrentValue is present.
-                if (_study.GetParameter(StudyParameter.Kilovolts) != null || _study.GetParameter(StudyParameter.StudyCurrentValue) != null)
+                if (_study.GetParameter(StudyParameter.TubeVoltage) != null || _study.GetParameter(StudyParameter.TubeCurrent) != null)
                 {
                     value1 += "\r\n";
-                    if (_study.GetParameter(StudyParameter.Kilovolts) != null)
-                        value1 += ViewParams.CurrentDataParser.FormatSingle(Convert.ToSingle(_study.GetParameter(StudyParameter.Kilovolts)), "0.00") + " kVp";
-                    if (_study.GetParameter(StudyParameter.StudyCurrentValue) != null)
-                        value1 += ", " + ViewParams.CurrentDataParser.FormatSingle(Convert.ToSingle(_study.GetParameter(StudyParameter.Milliampers)), "0.00") + " mAs";
+                    if (_study.GetParameter(StudyParameter.TubeVoltage) != null)
+                        value1 += ViewParams.CurrentDataParser.FormatSingle(Convert.ToSingle(_study.GetParameter(StudyParameter.TubeVoltage)), "0.00") + " kVp";
+                    if (_study.GetParameter(StudyParameter.TubeCurrent) != null)
+                        value1 += ", " + ViewParams.CurrentDataParser.FormatSingle(Convert.ToSingle(_study.GetParameter(StudyParameter.Exposure)), "0.00") + " mAs";
                 }
 
             }
@@ -522,13 +522,13 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 if (value1 != "") value1 = value1 + "\r\n";
                 value1 += filterString;
             }
-            if (vt != SliceType.Unknown)
+            if (vt != SliceType.None)
             {
                 FrameDescriptor desc = new FrameDescriptor();
                 desc.View = vt;
                 if (StudyManager.IsPanoramic(vt))
                 {
-                    if (vt == SliceType.TMJLeftPano || vt == SliceType.TMJRightPano)
+                    if (vt == SliceType.TMJLeft || vt == SliceType.TMJRight)
                     {
                         if (tmjView.CurrentRegion != null)
                         {
@@ -603,8 +603,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 
                     value2 = "W/L: " + window.ToString() + "/" + level.ToString();
-                    if (_study.GetParameter(StudyParameter.PixelWidth) != null)
-                        value2 += "\r\nPS: " + ViewParams.CurrentDataParser.FormatSingle(Convert.ToSingle(_study.GetParameter(StudyParameter.PixelWidth))) + " mm";
+                    if (_study.GetParameter(StudyParameter.PixelSizeX) != null)
+                        value2 += "\r\nPS: " + ViewParams.CurrentDataParser.FormatSingle(Convert.ToSingle(_study.GetParameter(StudyParameter.PixelSizeX))) + " mm";
                 }
 
             }
@@ -612,7 +612,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 // When vt is Unknown, only the pixel size is appended; value2 keeps whatever the
                 // caller passed in.
-                value2 += "PS: " + ViewParams.CurrentDataParser.FormatSingle(Convert.ToSingle(_study.GetParameter(StudyParameter.PixelWidth))) + " mm";
+                value2 += "PS: " + ViewParams.CurrentDataParser.FormatSingle(Convert.ToSingle(_study.GetParameter(StudyParameter.PixelSizeX))) + " mm";
             }
 
 
@@ -724,7 +724,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 case ViewType.Frame:
                     frameView.RefreshAll();
                     break;
-                case ViewType.Raw3D:
+                case ViewType.RawFrame:
                     rawFrameView.RefreshPictures();
                     break;
                 case ViewType.Selected:
@@ -771,9 +771,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // This is the inverse of view3D_HairlineMoved: it takes frame/size, and coronal is
             // flipped. Coronal is divided by SizeY and sagittal by SizeX. If any of the sizes is
             // zero, float division yields infinity or NaN rather than throwing.
-            coronal = 1 - (mprView.CurrentCoronalFrame) / (Convert.ToSingle(Study.GetParameter(StudyParameter.SizeY)));
-            sagittal = (mprView.CurrentSagittalFrame) / (Convert.ToSingle(Study.GetParameter(StudyParameter.SizeX)));
-            axial = (mprView.CurrentAxialFrame) / (Convert.ToSingle(Study.GetParameter(StudyParameter.SizeZ)));
+            coronal = 1 - (mprView.CurrentCoronalFrame) / (Convert.ToSingle(Study.GetParameter(StudyParameter.CubeSizeY)));
+            sagittal = (mprView.CurrentSagittalFrame) / (Convert.ToSingle(Study.GetParameter(StudyParameter.CubeSizeX)));
+            axial = (mprView.CurrentAxialFrame) / (Convert.ToSingle(Study.GetParameter(StudyParameter.CubeSizeZ)));
         }
 
 
@@ -813,12 +813,12 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 switch (desc.View)
                 {
-                    case SliceType.TMJLeftCS:
-                    case SliceType.PanoCsTMJLeft:
+                    case SliceType.CrossSectionTMJLeft:
+                    case SliceType.CrossSectionSelectionTMJLeft:
                         tmjPts = TMJPoints.Left;
                         break;
-                    case SliceType.TMJRightCS:
-                    case SliceType.PanoCsTMJRight:
+                    case SliceType.CrossSectionTMJRight:
+                    case SliceType.CrossSectionSelectionTMJRight:
                         tmjPts = TMJPoints.Right;
                         break;
                     // Any TMJ view type that is not left or right falls back to the left side's

@@ -42,14 +42,14 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             List<int> cs = null;
             List<FrameDescriptor> descriptors = new List<FrameDescriptor>();
 
-            SliceType sTypeOut = SliceType.PanoramicCrossSectionHorizontal;
+            SliceType sTypeOut = SliceType.CrossSection;
 
             Region r = _study.Regions.GetRegionByID(desc.RegionID);
 
             switch (desc.View)
             {
-                case SliceType.PanoramicCrossSectionHorizontal:
-                case SliceType.ObliqueCrossSectionHorizontal:
+                case SliceType.CrossSection:
+                case SliceType.CrossSectionOblique:
                     {
                         // This branch casts without a null check, unlike the vertical cases. The
                         // region ID must resolve to a Panoramic here.
@@ -59,8 +59,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
                         break;
                     }
-                case SliceType.PanoramicCrossSectionVertical:
-                case SliceType.ObliqueCrossSectionVertical:
+                case SliceType.CrossSectionSelection:
+                case SliceType.CrossSectionSelectionOblique:
                     if (r != null)
                     {
                         Panoramic pan = (Panoramic)r;
@@ -68,13 +68,13 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                         // A vertical cross-section request returns frames of the matching
                         // horizontal type. The selection comes from the settings, not from the
                         // displayed list.
-                        sTypeOut = desc.View == SliceType.PanoramicCrossSectionVertical ?
-                            SliceType.PanoramicCrossSectionHorizontal : SliceType.ObliqueCrossSectionHorizontal;
+                        sTypeOut = desc.View == SliceType.CrossSectionSelection ?
+                            SliceType.CrossSection : SliceType.CrossSectionOblique;
 
                     }
 
                     break;
-                case SliceType.TMJCrossSectionLeft:
+                case SliceType.CrossSectionTMJLeft:
                     {
                         TMJ tmj = (TMJ)r;
                         if (tmj != null)
@@ -84,7 +84,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                         }
                         break;
                     }
-                case SliceType.TMJCrossSectionRight:
+                case SliceType.CrossSectionTMJRight:
                     {
                         TMJ tmj = (TMJ)r;
                         if (tmj != null)
@@ -94,14 +94,14 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                         }
                         break;
                     }
-                case SliceType.TMJCrossSectionVerticalLeft:
-                case SliceType.TMJCrossSectionVerticalRight:
+                case SliceType.CrossSectionSelectionTMJLeft:
+                case SliceType.CrossSectionSelectionTMJRight:
                     if (r != null)
                     {
-                        TMJPoints tp = desc.View == SliceType.TMJCrossSectionVerticalLeft ? TMJPoints.Left : TMJPoints.Right;
+                        TMJPoints tp = desc.View == SliceType.CrossSectionSelectionTMJLeft ? TMJPoints.Left : TMJPoints.Right;
                         // Vertical TMJ views also map to the horizontal slice type for the same
                         // side, so the frames render as ordinary TMJ cross-sections.
-                        sTypeOut = desc.View == SliceType.TMJCrossSectionVerticalLeft ? SliceType.TMJCrossSectionLeft : SliceType.TMJCrossSectionRight;
+                        sTypeOut = desc.View == SliceType.CrossSectionSelectionTMJLeft ? SliceType.CrossSectionTMJLeft : SliceType.CrossSectionTMJRight;
                         TMJ tmj = (TMJ)r;
                         PanoramicSettingsDescriptor pVal = tmj.GetPanoramicSettings(tp);
                         if (pVal != null)
@@ -197,8 +197,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
             switch (desc.View)
             {
-                case SliceType.PanoramicCrossSectionHorizontal:
-                case SliceType.ObliqueCrossSectionHorizontal:
+                case SliceType.CrossSection:
+                case SliceType.CrossSectionOblique:
                     {
                         // Horizontal and TMJ cases read the displayed list from the live view
                         // controls, not from the region. The result therefore follows what is
@@ -206,27 +206,27 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                         cs = panoramicView.DisplayedCrossSections;
                         break;
                     }
-                case SliceType.PanoramicCrossSectionVertical:
-                case SliceType.ObliqueCrossSectionVertical:
+                case SliceType.CrossSectionSelection:
+                case SliceType.CrossSectionSelectionOblique:
                     {
                         Panoramic pan = (Panoramic)r;
                         cs = pan.PanoramicSettings.CrossSectionSelection;
                         break;
                     }
 
-                case SliceType.TMJCrossSectionLeft:
+                case SliceType.CrossSectionTMJLeft:
 
                     cs = tmjView.DisplayedCrossSectionLeft;
                     break;
 
-                case SliceType.TMJCrossSectionRight:
+                case SliceType.CrossSectionTMJRight:
 
                     cs = tmjView.DisplayedCrossSectionRight;
                     break;
 
-                case SliceType.TMJCrossSectionVerticalLeft:
-                case SliceType.TMJCrossSectionVerticalRight:
-                    TMJPoints tp = desc.View == SliceType.TMJCrossSectionVerticalLeft ? TMJPoints.Left : TMJPoints.Right;
+                case SliceType.CrossSectionSelectionTMJLeft:
+                case SliceType.CrossSectionSelectionTMJRight:
+                    TMJPoints tp = desc.View == SliceType.CrossSectionSelectionTMJLeft ? TMJPoints.Left : TMJPoints.Right;
 
                     TMJ tmj = (TMJ)r;
                     PanoramicSettingsDescriptor pVal = tmj.GetPanoramicSettings(tp);
@@ -270,7 +270,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // that case the settings lookup decides whether anything is drawn.
             TMJPoints tp = TMJPoints.All;
 
-            SliceType sl = SliceType.PanoramicCrossSectionHorizontal;
+            SliceType sl = SliceType.CrossSection;
 
             // Panoramic regions, including Oblique, have a single settings object. Every other
             // region is treated as a TMJ and picks its settings by side from the requested view.
@@ -278,21 +278,21 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 Panoramic pan = (Panoramic)region;
                 pVal = pan.PanoramicSettings;
-                sl = pan is Oblique ? SliceType.ObliqueCrossSectionHorizontal : SliceType.PanoramicCrossSectionHorizontal;
+                sl = pan is Oblique ? SliceType.CrossSectionOblique : SliceType.CrossSection;
             }
             else
             {
                 switch(desc.View)
                 {
-                    case SliceType.TMJCrossSectionLeft:
-                    case SliceType.TMJCrossSectionVerticalLeft:
+                    case SliceType.CrossSectionTMJLeft:
+                    case SliceType.CrossSectionSelectionTMJLeft:
                         tp = TMJPoints.Left;
-                        sl = SliceType.TMJCrossSectionLeft;
+                        sl = SliceType.CrossSectionTMJLeft;
                         break;
-                    case SliceType.TMJCrossSectionRight:
-                    case SliceType.TMJCrossSectionVerticalRight:
+                    case SliceType.CrossSectionTMJRight:
+                    case SliceType.CrossSectionSelectionTMJRight:
                         tp = TMJPoints.Right;
-                        sl = SliceType.TMJCrossSectionRight;
+                        sl = SliceType.CrossSectionTMJRight;
                         break;
                 }
 
@@ -377,13 +377,13 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             switch (loadResult)
             {
-                case LoadFrameStatus.LoadedOk:
+                case LoadFrameStatus.OK:
                     {
                         break;
                     }
 
                 // A cancelled load is treated like success and is not logged.
-                case LoadFrameStatus.LoadCanceled:
+                case LoadFrameStatus.None:
                     {
                         break;
                     }
@@ -432,7 +432,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             FrameDescriptor desc = new FrameDescriptor();
             desc.FrameNumber = ordinalNumber;
-            desc.View = SliceType.FrameView;
+            desc.View = SliceType.Frame;
 
             isSelected = _study.Selection.IsSelected(desc);
         }
@@ -478,13 +478,13 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             // Selection and bad-frame state are keyed by FrameView type. The incoming descriptor
             // is changed in place before the lookup.
-            desc.View = SliceType.FrameView;
+            desc.View = SliceType.Frame;
             sel = _study.Selection.IsSelected(desc);
         }
 
         private void frameView_CheckBadFrame(PictureView sender, FrameDescriptor desc, out bool sel)
         {
-            desc.View = SliceType.FrameView;
+            desc.View = SliceType.Frame;
             // Bad-frame state depends only on the frame number, not on region or view.
             sel = _study.IsBadFrame(desc.FrameNumber);
         }
@@ -895,12 +895,12 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 					// left unchanged.
 					switch (desc.View)
 					{
-						case SliceType.TMJCrossSectionLeft:
-						case SliceType.TMJCrossSectionVerticalLeft:
+						case SliceType.CrossSectionTMJLeft:
+						case SliceType.CrossSectionSelectionTMJLeft:
 							pVal = tmj.GetPanoramicSettings(TMJPoints.Left);
 							break;
-						case SliceType.TMJCrossSectionRight:
-						case SliceType.TMJCrossSectionVerticalRight:
+						case SliceType.CrossSectionTMJRight:
+						case SliceType.CrossSectionSelectionTMJRight:
 							pVal = tmj.GetPanoramicSettings(TMJPoints.Right);
 							break;
 					}

@@ -49,7 +49,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			switch (desc.View)
 			{
 				case SliceType.Panoramic:
-				case SliceType.ObliqueCrossSection:
+				case SliceType.Oblique:
 					pan = (Quavinia._3DCT.Viewing.Entity.Regions.Panoramic)_study.Regions.GetRegionByID(desc.RegionID);
 					if (pan != null)
 					{
@@ -59,10 +59,10 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 						}
 					}
 					break;
-				case SliceType.PanoramicArchform:
-				case SliceType.PanoramicWide:
-				case SliceType.PanoramicThin:
-				case SliceType.TomographyPanoramic:
+				case SliceType.CrossSection:
+				case SliceType.CrossSectionOblique:
+				case SliceType.CrossSectionSelection:
+				case SliceType.CrossSectionSelectionOblique:
 					pan = (Quavinia._3DCT.Viewing.Entity.Regions.Panoramic)_study.Regions.GetRegionByID(desc.RegionID);
 					if (pan != null)
 					{
@@ -75,8 +75,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 						}
 					}
 					break;
-				case SliceType.TMJCrossSection:
-				case SliceType.TMJPanoramic:
+				case SliceType.CrossSectionSelectionTMJLeft:
+				case SliceType.CrossSectionSelectionTMJRight:
 					tmj = (Quavinia._3DCT.Viewing.Entity.Regions.TMJ)_study.Regions.GetRegionByID(desc.RegionID);
 					if (tmj != null)
 					{
@@ -88,10 +88,10 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 						}
 					}
 					break;
-				case SliceType.TmjCrossSectionLeft:
-				case SliceType.TmjCrossSectionRight:
-				case SliceType.TmjPanoramicLeft:
-				case SliceType.TmjPanoramicRight:
+				case SliceType.CrossSectionTMJLeft:
+				case SliceType.CrossSectionTMJRight:
+				case SliceType.TMJLeft:
+				case SliceType.TMJRight:
 					tmj = (Quavinia._3DCT.Viewing.Entity.Regions.TMJ)_study.Regions.GetRegionByID(desc.RegionID);
 					if (tmj != null)
 					{
@@ -112,13 +112,13 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 					// bottom the TMJ region's left settings.
 					switch (desc.AxialLocation)
 					{
-						case  AxialPanelLocation.AXTop:
+						case  AxialPanelLocation.MPR:
 							// mprView is dereferenced here even when the null check above failed.
 							vs.Window = mprView.Window;
 							vs.Level = mprView.Level;
 							break;
-						case AxialPanelLocation.AXLeft:
-						case  AxialPanelLocation.AXRight:
+						case AxialPanelLocation.Panoramic:
+						case  AxialPanelLocation.Oblique:
 							{
 								 if (desc.RegionID != "")
 								 {
@@ -131,7 +131,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 								 }
 								break;
 							}
-						case AxialPanelLocation.AXBottom:
+						case AxialPanelLocation.TMJ:
 						{
 							if (desc.RegionID != "")
 							{
@@ -156,24 +156,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				case SliceType.Sagittal:
 					vs.Copy(sagittalView.ViewStateDesc);
 					break;
-				case SliceType.Generic2D://2D frame
+				case SliceType.Frame://2D frame
 					vs.Copy(frameView.ViewStateDesc);
-					break;
-				case SliceType.Bitewing:
-					break;
-				case SliceType.BitewingLeft:
-					break;
-				case SliceType.BitewingRight:
-					break;
-				case SliceType.BitewingMountain:
-					break;
-				case SliceType.ExtendedBitewing:
-					break;
-				case SliceType.ExtendedBitewingLeft:
-					break;
-				case SliceType.ExtendedBitewingRight:
-					break;
-				case SliceType.ExtendedBitewingMountain:
 					break;
 				default:
 					break;
@@ -217,28 +201,28 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			{
 				// Returning early when the same region is already shown avoids resetting the
 				// layout and region.
-				if (CurrentView == ViewType.OROblique && panoramicView.CurrentRegion == reg)
+				if (CurrentView == ViewType.Oblique && panoramicView.CurrentRegion == reg)
 					return;
 
-				CurrentView = ViewType.OROblique;
+				CurrentView = ViewType.Oblique;
 				panoramicView.Regions = Study.Regions;
 				panoramicView.CurrentRegion = (Quavinia._3DCT.Viewing.Entity.Regions.Panoramic)reg;
 			}
 			else if (reg is Quavinia._3DCT.Viewing.Entity.Regions.Panoramic)
 			{
-				if (CurrentView == ViewType.ORPanoramic && panoramicView.CurrentRegion == reg)
+				if (CurrentView == ViewType.Panoramic && panoramicView.CurrentRegion == reg)
 					return;
 
-				CurrentView = ViewType.ORPanoramic;
+				CurrentView = ViewType.Panoramic;
 				panoramicView.Regions = Study.Regions;
 				panoramicView.CurrentRegion = (Quavinia._3DCT.Viewing.Entity.Regions.Panoramic)reg;
 			}
 			else if (reg is Quavinia._3DCT.Viewing.Entity.Regions.TMJ)
 			{
-				if (CurrentView == ViewType.ORTMJ && tmjView.CurrentRegion == reg)
+				if (CurrentView == ViewType.TMJ && tmjView.CurrentRegion == reg)
 					return;
 
-				CurrentView = ViewType.ORTMJ;
+				CurrentView = ViewType.TMJ;
 				tmjView.Regions = Study.Regions;
 				tmjView.CurrentRegion = (Quavinia._3DCT.Viewing.Entity.Regions.TMJ)reg;
 			}
@@ -264,11 +248,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 								// The view is switched only when needed so an already-shown layout
 								// is not rebuilt before the region is set.
-								if (_currentView != ViewType.OROblique)
+								if (_currentView != ViewType.Oblique)
 								{
-									if (CurrentView == ViewType.OROblique && panoramicView.CurrentRegion == pr)
+									if (CurrentView == ViewType.Oblique && panoramicView.CurrentRegion == pr)
 										return;
-									CurrentView = ViewType.OROblique;
+									CurrentView = ViewType.Oblique;
 								}
 								panoramicView.CurrentRegion = (Quavinia._3DCT.Viewing.Entity.Regions.Panoramic)pr;
 							}
@@ -280,9 +264,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 									ps.CrossSectionCurrent = reg.FrameDesc.FrameNumber * reg.PixelSize.Width;
 								}
 
-								if (_currentView != ViewType.ORPanoramic)
+								if (_currentView != ViewType.Panoramic)
 								{
-									CurrentView = ViewType.ORPanoramic;
+									CurrentView = ViewType.Panoramic;
 								}
 								panoramicView.CurrentRegion = (Quavinia._3DCT.Viewing.Entity.Regions.Panoramic)pr;
 							}
@@ -295,10 +279,10 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 									switch (reg.FrameDesc.View)
 									{
-										case SliceType.TmjCrossSectionLeft:
+										case SliceType.CrossSectionTMJLeft:
 											tmj.SetCrossSectionCurrent(v, Quavinia._3DCT.Viewing.Entity.Regions.TMJPoints.Left);
 											break;
-										case SliceType.TmjCrossSectionRight:
+										case SliceType.CrossSectionTMJRight:
 											tmj.SetCrossSectionCurrent(v, Quavinia._3DCT.Viewing.Entity.Regions.TMJPoints.Right);
 											break;
 										default:
@@ -306,9 +290,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 									}
 								}
 
-								if (_currentView != ViewType.ORTMJ)
+								if (_currentView != ViewType.TMJ)
 								{
-									CurrentView = ViewType.ORTMJ;
+									CurrentView = ViewType.TMJ;
 								}
 								tmjView.CurrentRegion = (Quavinia._3DCT.Viewing.Entity.Regions.TMJ)pr;
 							}
@@ -327,9 +311,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				else
 				{
 					// Non-reconstructed studies only navigate by frame number in the picture view.
-					if (_currentView != ViewType.PictureView)
+					if (_currentView != ViewType.Frame)
 					{
-						CurrentView = ViewType.PictureView;
+						CurrentView = ViewType.Frame;
 					}
 					frameView.FrameNumber = reg.FrameDesc.FrameNumber;
 				}
@@ -461,7 +445,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				return GetPanPicture(desc, vs);
 			else if (StudyManager.IsCrossSection(desc.View))
 				return GetCSPicture(desc, vs);
-			else if (desc.View == SliceType.ThreeDim)
+			else if (desc.View == SliceType._3D)
 				return Get3DPicture(desc.RegionID);
 			else
 				return GetStudySlice(desc, vs);
@@ -476,7 +460,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 			if (!_remoteStudy)
 			{
-				if (desc.View == DICOMLib.SliceType.Generic2D)
+				if (desc.View == DICOMLib.SliceType.Frame)
 				{
 					frameData = _study.Frame(desc.FrameNumber, desc.View, vs.Mip);
 				}
@@ -485,7 +469,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 					// Slab thickness is the full-volume thinness scaled by the view's step;
 					// mprView.RotationMatrix is read here, so mprView must exist for non-2D local
 					// studies.
-					frameData = _study.Frame(desc.FrameNumber, desc.View, Convert.ToSingle(_study.GetParameter(StudyParameter.ThinnessFullVolume)) * vs.SliceThicknessStep, mprView.RotationMatrix, vs.Mip);
+					frameData = _study.Frame(desc.FrameNumber, desc.View, Convert.ToSingle(_study.GetParameter(StudyParameter.VoxelSizeZ)) * vs.SliceThicknessStep, mprView.RotationMatrix, vs.Mip);
 				}
 			}
 			else
@@ -740,7 +724,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			}
 			else
 			{
-				CurrentView = ViewType.PictureView;
+				CurrentView = ViewType.Frame;
 
 				frameView.PixelSize = _study.PixelSize;
 				frameView.NumFrames = _study.NumFrames;
@@ -837,7 +821,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			_study.Regions.DefaultViewStateNeeded += new VTypeViewStateNeededDelegate(Regions_DefaultViewStateNeeded);
 			//de fiecare data trebuie curatat si recompletat
 
-			if (_study.StudyType == StudyType.RemoteReconstructed)
+			if (_study.StudyType == StudyType.Reconstructed)
 			{
 				mprView.Regions = _study.Regions;
 				axialView.Regions = _study.Regions;

@@ -13,6 +13,7 @@ using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
 using Region = Quavinia.Common.Logic.Entity.Drawing.Region;
 using Quavinia.Common.CustomData;
+using RegionOfInterest = Quavinia._3DCT.Viewing.Entity.RegionOfInterest;
 
 namespace Quavinia._3DCT.Viewing.UI.Views
 {
@@ -38,8 +39,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // Panoramic views need a region ID. The descriptor's own ID wins; otherwise the
             // panoramic view's current region is used. With neither, the method returns and
             // nctDisplayData stays null.
-            if (desc.View == SliceType.Panoramic || desc.View == SliceType.PanoramicCrossSection ||
-                desc.View == SliceType.PanoramicOblique || desc.View == SliceType.PanoramicStrips)
+            if (desc.View == SliceType.Panoramic || desc.View == SliceType.CrossSection ||
+                desc.View == SliceType.Oblique || desc.View == SliceType.CrossSectionOblique)
             {
                 if (desc.RegionID != "")
                     regionID = desc.RegionID;
@@ -51,7 +52,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
             // Only cross-section and strip views carry a width, height and axial frame. Other
             // views pass zeros to the manager.
-            if (desc.View == SliceType.PanoramicCrossSection || desc.View == SliceType.PanoramicStrips)
+            if (desc.View == SliceType.CrossSection || desc.View == SliceType.CrossSectionOblique)
             {
                 // The cast assumes any region reached here is a Panoramic. A region of another
                 // type under this ID would throw an InvalidCastException rather than give null.
@@ -66,8 +67,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
             // TMJ views resolve their region the same way as the panoramic ones, but fall back to
             // the TMJ view's current region.
-            if (desc.View == SliceType.TMJLeft || desc.View == SliceType.TMJLeftCrossSection ||
-                desc.View == SliceType.TMJRight || desc.View == SliceType.TMJRightCrossSection)
+            if (desc.View == SliceType.TMJLeft || desc.View == SliceType.CrossSectionTMJLeft ||
+                desc.View == SliceType.TMJRight || desc.View == SliceType.CrossSectionTMJRight)
             {
                 if (desc.RegionID != "")
                     regionID = desc.RegionID;
@@ -79,12 +80,12 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
             // Each TMJ side keeps its own panoramic settings, so the cross-section size is read
             // from the side that matches the view.
-            if (desc.View == SliceType.TMJLeftCrossSection || desc.View == SliceType.TMJRightCrossSection)
+            if (desc.View == SliceType.CrossSectionTMJLeft || desc.View == SliceType.CrossSectionTMJRight)
             {
                 TMJPoints side = TMJPoints.None;
-                if (desc.View == SliceType.TMJLeftCrossSection)
+                if (desc.View == SliceType.CrossSectionTMJLeft)
                     side = TMJPoints.Left;
-                else if (desc.View == SliceType.TMJRightCrossSection)
+                else if (desc.View == SliceType.CrossSectionTMJRight)
                     side = TMJPoints.Right;
 
                 // As above, the cast assumes the region under this ID is a TMJ.
@@ -206,7 +207,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // oblique view type.
             if(reg is Oblique)
             {
-                fd.View = SliceType.PanoramicOblique;
+                fd.View = SliceType.Oblique;
             }
             else if (reg is Panoramic)
             {
@@ -270,7 +271,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     // Leaving a panoramic view whose region is gone falls back to MPR, so the
                     // panel never shows a region that no longer exists.
                     if ((_currentView == ViewType.Panoramic ||
-                         _currentView == ViewType.PanoramicStrips) &&
+                         _currentView == ViewType.Oblique) &&
                             reg.Equals(panoramicView.CurrentRegion))
                     {
                         CurrentView = ViewType.MPR;
@@ -298,7 +299,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 // owning multi-view panel redrawn.
                 if (StudyManager.IsCrossSection(reg.FrameDesc.View))
                 {
-                    if(reg.FrameDesc.View == SliceType.PanoramicCrossSection || reg.FrameDesc.View == SliceType.PanoramicStrips)
+                    if(reg.FrameDesc.View == SliceType.CrossSection || reg.FrameDesc.View == SliceType.CrossSectionOblique)
                         panoramicView.RefreshAll();
                     else
                         tmjView.RefreshAll();
@@ -351,8 +352,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             }
             if (!wasHandled && (_study != null))
             {
-                int highLimit = Convert.ToInt32(_study.GetParameter(StudyParameter.StudyHighLimit));
-                int lowLimit = Convert.ToInt32(_study.GetParameter(StudyParameter.StudyLowLimit));
+                int highLimit = Convert.ToInt32(_study.GetParameter(StudyParameter.MaxValue));
+                int lowLimit = Convert.ToInt32(_study.GetParameter(StudyParameter.MinValue));
 
                 // Window spans the study's value range and level is its midpoint. For example,
                 // high 3000 and low -1000 give window 4000 and level 1000.
@@ -399,8 +400,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 // view needs its region to still exist. Otherwise MPR is used.
                 switch (vt)
                 {
-                    case ViewType.View3D:
-                        if ((vt == ViewType.View3D) && (!Display3D))
+                    case ViewType._3D:
+                        if ((vt == ViewType._3D) && (!Display3D))
                         {
                             vt = ViewType.MPR;
                         }
@@ -411,7 +412,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                             vt = ViewType.MPR;
                         }
                         break;
-                    case ViewType.PanoramicStrips:
+                    case ViewType.Oblique:
                         if (reg == null)
                         {
                             vt = ViewType.MPR;
@@ -429,7 +430,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 {
                     case ViewType.Panoramic:
                     case ViewType.TMJ:
-                    case ViewType.PanoramicStrips:
+                    case ViewType.Oblique:
                         // Region views are entered through GoToRegion, which also loads the
                         // region, rather than by setting CurrentView directly.
                         GoToRegion(reg);
@@ -523,12 +524,12 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // spacing, all read from the study parameters.
             bool ret = view3D.OpenStudy(
                 ref data,
-                (int)Study.GetParameter(StudyParameter.NumXPixels),
-                (int)Study.GetParameter(StudyParameter.NumYPixels),
-                (int)Study.GetParameter(StudyParameter.NumFrames),
-                Convert.ToSingle(Study.GetParameter(StudyParameter.XPixelSize)),
-                Convert.ToSingle(Study.GetParameter(StudyParameter.YPixelSize)),
-                Convert.ToSingle(Study.GetParameter(StudyParameter.PixelSpacing)),
+                (int)Study.GetParameter(StudyParameter.CubeSizeX),
+                (int)Study.GetParameter(StudyParameter.CubeSizeY),
+                (int)Study.GetParameter(StudyParameter.CubeSizeZ),
+                Convert.ToSingle(Study.GetParameter(StudyParameter.VoxelSizeX)),
+                Convert.ToSingle(Study.GetParameter(StudyParameter.VoxelSizeY)),
+                Convert.ToSingle(Study.GetParameter(StudyParameter.VoxelSizeZ)),
                 false);
             return ret;
         }
@@ -554,11 +555,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     case ViewType.Frame: return frameView.CurrentTool;
                     case ViewType.RawFrame: return rawFrameView.CurrentTool;
                     case ViewType.Panoramic: return panoramicView.CurrentTool;
-                    case ViewType.PanoramicStrips: return panoramicView.CurrentTool;
+                    case ViewType.Oblique: return panoramicView.CurrentTool;
                     case ViewType.TMJ: return tmjView.CurrentTool;
-                    case ViewType.View3D: return view3D.CurrentTool;
+                    case ViewType._3D: return view3D.CurrentTool;
                 }
-                return Tool.Move;
+                return Tool.Pan;
             }
             set
             {
@@ -572,9 +573,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     case ViewType.Frame: frameView.CurrentTool = value; break;
                     case ViewType.RawFrame: rawFrameView.CurrentTool = value; break;
                     case ViewType.Panoramic: panoramicView.CurrentTool = value; break;
-                    case ViewType.PanoramicStrips: panoramicView.CurrentTool = value; break;
+                    case ViewType.Oblique: panoramicView.CurrentTool = value; break;
                     case ViewType.TMJ: tmjView.CurrentTool = value; break;
-                    case ViewType.View3D: view3D.CurrentTool = value; break;
+                    case ViewType._3D: view3D.CurrentTool = value; break;
                 } 
             }
         }
@@ -636,7 +637,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     // its region again.
                     panoramicView.CurrentRegion = null;
                     break;
-                case ViewType.PanoramicStrips:
+                case ViewType.Oblique:
                     panoramicView.SaveState();
                     panoramicView.CurrentRegion = null;       
                     break;
@@ -646,7 +647,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     break;
                 case ViewType.Selected:
                     break;
-                case ViewType.View3D:
+                case ViewType._3D:
                     break;
             }
         }
@@ -660,9 +661,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             // The axial view is one control shared between MPR, panoramic and TMJ. Whoever leaves
             // returns it to MPR and restores the axial pan, zoom and level that MPR saved.
-            if ((oldView == ViewType.Panoramic || oldView == ViewType.PanoramicStrips) &&
+            if ((oldView == ViewType.Panoramic || oldView == ViewType.Oblique) &&
                 (_currentView != ViewType.Panoramic &&
-                 _currentView != ViewType.PanoramicStrips))
+                 _currentView != ViewType.Oblique))
             {
                 // Remove the axial view from the panaoramic view
                 if (panoramicView.AxialView != null)
@@ -711,7 +712,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 case ViewType.Sagittal: newView = sagittalView; break;
                 case ViewType.Selected: newView = selectedView; 
                     selectedView.RefreshPictures(true, false); break;
-                case ViewType.View3D:
+                case ViewType._3D:
                     // The 3D view can be hosted inside MPR, so it is moved back to this control
                     // before being shown alone.
                     view3D.Visible = false;
@@ -725,7 +726,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     // Panoramic and strips share panoramicView, which already holds the axial view
                     // when switching between them. Taking it from MPR again would pass on MPR's
                     // axial view, which is null after the hand-over.
-                    if(oldView == ViewType.PanoramicStrips)
+                    if(oldView == ViewType.Oblique)
                         newView = panoramicView;
                     else
                     {
@@ -736,7 +737,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                         panoramicView.AxialView.RefreshAll();
                     }
                     break;
-                case ViewType.PanoramicStrips:
+                case ViewType.Oblique:
                     if (oldView == ViewType.Panoramic)
                         newView = panoramicView;
                     else
@@ -784,7 +785,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // state is set up on every entry.
             ViewDisplayedCompletely();
             // Every view change resets the tool to Move on the new view.
-            CurrentTool = Tool.Move;
+            CurrentTool = Tool.Pan;
         }
 
         private void ViewDisplayedCompletely()
@@ -801,7 +802,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     sagittalView.InitDisplayWithRoi();
                     break;
                 case ViewType.Panoramic:
-                case ViewType.PanoramicStrips:
+                case ViewType.Oblique:
                     if(!panoramicView.IsDisplayed)
                     {
                         panoramicView.InitSplitters(_regionOfInterest);
@@ -819,7 +820,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     break;
                 case ViewType.Selected:
                     break;
-                case ViewType.View3D:
+                case ViewType._3D:
                     break;
             }
         } 
@@ -867,7 +868,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         /// <returns></returns>
         public OpenStudyResult SwitchToLocalMode(string fileName)
         {
-            OpenStudyResult ret = OpenStudyResult.Aborted;
+            OpenStudyResult ret = OpenStudyResult.None;
             // A local file can be opened only from remote mode. The remote frame handlers are
             // removed first so frames come from the file, and the local events are hooked after
             // opening completes.
@@ -892,12 +893,12 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // CloseStudy first. In remote mode the new study stays unopened and Aborted is
             // returned.
             _study = new Study();
-            OpenStudyResult ret = OpenStudyResult.Aborted;
+            OpenStudyResult ret = OpenStudyResult.None;
             if (!_remoteStudy)
             {
                 _study.FrameLoaded += new FrameLoadedDelegate(_study_FrameLoaded);
                 _study.LoadingStopped += new BaseDelegate(_study_LoadingStopped);
-                _study.OneSelectionChanged += new SelectionDelegate(_study_OneSelectionChanged);
+                _study.OneSelectionChanged += new Quavinia._3DCT.Viewing.Entity.SelectionDelegate(_study_OneSelectionChanged);
                 _study.SelectionChanged += new BaseDelegate(_study_SelectionChanged);
                 _study.IsOpeningCanceled += new RefBoolDelegate(_study_IsOpeningCanceled);
                 _study.BeforeStudyOpen += new BaseDelegate(_study_BeforeStudyOpen);
@@ -924,7 +925,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 StudyOpened();
             _study.FrameLoaded += new FrameLoadedDelegate(_study_FrameLoaded);
             _study.LoadingStopped += new BaseDelegate(_study_LoadingStopped);
-            _study.OneSelectionChanged += new SelectionDelegate(_study_OneSelectionChanged);
+            _study.OneSelectionChanged += new Quavinia._3DCT.Viewing.Entity.SelectionDelegate(_study_OneSelectionChanged);
             _study.IsOpeningCanceled += new RefBoolDelegate(_study_IsOpeningCanceled);
             _study.BeforeStudyOpen += new BaseDelegate(_study_BeforeStudyOpen);
             _study.ParseHeader += new ParseHeaderDelegate(_study_ParseHeader);
@@ -1030,7 +1031,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 case ViewType.Frame: frameView.SetWindowLevel(window, level); break;
                 case ViewType.RawFrame: rawFrameView.SetWindowLevel(window, level); break;
                 case ViewType.Panoramic:
-                case ViewType.PanoramicStrips:
+                case ViewType.Oblique:
                     panoramicView.SetWindowLevel(window, level); break;
                 case ViewType.TMJ:
                     tmjView.SetWindowLevel(window, level);

@@ -7,6 +7,7 @@ using Quavinia.Common.Controls.Forms;
 
 using Quavinia.Common.Declarations;
 using Quavinia.Common.DICOMLib;
+using DICOMLib;
 using Quavinia.Common.Drawing;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
@@ -41,28 +42,28 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     this.mprView.SetOriginalPositionAndSize();
                     view3D.Restore();
                     break;
-                case ViewType.AXIAL:
+                case ViewType.Axial:
                     this.axialView.SetOriginalPositionAndSize();
                     break;
-                case ViewType.CORONAL:
+                case ViewType.Coronal:
                     this.coronalView.SetOriginalPositionAndSize();
                     break;
-                case ViewType.SAGITTAL:
+                case ViewType.Sagittal:
                     this.sagittalView.SetOriginalPositionAndSize();
                     break;
-                case ViewType.SELECTED:
+                case ViewType.Selected:
                     this.selectedView.SetOriginalPositionAndSize();
                     break;
-                case ViewType.RAW:
+                case ViewType.Frame:
                     this.frameView.Restore();
                     break;
-                case ViewType.STACK_RAW:
+                case ViewType.RawFrame:
                     this.rawFrameView.SetOriginalPositionAndSize();
                     break;
-                case ViewType.V3D:
+                case ViewType._3D:
                     this.view3D.Restore();
                     break;
-                case ViewType.PANORAMIC:
+                case ViewType.Panoramic:
                     this.panoramicView.SetOriginalPositionAndSize();
                     break;
                 case ViewType.TMJ:
@@ -79,11 +80,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             get
             {
-                return (_currentView == ViewType.AXIAL ||
-                       _currentView == ViewType.CORONAL ||
-                       _currentView == ViewType.SAGITTAL ||
-                       _currentView == ViewType.SELECTED) ||
-                       _currentView == ViewType.RAW;
+                return (_currentView == ViewType.Axial ||
+                       _currentView == ViewType.Coronal ||
+                       _currentView == ViewType.Sagittal ||
+                       _currentView == ViewType.Selected) ||
+                       _currentView == ViewType.Frame;
             }
         }
 
@@ -95,9 +96,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             get
             {
-                return (_currentView == ViewType.AXIAL ||
-                       _currentView == ViewType.CORONAL) ||
-                       _currentView == ViewType.SAGITTAL;
+                return (_currentView == ViewType.Axial ||
+                       _currentView == ViewType.Coronal) ||
+                       _currentView == ViewType.Sagittal;
             }
         }
 
@@ -105,9 +106,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             get
             {
-                return (_currentView == ViewType.AXIAL ||
-                       _currentView == ViewType.CORONAL) ||
-                       _currentView == ViewType.SAGITTAL;
+                return (_currentView == ViewType.Axial ||
+                       _currentView == ViewType.Coronal) ||
+                       _currentView == ViewType.Sagittal;
 
             }
         }
@@ -119,11 +120,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             get
             {
-                return (_currentView == ViewType.AXIAL ||
-                       _currentView == ViewType.CORONAL ||
-                       _currentView == ViewType.SAGITTAL ||
-                       _currentView == ViewType.SELECTED ||
-                       _currentView == ViewType.STACK_RAW);
+                return (_currentView == ViewType.Axial ||
+                       _currentView == ViewType.Coronal ||
+                       _currentView == ViewType.Sagittal ||
+                       _currentView == ViewType.Selected ||
+                       _currentView == ViewType.RawFrame);
             }
         }
 
@@ -133,11 +134,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 switch (_currentView)
                 {
-                    case ViewType.AXIAL:
+                    case ViewType.Axial:
                         return this.axialView.Pitch;
-                    case ViewType.CORONAL:
+                    case ViewType.Coronal:
                         return this.coronalView.Pitch;
-                    case ViewType.SAGITTAL:
+                    case ViewType.Sagittal:
                         return this.sagittalView.Pitch;
                     default:
                         return 0;
@@ -147,26 +148,26 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 switch (_currentView)
                 {
-                    case ViewType.AXIAL:
+                    case ViewType.Axial:
                         this.axialView.Pitch = value;
                         // The picture step is the pitch measured in source slices, e.g. pitch 1.0
                         // mm over 0.25 mm slices gives a step of 4. Coronal uses the Y pixel size
                         // and sagittal the X, because their slices run along those axes.
-                        int pictureStep = Convert.ToInt32(Math.Round(this.axialView.Pitch / Convert.ToSingle(this.Study.GetParameter(StudyParameter.SLICE_THICKNESS_MM))));
+                        int pictureStep = Convert.ToInt32(Math.Round(this.axialView.Pitch / Convert.ToSingle(this.Study.GetParameter(StudyParameter.VoxelSizeZ))));
                         this.axialView.PictureStep = pictureStep;
                         // The first visible picture is reset to 1 because the old index refers to
                         // the previous step.
                         this.axialView.FirstVisible = 1;
                         break;
-                    case ViewType.CORONAL:
+                    case ViewType.Coronal:
                         this.coronalView.Pitch = value;
-                        pictureStep = Convert.ToInt32(Math.Round(this.coronalView.Pitch / Convert.ToSingle(this.Study.GetParameter(StudyParameter.PIX_SIZE_MM_Y))));
+                        pictureStep = Convert.ToInt32(Math.Round(this.coronalView.Pitch / Convert.ToSingle(this.Study.GetParameter(StudyParameter.VoxelSizeY))));
                         this.coronalView.PictureStep = pictureStep;
                         this.coronalView.FirstVisible = 1;
                         break;
-                    case ViewType.SAGITTAL:
+                    case ViewType.Sagittal:
                         this.sagittalView.Pitch = value;
-                        pictureStep = Convert.ToInt32(Math.Round(this.sagittalView.Pitch / Convert.ToSingle(this.Study.GetParameter(StudyParameter.PIX_SIZE_MM_X))));
+                        pictureStep = Convert.ToInt32(Math.Round(this.sagittalView.Pitch / Convert.ToSingle(this.Study.GetParameter(StudyParameter.VoxelSizeX))));
                         this.sagittalView.PictureStep = pictureStep;
                         this.sagittalView.FirstVisible = 1;
                         break;
@@ -180,11 +181,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 switch (_currentView)
                 {
-                    case ViewType.AXIAL:
+                    case ViewType.Axial:
                         return this.axialView.Thickness;
-                    case ViewType.CORONAL:
+                    case ViewType.Coronal:
                         return this.coronalView.Thickness;
-                    case ViewType.SAGITTAL:
+                    case ViewType.Sagittal:
                         return this.sagittalView.Thickness;
                     default:
                         return 0;
@@ -197,15 +198,15 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 switch (_currentView)
                 {
-                    case ViewType.AXIAL:
+                    case ViewType.Axial:
                         this.axialView.Thickness = value;
                         this.axialView.RefreshPictures();
                         break;
-                    case ViewType.CORONAL:
+                    case ViewType.Coronal:
                         this.coronalView.Thickness = value;
                         this.coronalView.RefreshPictures();
                         break;
-                    case ViewType.SAGITTAL:
+                    case ViewType.Sagittal:
                         this.sagittalView.Thickness = value;
                         this.sagittalView.RefreshPictures();
                         break;
@@ -219,15 +220,15 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 switch (_currentView)
                 {
-                    case ViewType.AXIAL:
+                    case ViewType.Axial:
                         return this.axialView.Columns;
-                    case ViewType.CORONAL:
+                    case ViewType.Coronal:
                         return this.coronalView.Columns;
-                    case ViewType.SAGITTAL:
+                    case ViewType.Sagittal:
                         return this.sagittalView.Columns;
-                    case ViewType.SELECTED:
+                    case ViewType.Selected:
                         return this.selectedView.Columns;
-                    case ViewType.STACK_RAW:
+                    case ViewType.RawFrame:
                         return this.rawFrameView.Columns;
                     default:
                         return 1;
@@ -237,19 +238,19 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 switch (_currentView)
                 {
-                    case ViewType.AXIAL:
+                    case ViewType.Axial:
                         this.axialView.Columns = value;
                         break;
-                    case ViewType.CORONAL:
+                    case ViewType.Coronal:
                         this.coronalView.Columns = value;
                         break;
-                    case ViewType.SAGITTAL:
+                    case ViewType.Sagittal:
                         this.sagittalView.Columns = value;
                         break;
-                    case ViewType.SELECTED:
+                    case ViewType.Selected:
                         this.selectedView.Columns = value;
                         break;
-                    case ViewType.STACK_RAW:
+                    case ViewType.RawFrame:
                         this.rawFrameView.Columns = value;
                         break;
                 }
@@ -372,7 +373,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             get
             {
                 return _currentView == ViewType.MPR ||
-                       _currentView == ViewType.V3D;
+                       _currentView == ViewType._3D;
             }
         }
         
@@ -380,7 +381,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         public void RestoreTilt()
         {
             // V3D passes this check but has no tilt to restore here; only MPR acts.
-            if (_currentView != ViewType.MPR && _currentView != ViewType.V3D) return;
+            if (_currentView != ViewType.MPR && _currentView != ViewType._3D) return;
 			if (_currentView == ViewType.MPR)
 			{
 				mprView.RestoreTilt();
@@ -399,10 +400,10 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 bool enable = true;
                 switch (_currentView)
                 {
-                    case ViewType.SELECTED:
+                    case ViewType.Selected:
                         enable = false;
                         break;
-                    case ViewType.V3D:
+                    case ViewType._3D:
                         enable = false;
                         break;
                 }
@@ -417,10 +418,10 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 bool enable = true;
                 switch (_currentView)
                 {
-                    case ViewType.SELECTED:
+                    case ViewType.Selected:
                         enable = false;
                         break;
-                    case ViewType.V3D:
+                    case ViewType._3D:
                         enable = false;
                         break;
                 }
@@ -439,10 +440,10 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 switch (_currentView)
                 {
                     case ViewType.MPR:
-                    case ViewType.PANORAMIC:
+                    case ViewType.Panoramic:
                     case ViewType.TMJ:
 
-                    case ViewType.RAW:
+                    case ViewType.Frame:
                         enable = true;
                         break;
                 }
@@ -498,21 +499,21 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             this.Study.Selection.GetPicData(ordNum - 1, ref desc);
             switch (desc.View)
             {
-                case SliceType.SAGITTAL:
-                case SliceType.CORONAL:
-                case SliceType.AXIAL:
+                case SliceType.Sagittal:
+                case SliceType.Coronal:
+                case SliceType.Axial:
                     // Axial pictures captured from a panoramic or TMJ panel carry a panel
                     // location. They are replayed in that panel's axial view, after moving to
                     // their region, not in MPR.
-                    if (desc.View == SliceType.AXIAL && desc.AxialLocation != AxialPanelLocation.UNKNOWN)
+                    if (desc.View == SliceType.Axial && desc.AxialLocation != AxialPanelLocation.MPR)
                     {
                         Region reg = _study.Regions.GetRegionByID(desc.RegionID);
                         GoToRegion(reg);
 
                         // LEFT and RIGHT belong to the panoramic panel, and any other known
                         // location to the TMJ panel.
-                        if (desc.AxialLocation == AxialPanelLocation.LEFT ||
-                            desc.AxialLocation == AxialPanelLocation.RIGHT)
+                        if (desc.AxialLocation == AxialPanelLocation.Panoramic ||
+                            desc.AxialLocation == AxialPanelLocation.Oblique)
                             panoramicView.AxialView.FrameNumber = (int)desc.FrameNumber;
                         else
                             tmjView.AxialView.FrameNumber = (int)desc.FrameNumber;
@@ -527,20 +528,20 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                         CurrentView = ViewType.MPR;
                     }
                         
-                    if (desc.View == SliceType.AXIAL)
+                    if (desc.View == SliceType.Axial)
                         mprView.AxialView.FrameNumber = (int)desc.FrameNumber;
-                    else if (desc.View == SliceType.CORONAL)
+                    else if (desc.View == SliceType.Coronal)
                         mprView.CoronalView.FrameNumber = (int)desc.FrameNumber;
-                    else if (desc.View == SliceType.SAGITTAL)
+                    else if (desc.View == SliceType.Sagittal)
                         mprView.SagittalView.FrameNumber = (int)desc.FrameNumber;
                     break;
                 // Raw frames have no view to jump to, so they are left as they are.
-                case SliceType.RAW:
+                case SliceType.Frame:
                     return;
-                case SliceType.PANORAMIC:
-                case SliceType.TMJ:
-                case SliceType.VIEW_PANORAMIC:
-                case SliceType.VIEW_TMJ:
+                case SliceType.Panoramic:
+                case SliceType.TMJLeft:
+                case SliceType.Oblique:
+                case SliceType.TMJRight:
                     // go to region
                     Region region = _study.Regions.GetRegionByID(desc.RegionID);
                     GoToRegion(region);
@@ -663,8 +664,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 ViewState state = null;
                 switch (_currentView)
                 {
-                    case ViewType.PANORAMIC:
-                    case ViewType.PANORAMIC_VIEW:
+                    case ViewType.Panoramic:
+                    case ViewType.Oblique:
                         state = panoramicView.ViewStateDesc;
                         break;
                     case ViewType.TMJ:
@@ -818,7 +819,7 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
                 int thicknessPoints = 0;
                 // With no handler attached, the empty array and zero thickness make the method
                 // return without drawing.
-                if (NeedBBInfo != null) NeedBBInfo(out bb, out thicknessPoints, _frameNuumber);
+                if (NeedBBInfo != null) NeedBBInfo(ref bb, ref thicknessPoints, _frameNuumber);
                 // Index 0 of the array is never drawn, so an array of upper bound 0 holds no
                 // points; an empty array (upper bound -1) passes this check and the loop below
                 // simply does not run.

@@ -79,7 +79,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             axialView.ShowOverlay = _showOverlay;
             // Each view is tagged with its own view type, so that shared handlers such as
             // view_NeedDefaultWindowLevel can tell which view is asking.
-            axialView.ViewStateDesc.VType = ViewType.AXIAL;
+            axialView.ViewStateDesc.VType = ViewType.Axial;
             axialView.NeedDefaultWindowLevel += new ViewTypeWLDelegate(view_NeedDefaultWindowLevel);
             axialView.SliceThicknessChanged += new SliceThicknessChangedDelegate(view_SliceThicknessChanged);
             axialView.WindowLevelChanging += new Int2Delegate(view_WindowLevelChanging);
@@ -94,7 +94,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             coronalView.ShowPatientInfo = true;
             coronalView.ShowRegions = true;
             coronalView.ShowOverlay = _showOverlay;
-            coronalView.ViewStateDesc.VType = ViewType.CORONAL;
+            coronalView.ViewStateDesc.VType = ViewType.Coronal;
             coronalView.NeedDefaultWindowLevel += new ViewTypeWLDelegate(view_NeedDefaultWindowLevel);
             coronalView.SliceThicknessChanged += new SliceThicknessChangedDelegate(view_SliceThicknessChanged);
             coronalView.WindowLevelChanging += new Int2Delegate(view_WindowLevelChanging);
@@ -109,7 +109,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             sagittalView.ShowPatientInfo = true;
             sagittalView.ShowRegions = true;
             sagittalView.ShowOverlay = _showOverlay;
-            sagittalView.ViewStateDesc.VType = ViewType.SAGITTAL;
+            sagittalView.ViewStateDesc.VType = ViewType.Sagittal;
             sagittalView.NeedDefaultWindowLevel += new ViewTypeWLDelegate(view_NeedDefaultWindowLevel);
             sagittalView.SliceThicknessChanged += new SliceThicknessChangedDelegate(view_SliceThicknessChanged);
             sagittalView.WindowLevelChanging += new Int2Delegate(view_WindowLevelChanging);
@@ -126,7 +126,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             rawFrameView.ShowRegions = true;
             rawFrameView.ShowOverlay = _showOverlay;
             rawFrameView.NeedDefaultWindowLevel += new ViewTypeWLDelegate(view_NeedDefaultWindowLevel);
-            rawFrameView.ViewStateDesc.VType = ViewType.RAWFRAME;
+            rawFrameView.ViewStateDesc.VType = ViewType.RawFrame;
             rawFrameView.WindowLevelChanging += new Int2Delegate(view_WindowLevelChanging);
 
             selectedView.WindowLevelChanged += new BaseDelegate(selectedView_WindowLevelChanged);
@@ -142,7 +142,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             selectedView.ShowOverlay = _showOverlay;
             selectedView.NeedDefaultWindowLevel += new ViewTypeWLDelegate(view_NeedDefaultWindowLevel);
             selectedView.NeedPictureViewState += new PictureViewStateDelegate(selectedView_NeedPictureViewState);
-            selectedView.ViewStateDesc.VType = ViewType.SELECTED;
+            selectedView.ViewStateDesc.VType = ViewType.Selected;
             // The selected view keeps its own view state instead of sharing one with the slice
             // views.
             selectedView.SeparateViewState = true;
@@ -184,10 +184,10 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             frameView.NeedInfo += new Ref2StringDelegate(rawFrameView_NeedInfo);
             // The frame view always shows raw frames. Slice thickness and hairlines are turned off
             // for it.
-            frameView.View = DICOMLib.SliceType.FRAME;
+            frameView.View = DICOMLib.SliceType.Frame;
             frameView.ShowOverlay = _showOverlay;
             frameView.NeedDefaultWindowLevel += new ViewTypeWLDelegate(view_NeedDefaultWindowLevel);
-            frameView.ViewStateDesc.VType = ViewType.PICFRAME;
+            frameView.ViewStateDesc.VType = ViewType.Frame;
             frameView.DisplayDisclaimer = true;
             frameView.ShowBadFrame = true;
             frameView.WindowLevelChanging += new Int2Delegate(view_WindowLevelChanging);
@@ -286,11 +286,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         private void view_SliceThicknessChanged(object sender, float val)
         {
             if (sender.Equals(axialView))
-                mprView.SetSliceThickness(val, DICOMLib.SliceType.AXIAL);
+                mprView.SetSliceThickness(val, DICOMLib.SliceType.Axial);
             else if (sender.Equals(coronalView))
-                mprView.SetSliceThickness(val, DICOMLib.SliceType.CORONAL);
+                mprView.SetSliceThickness(val, DICOMLib.SliceType.Coronal);
             else if (sender.Equals(sagittalView))
-                mprView.SetSliceThickness(val, DICOMLib.SliceType.SAGITTAL);
+                mprView.SetSliceThickness(val, DICOMLib.SliceType.Sagittal);
 
             if (SliceThicknessChanged != null)
                 SliceThicknessChanged();
@@ -305,15 +305,15 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             switch (viewType)
             {
-                case DICOMLib.SliceType.CORONAL:
+                case DICOMLib.SliceType.Coronal:
                     coronalView.Thickness = val;
                     break;
 
-                case DICOMLib.SliceType.AXIAL:
+                case DICOMLib.SliceType.Axial:
                     axialView.Thickness = val;
                     break;
 
-                case DICOMLib.SliceType.SAGITTAL:
+                case DICOMLib.SliceType.Sagittal:
                     sagittalView.Thickness = val;
                     break;
             }
@@ -338,7 +338,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             desc = new FrameDescriptor();
             // The frame number is the ordinal as given, and the view is fixed to raw frames.
             desc.FrameNumber = ordinalNumber;
-            desc.View = DICOMLib.SliceType.FRAME;
+            desc.View = DICOMLib.SliceType.Frame;
             vs = new ViewState();
             vs = GetViewState(desc);
         }
@@ -347,7 +347,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             desc = new FrameDescriptor();
             desc.FrameNumber = ordinalNumber;
-            desc.View = DICOMLib.SliceType.SAGITTAL;
+            desc.View = DICOMLib.SliceType.Sagittal;
             vs = new ViewState();
             vs = GetViewState(desc);
         }
@@ -356,7 +356,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             desc = new FrameDescriptor();
             desc.FrameNumber = ordinalNumber;
-            desc.View = DICOMLib.SliceType.CORONAL;
+            desc.View = DICOMLib.SliceType.Coronal;
             vs = new ViewState();
             vs = GetViewState(desc);
         }
@@ -365,7 +365,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             desc = new FrameDescriptor();
             desc.FrameNumber = ordinalNumber;
-            desc.View = DICOMLib.SliceType.AXIAL;
+            desc.View = DICOMLib.SliceType.Axial;
             vs = new ViewState();
             vs = GetViewState(desc);
         }
@@ -373,33 +373,33 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         private void tmjView_NeedInfo(ref string value1, ref string value2)
         {
             // The cross-section view reports its info as cross-section.
-            HandleViewNeedInfo(DICOMLib.SliceType.CROSSSECTION, ref value1, ref value2);
+            HandleViewNeedInfo(DICOMLib.SliceType.CrossSection, ref value1, ref value2);
         }
 
         private void panoramicView_NeedInfo(ref string value1, ref string value2)
         {
-            HandleViewNeedInfo(DICOMLib.SliceType.PANORAMIC, ref value1, ref value2);
+            HandleViewNeedInfo(DICOMLib.SliceType.Panoramic, ref value1, ref value2);
         }
 
         private void selectedView_NeedInfo(ref string value1, ref string value2)
         {
             // The selected view has no slice type of its own, so it asks for info with NONE.
-            HandleViewNeedInfo(DICOMLib.SliceType.NONE, ref value1, ref value2);
+            HandleViewNeedInfo(DICOMLib.SliceType.None, ref value1, ref value2);
         }
 
         private void rawFrameView_NeedInfo(ref string value1, ref string value2)
         {
-            HandleViewNeedInfo(DICOMLib.SliceType.FRAME, ref value1, ref value2);
+            HandleViewNeedInfo(DICOMLib.SliceType.Frame, ref value1, ref value2);
         }
 
         private void sagittalView_NeedInfo(ref string value1, ref string value2)
         {
-            HandleViewNeedInfo(DICOMLib.SliceType.SAGITTAL, ref value1, ref value2);
+            HandleViewNeedInfo(DICOMLib.SliceType.Sagittal, ref value1, ref value2);
         }
 
         private void coronalView_NeedInfo(ref string value1, ref string value2)
         {
-            HandleViewNeedInfo(DICOMLib.SliceType.CORONAL, ref value1, ref value2);
+            HandleViewNeedInfo(DICOMLib.SliceType.Coronal, ref value1, ref value2);
         }
 
         /// <summary>
@@ -407,12 +407,12 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         /// </summary>
         private void mprView_NeedInfo(ref string value1, ref string value2)
         {
-            HandleViewNeedInfo(DICOMLib.SliceType.AXIAL, ref value1, ref value2);
+            HandleViewNeedInfo(DICOMLib.SliceType.Axial, ref value1, ref value2);
         }
 
         private void axialView_NeedInfo(ref string value1, ref string value2)
         {
-            HandleViewNeedInfo(DICOMLib.SliceType.AXIAL, ref value1, ref value2);
+            HandleViewNeedInfo(DICOMLib.SliceType.Axial, ref value1, ref value2);
         }
 
         private void panoramicView_WindowLevelChanged()
@@ -606,9 +606,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 // Only panoramic, inverted panoramic and cross-section count as having default
                 // view settings. MSPr and MSPl do not, even though they share the cross-section
                 // view elsewhere.
-                bool defaultView = ( _currentView == ViewType.CROSSSECTION ||
-                                     _currentView == ViewType.PANORAMICINV ||
-                                     _currentView == ViewType.PANORAMIC );
+                bool defaultView = ( _currentView == ViewType.TMJ ||
+                                     _currentView == ViewType.Oblique ||
+                                     _currentView == ViewType.Panoramic );
                 return defaultView;
             }
         }
@@ -645,17 +645,17 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 {
                     // Get the MIP of the panoramic view 
                     //
-                    case ViewType.PANORAMIC:
-                    case ViewType.PANORAMICINV:
+                    case ViewType.Panoramic:
+                    case ViewType.Oblique:
                         if (panoramicView != null)
                             isMip = panoramicView.ViewStateDesc.Mip;
                         break;
 
                     // Get the MIP of the cross section view 
                     //
-                    case ViewType.CROSSSECTION:
-                    case ViewType.MSPr:
-                    case ViewType.MSPl:
+                    case ViewType.TMJ:
+                    case ViewType.TMJRight:
+                    case ViewType.TMJLeft:
                         if (tmjView != null)
                             isMip = tmjView.ViewStateDesc.Mip;
                         break;
@@ -668,19 +668,19 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
                     // Get the MIP of the MPR views 
                     //
-                    case ViewType.AXIAL:
+                    case ViewType.Axial:
                         isMip = axialView.ViewStateDesc.Mip;
                         break;
 
                     // Get the MIP of the MPR views 
                     //
-                    case ViewType.CORONAL:
+                    case ViewType.Coronal:
                         isMip = coronalView.ViewStateDesc.Mip;
                         break;
 
                     // Get the MIP of the MPR views 
                     //
-                    case ViewType.SAGITTAL:
+                    case ViewType.Sagittal:
                         isMip = sagittalView.ViewStateDesc.Mip;
                         break;
 
@@ -698,8 +698,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 {
                     // Set the MIP on the panoramic view 
                     //
-                    case ViewType.PANORAMIC:
-                    case ViewType.PANORAMICINV:
+                    case ViewType.Panoramic:
+                    case ViewType.Oblique:
                         // The setter also requires a view state to exist before it writes MIP. The
                         // getter for the same case checks only that the view exists.
                         if (panoramicView != null && panoramicView.ViewStateDesc != null)
@@ -708,9 +708,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
                     // Set the MIP on the cross section view 
                     //
-                    case ViewType.CROSSSECTION:
-                    case ViewType.MSPr:
-                    case ViewType.MSPl:
+                    case ViewType.TMJ:
+                    case ViewType.TMJRight:
+                    case ViewType.TMJLeft:
                         if (tmjView != null && tmjView.ViewStateDesc != null)
                             tmjView.Mip = value;
                         break;
@@ -718,9 +718,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     // Set the MIP on the MPR views 
                     //
                     case ViewType.MPR:
-                    case ViewType.AXIAL:
-                    case ViewType.CORONAL:
-                    case ViewType.SAGITTAL:
+                    case ViewType.Axial:
+                    case ViewType.Coronal:
+                    case ViewType.Sagittal:
                         // MPR and the three slice views share one MIP state. Setting it while any
                         // of the four is current sets it on all of them, so switching between
                         // these views never shows mixed MIP settings.

@@ -55,7 +55,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             this.tmjView.AxialView = null;
             this.tmjView.BackColor = System.Drawing.Color.Black;
             this.tmjView.CurrentRegion = null;
-            this.tmjView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Selection;
+            this.tmjView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.None;
             this.tmjView.Location = new System.Drawing.Point(104, 49);
             this.tmjView.Name = "tmjView";
             this.tmjView.ShowOverlay = true;
@@ -68,7 +68,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             this.panoramicView.AxialView = null;
             this.panoramicView.BackColor = System.Drawing.Color.Black;
             this.panoramicView.CurrentRegion = null;
-            this.panoramicView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Zoom;
+            this.panoramicView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
             this.panoramicView.Location = new System.Drawing.Point(221, 49);
             this.panoramicView.Name = "panoramicView";
             this.panoramicView.ShowOverlay = true;
@@ -79,7 +79,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // selectedView
             // 
             this.selectedView.Columns = 5;
-            this.selectedView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Zoom;
+            this.selectedView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
             this.selectedView.DisplayDistance = true;
             this.selectedView.DisplaySelection = true;
             this.selectedView.Editable = true;
@@ -111,7 +111,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // axialView
             // 
             this.axialView.Columns = 5;
-            this.axialView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Zoom;
+            this.axialView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
             this.axialView.DisplayDistance = true;
             this.axialView.DisplaySelection = true;
             this.axialView.Editable = true;
@@ -143,7 +143,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // coronalView
             // 
             this.coronalView.Columns = 5;
-            this.coronalView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Zoom;
+            this.coronalView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
             this.coronalView.DisplayDistance = true;
             this.coronalView.DisplaySelection = true;
             this.coronalView.Editable = true;
@@ -175,7 +175,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // sagittalView
             // 
             this.sagittalView.Columns = 5;
-            this.sagittalView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Zoom;
+            this.sagittalView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
             this.sagittalView.DisplayDistance = true;
             this.sagittalView.DisplaySelection = true;
             this.sagittalView.Editable = true;
@@ -209,7 +209,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             this.mprView.AxialPan = ((System.Drawing.PointF)(resources.GetObject("mprView.AxialPan")));
             this.mprView.AxialZoom = 1;
             this.mprView.BackColor = System.Drawing.Color.Black;
-            this.mprView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Zoom;
+            this.mprView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
             this.mprView.Location = new System.Drawing.Point(25, 49);
             this.mprView.Name = "mprView";
             this.mprView.PixelSize = new System.Drawing.SizeF(0.4F, 0.4F);
@@ -224,7 +224,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // frameView
             // 
             this.frameView.Angle = 0;
-            this.frameView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Zoom;
+            this.frameView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
             this.frameView.ForeColor = System.Drawing.Color.Green;
             this.frameView.FrameNumber = 1;
             this.frameView.HairlineHeight = 0F;
@@ -258,7 +258,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // rawFrameView
             // 
             this.rawFrameView.Columns = 5;
-            this.rawFrameView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Zoom;
+            this.rawFrameView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
             this.rawFrameView.DisplayDistance = true;
             this.rawFrameView.DisplaySelection = true;
             this.rawFrameView.Editable = true;
@@ -290,7 +290,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // view3D
             // 
             this.view3D.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(248)))), ((int)(((byte)(187)))), ((int)(((byte)(111)))));
-            this.view3D.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Zoom;
+            this.view3D.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
             this.view3D.Location = new System.Drawing.Point(25, 350);
             this.view3D.Name = "view3D";
             this.view3D.ShowOverlay = true;

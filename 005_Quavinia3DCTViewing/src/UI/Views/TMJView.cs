@@ -36,7 +36,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         /// when no menu is pending.
         /// </summary>
         private TMJPoints _mouseUpCS = TMJPoints.None;
-        private Tool _currentTool = Tool.SelectSelectableRegion;
+        private Tool _currentTool = Tool.None;
 
         private List<int> _csSelectionLeft = null;
         private List<int> _csSelectionRight = null;
@@ -372,7 +372,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
             #region Cross-section view initialization
 
-            csViewLeft.ViewStateDesc.VType = ViewType.PanoramicLeft;
+            csViewLeft.ViewStateDesc.VType = ViewType.CrossSectionTMJLeft;
             csViewLeft.FixedDimensions = true;
             csViewLeft.Rows = 3;
             csViewLeft.Columns = 3;
@@ -390,7 +390,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             csViewLeft.ShowZoom = false;
             csViewLeft.ShowRegions = true;
 
-            csViewRight.ViewStateDesc.VType = ViewType.PanoramicRight;
+            csViewRight.ViewStateDesc.VType = ViewType.CrossSectionTMJRight;
 
             csViewRight.FixedDimensions = true;
             csViewRight.Rows = 3;
@@ -1157,8 +1157,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             desc.RegionID = _currentRegion.RegionID;
             desc.FrameNumber = ordinalNumber;
           
-            desc.View = tmjPoints == TMJPoints.Left ? SliceType.TMJLeftCS :
-                SliceType.TMJRightCS;
+            desc.View = tmjPoints == TMJPoints.Left ? SliceType.CrossSectionTMJLeft :
+                SliceType.CrossSectionTMJRight;
         }
         #endregion
 
@@ -1190,10 +1190,10 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     switch (tmjPoints)
                     {
                         case TMJPoints.Left:
-                            desc.View = SliceType.TMJLeftCS;
+                            desc.View = SliceType.CrossSectionTMJLeft;
                             break;
                         case TMJPoints.Right:
-                            desc.View = SliceType.TMJRightCS;
+                            desc.View = SliceType.CrossSectionTMJRight;
                             break;
                     }
                     
@@ -1673,7 +1673,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                         AxialView.FrameDesc.RegionID = _currentRegion.RegionID;
                     // Handlers are detached from the previous axial view above so that only one
                     // view drives the hairlines and window/level.
-                    value.AxialLocation = AxialPanelLocation.Right;                                        
+                    value.AxialLocation = AxialPanelLocation.TMJ;                                        
                     _axialView.CurrentFrameChanged += new  BaseDelegate(_axialView_CurrentFrameChanged);
                     _axialView.WindowLevelChanged += new BaseDelegate(_axialView_WindowLevelChanged);
                     // The axial view is moved out of its current parent into pnlAxial and docked.
@@ -2176,7 +2176,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // 
             this.csViewRight.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(192)))), ((int)(((byte)(128)))));
             this.csViewRight.Columns = 5;
-            this.csViewRight.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.RulerMultilinear;
+            this.csViewRight.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Distance;
             this.csViewRight.Cursor = System.Windows.Forms.Cursors.Default;
             this.csViewRight.DataSet = ORDataSet.Default;
             this.csViewRight.DisplayDistance = true;
@@ -2213,7 +2213,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             viewState1.Level = 0;
             viewState1.Mip = false;
             viewState1.SliceThicknessStep = 1;
-            viewState1.VType = Quavinia.Common.Logic.Entity.Viewing.ViewType.CrossSections;
+            viewState1.VType = Quavinia.Common.Logic.Entity.Viewing.ViewType.CrossSection;
             viewState1.Window = 0;
             this.csViewRight.ViewStateDesc = viewState1;
             // 
@@ -2221,7 +2221,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // 
             this.otpViewRight.Angle = 0D;
             this.otpViewRight.BackColor = System.Drawing.Color.Silver;
-            this.otpViewRight.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.RulerMultilinear;
+            this.otpViewRight.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Distance;
             this.otpViewRight.ForeColor = System.Drawing.Color.Green;
             this.otpViewRight.FrameNumber = 1;
             this.otpViewRight.HairlineHeight = 0F;
@@ -2267,7 +2267,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             viewState2.Level = 1200;
             viewState2.Mip = false;
             viewState2.SliceThicknessStep = 1;
-            viewState2.VType = Quavinia.Common.Logic.Entity.Viewing.ViewType.CrossSections;
+            viewState2.VType = Quavinia.Common.Logic.Entity.Viewing.ViewType.CrossSection;
             viewState2.Window = 2000;
             this.otpViewRight.ViewStateDesc = viewState2;
             this.otpViewRight.Zoom = 1D;
@@ -2322,7 +2322,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // 
             this.csViewLeft.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(192)))), ((int)(((byte)(128)))));
             this.csViewLeft.Columns = 5;
-            this.csViewLeft.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.RulerMultilinear;
+            this.csViewLeft.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Distance;
             this.csViewLeft.Cursor = System.Windows.Forms.Cursors.Default;
             this.csViewLeft.DataSet = ORDataSet.Default;
             this.csViewLeft.DisplayDistance = true;
@@ -2359,7 +2359,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             viewState3.Level = 0;
             viewState3.Mip = false;
             viewState3.SliceThicknessStep = 1;
-            viewState3.VType = Quavinia.Common.Logic.Entity.Viewing.ViewType.CrossSections;
+            viewState3.VType = Quavinia.Common.Logic.Entity.Viewing.ViewType.CrossSection;
             viewState3.Window = 0;
             this.csViewLeft.ViewStateDesc = viewState3;
             // 
@@ -2367,7 +2367,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // 
             this.otpViewLeft.Angle = 0D;
             this.otpViewLeft.BackColor = System.Drawing.Color.Silver;
-            this.otpViewLeft.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.RulerMultilinear;
+            this.otpViewLeft.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Distance;
             this.otpViewLeft.ForeColor = System.Drawing.Color.Green;
             this.otpViewLeft.FrameNumber = 1;
             this.otpViewLeft.HairlineHeight = 0F;
@@ -2413,7 +2413,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             viewState4.Level = 1200;
             viewState4.Mip = false;
             viewState4.SliceThicknessStep = 1;
-            viewState4.VType = Quavinia.Common.Logic.Entity.Viewing.ViewType.CrossSections;
+            viewState4.VType = Quavinia.Common.Logic.Entity.Viewing.ViewType.CrossSection;
             viewState4.Window = 2000;
             this.otpViewLeft.ViewStateDesc = viewState4;
             this.otpViewLeft.Zoom = 1D;

@@ -549,7 +549,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			}
 			if (!isMouseInSelect)
 			{
-				if (_currentTool == Common.Logic.Entity.Viewing.Tool.Zoom)
+				if (_currentTool == Common.Logic.Entity.Viewing.Tool.Pan)
 				{
                     SetMouseState(MouseState.Zoom);
 				}
@@ -1090,7 +1090,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 }
                 else
                 {
-                    _currentTool = Tool.Zoom;
+                    _currentTool = Tool.Pan;
                     SetMouseState(MouseState.Zoom);
                 }
             }
@@ -1338,7 +1338,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         /// are written here before each push.
         /// </summary>
         private State3D _currentState = new State3D();
-        private Tool _currentTool = Tool.Zoom;
+        private Tool _currentTool = Tool.Pan;
         private Color _colorC = Color.Blue, _colorS = Color.Red, _colorA = Color.Green;
         private int _window = 400, _level = 1200;
         private float _sliceC = 0.5f, _sliceS = 0.5f, _sliceA = 0.5f;
@@ -1407,5 +1407,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         Select,
         Preset,
         None
-    }    #endregion
+    }
+    #endregion
 }

@@ -628,7 +628,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			// pic3D
 			// 
 			this.pic3D.CubeNames = "\0\0\0\0\0\0";
-			this.pic3D.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Rotate;
+			this.pic3D.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
 			this.pic3D.LoadState = LoadingState.None;
 			this.pic3D.Location = new System.Drawing.Point(2, 2);
 
