@@ -195,13 +195,13 @@ namespace Tests.StudyFiles
         [Fact]
         public void StudyIsWrittenAndItsHeaderOverwrittenKeepingTheFrames()
         {
-            foreach (string compression in new[] { "None", "JPEG13Bit" })
+            foreach (string compression in new[] { "None", "ZLib", "RLE", "JPEG13Bit" })
             {
                 string path = WriteVolume("volume-" + compression, compression);
                 long length = new FileInfo(path).Length;
                 StudyManager study = StudyManager.GetStudyManager(path);
-                bool lossy = compression != "None";
-                Assert.Equal(lossy ? CompressionMethod.JPEG13Bit : CompressionMethod.None, study.GetParameter(StudyParameter.CompressionMethod));
+                bool lossy = compression == "JPEG13Bit";
+                Assert.Equal(Enum.Parse(typeof(CompressionMethod), compression), study.GetParameter(StudyParameter.CompressionMethod));
                 study.SetParameter(StudyParameter.PatientsLastName, "Dahl");
                 study.SetParameter(StudyParameter.InstitutionName, "North Clinic");
                 Assert.True(study.OverwriteHeader());

@@ -2856,8 +2856,9 @@ namespace DICOMLib
 			switch (_compressionMethod)
 			{
 				case CompressionMethod.ZLib:
+				case CompressionMethod.RLE:
 					// convert the image to compressed format
-					Compression.CompressFrame(frame, out tempData, CompressionMethod.ZLib, 20);
+					Compression.CompressFrame(frame, out tempData, _compressionMethod, 20);
 					break;
 
 				case CompressionMethod.JPEG13Bit:
@@ -2924,7 +2925,7 @@ namespace DICOMLib
 			}
 			else
 			{
-				if (_compressionMethod == CompressionMethod.JPEG13Bit)
+				if (_compressionMethod != CompressionMethod.None)
 					result = _manager.AddImage(sour: tempData);
                 else
                     result = _manager.AddImage(sour: tempData, vr: "OW", dataSize: 0);
