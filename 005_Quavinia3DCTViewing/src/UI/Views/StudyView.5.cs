@@ -890,7 +890,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         public OpenStudyResult OpenStudy(string fileName)
         {
             // The previous study is replaced without being closed here, so callers should call
-            // CloseStudy first. In remote mode the new study stays unopened and Aborted is
+            // CloseStudy first. In remote mode the new study stays unopened and None is
             // returned.
             _study = new Study();
             OpenStudyResult ret = OpenStudyResult.None;

@@ -1,0 +1,34 @@
+/*
+ * The study viewer program: configures log4net from the program's config file, opens the study
+ * file named on the command line in the main form and runs it.
+ */
+using System;
+using System.Windows.Forms;
+using DICOMLib;
+using Quavinia.MelsaTia.StudyViewer.Model;
+
+namespace Quavinia.MelsaTia.StudyViewer.Start
+{
+    public static class Program
+    {
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            log4net.Config.XmlConfigurator.Configure();
+            Application.EnableVisualStyles();
+            ViewerForm form = new ViewerForm();
+            if (args.Length > 0)
+            {
+                form.Show();
+                OpenStudyResult result = form.OpenStudy(args[0]);
+                if (result != OpenStudyResult.Success)
+                {
+                    MessageBox.Show("The study " + args[0] + " could not be opened: " + result, form.Text);
+                    return 1;
+                }
+            }
+            Application.Run(form);
+            return 0;
+        }
+    }
+}
