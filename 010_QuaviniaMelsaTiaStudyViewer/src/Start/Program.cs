@@ -1,6 +1,7 @@
 /*
  * The study viewer program: configures log4net from the program's config file, opens the study
- * file named on the command line in the main form and runs it.
+ * file named on the command line in the main form and runs it; with -server <address> <study name>
+ * it opens a study that the study server at that address holds.
  */
 using System;
 using System.Windows.Forms;
@@ -20,10 +21,12 @@ namespace Quavinia.MelsaTia.StudyViewer.Start
             if (args.Length > 0)
             {
                 form.Show();
-                OpenStudyResult result = form.OpenStudy(args[0]);
+                bool remote = args.Length > 2 && args[0] == "-server";
+                string name = remote ? args[2] : args[0];
+                OpenStudyResult result = remote ? form.OpenRemoteStudy(args[1], name) : form.OpenStudy(name);
                 if (result != OpenStudyResult.Success)
                 {
-                    MessageBox.Show("The study " + args[0] + " could not be opened: " + result, form.Text);
+                    MessageBox.Show("The study " + name + " could not be opened: " + result, form.Text);
                     return 1;
                 }
             }

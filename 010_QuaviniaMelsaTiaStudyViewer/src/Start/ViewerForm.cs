@@ -17,7 +17,7 @@ using ToolBar = Quavinia._3DCT.Viewing.UI.Panels.ToolBar;
 
 namespace Quavinia.MelsaTia.StudyViewer.Start
 {
-    public class ViewerForm : Form
+    public partial class ViewerForm : Form
     {
         private readonly ToolBar toolBar = new ToolBar();
         private readonly ViewBar viewBar = new ViewBar();
@@ -68,6 +68,14 @@ namespace Quavinia.MelsaTia.StudyViewer.Start
                 Logger.Log.Error("Study " + fileName + " not opened: " + result);
                 return result;
             }
+            ShowStudy(fileName);
+            Logger.Log.Info("Study " + fileName + " opened");
+            return result;
+        }
+
+        /// <summary>The study just opened in the view: its views, the tools and its window/level.</summary>
+        private void ShowStudy(string name)
+        {
             studyView.StudyCreated();
             studyView.Initialized();
 
@@ -80,9 +88,7 @@ namespace Quavinia.MelsaTia.StudyViewer.Start
                 Tool.Elipse, Tool.Text, Tool.Label, Tool.Panoramic, Tool.Oblique, Tool.TMJ, Tool.Nerve });
             toolBar.CurrentTool = studyView.CurrentTool;
             wlEdit.Set2DWindowLevel(studyView.Window, studyView.Level);
-            Text = "Study viewer - " + fileName;
-            Logger.Log.Info("Study " + fileName + " opened");
-            return result;
+            Text = "Study viewer - " + name;
         }
     }
 }
