@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using DICOMLib;
+using Quavinia._3DCT.Viewing.Entity.ORView;
+using Quavinia._3DCT.Viewing.UI.Layers;
 using Quavinia._3DCT.Viewing.UI.Views;
+using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
 using Quavinia.MelsaTia.StudyViewer.Start;
 using Tests.Views;
@@ -69,6 +74,64 @@ namespace Tests.Remote
                 ViewerTests.Field<Quavinia.Common.Declarations.ControlIntDelegate>(Mpr(form).AxialView, "HorizontalHairlinesMoved")(Mpr(form).AxialView, 4);
             Application.DoEvents();
             Assert.Equal(4, Mpr(_remote).CoronalView.FrameNumber);
+            AssertSamePictures(Mpr(_local), Mpr(_remote));
+        }
+
+        /// <summary>A panoramic curve drawn on the axial pane of MPR; the view goes to the panoramic view.</summary>
+        private static PanoramicView DrawCurve(ViewerForm form)
+        {
+            RegionsLayer layer = ViewerTests.Field<RegionsLayer>(Mpr(form).AxialView, "_regions");
+            Point[] curve = { new Point(2, 3), new Point(6, 10), new Point(10, 12), new Point(14, 10), new Point(18, 3) };
+            foreach (Point pt in curve)
+            {
+                layer.HandleMouseDown(pt, MouseButtons.Left, Tool.Panoramic);
+                layer.HandleMouseUp(pt, MouseButtons.Left, Tool.Panoramic);
+            }
+            layer.HandleMouseDoubleClick(curve[curve.Length - 1], MouseButtons.Left, Tool.Panoramic);
+            Application.DoEvents();
+            Assert.Equal(ViewType.Panoramic, form.StudyView.CurrentView);
+            return ViewerTests.Field<PanoramicView>(form.StudyView, "panoramicView");
+        }
+
+        [Fact]
+        public void APanoramicCurveAndItsCrossSectionsComeFromTheServer()
+        {
+            Assert.Equal(OpenStudyResult.Success, _remote.OpenRemoteStudy(_fx.Address, "study.std"));
+            Assert.Equal(OpenStudyResult.Success, _local.OpenStudy(File));
+            Application.DoEvents();
+            PanoramicView local = DrawCurve(_local), remote = DrawCurve(_remote);
+            Picture panoramic = ViewerTests.Field<OTPView>(remote, "otpView").Picture;
+            Assert.NotNull(panoramic);
+            Assert.Equal(ViewerTests.Field<OTPView>(local, "otpView").Picture.Data, panoramic.Data);
+            List<ORPicture> localCells = ViewerTests.Field<List<ORPicture>>(ViewerTests.Field<CSView>(local, "csView"), "_cells");
+            List<ORPicture> remoteCells = ViewerTests.Field<List<ORPicture>>(ViewerTests.Field<CSView>(remote, "csView"), "_cells");
+            Assert.NotEmpty(remoteCells);
+            Assert.Equal(localCells.Count, remoteCells.Count);
+            for (int i = 0; i < remoteCells.Count; i++)
+            {
+                Assert.NotNull(remoteCells[i].Picture);
+                Assert.Equal(localCells[i].Picture.Data, remoteCells[i].Picture.Data);
+            }
+        }
+
+        [Fact]
+        public void SwitchedToItsLocalFileTheStudyGoesOnFromTheFile()
+        {
+            Assert.Equal(OpenStudyResult.Success, _remote.OpenRemoteStudy(_fx.Address, "study.std"));
+            Assert.Equal(OpenStudyResult.Success, _local.OpenStudy(File));
+            StudyView view = _remote.StudyView;
+            _remote.SwitchToLocalMode(File);
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (view.IsRemoteStudy && DateTime.Now < end)
+                Application.DoEvents();
+            Assert.False(view.IsRemoteStudy);
+            Assert.NotNull(view.Study.Cube);
+
+            // the study is closed on the server: the frames the panes load now come from the file
+            foreach (ViewerForm form in new[] { _local, _remote })
+                ViewerTests.Field<Quavinia.Common.Declarations.ControlIntDelegate>(Mpr(form).AxialView, "VerticalHairlinesMoved")(Mpr(form).AxialView, 9);
+            Application.DoEvents();
+            Assert.Equal(9, Mpr(_remote).SagittalView.FrameNumber);
             AssertSamePictures(Mpr(_local), Mpr(_remote));
         }
 
