@@ -75,9 +75,11 @@ namespace Quavinia.MelsaTia.StudyViewer.Start
             viewBar.AddViews(reconstructed
                 ? new List<ViewType> { ViewType.MPR, ViewType.Axial, ViewType.Coronal, ViewType.Sagittal, ViewType.Selected }
                 : new List<ViewType> { ViewType.Frame, ViewType.RawFrame, ViewType.Selected });
+            viewBar.SetButtonsPosition();
             viewBar.CurrentView = studyView.CurrentView;
             toolBar.AddTools(new List<Tool> { Tool.Pan, Tool.WindowLevel, Tool.Distance, Tool.Angle, Tool.Rectangle,
                 Tool.Elipse, Tool.Text, Tool.Label, Tool.Panoramic, Tool.Oblique, Tool.TMJ, Tool.Nerve });
+            toolBar.SetButtonsPosition();
             toolBar.CurrentTool = studyView.CurrentTool;
             wlEdit.Set2DWindowLevel(studyView.Window, studyView.Level);
             Text = "Study viewer - " + fileName;
