@@ -7,6 +7,9 @@ using Quavinia._3DCT.Viewing.UI.Views;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
 using Quavinia.MelsaTia.StudyViewer.Start;
+using Quavinia._3DCT.Viewing.Entity.ORView;
+using Quavinia._3DCT.Viewing.UI.Panels;
+using Tests.Panels;
 using Xunit;
 
 namespace Tests.Views
@@ -31,7 +34,7 @@ namespace Tests.Views
             try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
 
-        internal static ushort Voxel(int x, int y, int z) { return (ushort)(1000 + 100 * z + 2 * x + y); }
+        internal static ushort Voxel(int x, int y, int z) { return (ushort)(1000 + 50 * z + 10 * z * z + 2 * x + y + x * y % 7); }
 
         internal static string WriteVolume(string dir)
         {
@@ -44,6 +47,8 @@ namespace Tests.Views
             writer.SetParameter(StudyParameter.VoxelSizeX, 0.4f);
             writer.SetParameter(StudyParameter.VoxelSizeY, 0.4f);
             writer.SetParameter(StudyParameter.VoxelSizeZ, 0.4f);
+            writer.SetParameter(StudyParameter.MaxValue, 6000);
+            writer.SetParameter(StudyParameter.MinValue, 0);
             Assert.True(writer.WriteHeader());
             for (int z = 0; z < NZ; z++)
             {
@@ -97,6 +102,98 @@ namespace Tests.Views
             Application.DoEvents();
             Assert.Equal(4, mpr.CoronalView.FrameNumber);
             Assert.NotSame(coronal, mpr.CoronalView.Picture);
+        }
+
+        [Fact]
+        public void SlabThicknessAndMipChangeTheMprPixels()
+        {
+            StudyView view = Open();
+            MPRView mpr = Field<MPRView>(view, "mprView");
+            int z = mpr.AxialView.FrameNumber;
+            ushort thin = mpr.AxialView.Picture.Data[7, 5];
+
+            // the axial pane's thickness combo: 5 voxels averaged about the frame
+            var combo = Field<Quavinia.Common.Controls.CustomControls.ComboBox>(mpr.AxialView, "cbSliceThickness");
+            int index = -1;
+            for (int i = 0; i < combo.Items.Count; i++)
+                if (Math.Abs((float)((Quavinia.Common.CustomData.NameValue)((Telerik.WinControls.UI.RadComboBoxItem)combo.Items[i]).Value).Value - 2.0f) < 0.01f) index = i;
+            Assert.True(index >= 0, "no 2 mm entry");
+            combo.SelectedIndex = index;
+            Application.DoEvents();
+            ushort slab = mpr.AxialView.Picture.Data[7, 5];
+            Assert.NotEqual(thin, slab);
+
+            view.Mip = true;
+            Application.DoEvents();
+            Assert.Equal(Voxel(7, 5, z + 2), mpr.AxialView.Picture.Data[7, 5]);
+        }
+
+        [Fact]
+        public void AFileThatIsNoStudyIsRefused()
+        {
+            string path = Path.Combine(_dir, "notes.txt");
+            File.WriteAllText(path, "not a study");
+            _form = new ViewerForm();
+            Assert.Equal(OpenStudyResult.InvalidStudyFile, _form.OpenStudy(path));
+            Assert.Equal(OpenStudyResult.FileNotExists, _form.OpenStudy(Path.Combine(_dir, "missing.dcm")));
+        }
+
+        [Fact]
+        public void CoronalGridShowsTheFramesItsPitchAndColumnsName()
+        {
+            StudyView view = Open();
+            view.CurrentView = ViewType.Coronal;
+            ORView grid = Field<ORView>(view, "coronalView");
+            view.Columns = 4;
+            view.Pitch = 1.2f;   // three voxels
+            Application.DoEvents();
+            Assert.Equal(3, grid.PictureStep);
+            var cells = Field<System.Collections.Generic.List<ORPicture>>(grid, "_cells");
+            Assert.Equal(new[] { 1, 4, 7, 10 }, grid.DisplayedPictures.GetRange(0, 4).ToArray());
+            ushort[,] expected = view.Study.Frame(4, SliceType.Coronal, false);
+            Assert.Equal(expected[3, 2], cells[1].Picture.Data[3, 2]);
+
+            view.Thickness = 2.0f;
+            Application.DoEvents();
+            cells = Field<System.Collections.Generic.List<ORPicture>>(grid, "_cells");
+            Assert.Equal(5, grid.ViewStateDesc.SliceThicknessStep);
+            Assert.NotEqual(expected[3, 2], cells[1].Picture.Data[3, 2]);
+        }
+
+        [Fact]
+        public void WindowLevelFromTheEditorAndTheMouseReachesThePicture()
+        {
+            StudyView view = Open();
+            MPRView mpr = Field<MPRView>(view, "mprView");
+            WLEdit edit = Field<WLEdit>(_form, "wlEdit");
+            int defaultWindow = view.Window, defaultLevel = view.Level;
+            Assert.Equal(6000, defaultWindow);
+            Assert.Equal(edit.Window2D, defaultWindow);
+            double offset = mpr.AxialView.Picture.Offset;
+
+            var part = Field<Control>(edit, "ctlEditWL2D");
+            Control box = Field<Control>(part, "txtWindow");
+            box.Text = "800";
+            PanelHost.PressReturn(box);
+            Application.DoEvents();
+            Assert.Equal(800, view.Window);
+            Assert.Equal(800, mpr.AxialView.ViewStateDesc.Window);
+            Assert.NotEqual(offset, mpr.AxialView.Picture.Offset);
+
+            // a drag with the window/level tool on the axial pane
+            view.CurrentTool = Tool.WindowLevel;
+            PanelHost.Raise(mpr.AxialView, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
+            PanelHost.Raise(mpr.AxialView, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 160, 140, 0));
+            PanelHost.Raise(mpr.AxialView, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 160, 140, 0));
+            Application.DoEvents();
+            Assert.NotEqual(800, view.Window);
+            Assert.Equal(view.Window, edit.Window2D);
+            Assert.Equal(view.Level, edit.Level2D);
+
+            Field<Button>(part, "btnDefault").PerformClick();
+            Application.DoEvents();
+            Assert.Equal(defaultWindow, view.Window);
+            Assert.Equal(defaultLevel, view.Level);
         }
     }
 }

@@ -149,6 +149,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			cbSliceThickness.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
 			cbSliceThickness.Location = new Point(5, ScrollControlHeight-45);
 			cbSliceThickness.DropDownStyle = Telerik.WinControls.RadDropDownStyle.DropDownList;
+			cbSliceThickness.SelectedIndexChanged += new EventHandler(cbSliceThickness_SelectedIndexChanged);
 
 			this.Controls.Add(cbSliceThickness);
 
