@@ -195,5 +195,75 @@ namespace Tests.Views
             Assert.Equal(defaultWindow, view.Window);
             Assert.Equal(defaultLevel, view.Level);
         }
+
+        private static System.Drawing.Point Client(PictureView pane, int x, int y)
+        {
+            MethodInfo m = typeof(PictureView).GetMethod("GetClient", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(System.Drawing.Point) }, null);
+            return (System.Drawing.Point)m.Invoke(pane, new object[] { new System.Drawing.Point(x, y) });
+        }
+
+        private static void Mouse(PictureView pane, MouseButtons button, System.Drawing.Point from, System.Drawing.Point to)
+        {
+            PanelHost.Raise(pane, "OnMouseDown", new MouseEventArgs(button, 1, from.X, from.Y, 0));
+            PanelHost.Raise(pane, "OnMouseMove", new MouseEventArgs(button, 0, (from.X + to.X) / 2, (from.Y + to.Y) / 2, 0));
+            PanelHost.Raise(pane, "OnMouseMove", new MouseEventArgs(button, 0, to.X, to.Y, 0));
+            PanelHost.Raise(pane, "OnMouseUp", new MouseEventArgs(button, 1, to.X, to.Y, 0));
+            Application.DoEvents();
+        }
+
+        private static void ClickMenuItem(PictureView pane, RegionManagingItem which)
+        {
+            var menu = Field<Quavinia.Common.Controls.CustomControls.ContextMenu>(pane, "menuRegions");
+            foreach (object item in menu.Items)
+            {
+                var mi = item as Telerik.WinControls.UI.RadMenuItem;
+                if (mi != null && Equals(mi.Tag, which)) { mi.PerformClick(); Application.DoEvents(); return; }
+            }
+            throw new InvalidOperationException("no menu item " + which);
+        }
+
+        [Fact]
+        public void ADistanceDrawnWithTheMouseIsAddedRenamedAndRemovedThroughItsMenu()
+        {
+            StudyView view = Open();
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            var added = new System.Collections.Generic.List<Region>();
+            var removed = new System.Collections.Generic.List<Region>();
+            view.RegionAdded += r => added.Add(r);
+            view.RegionRemoved += r => removed.Add(r);
+
+            view.CurrentTool = Tool.Distance;
+            Mouse(axial, MouseButtons.Left, Client(axial, 2, 3), Client(axial, 10, 3));
+            Assert.Single(added);
+            var distance = Assert.IsType<Quavinia._3DCT.Viewing.Entity.Regions.Distance>(added[0]);
+            Assert.Contains(distance, view.Study.Regions.List);
+            Assert.Equal(SliceType.Axial, distance.FrameDesc.View);
+
+            // the region's menu: rename through the input box, then remove
+            System.Drawing.Point middle = Client(axial, 6, 3);   // away from the hairlines
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (o, e) =>
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f is Quavinia.Common.Controls.Forms.InputBoxDialog)
+                    {
+                        timer.Stop();
+                        ((Quavinia.Common.Controls.Forms.InputBoxDialog)f).InputText = "canal width";
+                        ((Button)f.Controls.Find("btnOK", true)[0]).PerformClick();
+                        return;
+                    }
+            };
+            PanelHost.Raise(axial, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, middle.X, middle.Y, 0));
+            PanelHost.Raise(axial, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, middle.X, middle.Y, 0));
+            timer.Start();
+            ClickMenuItem(axial, RegionManagingItem.miRegionChangeName);
+            Assert.Equal("canal width", distance.Name);
+
+            PanelHost.Raise(axial, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, middle.X, middle.Y, 0));
+            PanelHost.Raise(axial, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, middle.X, middle.Y, 0));
+            ClickMenuItem(axial, RegionManagingItem.miRegionDelete);
+            Assert.Equal(new Region[] { distance }, removed);
+            Assert.DoesNotContain(distance, view.Study.Regions.List);
+        }
     }
 }
