@@ -49,6 +49,11 @@ namespace Tests.Views
             writer.SetParameter(StudyParameter.VoxelSizeZ, 0.4f);
             writer.SetParameter(StudyParameter.MaxValue, 6000);
             writer.SetParameter(StudyParameter.MinValue, 0);
+            writer.SetParameter(StudyParameter.PatientsFirstName, "Ada");
+            writer.SetParameter(StudyParameter.PatientsLastName, "Lovelace");
+            writer.SetParameter(StudyParameter.TubeVoltage, 90f);
+            writer.SetParameter(StudyParameter.TubeCurrent, 8f);
+            writer.SetParameter(StudyParameter.Exposure, 12f);
             Assert.True(writer.WriteHeader());
             for (int z = 0; z < NZ; z++)
             {
@@ -264,6 +269,23 @@ namespace Tests.Views
             ClickMenuItem(axial, RegionManagingItem.miRegionDelete);
             Assert.Equal(new Region[] { distance }, removed);
             Assert.DoesNotContain(distance, view.Study.Regions.List);
+        }
+
+        [Fact]
+        public void OverlayTextAndPixelTooltipShowTheStudysValues()
+        {
+            StudyView view = Open();
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            string left = "", right = "";
+            Field<Quavinia.Common.Declarations.Ref2StringDelegate>(axial, "NeedInfo")(ref left, ref right);
+            Assert.StartsWith("Ada, Lovelace", left);
+            Assert.Contains("90.00 kVp, 12.00 mAs", left);
+
+            view.ShowPixelInfo = true;
+            System.Drawing.Point at = Client(axial, 7, 5);
+            PanelHost.Raise(axial, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 0));
+            // shown one-based, in HU (stored value less 1000)
+            Assert.Equal("X: 8, Y: 6, Value: " + (axial.Picture.Data[7, 5] - 1000), Field<string>(axial, "_lastTooltip"));
         }
     }
 }
