@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using DICOMLib;
 using Quavinia._3DCT.Viewing.Entity.ORView;
@@ -120,10 +122,23 @@ namespace Tests.Remote
             Assert.Equal(OpenStudyResult.Success, _remote.OpenRemoteStudy(_fx.Address, "study.std"));
             Assert.Equal(OpenStudyResult.Success, _local.OpenStudy(File));
             StudyView view = _remote.StudyView;
-            _remote.SwitchToLocalMode(File);
-            DateTime end = DateTime.Now.AddSeconds(30);
-            while (view.IsRemoteStudy && DateTime.Now < end)
-                Application.DoEvents();
+            // the file loads on a BackgroundWorker whose completion is posted to the caller's context: under
+            // Mono the WinForms context posts to the thread that made its first control, which need not be
+            // the thread xunit runs this test on, so the test runs the completion itself
+            PumpedContext context = new PumpedContext();
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                _remote.SwitchToLocalMode(File);
+                DateTime end = DateTime.Now.AddSeconds(30);
+                while (view.IsRemoteStudy && DateTime.Now < end)
+                    context.Pump();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
             Assert.False(view.IsRemoteStudy);
             Assert.NotNull(view.Study.Cube);
 
@@ -133,6 +148,24 @@ namespace Tests.Remote
             Application.DoEvents();
             Assert.Equal(9, Mpr(_remote).SagittalView.FrameNumber);
             AssertSamePictures(Mpr(_local), Mpr(_remote));
+        }
+
+        private sealed class PumpedContext : SynchronizationContext
+        {
+            private readonly ConcurrentQueue<Action> _posted = new ConcurrentQueue<Action>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                _posted.Enqueue(() => d(state));
+            }
+
+            public void Pump()
+            {
+                Action posted;
+                while (_posted.TryDequeue(out posted))
+                    posted();
+                Application.DoEvents();
+            }
         }
 
         [Fact]
