@@ -287,5 +287,25 @@ namespace Tests.Views
             // shown one-based, in HU (stored value less 1000)
             Assert.Equal("X: 8, Y: 6, Value: " + (axial.Picture.Data[7, 5] - 1000), Field<string>(axial, "_lastTooltip"));
         }
+
+        [Fact]
+        public void AFilterAddedAndChosenChangesThePicture()
+        {
+            StudyView view = Open();
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            ushort plain = axial.Picture.Data[7, 5];
+            view.AddFilter("None", "");   // a name not in the list reads as the first filter
+            view.AddFilter("Sharpen", "0,-1,0,-1,8,-1,0,-1,0,4,0");
+            view.SetCurrentFilter("Sharpen");
+            Application.DoEvents();
+            Assert.NotEqual(plain, axial.Picture.Data[7, 5]);
+            string left = "", right = "";
+            Field<Quavinia.Common.Declarations.Ref2StringDelegate>(axial, "NeedInfo")(ref left, ref right);
+            Assert.Contains("FLT: Sharpen", left);
+
+            view.SetCurrentFilter("None");
+            Application.DoEvents();
+            Assert.Equal(plain, axial.Picture.Data[7, 5]);
+        }
     }
 }
