@@ -307,5 +307,58 @@ namespace Tests.Views
             Application.DoEvents();
             Assert.Equal(plain, axial.Picture.Data[7, 5]);
         }
+
+        [Fact]
+        public void ProjectionsShowInTheFrameViewAndItsGridAndABadFrameIsKeptOnClose()
+        {
+            string path = Path.Combine(_dir, "raw.dcm");
+            var writer = new QuaviniaStudyManagerRaw { FileName = path };
+            writer.SetParameter(StudyParameter.CompressionMethod, "None");
+            writer.SetParameter(StudyParameter.NumberOfFrames, 3);
+            writer.SetParameter(StudyParameter.FrameSizeX, 6);
+            writer.SetParameter(StudyParameter.FrameSizeY, 4);
+            writer.SetParameter(StudyParameter.PixelSizeX, 0.25);
+            writer.SetParameter(StudyParameter.PixelSizeY, 0.25);
+            writer.SetParameter(StudyParameter.BadFrames, new byte[] { 0, 0, 0 });
+            Assert.True(writer.WriteHeader());
+            for (int n = 1; n <= 3; n++)
+            {
+                var frame = new ushort[6, 4];
+                frame[2, 1] = (ushort)(100 * n);
+                Assert.True(writer.WriteFrame(frame));
+            }
+            Assert.True(writer.CloseStudy());
+
+            _form = new ViewerForm();
+            _form.Show();
+            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(path));
+            Application.DoEvents();
+            StudyView view = _form.StudyView;
+            Assert.Equal(ViewType.Frame, view.CurrentView);
+            PictureView frameView = Field<PictureView>(view, "frameView");
+            frameView.FrameNumber = 2;
+            Assert.Equal(200, frameView.Picture.Data[2, 1]);
+
+            view.CurrentView = ViewType.RawFrame;
+            Application.DoEvents();
+            ORView grid = Field<ORView>(view, "rawFrameView");
+            Assert.Equal(new[] { 1, 2, 3 }, grid.DisplayedPictures.ToArray());
+            var cells = Field<System.Collections.Generic.List<ORPicture>>(grid, "_cells");
+            Assert.Equal(300, cells[2].Picture.Data[2, 1]);
+
+            // frame 2 marked bad on the frame view's overlay, then kept when the study closes (answering Yes)
+            view.CurrentView = ViewType.Frame;
+            var overlay = Field<object>(frameView, "_overlay");
+            Field<Quavinia._3DCT.Viewing.UI.Layers.SelectionDelegate>(overlay, "BadFrameClicked")();
+            Assert.True(view.Study.IsBadFrame(2));
+            Func<string> answered = PanelHost.AnswerNextDialog("btnYes");
+            view.CloseStudy();
+            Assert.NotNull(answered());
+            var reopened = new Quavinia._3DCT.Viewing.Entity.Study();
+            Assert.Equal(OpenStudyResult.Success, reopened.OpenStudy(path));
+            Assert.True(reopened.IsBadFrame(2));
+            Assert.False(reopened.IsBadFrame(3));
+            reopened.CloseStudy();
+        }
     }
 }
