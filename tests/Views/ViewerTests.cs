@@ -360,5 +360,37 @@ namespace Tests.Views
             Assert.False(reopened.IsBadFrame(3));
             reopened.CloseStudy();
         }
+
+        [Fact]
+        public void ATiltOnTheAxialPaneTurnsTheOtherSlices()
+        {
+            StudyView view = Open();
+            MPRView mpr = Field<MPRView>(view, "mprView");
+            ushort[,] before = (ushort[,])mpr.CoronalView.Picture.Data.Clone();
+            int rotated = 0;
+            view.Rotated += () => rotated++;
+
+            // the axial pane's rotation handle turned by 10 degrees
+            object rotation = Field<object>(mpr.AxialView, "_rotation");
+            bool valid = true;
+            Field<Quavinia._3DCT.Viewing.UI.Layers.AngleDelegate>(rotation, "BeforeAngleChanged")(10, ref valid);
+            Field<Quavinia.Common.Declarations.BaseDelegate>(rotation, "AfterAngleChanged")();
+            Application.DoEvents();
+            Assert.True(valid);
+            Assert.Equal(1, rotated);
+            double[] m = view.RotationMatrix;
+            Assert.Equal(Math.Cos(Math.PI / 18), m[0], 6);
+            Assert.NotEqual(0, m[1], 6);
+            ushort[,] after = mpr.CoronalView.Picture.Data;
+            bool changed = false;
+            for (int x = 0; x < after.GetLength(0) && x < before.GetLength(0); x++)
+                for (int y = 0; y < after.GetLength(1) && y < before.GetLength(1); y++)
+                    changed |= after[x, y] != before[x, y];
+            Assert.True(changed);
+
+            // a turn past 30 degrees about the axial axis is refused
+            Field<Quavinia._3DCT.Viewing.UI.Layers.AngleDelegate>(rotation, "BeforeAngleChanged")(25, ref valid);
+            Assert.False(valid);
+        }
     }
 }
