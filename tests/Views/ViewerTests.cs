@@ -392,5 +392,30 @@ namespace Tests.Views
             Field<Quavinia._3DCT.Viewing.UI.Layers.AngleDelegate>(rotation, "BeforeAngleChanged")(25, ref valid);
             Assert.False(valid);
         }
+
+        [Fact]
+        public void AClickOnAGridCellsMarkSelectsItsFrame()
+        {
+            StudyView view = Open();
+            view.CurrentView = ViewType.Coronal;
+            ORView grid = Field<ORView>(view, "coronalView");
+            view.Columns = 4;
+            view.Pitch = 1.2f;
+            Application.DoEvents();
+            MethodInfo cellRect = typeof(ORView).GetMethod("CellRect", BindingFlags.Instance | BindingFlags.NonPublic);
+            var rect = (System.Drawing.Rectangle)cellRect.Invoke(grid, new object[] { 1 });
+            var mark = new System.Drawing.Point(rect.Right - 8, rect.Y + 8);
+            PanelHost.Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, mark.X, mark.Y, 0));
+            PanelHost.Raise(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, mark.X, mark.Y, 0));
+            Assert.Equal(1, view.Study.Selection.Count);
+            FrameDescriptor selected = view.Study.Selection.List[0];
+            Assert.Equal(SliceType.Coronal, selected.View);
+            Assert.Equal(4, selected.FrameNumber);
+
+            // a click elsewhere in the cell marks it
+            PanelHost.Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
+            PanelHost.Raise(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
+            Assert.Equal(4, grid.MarkedPicture);
+        }
     }
 }
