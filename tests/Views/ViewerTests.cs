@@ -417,5 +417,24 @@ namespace Tests.Views
             PanelHost.Raise(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
             Assert.Equal(4, grid.MarkedPicture);
         }
+
+        [Fact]
+        public void EachShapeToolDrawsItsOwnRegion()
+        {
+            StudyView view = Open();
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            var added = new System.Collections.Generic.List<string>();
+            view.RegionAdded += r => added.Add(r.GetType().Name);
+            var drawn = new[] { Tuple.Create(Tool.Rectangle, 22, 1), Tuple.Create(Tool.Elipse, 22, 7), Tuple.Create(Tool.Angle, 22, 13),
+                                Tuple.Create(Tool.Label, 22, 19), Tuple.Create(Tool.Text, 2, 20) };
+            foreach (var d in drawn)
+            {
+                view.CurrentTool = d.Item1;
+                Mouse(axial, MouseButtons.Left, Client(axial, d.Item2, d.Item3), Client(axial, d.Item2 + 8, d.Item3 + 4));
+                if (d.Item1 == Tool.Angle) Mouse(axial, MouseButtons.Left, Client(axial, d.Item2 + 8, d.Item3 + 4), Client(axial, d.Item2 + 14, d.Item3));
+            }
+            Assert.Equal(new[] { "RectangleRegion", "Ellipse", "Angle", "Label", "Text" }, added);
+            Assert.Equal(5, view.Study.Regions.List.Count);
+        }
     }
 }
