@@ -189,6 +189,7 @@ namespace Tests.Views
             view.CurrentTool = Tool.WindowLevel;
             PanelHost.Raise(mpr.AxialView, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
             PanelHost.Raise(mpr.AxialView, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 160, 140, 0));
+            Assert.Equal(mpr.AxialView.ViewStateDesc.Window, edit.Window2D);   // the editor follows the drag
             PanelHost.Raise(mpr.AxialView, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 160, 140, 0));
             Application.DoEvents();
             Assert.NotEqual(800, view.Window);
