@@ -189,6 +189,7 @@ namespace Tests.Views
             view.CurrentTool = Tool.WindowLevel;
             PanelHost.Raise(mpr.AxialView, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
             PanelHost.Raise(mpr.AxialView, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 160, 140, 0));
+            Assert.Equal(mpr.AxialView.ViewStateDesc.Window, edit.Window2D);   // the editor follows the drag
             PanelHost.Raise(mpr.AxialView, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 160, 140, 0));
             Application.DoEvents();
             Assert.NotEqual(800, view.Window);
@@ -286,6 +287,155 @@ namespace Tests.Views
             PanelHost.Raise(axial, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 0));
             // shown one-based, in HU (stored value less 1000)
             Assert.Equal("X: 8, Y: 6, Value: " + (axial.Picture.Data[7, 5] - 1000), Field<string>(axial, "_lastTooltip"));
+        }
+
+        [Fact]
+        public void AFilterAddedAndChosenChangesThePicture()
+        {
+            StudyView view = Open();
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            ushort plain = axial.Picture.Data[7, 5];
+            view.AddFilter("None", "");   // a name not in the list reads as the first filter
+            view.AddFilter("Sharpen", "0,-1,0,-1,8,-1,0,-1,0,4,0");
+            view.SetCurrentFilter("Sharpen");
+            Application.DoEvents();
+            Assert.NotEqual(plain, axial.Picture.Data[7, 5]);
+            string left = "", right = "";
+            Field<Quavinia.Common.Declarations.Ref2StringDelegate>(axial, "NeedInfo")(ref left, ref right);
+            Assert.Contains("FLT: Sharpen", left);
+
+            view.SetCurrentFilter("None");
+            Application.DoEvents();
+            Assert.Equal(plain, axial.Picture.Data[7, 5]);
+        }
+
+        [Fact]
+        public void ProjectionsShowInTheFrameViewAndItsGridAndABadFrameIsKeptOnClose()
+        {
+            string path = Path.Combine(_dir, "raw.dcm");
+            var writer = new QuaviniaStudyManagerRaw { FileName = path };
+            writer.SetParameter(StudyParameter.CompressionMethod, "None");
+            writer.SetParameter(StudyParameter.NumberOfFrames, 3);
+            writer.SetParameter(StudyParameter.FrameSizeX, 6);
+            writer.SetParameter(StudyParameter.FrameSizeY, 4);
+            writer.SetParameter(StudyParameter.PixelSizeX, 0.25);
+            writer.SetParameter(StudyParameter.PixelSizeY, 0.25);
+            writer.SetParameter(StudyParameter.BadFrames, new byte[] { 0, 0, 0 });
+            Assert.True(writer.WriteHeader());
+            for (int n = 1; n <= 3; n++)
+            {
+                var frame = new ushort[6, 4];
+                frame[2, 1] = (ushort)(100 * n);
+                Assert.True(writer.WriteFrame(frame));
+            }
+            Assert.True(writer.CloseStudy());
+
+            _form = new ViewerForm();
+            _form.Show();
+            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(path));
+            Application.DoEvents();
+            StudyView view = _form.StudyView;
+            Assert.Equal(ViewType.Frame, view.CurrentView);
+            PictureView frameView = Field<PictureView>(view, "frameView");
+            frameView.FrameNumber = 2;
+            Assert.Equal(200, frameView.Picture.Data[2, 1]);
+
+            view.CurrentView = ViewType.RawFrame;
+            Application.DoEvents();
+            ORView grid = Field<ORView>(view, "rawFrameView");
+            Assert.Equal(new[] { 1, 2, 3 }, grid.DisplayedPictures.ToArray());
+            var cells = Field<System.Collections.Generic.List<ORPicture>>(grid, "_cells");
+            Assert.Equal(300, cells[2].Picture.Data[2, 1]);
+
+            // frame 2 marked bad on the frame view's overlay, then kept when the study closes (answering Yes)
+            view.CurrentView = ViewType.Frame;
+            var overlay = Field<object>(frameView, "_overlay");
+            Field<Quavinia._3DCT.Viewing.UI.Layers.SelectionDelegate>(overlay, "BadFrameClicked")();
+            Assert.True(view.Study.IsBadFrame(2));
+            Func<string> answered = PanelHost.AnswerNextDialog("btnYes");
+            view.CloseStudy();
+            Assert.NotNull(answered());
+            var reopened = new Quavinia._3DCT.Viewing.Entity.Study();
+            Assert.Equal(OpenStudyResult.Success, reopened.OpenStudy(path));
+            Assert.True(reopened.IsBadFrame(2));
+            Assert.False(reopened.IsBadFrame(3));
+            reopened.CloseStudy();
+        }
+
+        [Fact]
+        public void ATiltOnTheAxialPaneTurnsTheOtherSlices()
+        {
+            StudyView view = Open();
+            MPRView mpr = Field<MPRView>(view, "mprView");
+            ushort[,] before = (ushort[,])mpr.CoronalView.Picture.Data.Clone();
+            int rotated = 0;
+            view.Rotated += () => rotated++;
+
+            // the axial pane's rotation handle turned by 10 degrees
+            object rotation = Field<object>(mpr.AxialView, "_rotation");
+            bool valid = true;
+            Field<Quavinia._3DCT.Viewing.UI.Layers.AngleDelegate>(rotation, "BeforeAngleChanged")(10, ref valid);
+            Field<Quavinia.Common.Declarations.BaseDelegate>(rotation, "AfterAngleChanged")();
+            Application.DoEvents();
+            Assert.True(valid);
+            Assert.Equal(1, rotated);
+            double[] m = view.RotationMatrix;
+            Assert.Equal(Math.Cos(Math.PI / 18), m[0], 6);
+            Assert.NotEqual(0, m[1], 6);
+            ushort[,] after = mpr.CoronalView.Picture.Data;
+            bool changed = false;
+            for (int x = 0; x < after.GetLength(0) && x < before.GetLength(0); x++)
+                for (int y = 0; y < after.GetLength(1) && y < before.GetLength(1); y++)
+                    changed |= after[x, y] != before[x, y];
+            Assert.True(changed);
+
+            // a turn past 30 degrees about the axial axis is refused
+            Field<Quavinia._3DCT.Viewing.UI.Layers.AngleDelegate>(rotation, "BeforeAngleChanged")(25, ref valid);
+            Assert.False(valid);
+        }
+
+        [Fact]
+        public void AClickOnAGridCellsMarkSelectsItsFrame()
+        {
+            StudyView view = Open();
+            view.CurrentView = ViewType.Coronal;
+            ORView grid = Field<ORView>(view, "coronalView");
+            view.Columns = 4;
+            view.Pitch = 1.2f;
+            Application.DoEvents();
+            MethodInfo cellRect = typeof(ORView).GetMethod("CellRect", BindingFlags.Instance | BindingFlags.NonPublic);
+            var rect = (System.Drawing.Rectangle)cellRect.Invoke(grid, new object[] { 1 });
+            var mark = new System.Drawing.Point(rect.Right - 8, rect.Y + 8);
+            PanelHost.Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, mark.X, mark.Y, 0));
+            PanelHost.Raise(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, mark.X, mark.Y, 0));
+            Assert.Equal(1, view.Study.Selection.Count);
+            FrameDescriptor selected = view.Study.Selection.List[0];
+            Assert.Equal(SliceType.Coronal, selected.View);
+            Assert.Equal(4, selected.FrameNumber);
+
+            // a click elsewhere in the cell marks it
+            PanelHost.Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
+            PanelHost.Raise(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
+            Assert.Equal(4, grid.MarkedPicture);
+        }
+
+        [Fact]
+        public void EachShapeToolDrawsItsOwnRegion()
+        {
+            StudyView view = Open();
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            var added = new System.Collections.Generic.List<string>();
+            view.RegionAdded += r => added.Add(r.GetType().Name);
+            var drawn = new[] { Tuple.Create(Tool.Rectangle, 22, 1), Tuple.Create(Tool.Elipse, 22, 7), Tuple.Create(Tool.Angle, 22, 13),
+                                Tuple.Create(Tool.Label, 22, 19), Tuple.Create(Tool.Text, 2, 20) };
+            foreach (var d in drawn)
+            {
+                view.CurrentTool = d.Item1;
+                Mouse(axial, MouseButtons.Left, Client(axial, d.Item2, d.Item3), Client(axial, d.Item2 + 8, d.Item3 + 4));
+                if (d.Item1 == Tool.Angle) Mouse(axial, MouseButtons.Left, Client(axial, d.Item2 + 8, d.Item3 + 4), Client(axial, d.Item2 + 14, d.Item3));
+            }
+            Assert.Equal(new[] { "RectangleRegion", "Ellipse", "Angle", "Label", "Text" }, added);
+            Assert.Equal(5, view.Study.Regions.List.Count);
         }
     }
 }
