@@ -6,7 +6,9 @@
 // Layout, as both study managers call these: a slice is [outer, inner] with the inner index fastest;
 // the second argument is the inner length, the third the outer length (rows), then the slice count.
 // Slab methods: 3 takes the maximum, any other the mean. attn is accepted and not used.
-// Curve points are float[n, 2] pairs (x = inner index, y = outer index).
+// The curved reformats take the outer length first (LoadPanoramic3PtrArr: outer, inner; StudyManager
+// hands LoadPanoramicSlice4 inner, outer) and their curve points are float[n, 2] pairs in the axial
+// picture's (x, y) = (outer index, inner index).
 // A rotation is a row-major 3x3 matrix turning view coordinates into volume coordinates about the
 // volume centre. The routines return 1 on success and 0 on bad arguments.
 using System;
@@ -90,9 +92,9 @@ namespace Quavinia.Common.Declarations
             IntPtr* slices = (IntPtr*)header;
             for (int h = 0; h < height; h++)
             {
-                Volume plane = new Volume(new IntPtr(slices + h), sizeX, sizeY, 1, IntPtr.Zero);
+                Volume plane = new Volume(new IntPtr(slices + h), sizeY, sizeX, 1, IntPtr.Zero);
                 Panoramic(curve1, curve2, numPoints, overlap, data, height, h, method,
-                    (x, y) => plane.SampleVoxel(x, y, 0));
+                    (x, y) => plane.SampleVoxel(y, x, 0));
             }
             return 1;
         }
@@ -113,7 +115,7 @@ namespace Quavinia.Common.Declarations
             {
                 double w = topMargin + h - vol.Cz;
                 Panoramic(curve1, curve2, numPoints, overlap, data, height, h, method,
-                    (x, y) => vol.Sample(x - vol.Cx, y - vol.Cy, w));
+                    (x, y) => vol.Sample(y - vol.Cx, x - vol.Cy, w));
             }
             return 1;
         }

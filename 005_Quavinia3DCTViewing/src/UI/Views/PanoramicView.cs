@@ -166,6 +166,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			csView.DisplaySelection = false;
 			csView.ShowZoom = false;
 			csView.ViewStateDesc.VType = ViewType.CrossSection;
+			csView.ViewStateDesc.csViewState = new CSViewState();
 			csView.PictureNeeded += new PictureNeededDelegate(csView_PictureNeeded);
 			csView.FrameDescAndViewStateNeeded += new SelectedPicFrameDescAndViewStateNeeded(csView_FrameDescAndViewStateNeeded);
 			csView.MarkedPictureChanged += new BaseDelegate(csView_MarkedPictureChanged);

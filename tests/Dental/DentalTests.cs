@@ -1,0 +1,194 @@
+using System;
+using System.Drawing;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Quavinia._3DCT.Viewing.Entity.ORView;
+using Quavinia._3DCT.Viewing.UI.Panels;
+using System.Reflection;
+using System.Windows.Forms;
+using DICOMLib;
+using Quavinia._3DCT.Viewing.Entity.Regions;
+using Quavinia._3DCT.Viewing.UI.Views;
+using Quavinia.Common.Logic.Entity.Drawing;
+using Quavinia.Common.Logic.Entity.Viewing;
+using Quavinia.MelsaTia.StudyViewer.Start;
+using Tests.Views;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Tests.Dental
+{
+    public class DentalTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "dental-" + Guid.NewGuid().ToString("N"));
+        private ViewerForm _form;
+        private readonly ITestOutputHelper _out;
+
+        public DentalTests(ITestOutputHelper o)
+        {
+            _out = o;
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            if (_form != null) _form.Dispose();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        private StudyView Open()
+        {
+            _form = new ViewerForm();
+            _form.Show();
+            Application.DoEvents();
+            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(ViewerTests.WriteVolume(_dir)));
+            Application.DoEvents();
+            return _form.StudyView;
+        }
+
+        private static void Mouse(Control c, string what, PointF pic, int clicks = 1)
+        {
+            MethodInfo toClient = typeof(PictureView).GetMethod("GetClient", BindingFlags.Instance | BindingFlags.NonPublic);
+            Point client = (Point)toClient.Invoke(c, new object[] { Point.Round(pic) });
+            MethodInfo m = typeof(Control).GetMethod("On" + what, BindingFlags.Instance | BindingFlags.NonPublic);
+            m.Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, clicks, client.X, client.Y, 0) });
+        }
+
+        /// <summary>Clicks each point with the current tool and double-clicks the last.</summary>
+        private static void Draw(PictureView view, params PointF[] pts)
+        {
+            foreach (PointF p in pts)
+            {
+                Mouse(view, "MouseMove", p, 0);
+                Mouse(view, "MouseDown", p);
+                Mouse(view, "MouseUp", p);
+            }
+            Mouse(view, "MouseDoubleClick", pts[pts.Length - 1], 2);
+            Application.DoEvents();
+        }
+
+        /// <summary>Saves what the form shows (each control drawn over its parent) as /tmp/name.png.</summary>
+        private void Shot(string name)
+        {
+            Application.DoEvents();
+            using (Bitmap bmp = new Bitmap(_form.ClientSize.Width, _form.ClientSize.Height))
+            {
+                DrawAll(_form, bmp, Point.Empty);
+                bmp.Save(Path.Combine(Path.GetTempPath(), name + ".png"));
+            }
+        }
+
+        private static void DrawAll(Control c, Bitmap bmp, Point at)
+        {
+            for (int i = c.Controls.Count - 1; i >= 0; i--)
+            {
+                Control child = c.Controls[i];
+                if (!child.Visible || child.Width <= 0 || child.Height <= 0) continue;
+                Point p = new Point(at.X + child.Left, at.Y + child.Top);
+                using (Bitmap one = new Bitmap(child.Width, child.Height))
+                {
+                    child.DrawToBitmap(one, new System.Drawing.Rectangle(0, 0, child.Width, child.Height));
+                    using (Graphics g = Graphics.FromImage(bmp)) g.DrawImage(one, p);
+                }
+                DrawAll(child, bmp, p);
+            }
+        }
+
+        private static T F<T>(object owner, string name) { return ViewerTests.Field<T>(owner, name); }
+
+        private static List<ORPicture> Cells(ORView grid) { return F<List<ORPicture>>(grid, "_cells"); }
+
+        /// <summary>A cross-section's middle column is the panoramic column at its curve point.</summary>
+        private static void AssertCrossSectionsFollow(ORView grid, ushort[,] pano)
+        {
+            Assert.NotEmpty(Cells(grid));
+            foreach (ORPicture cell in Cells(grid))
+            {
+                ushort[,] cs = cell.Picture.Data;
+                int mid = cs.GetLength(0) / 2, k = cell.FrameDesc.FrameNumber;
+                for (int z = 0; z < ViewerTests.NZ; z += 6)
+                    Assert.InRange(cs[mid, z], pano[k, z] - 3, pano[k, z] + 3);
+            }
+        }
+
+        /// <summary>The panoramic picture's column i runs down the volume under curve point i.</summary>
+        private static void AssertFollowsCurve(ushort[,] pano, float[,] curve)
+        {
+            Assert.Equal(curve.GetLength(0), pano.GetLength(0));
+            for (int i = 0; i < curve.GetLength(0); i += 4)
+                for (int z = 0; z < ViewerTests.NZ; z += 5)
+                {
+                    double x = curve[i, 0], y = curve[i, 1];
+                    Assert.InRange(pano[i, z], ViewerTests.Voxel((int)x, (int)y, z) - 1, ViewerTests.Voxel((int)x + 1, (int)y + 1, z) + 1);
+                }
+        }
+
+        [Fact]
+        public void PanoramicCurveOpensTheReconstructionAndItsCrossSections()
+        {
+            StudyView view = Open();
+            MPRView mpr = F<MPRView>(view, "mprView");
+            view.CurrentTool = Tool.Panoramic;
+            Draw(mpr.AxialView, new PointF(5, 20), new PointF(20, 8), new PointF(35, 20));
+            Assert.Equal(ViewType.Panoramic, view.CurrentView);
+            PanoramicView pv = F<PanoramicView>(view, "panoramicView");
+            Panoramic pan = pv.CurrentRegion;
+            Assert.Same(view.Study.Regions.GetRegionByType("Panoramic"), pan);
+            OTPView otp = F<OTPView>(pv, "otpView");
+            CSView cs = F<CSView>(pv, "csView");
+            float[,] curve;
+            Assert.True(pan.GetRegionInterpolatedPoints(out curve));
+            AssertFollowsCurve(otp.Picture.Data, curve);
+            AssertCrossSectionsFollow(cs, otp.Picture.Data);
+            Shot("dental-panoramic");
+
+            // CSEdit: 2 columns, 1 row, a 2 mm pitch (5 curve points)
+            CSEdit edit = F<CSEdit>(pv, "ctlEditCS");
+            Choose(edit, "btnCol", "cmColumns", "2");
+            Choose(edit, "btnRow", "cmRows", "1");
+            Choose(edit, "btnPI", "cmPI", "2.0 mm");
+            Assert.Equal(new[] { 1, 6 }, cs.DisplayedPictures);
+            AssertCrossSectionsFollow(cs, otp.Picture.Data);
+
+            // a cross-section clicked becomes the current one, marked on the curve
+            ClickCell(cs, 1);
+            Assert.Equal(6, cs.MarkedPicture);
+            Assert.Equal(6 * 0.4f, pan.CrossSectionCurrent, 3);
+            Assert.Equal(6, otp.VerticalHairlinePosition);
+
+            // the middle control point dragged down moves the reconstruction and the cross-sections
+            ushort[,] before = otp.Picture.Data;
+            view.CurrentTool = Tool.Pan;
+            Mouse(mpr.AxialView, "MouseMove", new PointF(20, 8), 0);
+            Mouse(mpr.AxialView, "MouseDown", new PointF(20, 8));
+            Mouse(mpr.AxialView, "MouseMove", new PointF(20, 3));
+            Mouse(mpr.AxialView, "MouseUp", new PointF(20, 3));
+            Application.DoEvents();
+            Assert.Contains(new Point(20, 3), pan.Points);
+            Assert.True(pan.GetRegionInterpolatedPoints(out curve));
+            Assert.NotEqual(before, otp.Picture.Data);
+            AssertFollowsCurve(otp.Picture.Data, curve);
+            AssertCrossSectionsFollow(cs, otp.Picture.Data);
+        }
+
+        private static void Choose(CSEdit edit, string button, string menu, string entry)
+        {
+            F<Button>(edit, button).PerformClick();
+            var shown = F<ContextMenuStrip>(F<Quavinia.Common.Controls.CustomControls.ContextMenu>(edit, menu), "_strip");
+            ToolStripItem item = shown.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == entry);
+            Assert.True(item != null, menu + ": " + string.Join("|", shown.Items.Cast<ToolStripItem>().Select(i => i.Text)));
+            item.PerformClick();
+            Application.DoEvents();
+        }
+
+        private static void ClickCell(ORView grid, int index)
+        {
+            var rect = (System.Drawing.Rectangle)typeof(ORView).GetMethod("CellRect", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { index });
+            Point c = new Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
+            foreach (string what in new[] { "MouseDown", "MouseUp" })
+                typeof(Control).GetMethod("On" + what, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, c.X, c.Y, 0) });
+            Application.DoEvents();
+        }
+    }
+}
