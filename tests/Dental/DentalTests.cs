@@ -172,6 +172,76 @@ namespace Tests.Dental
             AssertCrossSectionsFollow(cs, otp.Picture.Data);
         }
 
+        /// <summary>Presses at a, drags to b and releases there.</summary>
+        private static void Drag(PictureView view, PointF a, PointF b)
+        {
+            Mouse(view, "MouseMove", a, 0);
+            Mouse(view, "MouseDown", a);
+            Mouse(view, "MouseMove", b);
+            Mouse(view, "MouseUp", b);
+            Application.DoEvents();
+        }
+
+        [Fact]
+        public void ObliqueLineOpensItsSliceAndCrossSections()
+        {
+            StudyView view = Open();
+            MPRView mpr = F<MPRView>(view, "mprView");
+            view.CurrentTool = Tool.Oblique;
+            Drag(mpr.AxialView, new PointF(6, 5), new PointF(34, 25));
+            Assert.Equal(ViewType.Oblique, view.CurrentView);
+            PanoramicView pv = F<PanoramicView>(view, "panoramicView");
+            Assert.IsType<Oblique>(pv.CurrentRegion);
+            OTPView otp = F<OTPView>(pv, "otpView");
+            float[,] line;
+            Assert.True(pv.CurrentRegion.GetRegionInterpolatedPoints(out line));
+            AssertFollowsCurve(otp.Picture.Data, line);
+            CSView cs = F<CSView>(pv, "csView");
+            Assert.Equal(SliceType.CrossSectionOblique, Cells(cs)[0].FrameDesc.View);
+            AssertCrossSectionsFollow(cs, otp.Picture.Data);
+            Shot("dental-oblique");
+        }
+
+        [Fact]
+        public void TmjLinesOpenLeftAndRightReconstructionsWithTheirOwnSettings()
+        {
+            StudyView view = Open();
+            MPRView mpr = F<MPRView>(view, "mprView");
+            view.CurrentTool = Tool.TMJ;
+            Drag(mpr.AxialView, new PointF(4, 8), new PointF(14, 22));
+            Assert.Equal(ViewType.TMJ, view.CurrentView);
+            TMJView tv = F<TMJView>(view, "tmjView");
+            TMJ tmj = tv.CurrentRegion;
+            // the second line is the first mirrored across the picture
+            Assert.Equal(4, tmj.Points.Length);
+            Assert.Contains(new Point(ViewerTests.NX - 4, 8), tmj.Points);
+            Assert.Contains(new Point(ViewerTests.NX - 14, 22), tmj.Points);
+            foreach (TMJPoints side in new[] { TMJPoints.Left, TMJPoints.Right })
+            {
+                float[,] line;
+                Assert.True(tmj.GetRegionInterpolatedPoints(out line, side));
+                OTPView otp = F<OTPView>(tv, "otpView" + side);
+                AssertFollowsCurve(otp.Picture.Data, line);
+                AssertCrossSectionsFollow(F<CSView>(tv, "csView" + side), otp.Picture.Data);
+            }
+            Shot("dental-tmj");
+
+            // each side has its own current cross-section, marked on its own line
+            float left = tmj.GetCrossSectionCurrent(TMJPoints.Left);
+            ClickCell(F<CSView>(tv, "csViewRight"), 2);
+            Assert.Equal(3 * 0.4f, tmj.GetCrossSectionCurrent(TMJPoints.Right), 3);
+            Assert.Equal(3, F<OTPView>(tv, "otpViewRight").VerticalHairlinePosition);
+            Assert.Equal(left, tmj.GetCrossSectionCurrent(TMJPoints.Left));
+
+            // both reconstructions show the study's window/level and pixel-size line
+            string[] info = new string[4];
+            F<Quavinia.Common.Declarations.Ref2StringDelegate>(F<OTPView>(tv, "otpViewLeft"), "NeedInfo")(ref info[0], ref info[1]);
+            F<Quavinia.Common.Declarations.Ref2StringDelegate>(F<OTPView>(tv, "otpViewRight"), "NeedInfo")(ref info[2], ref info[3]);
+            Assert.Equal(new[] { "Left", "Right" }, new[] { info[0], info[2] });
+            Assert.False(string.IsNullOrEmpty(info[1]));
+            Assert.Equal(info[1], info[3]);
+        }
+
         private static void Choose(CSEdit edit, string button, string menu, string entry)
         {
             F<Button>(edit, button).PerformClick();

@@ -373,6 +373,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             #region Cross-section view initialization
 
             csViewLeft.ViewStateDesc.VType = ViewType.CrossSectionTMJLeft;
+            csViewLeft.ViewStateDesc.csViewState = new CSViewState();
             csViewLeft.FixedDimensions = true;
             csViewLeft.Rows = 3;
             csViewLeft.Columns = 3;
@@ -391,6 +392,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             csViewLeft.ShowRegions = true;
 
             csViewRight.ViewStateDesc.VType = ViewType.CrossSectionTMJRight;
+            csViewRight.ViewStateDesc.csViewState = new CSViewState();
 
             csViewRight.FixedDimensions = true;
             csViewRight.Rows = 3;
@@ -564,6 +566,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         private void otpViewRight_NeedInfo(ref string value1, ref string value2)
         {
+            if (NeedInfo != null)
+                NeedInfo(ref value1, ref value2);
             value1 = "Right";
         }
 
