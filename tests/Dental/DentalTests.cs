@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Quavinia._3DCT.Viewing.Entity;
+using Quavinia._3DCT.Viewing.Entity.NerveManagement;
 using Quavinia._3DCT.Viewing.Entity.ORView;
 using Quavinia._3DCT.Viewing.UI.Panels;
 using System.Reflection;
@@ -47,12 +49,12 @@ namespace Tests.Dental
             return _form.StudyView;
         }
 
-        private static void Mouse(Control c, string what, PointF pic, int clicks = 1)
+        private static void Mouse(Control c, string what, PointF pic, int clicks = 1, MouseButtons button = MouseButtons.Left)
         {
             MethodInfo toClient = typeof(PictureView).GetMethod("GetClient", BindingFlags.Instance | BindingFlags.NonPublic);
             Point client = (Point)toClient.Invoke(c, new object[] { Point.Round(pic) });
             MethodInfo m = typeof(Control).GetMethod("On" + what, BindingFlags.Instance | BindingFlags.NonPublic);
-            m.Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, clicks, client.X, client.Y, 0) });
+            m.Invoke(c, new object[] { new MouseEventArgs(button, clicks, client.X, client.Y, 0) });
         }
 
         /// <summary>Clicks each point with the current tool and double-clicks the last.</summary>
@@ -240,6 +242,74 @@ namespace Tests.Dental
             Assert.Equal(new[] { "Left", "Right" }, new[] { info[0], info[2] });
             Assert.False(string.IsNullOrEmpty(info[1]));
             Assert.Equal(info[1], info[3]);
+        }
+
+        /// <summary>Cells of the nerve's tube mask on the picture desc names (0 when none is drawn).</summary>
+        private static int TubeArea(Nerve nerve, FrameDescriptor desc)
+        {
+            var needed = F<RegionNCTDisplayDataDelegate>(nerve, "NerveDisplayDataNeeded");
+            NCTDisplayData data;
+            needed(nerve.RegionID, desc, nerve.ForeColor, out data);
+            if (data == null || data.NCTMask == null) return 0;
+            return data.NCTMask.Cast<byte>().Count(b => b != 0);
+        }
+
+        private PanoramicView DrawPanoramic(StudyView view)
+        {
+            view.CurrentTool = Tool.Panoramic;
+            Draw(F<MPRView>(view, "mprView").AxialView, new PointF(5, 20), new PointF(20, 8), new PointF(35, 20));
+            return F<PanoramicView>(view, "panoramicView");
+        }
+
+        [Fact]
+        public void NerveCanalIsATubeInEveryView()
+        {
+            StudyView view = Open();
+            PanoramicView pv = DrawPanoramic(view);
+            OTPView otp = F<OTPView>(pv, "otpView");
+            view.CurrentTool = Tool.Nerve;
+            // on the panoramic picture: along the curve at the height of axial frame 14
+            Draw(otp, new PointF(8, 14), new PointF(20, 14), new PointF(32, 14));
+            Nerve nerve = (Nerve)view.Study.Regions.GetRegionByType("Nerve");
+            Assert.NotNull(nerve);
+            float[,] curve;
+            pv.CurrentRegion.GetRegionInterpolatedPoints(out curve);
+            // a point placed on the panoramic picture lies under the curve at its column, at its row's frame
+            int last = nerve.Points.GetLength(0) - 1;
+            Assert.Equal(new float[] { curve[32, 0], curve[32, 1], 14 }, new[] { nerve.Points[last, 0], nerve.Points[last, 1], nerve.Points[last, 2] });
+
+            string panId = pv.CurrentRegion.RegionID;
+            var axial = new FrameDescriptor { View = SliceType.Axial, FrameNumber = 14 };
+            var pano = new FrameDescriptor { View = SliceType.Panoramic, FrameNumber = 1, RegionID = panId };
+            var cross = new FrameDescriptor { View = SliceType.CrossSection, FrameNumber = 20, RegionID = panId };
+            int[] thin = { TubeArea(nerve, axial), TubeArea(nerve, pano), TubeArea(nerve, cross) };
+            _out.WriteLine(string.Join(",", thin));
+            Assert.All(thin, a => Assert.True(a > 0));
+            Assert.Equal(0, TubeArea(nerve, new FrameDescriptor { View = SliceType.Axial, FrameNumber = 1 }));
+            Shot("dental-nerve");
+
+            // the diameter from the nerve's menu on the panoramic picture widens the tube
+            int before = nerve.Diameter;
+            otp.Zoom = 8;    // the axial frame's hairline four rows above stays out of reach
+            Mouse(otp, "MouseDown", new PointF(32, 14), 1, MouseButtons.Right);
+            ToolStripMenuItem item = Items(F<ContextMenuStrip>(F<Quavinia.Common.Controls.CustomControls.ContextMenu>(otp, "menuRegions"), "_strip").Items)
+                .FirstOrDefault(i => i.Text == "4 mm");
+            Assert.NotNull(item);
+            item.PerformClick();
+            Assert.Equal(4, nerve.Diameter);
+            int[] wide = { TubeArea(nerve, axial), TubeArea(nerve, pano), TubeArea(nerve, cross) };
+            _out.WriteLine(before + ": " + string.Join(",", wide));
+            for (int i = 0; i < 3; i++)
+                Assert.True(wide[i] > thin[i]);
+        }
+
+        private static IEnumerable<ToolStripMenuItem> Items(ToolStripItemCollection items)
+        {
+            foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
+            {
+                yield return item;
+                foreach (ToolStripMenuItem sub in Items(item.DropDownItems)) yield return sub;
+            }
         }
 
         private static void Choose(CSEdit edit, string button, string menu, string entry)

@@ -360,9 +360,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         private void _NCTManager_StudyPixelSizeNeeded(out SizeF pixelSize)
         {
-            float width = Convert.ToSingle(_study.GetParameter(StudyParameter.PixelSizeX));
-            float height = Convert.ToSingle(_study.GetParameter(StudyParameter.PixelSizeY));
-            pixelSize = new SizeF(width, height);
+            // the pictures' pixel (a reconstructed study's voxel), which the nerve's points are in
+            pixelSize = _study.PixelSize;
         }
 
         private void _NCTManager_CurrentAxialFrameNumberNeeded(out int centralFrameNumber)
@@ -444,10 +443,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 pts = nr.Points;
                 nr.GetRegionInterpolatedPoints(out curveReducedPts);
             }
-            SizeF ps = new SizeF(
-                    Convert.ToSingle(_study.GetParameter(StudyParameter.PixelSizeX)),
-                    Convert.ToSingle(_study.GetParameter(StudyParameter.PixelSizeY)));
-            pixelSize = ps;
+            pixelSize = _study.PixelSize;
         }
 
         #endregion

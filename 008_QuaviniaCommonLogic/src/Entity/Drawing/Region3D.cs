@@ -31,6 +31,12 @@ namespace Quavinia.Common.Logic.Entity.Drawing
             if (PanoramicRegionPointsNeeded != null) PanoramicRegionPointsNeeded(this, ref panoramicPoints);
         }
 
+        /// <summary>A 3-D shape has no frame of its own: it shows on any frame its own rule allows.</summary>
+        public override bool IsVisible(FrameDescriptor desc)
+        {
+            return Visible && desc != null && CustomIsVisible(desc);
+        }
+
         public virtual void CustomPaint3D(Graphics gr, Rectangle clientRectangle, Point pan, double zoom, FrameDescriptor desc)
         {
         }
