@@ -1,35 +1,36 @@
 using System;
-using System.Drawing;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
-using Quavinia._3DCT.Viewing.Entity;
-using Quavinia._3DCT.Viewing.Entity.NerveManagement;
-using Quavinia._3DCT.Viewing.Entity.ORView;
-using Quavinia._3DCT.Viewing.UI.Panels;
 using System.Reflection;
 using System.Windows.Forms;
 using DICOMLib;
-using Quavinia._3DCT.Viewing.Entity.Regions;
-using Quavinia._3DCT.Viewing.UI.Views;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
 using Quavinia.MelsaTia.StudyViewer.Start;
+using Quavinia._3DCT.Viewing.Entity.NerveManagement;
+using Quavinia._3DCT.Viewing.Entity.ORView;
+using Quavinia._3DCT.Viewing.Entity.Regions;
+using Quavinia._3DCT.Viewing.Entity;
+using Quavinia._3DCT.Viewing.UI.Panels;
+using Quavinia._3DCT.Viewing.UI.Views;
 using Tests.Views;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Tests.Dental
 {
+    /// <summary>
+    /// The dental views through the viewer program's main form, on a volume written by 007, under
+    /// Xvfb: curves and lines drawn with the mouse on the MPR's axial picture.
+    /// </summary>
     public class DentalTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "dental-" + Guid.NewGuid().ToString("N"));
         private ViewerForm _form;
-        private readonly ITestOutputHelper _out;
 
-        public DentalTests(ITestOutputHelper o)
+        public DentalTests()
         {
-            _out = o;
             Directory.CreateDirectory(_dir);
         }
 
@@ -70,39 +71,26 @@ namespace Tests.Dental
             Application.DoEvents();
         }
 
-        /// <summary>Saves what the form shows (each control drawn over its parent) as /tmp/name.png.</summary>
-        private void Shot(string name)
-        {
-            Application.DoEvents();
-            using (Bitmap bmp = new Bitmap(_form.ClientSize.Width, _form.ClientSize.Height))
-            {
-                DrawAll(_form, bmp, Point.Empty);
-                bmp.Save(Path.Combine(Path.GetTempPath(), name + ".png"));
-            }
-        }
-
-        private static void DrawAll(Control c, Bitmap bmp, Point at)
-        {
-            for (int i = c.Controls.Count - 1; i >= 0; i--)
-            {
-                Control child = c.Controls[i];
-                if (!child.Visible || child.Width <= 0 || child.Height <= 0) continue;
-                Point p = new Point(at.X + child.Left, at.Y + child.Top);
-                using (Bitmap one = new Bitmap(child.Width, child.Height))
-                {
-                    child.DrawToBitmap(one, new System.Drawing.Rectangle(0, 0, child.Width, child.Height));
-                    using (Graphics g = Graphics.FromImage(bmp)) g.DrawImage(one, p);
-                }
-                DrawAll(child, bmp, p);
-            }
-        }
-
         private static T F<T>(object owner, string name) { return ViewerTests.Field<T>(owner, name); }
 
         private static List<ORPicture> Cells(ORView grid) { return F<List<ORPicture>>(grid, "_cells"); }
 
-        /// <summary>A cross-section's middle column is the panoramic column at its curve point.</summary>
-        private static void AssertCrossSectionsFollow(ORView grid, ushort[,] pano)
+        /// <summary>Asserts v lies within the voxels about (x, y) in frame z, r voxels wider on each side.</summary>
+        private static void AssertNear(int v, double x, double y, int z, int r)
+        {
+            int lo = int.MaxValue, hi = int.MinValue;
+            for (int i = (int)Math.Floor(x) - r; i <= (int)Math.Ceiling(x) + r; i++)
+                for (int j = (int)Math.Floor(y) - r; j <= (int)Math.Ceiling(y) + r; j++)
+                {
+                    int w = ViewerTests.Voxel(Math.Min(Math.Max(i, 0), ViewerTests.NX - 1), Math.Min(Math.Max(j, 0), ViewerTests.NY - 1), z);
+                    lo = Math.Min(lo, w);
+                    hi = Math.Max(hi, w);
+                }
+            Assert.InRange(v, lo - 1, hi + 1);
+        }
+
+        /// <summary>A cross-section's middle column runs down the volume under the curve point it is at.</summary>
+        private static void AssertCrossSectionsFollow(ORView grid, float[,] curve)
         {
             Assert.NotEmpty(Cells(grid));
             foreach (ORPicture cell in Cells(grid))
@@ -110,7 +98,7 @@ namespace Tests.Dental
                 ushort[,] cs = cell.Picture.Data;
                 int mid = cs.GetLength(0) / 2, k = cell.FrameDesc.FrameNumber;
                 for (int z = 0; z < ViewerTests.NZ; z += 6)
-                    Assert.InRange(cs[mid, z], pano[k, z] - 3, pano[k, z] + 3);
+                    AssertNear(cs[mid, z], curve[k, 0], curve[k, 1], z, 1);
             }
         }
 
@@ -120,10 +108,14 @@ namespace Tests.Dental
             Assert.Equal(curve.GetLength(0), pano.GetLength(0));
             for (int i = 0; i < curve.GetLength(0); i += 4)
                 for (int z = 0; z < ViewerTests.NZ; z += 5)
-                {
-                    double x = curve[i, 0], y = curve[i, 1];
-                    Assert.InRange(pano[i, z], ViewerTests.Voxel((int)x, (int)y, z) - 1, ViewerTests.Voxel((int)x + 1, (int)y + 1, z) + 1);
-                }
+                    AssertNear(pano[i, z], curve[i, 0], curve[i, 1], z, 0);
+        }
+
+        private static PanoramicView DrawPanoramic(StudyView view)
+        {
+            view.CurrentTool = Tool.Panoramic;
+            Draw(F<MPRView>(view, "mprView").AxialView, new PointF(5, 20), new PointF(20, 8), new PointF(35, 20));
+            return F<PanoramicView>(view, "panoramicView");
         }
 
         [Fact]
@@ -131,10 +123,8 @@ namespace Tests.Dental
         {
             StudyView view = Open();
             MPRView mpr = F<MPRView>(view, "mprView");
-            view.CurrentTool = Tool.Panoramic;
-            Draw(mpr.AxialView, new PointF(5, 20), new PointF(20, 8), new PointF(35, 20));
+            PanoramicView pv = DrawPanoramic(view);
             Assert.Equal(ViewType.Panoramic, view.CurrentView);
-            PanoramicView pv = F<PanoramicView>(view, "panoramicView");
             Panoramic pan = pv.CurrentRegion;
             Assert.Same(view.Study.Regions.GetRegionByType("Panoramic"), pan);
             OTPView otp = F<OTPView>(pv, "otpView");
@@ -142,8 +132,7 @@ namespace Tests.Dental
             float[,] curve;
             Assert.True(pan.GetRegionInterpolatedPoints(out curve));
             AssertFollowsCurve(otp.Picture.Data, curve);
-            AssertCrossSectionsFollow(cs, otp.Picture.Data);
-            Shot("dental-panoramic");
+            AssertCrossSectionsFollow(cs, curve);
 
             // CSEdit: 2 columns, 1 row, a 2 mm pitch (5 curve points)
             CSEdit edit = F<CSEdit>(pv, "ctlEditCS");
@@ -151,7 +140,7 @@ namespace Tests.Dental
             Choose(edit, "btnRow", "cmRows", "1");
             Choose(edit, "btnPI", "cmPI", "2.0 mm");
             Assert.Equal(new[] { 1, 6 }, cs.DisplayedPictures);
-            AssertCrossSectionsFollow(cs, otp.Picture.Data);
+            AssertCrossSectionsFollow(cs, curve);
 
             // a cross-section clicked becomes the current one, marked on the curve
             ClickCell(cs, 1);
@@ -171,7 +160,7 @@ namespace Tests.Dental
             Assert.True(pan.GetRegionInterpolatedPoints(out curve));
             Assert.NotEqual(before, otp.Picture.Data);
             AssertFollowsCurve(otp.Picture.Data, curve);
-            AssertCrossSectionsFollow(cs, otp.Picture.Data);
+            AssertCrossSectionsFollow(cs, curve);
         }
 
         /// <summary>Presses at a, drags to b and releases there.</summary>
@@ -200,8 +189,7 @@ namespace Tests.Dental
             AssertFollowsCurve(otp.Picture.Data, line);
             CSView cs = F<CSView>(pv, "csView");
             Assert.Equal(SliceType.CrossSectionOblique, Cells(cs)[0].FrameDesc.View);
-            AssertCrossSectionsFollow(cs, otp.Picture.Data);
-            Shot("dental-oblique");
+            AssertCrossSectionsFollow(cs, line);
         }
 
         [Fact]
@@ -224,9 +212,8 @@ namespace Tests.Dental
                 Assert.True(tmj.GetRegionInterpolatedPoints(out line, side));
                 OTPView otp = F<OTPView>(tv, "otpView" + side);
                 AssertFollowsCurve(otp.Picture.Data, line);
-                AssertCrossSectionsFollow(F<CSView>(tv, "csView" + side), otp.Picture.Data);
+                AssertCrossSectionsFollow(F<CSView>(tv, "csView" + side), line);
             }
-            Shot("dental-tmj");
 
             // each side has its own current cross-section, marked on its own line
             float left = tmj.GetCrossSectionCurrent(TMJPoints.Left);
@@ -254,13 +241,6 @@ namespace Tests.Dental
             return data.NCTMask.Cast<byte>().Count(b => b != 0);
         }
 
-        private PanoramicView DrawPanoramic(StudyView view)
-        {
-            view.CurrentTool = Tool.Panoramic;
-            Draw(F<MPRView>(view, "mprView").AxialView, new PointF(5, 20), new PointF(20, 8), new PointF(35, 20));
-            return F<PanoramicView>(view, "panoramicView");
-        }
-
         [Fact]
         public void NerveCanalIsATubeInEveryView()
         {
@@ -283,13 +263,10 @@ namespace Tests.Dental
             var pano = new FrameDescriptor { View = SliceType.Panoramic, FrameNumber = 1, RegionID = panId };
             var cross = new FrameDescriptor { View = SliceType.CrossSection, FrameNumber = 20, RegionID = panId };
             int[] thin = { TubeArea(nerve, axial), TubeArea(nerve, pano), TubeArea(nerve, cross) };
-            _out.WriteLine(string.Join(",", thin));
             Assert.All(thin, a => Assert.True(a > 0));
             Assert.Equal(0, TubeArea(nerve, new FrameDescriptor { View = SliceType.Axial, FrameNumber = 1 }));
-            Shot("dental-nerve");
 
             // the diameter from the nerve's menu on the panoramic picture widens the tube
-            int before = nerve.Diameter;
             otp.Zoom = 8;    // the axial frame's hairline four rows above stays out of reach
             Mouse(otp, "MouseDown", new PointF(32, 14), 1, MouseButtons.Right);
             ToolStripMenuItem item = Items(F<ContextMenuStrip>(F<Quavinia.Common.Controls.CustomControls.ContextMenu>(otp, "menuRegions"), "_strip").Items)
@@ -298,9 +275,61 @@ namespace Tests.Dental
             item.PerformClick();
             Assert.Equal(4, nerve.Diameter);
             int[] wide = { TubeArea(nerve, axial), TubeArea(nerve, pano), TubeArea(nerve, cross) };
-            _out.WriteLine(before + ": " + string.Join(",", wide));
             for (int i = 0; i < 3; i++)
                 Assert.True(wide[i] > thin[i]);
+        }
+
+        private static void ChooseThickness(PictureView view, float mm)
+        {
+            var combo = F<Quavinia.Common.Controls.CustomControls.ComboBox>(view, "cbSliceThickness");
+            int index = -1;
+            for (int i = 0; i < combo.Items.Count; i++)
+                if (Math.Abs((float)((Quavinia.Common.CustomData.NameValue)((Telerik.WinControls.UI.RadComboBoxItem)combo.Items[i]).Value).Value - mm) < 0.01f) index = i;
+            Assert.True(index >= 0, "no " + mm + " mm entry");
+            combo.SelectedIndex = index;
+            Application.DoEvents();
+        }
+
+        private static int CountGreater(ushort[,] a, ushort[,] b)
+        {
+            int n = 0;
+            for (int i = 0; i < a.GetLength(0); i++)
+                for (int j = 0; j < a.GetLength(1); j++)
+                    if (a[i, j] > b[i, j]) n++;
+            return n;
+        }
+
+        [Fact]
+        public void MipAndSlabThicknessOnThePanoramicView()
+        {
+            StudyView view = Open();
+            PanoramicView pv = DrawPanoramic(view);
+            OTPView otp = F<OTPView>(pv, "otpView");
+            CSView cs = F<CSView>(pv, "csView");
+            ushort[,] thin = otp.Picture.Data, thinCs = Cells(cs)[0].Picture.Data;
+
+            // a 2 mm slab across the curve, its mean and then its maximum
+            ChooseThickness(otp, 2.0f);
+            Assert.Equal(2.0f, pv.CurrentRegion.PanoramicSettings.ObliqueThickness);
+            ushort[,] slab = otp.Picture.Data;
+            Assert.NotEqual(thin, slab);
+            view.Mip = true;
+            Application.DoEvents();
+            Assert.True(pv.Mip);
+            ushort[,] mip = otp.Picture.Data;
+            Assert.True(CountGreater(mip, slab) > mip.Length * 3 / 4);
+
+            // the cross-sections' thickness from CSEdit, under MIP: along the curve
+            Assert.Equal(0, CountGreater(Cells(cs)[0].Picture.Data, thinCs));
+            Choose(F<CSEdit>(pv, "ctlEditCS"), "btnST", "cmST", "2.0 mm");
+            Assert.Equal(5, cs.ViewStateDesc.SliceThicknessStep);
+            ushort[,] mipCs = Cells(cs)[0].Picture.Data;
+            Assert.True(CountGreater(mipCs, thinCs) > 100);
+            Assert.Equal(0, CountGreater(thinCs, mipCs));
+
+            view.Mip = false;
+            Application.DoEvents();
+            Assert.Equal(slab, otp.Picture.Data);
         }
 
         private static IEnumerable<ToolStripMenuItem> Items(ToolStripItemCollection items)
