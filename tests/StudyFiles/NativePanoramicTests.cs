@@ -12,8 +12,8 @@ namespace Tests.StudyFiles
         private readonly string _path = Path.Combine(Path.GetTempPath(), "panoramic-" + Guid.NewGuid().ToString("N") + ".dcm");
         private readonly StudyManager _study;
 
-        // Slices are [x, y] with y the inner index; a curve point is (inner, outer) = (y, x).
-        private static ushort Voxel(double x, double y, int z) { return (ushort)(1000 * z + 10 * x + y); }
+        // Slices are [x, y] with y the inner index; a curve point is (x, y), as on the axial picture.
+        private static ushort Voxel(double x, double y, int z) { return (ushort)Math.Round(1000 * z + 10 * x + y); }
 
         public NativePanoramicTests()
         {
@@ -64,7 +64,7 @@ namespace Tests.StudyFiles
             Assert.Equal(new[] { 4, 3 }, new[] { image.GetLength(0), image.GetLength(1) });
             for (int i = 0; i < 4; i++)
                 for (int h = 0; h < 3; h++)
-                    Assert.Equal(Voxel(Curve[i, 1], Curve[i, 0], 1 + h), image[i, h]);
+                    Assert.Equal(Voxel(Curve[i, 0], Curve[i, 1], 1 + h), image[i, h]);
         }
 
         [Fact]
@@ -79,8 +79,10 @@ namespace Tests.StudyFiles
             for (int i = 0; i < 4; i++)
                 for (int z = 0; z < NZ; z++)
                 {
-                    Assert.Equal(Voxel(Math.Min(Curve[i, 1] + 1, N - 1), Curve[i, 0], z), mip[i, z]);
-                    Assert.Equal(Voxel((inner[i, 1] + Math.Min(Curve[i, 1] + 1, N - 1)) / 2, Curve[i, 0], z), mean[i, z]);
+                    Assert.Equal(Voxel(Curve[i, 0], Math.Min(Curve[i, 1] + 1, N - 1), z), mip[i, z]);
+                    // each sample is rounded before the mean
+                    int expected = Voxel(Curve[i, 0], (inner[i, 1] + Math.Min(Curve[i, 1] + 1, N - 1)) / 2, z);
+                    Assert.InRange(mean[i, z], expected - 1, expected + 1);
                 }
 
             Assert.Null(_study.PanoramicFrame(Curve, null, null, 1.5f, 0, NZ, null, true, false, out status));
@@ -90,7 +92,7 @@ namespace Tests.StudyFiles
         [Fact]
         public void CrossSectionInTheTurnedVolumeFollowsTheRotation()
         {
-            // a line across the arch at outer index 2, cut in the volume turned half a turn about z
+            // a line across the arch at inner index 2, cut in the volume turned half a turn about z
             var line = new float[N, 2];
             for (int i = 0; i < N; i++)
             {
@@ -103,7 +105,7 @@ namespace Tests.StudyFiles
             Assert.Equal(LoadFrameStatus.OK, status);
             for (int i = 0; i < N; i++)
                 for (int h = 0; h < 2; h++)
-                    Assert.Equal(Voxel(N - 1 - 2, N - 1 - i, 2 + h), section[i, h]);
+                    Assert.Equal(Voxel(N - 1 - i, N - 1 - 2, 2 + h), section[i, h]);
 
             double[] identity = { 1, 0, 0, 0, 1, 0, 0, 0, 1 };
             Assert.Equal(_study.PanoramicFrame(Curve, null, null, 0, 1, 3, null, true, false, out status),
