@@ -127,6 +127,7 @@ namespace Tests.Dental
             Assert.Equal(ViewType.Panoramic, view.CurrentView);
             Panoramic pan = pv.CurrentRegion;
             Assert.Same(view.Study.Regions.GetRegionByType("Panoramic"), pan);
+            Assert.Equal(new[] { new Point(5, 20), new Point(20, 8), new Point(35, 20) }, pan.Points);
             OTPView otp = F<OTPView>(pv, "otpView");
             CSView cs = F<CSView>(pv, "csView");
             float[,] curve;
@@ -156,7 +157,7 @@ namespace Tests.Dental
             Mouse(mpr.AxialView, "MouseMove", new PointF(20, 3));
             Mouse(mpr.AxialView, "MouseUp", new PointF(20, 3));
             Application.DoEvents();
-            Assert.Contains(new Point(20, 3), pan.Points);
+            Assert.Equal(new[] { new Point(5, 20), new Point(20, 3), new Point(35, 20) }, pan.Points);
             Assert.True(pan.GetRegionInterpolatedPoints(out curve));
             Assert.NotEqual(before, otp.Picture.Data);
             AssertFollowsCurve(otp.Picture.Data, curve);
@@ -255,8 +256,8 @@ namespace Tests.Dental
             float[,] curve;
             pv.CurrentRegion.GetRegionInterpolatedPoints(out curve);
             // a point placed on the panoramic picture lies under the curve at its column, at its row's frame
-            int last = nerve.Points.GetLength(0) - 1;
-            Assert.Equal(new float[] { curve[32, 0], curve[32, 1], 14 }, new[] { nerve.Points[last, 0], nerve.Points[last, 1], nerve.Points[last, 2] });
+            Assert.Equal(3, nerve.Points.GetLength(0));
+            Assert.Equal(new float[] { curve[32, 0], curve[32, 1], 14 }, new[] { nerve.Points[2, 0], nerve.Points[2, 1], nerve.Points[2, 2] });
 
             string panId = pv.CurrentRegion.RegionID;
             var axial = new FrameDescriptor { View = SliceType.Axial, FrameNumber = 14 };

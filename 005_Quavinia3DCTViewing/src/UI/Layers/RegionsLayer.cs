@@ -178,8 +178,10 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
 
             if (reg.RegState == RegionState.Creating)
             {
-                // full: done; else a following point that the mouse moves until the next press
+                // full: done; else a following point that the mouse moves until the next press (the
+                // last point already follows it while it still repeats the one before)
                 if (PointCount(reg) >= reg.MaxPoints) Complete(reg);
+                else if (LastPointRepeated(reg)) return;
                 else if (reg is Region3D) ((Region3D)reg).AddPoint(To3D(pt));
                 else ((Region2D)reg).AddPoint(pt);
                 return;
@@ -282,30 +284,34 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
         /// </summary>
         private static void DropRepeatedLastPoint(Region reg)
         {
+            if (PointCount(reg) <= 2 || !LastPointRepeated(reg)) return;
             if (reg is Region2D)
             {
                 Region2D reg2D = (Region2D)reg;
-                Point[] pts = reg2D.Points;
-                int n = pts.Length;
-                if (n > 2 && pts[n - 1] == pts[n - 2])
-                {
-                    Point[] fewer = new Point[n - 1];
-                    System.Array.Copy(pts, fewer, n - 1);
-                    reg2D.Points = fewer;
-                }
+                Point[] fewer = new Point[reg2D.Points.Length - 1];
+                System.Array.Copy(reg2D.Points, fewer, fewer.Length);
+                reg2D.Points = fewer;
             }
             else if (reg is Region3D)
             {
                 Region3D reg3D = (Region3D)reg;
-                float[,] pts = reg3D.Points;
-                int n = pts.GetLength(0);
-                if (n > 2 && pts[n - 1, 0] == pts[n - 2, 0] && pts[n - 1, 1] == pts[n - 2, 1] && pts[n - 1, 2] == pts[n - 2, 2])
-                {
-                    float[,] fewer = new float[n - 1, 3];
-                    System.Array.Copy(pts, fewer, (n - 1) * 3);
-                    reg3D.Points = fewer;
-                }
+                float[,] fewer = new float[reg3D.Points.GetLength(0) - 1, 3];
+                System.Array.Copy(reg3D.Points, fewer, fewer.Length);
+                reg3D.Points = fewer;
             }
+        }
+
+        private static bool LastPointRepeated(Region reg)
+        {
+            int n = PointCount(reg);
+            if (n < 2) return false;
+            if (reg is Region2D)
+            {
+                Point[] pts = ((Region2D)reg).Points;
+                return pts[n - 1] == pts[n - 2];
+            }
+            float[,] p = ((Region3D)reg).Points;
+            return p[n - 1, 0] == p[n - 2, 0] && p[n - 1, 1] == p[n - 2, 1] && p[n - 1, 2] == p[n - 2, 2];
         }
 
         private float[] To3D(Point pt)
