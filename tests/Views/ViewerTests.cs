@@ -189,6 +189,7 @@ namespace Tests.Views
             view.CurrentTool = Tool.WindowLevel;
             PanelHost.Raise(mpr.AxialView, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
             PanelHost.Raise(mpr.AxialView, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 160, 140, 0));
+            Assert.Equal(mpr.AxialView.ViewStateDesc.Window, edit.Window2D);   // the editor follows the drag
             PanelHost.Raise(mpr.AxialView, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 160, 140, 0));
             Application.DoEvents();
             Assert.NotEqual(800, view.Window);
@@ -391,6 +392,50 @@ namespace Tests.Views
             // a turn past 30 degrees about the axial axis is refused
             Field<Quavinia._3DCT.Viewing.UI.Layers.AngleDelegate>(rotation, "BeforeAngleChanged")(25, ref valid);
             Assert.False(valid);
+        }
+
+        [Fact]
+        public void AClickOnAGridCellsMarkSelectsItsFrame()
+        {
+            StudyView view = Open();
+            view.CurrentView = ViewType.Coronal;
+            ORView grid = Field<ORView>(view, "coronalView");
+            view.Columns = 4;
+            view.Pitch = 1.2f;
+            Application.DoEvents();
+            MethodInfo cellRect = typeof(ORView).GetMethod("CellRect", BindingFlags.Instance | BindingFlags.NonPublic);
+            var rect = (System.Drawing.Rectangle)cellRect.Invoke(grid, new object[] { 1 });
+            var mark = new System.Drawing.Point(rect.Right - 8, rect.Y + 8);
+            PanelHost.Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, mark.X, mark.Y, 0));
+            PanelHost.Raise(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, mark.X, mark.Y, 0));
+            Assert.Equal(1, view.Study.Selection.Count);
+            FrameDescriptor selected = view.Study.Selection.List[0];
+            Assert.Equal(SliceType.Coronal, selected.View);
+            Assert.Equal(4, selected.FrameNumber);
+
+            // a click elsewhere in the cell marks it
+            PanelHost.Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
+            PanelHost.Raise(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
+            Assert.Equal(4, grid.MarkedPicture);
+        }
+
+        [Fact]
+        public void EachShapeToolDrawsItsOwnRegion()
+        {
+            StudyView view = Open();
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            var added = new System.Collections.Generic.List<string>();
+            view.RegionAdded += r => added.Add(r.GetType().Name);
+            var drawn = new[] { Tuple.Create(Tool.Rectangle, 22, 1), Tuple.Create(Tool.Elipse, 22, 7), Tuple.Create(Tool.Angle, 22, 13),
+                                Tuple.Create(Tool.Label, 22, 19), Tuple.Create(Tool.Text, 2, 20) };
+            foreach (var d in drawn)
+            {
+                view.CurrentTool = d.Item1;
+                Mouse(axial, MouseButtons.Left, Client(axial, d.Item2, d.Item3), Client(axial, d.Item2 + 8, d.Item3 + 4));
+                if (d.Item1 == Tool.Angle) Mouse(axial, MouseButtons.Left, Client(axial, d.Item2 + 8, d.Item3 + 4), Client(axial, d.Item2 + 14, d.Item3));
+            }
+            Assert.Equal(new[] { "RectangleRegion", "Ellipse", "Angle", "Label", "Text" }, added);
+            Assert.Equal(5, view.Study.Regions.List.Count);
         }
     }
 }
