@@ -3,7 +3,9 @@
 // text; datasets are kept as given; the state set on a window is kept and answered back; connecting a dataset
 // to a window posts the engine's loading messages (1052 start of a step, 1054 progress, 1053 end of a step,
 // two steps) to the window registered with option 256; a set state posts 1064 (wParam the engine window,
-// lParam the request id); a snapshot (engine properties, type 1) is a 32-bit DIB of the window.
+// lParam the request id); a snapshot (engine properties, type 1) is a 32-bit DIB of the window. Mouse input
+// on a window is posted as the engine posts it: 1035 the message (512 move, 513 left down, 514 left up),
+// 1036 its wParam, 1037 its lParam (x in the low, y in the high 16 bits).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -74,6 +76,19 @@ namespace Quavinia._3DCT.Viewing.Declarations
                 BackColor = Color.Black;
                 ForeColor = Color.White;
                 SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint, true);
+            }
+
+            protected override void OnMouseMove(MouseEventArgs e) { base.OnMouseMove(e); PostMouse(512, e); }
+            protected override void OnMouseDown(MouseEventArgs e) { base.OnMouseDown(e); if (e.Button == MouseButtons.Left) PostMouse(513, e); }
+            protected override void OnMouseUp(MouseEventArgs e) { base.OnMouseUp(e); if (e.Button == MouseButtons.Left) PostMouse(514, e); }
+
+            private void PostMouse(int msg, MouseEventArgs e)
+            {
+                IntPtr target = Target(this);
+                int keys = (e.Button == MouseButtons.Left ? 1 : 0) | ((ModifierKeys & Keys.Shift) != 0 ? 4 : 0);
+                Post(target, 1035, IntPtr.Zero, new IntPtr(msg));
+                Post(target, 1036, IntPtr.Zero, new IntPtr(keys));
+                Post(target, 1037, IntPtr.Zero, new IntPtr((e.Y << 16) | (e.X & 0xFFFF)));
             }
 
             protected override void OnPaint(PaintEventArgs e)

@@ -88,6 +88,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             _currentState.HULevel = preset.Level;
             if (_3DWindowHandle != IntPtr.Zero)
                 SetState(false, -1, preview);
+            if (PresetChanged != null)
+                PresetChanged(preset);
         }
     }
 }

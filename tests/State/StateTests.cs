@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Quavinia._3DCT.Viewing.Entity.ORView;
+using Quavinia._3DCT.Viewing.Entity.Regions;
+using System.Windows.Forms;
+using DICOMLib;
+using System.Drawing;
+using Quavinia._3DCT.Viewing.Declarations;
+using Quavinia._3DCT.Viewing.Entity._3D;
+using Quavinia._3DCT.Viewing.UI.Views;
+using Quavinia.Common.Declarations;
+using Quavinia.Common.Logic.Entity.Drawing;
+using Tests.Panels;
+using Quavinia.Common.Logic.Entity.Viewing;
+using Quavinia.MelsaTia.StudyViewer.Start;
+using Tests.Views;
+using Xunit;
+
+namespace Tests.State
+{
+    /// <summary>
+    /// The 3-D view, the Selected page and the viewing state, in the viewer program's main form on a
+    /// volume written by 007 (under Xvfb).
+    /// </summary>
+    public class StateTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "state-" + Guid.NewGuid().ToString("N"));
+        private readonly List<Form> _forms = new List<Form>();
+
+        public StateTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            foreach (Form f in _forms) f.Dispose();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        private static void Pump(Func<bool> until = null)
+        {
+            for (int i = 0; i < 100 && (until == null || !until()); i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
+        /// <summary>Opens the study in a fresh main form, with a saved viewing state when given.</summary>
+        private StudyView Open(string roiXml = null, bool display3D = false)
+        {
+            var form = new ViewerForm();
+            _forms.Add(form);
+            form.StudyView.Display3D = display3D;
+            if (roiXml != null) form.StudyView.ROIXml = roiXml;
+            form.Show();
+            Pump();
+            string file = Path.Combine(_dir, "volume.dcm");
+            if (!File.Exists(file)) ViewerTests.WriteVolume(_dir);
+            Assert.Equal(OpenStudyResult.Success, form.OpenStudy(file));
+            Pump();
+            return form.StudyView;
+        }
+
+        private static State3D EngineState(StudyView view)
+        {
+            _3DPic pic = ViewerTests.Field<_3DPic>(ViewerTests.Field<_3DView>(view, "view3D"), "pic3D");
+            State3D state = new State3D();
+            Assert.Equal(1, Declarations3D.glvWndGetState(ViewerTests.Field<IntPtr>(pic, "_3DWindowHandle"), 65535, ref state));
+            return state;
+        }
+
+        [Fact]
+        public void ThreeDViewRunsOnTheEngineStandIn()
+        {
+            StudyView view = Open(display3D: true);
+            view.Palettes3DString = "<Presets><Preset Name='Bone' Caption='Bone' Window='2000' Level='1500'>b</Preset>"
+                + "<Preset Name='Skin' Caption='Skin' Window='600' Level='-300'>s</Preset></Presets>";
+            Preset3D shown = null;
+            view.Preset3DChanged += p => shown = p;
+            Assert.True(view.BeginDisplay3D());
+            view.CurrentView = ViewType._3D;
+            Pump(() => view.IsDisplayed3D);
+            Assert.True(view.IsDisplayed3D);
+
+            // a preset chosen in the palette combo reaches the engine with its window/level
+            var palettes = ViewerTests.Field<Quavinia.Common.Controls.CustomControls.ComboBox>(ViewerTests.Field<_3DView>(view, "view3D"), "cbPalettes");
+            palettes.SelectedIndex = 1;
+            Pump();
+            Assert.Equal("Skin", shown.Name);
+            Assert.Equal(600, EngineState(view).HUWindow);
+            Assert.Equal(-300, EngineState(view).HULevel);
+
+            view.Set3DWindowLevel(700, 250);
+            Assert.Equal(700, EngineState(view).HUWindow);
+            Assert.Equal(250, EngineState(view).HULevel);
+
+            // the MPR axial frame moves the 3-D axial hairline
+            MPRView mpr = ViewerTests.Field<MPRView>(view, "mprView");
+            mpr.AxialView.FrameNumber = 6;
+            Pump();
+            Assert.Equal(6f / ViewerTests.NZ, EngineState(view).SliceA, 3);
+
+            // a click on the selection mark of the engine's window puts a snapshot in the selection
+            _3DPic pic = ViewerTests.Field<_3DPic>(ViewerTests.Field<_3DView>(view, "view3D"), "pic3D");
+            Control engine = Control.FromHandle(ViewerTests.Field<IntPtr>(pic, "_3DWindowHandle"));
+            var corner = new MouseEventArgs(MouseButtons.None, 0, engine.Width - 5, engine.Height - 5, 0);
+            PanelHost.Raise(engine, "OnMouseMove", corner);
+            Pump();
+            PanelHost.Raise(engine, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, corner.X, corner.Y, 0));
+            Pump(() => view.Study.Selection.Count > 0);
+            FrameDescriptor snap = Assert.Single(view.Study.Selection.List);
+            Assert.Equal(SliceType._3D, snap.View);
+            Bitmap bitmap = view.Study.Selection.Get3DPicture(snap.RegionID);
+            Assert.Equal(new Size(300, 300), bitmap.Size);   // the snapshot window's size
+        }
+    
+        private static void Click(Control control, Point at)
+        {
+            PanelHost.Raise(control, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+            PanelHost.Raise(control, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+            Pump();
+        }
+
+        /// <summary>Clicks the selection mark of a picture view (its overlay's bottom-right box).</summary>
+        private static void ClickMark(PictureView view)
+        {
+            Rectangle r = ViewerTests.Field<Rectangle>(view, "_drawRec");
+            Click(view, new Point(r.Right - 13, r.Bottom - 13));
+        }
+
+        /// <summary>Clicks the selection mark of a grid's cell.</summary>
+        private static void ClickMark(ORView grid, int cell)
+        {
+            BindingFlags any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic;
+            object rect = typeof(ORView).GetMethod("CellRect", any).Invoke(grid, new object[] { cell });
+            Rectangle mark = (Rectangle)typeof(ORView).GetMethod("MarkRect", any).Invoke(null, new[] { rect });
+            Click(grid, new Point(mark.X + mark.Width / 2, mark.Y + mark.Height / 2));
+        }
+
+        [Fact]
+        public void PicturesSelectedInTheViewsShowOnTheSelectedPage()
+        {
+            StudyView view = Open();
+            MPRView mpr = ViewerTests.Field<MPRView>(view, "mprView");
+            mpr.AxialView.FrameNumber = 3;
+            ClickMark(mpr.AxialView);
+
+            view.CurrentView = ViewType.Coronal;
+            Pump();
+            ClickMark(ViewerTests.Field<ORView>(view, "coronalView"), 1);
+
+            var pan = (Panoramic)view.Study.Regions.CreateRegionByTool(Tool.Panoramic, new PointF(5, 16),
+                new FrameDescriptor { View = SliceType.Axial }, view.Study.PixelSize);
+            pan.Points = new[] { new Point(5, 16), new Point(35, 16) };
+            view.Study.Regions.Add(pan);
+            pan.FinalizePanoramicRegion();
+            view.GoToRegion(pan);
+            Pump();
+            Assert.Equal(ViewType.Panoramic, view.CurrentView);
+            ClickMark(ViewerTests.Field<PictureView>(ViewerTests.Field<PanoramicView>(view, "panoramicView"), "otpView"));
+
+            view.CurrentView = ViewType.Selected;
+            Pump();
+            ORView selected = ViewerTests.Field<ORView>(view, "selectedView");
+            Func<string> shown = () => string.Join(",", ViewerTests.Field<System.Collections.IList>(selected, "_cells")
+                .Cast<ORPicture>().Select(c => c.FrameDesc.View + ":" + c.FrameDesc.FrameNumber));
+            Assert.Equal(3, selected.NumAllPictures);
+            Assert.Equal("Axial:3,Coronal:2,Panoramic:1", shown());
+
+            view.RemoveSelected(new List<int> { 2 });
+            Pump();
+            Assert.Equal("Axial:3,Panoramic:1", shown());
+            view.RemoveAllSelected();
+            Pump();
+            Assert.Equal(0, selected.NumAllPictures);
+            Assert.Equal("", shown());
+        }
+    }
+}
