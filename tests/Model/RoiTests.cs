@@ -45,8 +45,8 @@ namespace Tests.Model
             back.PixelSizeNeeded += (out SizeF size) => size = RegionsTests.Pixel;
             back.Load(roi.GetXml());
 
-            Assert.Equal("2000", back.GetValue(RoiParams.MPRWindow, null));
-            Assert.Equal("1.5", back.GetValue(RoiParams.MPRAxialZoom, null));
+            Assert.Equal(2000, back.GetValue(RoiParams.MPRWindow, null));
+            Assert.Equal(1.5, back.GetValue(RoiParams.MPRAxialZoom, null));
             Assert.True(back.IsMissing(RoiParams.MPRLevel));
 
             Region[] loaded = back.Regions.List.ToArray();

@@ -180,5 +180,46 @@ namespace Tests.State
             Assert.Equal(0, selected.NumAllPictures);
             Assert.Equal("", shown());
         }
+    
+        [Fact]
+        public void ViewingStateComesBackInAFreshViewer()
+        {
+            StudyView view = Open();
+            // a study with no saved state opens in MPR with the default window/level and nothing saved
+            int window, level;
+            view.GetDefaultWindowLevel(ViewType.MPR, out window, out level);
+            Assert.Equal(ViewType.MPR, view.CurrentView);
+            Assert.Equal(window, view.Window);
+            Assert.Equal(level, view.Level);
+            Assert.Empty(view.Study.Regions.List);
+            Assert.Equal(0, view.Study.Selection.Count);
+
+            MPRView mpr = ViewerTests.Field<MPRView>(view, "mprView");
+            mpr.AxialView.FrameNumber = 5;
+            mpr.CoronalView.Zoom = 2;
+            view.SetWindowLevel(1500, 700);
+            var distance = view.Study.Regions.CreateRegionByTool(Tool.Distance, new PointF(4, 4),
+                new FrameDescriptor { View = SliceType.Axial, FrameNumber = 5 }, view.Study.PixelSize);
+            view.Study.Regions.Add(distance);
+            view.Study.SwitchSelection(new FrameDescriptor { View = SliceType.Axial, FrameNumber = 5 });
+            view.CurrentView = ViewType.Sagittal;
+            view.Columns = 3;
+            Pump();
+            string saved = view.ROIXml;
+
+            StudyView again = Open(saved);
+            Assert.Equal(ViewType.Sagittal, again.CurrentView);
+            Assert.Equal(3, again.Columns);
+            MPRView mpr2 = ViewerTests.Field<MPRView>(again, "mprView");
+            Assert.Equal(5, mpr2.AxialView.FrameNumber);
+            Assert.Equal(2, mpr2.CoronalView.Zoom);
+            Assert.Equal(1500, mpr2.AxialView.Window);
+            Assert.Equal(700, mpr2.AxialView.Level);
+            Assert.Equal(distance.RegionID, Assert.Single(again.Study.Regions.List).RegionID);
+            Assert.Equal(5, Assert.Single(again.Study.Selection.List).FrameNumber);
+            // the rest of the state reads back the same (splitter ratios follow the form's layout)
+            Func<string, string> noSplitters = x => System.Text.RegularExpressions.Regex.Replace(x, @"<(\w+Split)>[^<]*</\1>", "");
+            Assert.Equal(noSplitters(saved), noSplitters(again.ROIXml));
+        }
     }
 }
