@@ -78,8 +78,9 @@ namespace Tests.State
         public void ThreeDViewRunsOnTheEngineStandIn()
         {
             StudyView view = Open(display3D: true);
-            view.Palettes3DString = "<Presets><Preset Name='Bone' Caption='Bone' Window='2000' Level='1500'>b</Preset>"
+            const string palettes3D = "<Presets><Preset Name='Bone' Caption='Bone' Window='2000' Level='1500'>b</Preset>"
                 + "<Preset Name='Skin' Caption='Skin' Window='600' Level='-300'>s</Preset></Presets>";
+            view.Palettes3DString = palettes3D;
             Preset3D shown = null;
             view.Preset3DChanged += p => shown = p;
             Assert.True(view.BeginDisplay3D());
@@ -117,6 +118,17 @@ namespace Tests.State
             Assert.Equal(SliceType._3D, snap.View);
             Bitmap bitmap = view.Study.Selection.Get3DPicture(snap.RegionID);
             Assert.Equal(new Size(300, 300), bitmap.Size);   // the snapshot window's size
+
+            // the saved 3-D state and palette come back in a fresh viewer's engine
+            StudyView again = Open(view.ROIXml, display3D: true);
+            again.Palettes3DString = palettes3D;
+            again.Preset3DChanged += p => shown = p;
+            shown = null;
+            Assert.True(again.BeginDisplay3D());
+            Pump(() => again.IsDisplayed3D);
+            Assert.Equal("Skin", shown.Name);
+            Assert.Equal(700, EngineState(again).HUWindow);
+            Assert.Equal(6f / ViewerTests.NZ, EngineState(again).SliceA, 3);
         }
     
         private static void Click(Control control, Point at)
