@@ -7,6 +7,9 @@ using Quavinia._3DCT.Viewing.UI.Views;
 using Quavinia.Common.Logic.Entity.Drawing;
 using Quavinia.Common.Logic.Entity.Viewing;
 using Quavinia.MelsaTia.StudyViewer.Start;
+using Quavinia._3DCT.Viewing.Entity.ORView;
+using Quavinia._3DCT.Viewing.UI.Panels;
+using Tests.Panels;
 using Xunit;
 
 namespace Tests.Views
@@ -31,7 +34,7 @@ namespace Tests.Views
             try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
 
-        internal static ushort Voxel(int x, int y, int z) { return (ushort)(1000 + 100 * z + 2 * x + y); }
+        internal static ushort Voxel(int x, int y, int z) { return (ushort)(1000 + 50 * z + 10 * z * z + 2 * x + y + x * y % 7); }
 
         internal static string WriteVolume(string dir)
         {
@@ -44,6 +47,13 @@ namespace Tests.Views
             writer.SetParameter(StudyParameter.VoxelSizeX, 0.4f);
             writer.SetParameter(StudyParameter.VoxelSizeY, 0.4f);
             writer.SetParameter(StudyParameter.VoxelSizeZ, 0.4f);
+            writer.SetParameter(StudyParameter.MaxValue, 6000);
+            writer.SetParameter(StudyParameter.MinValue, 0);
+            writer.SetParameter(StudyParameter.PatientsFirstName, "Ada");
+            writer.SetParameter(StudyParameter.PatientsLastName, "Lovelace");
+            writer.SetParameter(StudyParameter.TubeVoltage, 90f);
+            writer.SetParameter(StudyParameter.TubeCurrent, 8f);
+            writer.SetParameter(StudyParameter.Exposure, 12f);
             Assert.True(writer.WriteHeader());
             for (int z = 0; z < NZ; z++)
             {
@@ -97,6 +107,315 @@ namespace Tests.Views
             Application.DoEvents();
             Assert.Equal(4, mpr.CoronalView.FrameNumber);
             Assert.NotSame(coronal, mpr.CoronalView.Picture);
+        }
+
+        [Fact]
+        public void SlabThicknessAndMipChangeTheMprPixels()
+        {
+            StudyView view = Open();
+            MPRView mpr = Field<MPRView>(view, "mprView");
+            int z = mpr.AxialView.FrameNumber;
+            ushort thin = mpr.AxialView.Picture.Data[7, 5];
+
+            // the axial pane's thickness combo: 5 voxels averaged about the frame
+            var combo = Field<Quavinia.Common.Controls.CustomControls.ComboBox>(mpr.AxialView, "cbSliceThickness");
+            int index = -1;
+            for (int i = 0; i < combo.Items.Count; i++)
+                if (Math.Abs((float)((Quavinia.Common.CustomData.NameValue)((Telerik.WinControls.UI.RadComboBoxItem)combo.Items[i]).Value).Value - 2.0f) < 0.01f) index = i;
+            Assert.True(index >= 0, "no 2 mm entry");
+            combo.SelectedIndex = index;
+            Application.DoEvents();
+            ushort slab = mpr.AxialView.Picture.Data[7, 5];
+            Assert.NotEqual(thin, slab);
+
+            view.Mip = true;
+            Application.DoEvents();
+            Assert.Equal(Voxel(7, 5, z + 2), mpr.AxialView.Picture.Data[7, 5]);
+        }
+
+        [Fact]
+        public void AFileThatIsNoStudyIsRefused()
+        {
+            string path = Path.Combine(_dir, "notes.txt");
+            File.WriteAllText(path, "not a study");
+            _form = new ViewerForm();
+            Assert.Equal(OpenStudyResult.InvalidStudyFile, _form.OpenStudy(path));
+            Assert.Equal(OpenStudyResult.FileNotExists, _form.OpenStudy(Path.Combine(_dir, "missing.dcm")));
+        }
+
+        [Fact]
+        public void CoronalGridShowsTheFramesItsPitchAndColumnsName()
+        {
+            StudyView view = Open();
+            view.CurrentView = ViewType.Coronal;
+            ORView grid = Field<ORView>(view, "coronalView");
+            view.Columns = 4;
+            view.Pitch = 1.2f;   // three voxels
+            Application.DoEvents();
+            Assert.Equal(3, grid.PictureStep);
+            var cells = Field<System.Collections.Generic.List<ORPicture>>(grid, "_cells");
+            Assert.Equal(new[] { 1, 4, 7, 10 }, grid.DisplayedPictures.GetRange(0, 4).ToArray());
+            ushort[,] expected = view.Study.Frame(4, SliceType.Coronal, false);
+            Assert.Equal(expected[3, 2], cells[1].Picture.Data[3, 2]);
+
+            view.Thickness = 2.0f;
+            Application.DoEvents();
+            cells = Field<System.Collections.Generic.List<ORPicture>>(grid, "_cells");
+            Assert.Equal(5, grid.ViewStateDesc.SliceThicknessStep);
+            Assert.NotEqual(expected[3, 2], cells[1].Picture.Data[3, 2]);
+        }
+
+        [Fact]
+        public void WindowLevelFromTheEditorAndTheMouseReachesThePicture()
+        {
+            StudyView view = Open();
+            MPRView mpr = Field<MPRView>(view, "mprView");
+            WLEdit edit = Field<WLEdit>(_form, "wlEdit");
+            int defaultWindow = view.Window, defaultLevel = view.Level;
+            Assert.Equal(6000, defaultWindow);
+            Assert.Equal(edit.Window2D, defaultWindow);
+            double offset = mpr.AxialView.Picture.Offset;
+
+            var part = Field<Control>(edit, "ctlEditWL2D");
+            Control box = Field<Control>(part, "txtWindow");
+            box.Text = "800";
+            PanelHost.PressReturn(box);
+            Application.DoEvents();
+            Assert.Equal(800, view.Window);
+            Assert.Equal(800, mpr.AxialView.ViewStateDesc.Window);
+            Assert.NotEqual(offset, mpr.AxialView.Picture.Offset);
+
+            // a drag with the window/level tool on the axial pane
+            view.CurrentTool = Tool.WindowLevel;
+            PanelHost.Raise(mpr.AxialView, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
+            PanelHost.Raise(mpr.AxialView, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 160, 140, 0));
+            PanelHost.Raise(mpr.AxialView, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 160, 140, 0));
+            Application.DoEvents();
+            Assert.NotEqual(800, view.Window);
+            Assert.Equal(view.Window, edit.Window2D);
+            Assert.Equal(view.Level, edit.Level2D);
+
+            Field<Button>(part, "btnDefault").PerformClick();
+            Application.DoEvents();
+            Assert.Equal(defaultWindow, view.Window);
+            Assert.Equal(defaultLevel, view.Level);
+        }
+
+        private static System.Drawing.Point Client(PictureView pane, int x, int y)
+        {
+            MethodInfo m = typeof(PictureView).GetMethod("GetClient", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(System.Drawing.Point) }, null);
+            return (System.Drawing.Point)m.Invoke(pane, new object[] { new System.Drawing.Point(x, y) });
+        }
+
+        private static void Mouse(PictureView pane, MouseButtons button, System.Drawing.Point from, System.Drawing.Point to)
+        {
+            PanelHost.Raise(pane, "OnMouseDown", new MouseEventArgs(button, 1, from.X, from.Y, 0));
+            PanelHost.Raise(pane, "OnMouseMove", new MouseEventArgs(button, 0, (from.X + to.X) / 2, (from.Y + to.Y) / 2, 0));
+            PanelHost.Raise(pane, "OnMouseMove", new MouseEventArgs(button, 0, to.X, to.Y, 0));
+            PanelHost.Raise(pane, "OnMouseUp", new MouseEventArgs(button, 1, to.X, to.Y, 0));
+            Application.DoEvents();
+        }
+
+        private static void ClickMenuItem(PictureView pane, RegionManagingItem which)
+        {
+            var menu = Field<Quavinia.Common.Controls.CustomControls.ContextMenu>(pane, "menuRegions");
+            foreach (object item in menu.Items)
+            {
+                var mi = item as Telerik.WinControls.UI.RadMenuItem;
+                if (mi != null && Equals(mi.Tag, which)) { mi.PerformClick(); Application.DoEvents(); return; }
+            }
+            throw new InvalidOperationException("no menu item " + which);
+        }
+
+        [Fact]
+        public void ADistanceDrawnWithTheMouseIsAddedRenamedAndRemovedThroughItsMenu()
+        {
+            StudyView view = Open();
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            var added = new System.Collections.Generic.List<Region>();
+            var removed = new System.Collections.Generic.List<Region>();
+            view.RegionAdded += r => added.Add(r);
+            view.RegionRemoved += r => removed.Add(r);
+
+            view.CurrentTool = Tool.Distance;
+            Mouse(axial, MouseButtons.Left, Client(axial, 2, 3), Client(axial, 10, 3));
+            Assert.Single(added);
+            var distance = Assert.IsType<Quavinia._3DCT.Viewing.Entity.Regions.Distance>(added[0]);
+            Assert.Contains(distance, view.Study.Regions.List);
+            Assert.Equal(SliceType.Axial, distance.FrameDesc.View);
+
+            // the region's menu: rename through the input box, then remove
+            System.Drawing.Point middle = Client(axial, 6, 3);   // away from the hairlines
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (o, e) =>
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f is Quavinia.Common.Controls.Forms.InputBoxDialog)
+                    {
+                        timer.Stop();
+                        ((Quavinia.Common.Controls.Forms.InputBoxDialog)f).InputText = "canal width";
+                        ((Button)f.Controls.Find("btnOK", true)[0]).PerformClick();
+                        return;
+                    }
+            };
+            PanelHost.Raise(axial, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, middle.X, middle.Y, 0));
+            PanelHost.Raise(axial, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, middle.X, middle.Y, 0));
+            timer.Start();
+            ClickMenuItem(axial, RegionManagingItem.miRegionChangeName);
+            Assert.Equal("canal width", distance.Name);
+
+            PanelHost.Raise(axial, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, middle.X, middle.Y, 0));
+            PanelHost.Raise(axial, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, middle.X, middle.Y, 0));
+            ClickMenuItem(axial, RegionManagingItem.miRegionDelete);
+            Assert.Equal(new Region[] { distance }, removed);
+            Assert.DoesNotContain(distance, view.Study.Regions.List);
+        }
+
+        [Fact]
+        public void OverlayTextAndPixelTooltipShowTheStudysValues()
+        {
+            StudyView view = Open();
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            string left = "", right = "";
+            Field<Quavinia.Common.Declarations.Ref2StringDelegate>(axial, "NeedInfo")(ref left, ref right);
+            Assert.StartsWith("Ada, Lovelace", left);
+            Assert.Contains("90.00 kVp, 12.00 mAs", left);
+
+            view.ShowPixelInfo = true;
+            System.Drawing.Point at = Client(axial, 7, 5);
+            PanelHost.Raise(axial, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 0));
+            // shown one-based, in HU (stored value less 1000)
+            Assert.Equal("X: 8, Y: 6, Value: " + (axial.Picture.Data[7, 5] - 1000), Field<string>(axial, "_lastTooltip"));
+        }
+
+        [Fact]
+        public void AFilterAddedAndChosenChangesThePicture()
+        {
+            StudyView view = Open();
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            ushort plain = axial.Picture.Data[7, 5];
+            view.AddFilter("None", "");   // a name not in the list reads as the first filter
+            view.AddFilter("Sharpen", "0,-1,0,-1,8,-1,0,-1,0,4,0");
+            view.SetCurrentFilter("Sharpen");
+            Application.DoEvents();
+            Assert.NotEqual(plain, axial.Picture.Data[7, 5]);
+            string left = "", right = "";
+            Field<Quavinia.Common.Declarations.Ref2StringDelegate>(axial, "NeedInfo")(ref left, ref right);
+            Assert.Contains("FLT: Sharpen", left);
+
+            view.SetCurrentFilter("None");
+            Application.DoEvents();
+            Assert.Equal(plain, axial.Picture.Data[7, 5]);
+        }
+
+        [Fact]
+        public void ProjectionsShowInTheFrameViewAndItsGridAndABadFrameIsKeptOnClose()
+        {
+            string path = Path.Combine(_dir, "raw.dcm");
+            var writer = new QuaviniaStudyManagerRaw { FileName = path };
+            writer.SetParameter(StudyParameter.CompressionMethod, "None");
+            writer.SetParameter(StudyParameter.NumberOfFrames, 3);
+            writer.SetParameter(StudyParameter.FrameSizeX, 6);
+            writer.SetParameter(StudyParameter.FrameSizeY, 4);
+            writer.SetParameter(StudyParameter.PixelSizeX, 0.25);
+            writer.SetParameter(StudyParameter.PixelSizeY, 0.25);
+            writer.SetParameter(StudyParameter.BadFrames, new byte[] { 0, 0, 0 });
+            Assert.True(writer.WriteHeader());
+            for (int n = 1; n <= 3; n++)
+            {
+                var frame = new ushort[6, 4];
+                frame[2, 1] = (ushort)(100 * n);
+                Assert.True(writer.WriteFrame(frame));
+            }
+            Assert.True(writer.CloseStudy());
+
+            _form = new ViewerForm();
+            _form.Show();
+            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(path));
+            Application.DoEvents();
+            StudyView view = _form.StudyView;
+            Assert.Equal(ViewType.Frame, view.CurrentView);
+            PictureView frameView = Field<PictureView>(view, "frameView");
+            frameView.FrameNumber = 2;
+            Assert.Equal(200, frameView.Picture.Data[2, 1]);
+
+            view.CurrentView = ViewType.RawFrame;
+            Application.DoEvents();
+            ORView grid = Field<ORView>(view, "rawFrameView");
+            Assert.Equal(new[] { 1, 2, 3 }, grid.DisplayedPictures.ToArray());
+            var cells = Field<System.Collections.Generic.List<ORPicture>>(grid, "_cells");
+            Assert.Equal(300, cells[2].Picture.Data[2, 1]);
+
+            // frame 2 marked bad on the frame view's overlay, then kept when the study closes (answering Yes)
+            view.CurrentView = ViewType.Frame;
+            var overlay = Field<object>(frameView, "_overlay");
+            Field<Quavinia._3DCT.Viewing.UI.Layers.SelectionDelegate>(overlay, "BadFrameClicked")();
+            Assert.True(view.Study.IsBadFrame(2));
+            Func<string> answered = PanelHost.AnswerNextDialog("btnYes");
+            view.CloseStudy();
+            Assert.NotNull(answered());
+            var reopened = new Quavinia._3DCT.Viewing.Entity.Study();
+            Assert.Equal(OpenStudyResult.Success, reopened.OpenStudy(path));
+            Assert.True(reopened.IsBadFrame(2));
+            Assert.False(reopened.IsBadFrame(3));
+            reopened.CloseStudy();
+        }
+
+        [Fact]
+        public void ATiltOnTheAxialPaneTurnsTheOtherSlices()
+        {
+            StudyView view = Open();
+            MPRView mpr = Field<MPRView>(view, "mprView");
+            ushort[,] before = (ushort[,])mpr.CoronalView.Picture.Data.Clone();
+            int rotated = 0;
+            view.Rotated += () => rotated++;
+
+            // the axial pane's rotation handle turned by 10 degrees
+            object rotation = Field<object>(mpr.AxialView, "_rotation");
+            bool valid = true;
+            Field<Quavinia._3DCT.Viewing.UI.Layers.AngleDelegate>(rotation, "BeforeAngleChanged")(10, ref valid);
+            Field<Quavinia.Common.Declarations.BaseDelegate>(rotation, "AfterAngleChanged")();
+            Application.DoEvents();
+            Assert.True(valid);
+            Assert.Equal(1, rotated);
+            double[] m = view.RotationMatrix;
+            Assert.Equal(Math.Cos(Math.PI / 18), m[0], 6);
+            Assert.NotEqual(0, m[1], 6);
+            ushort[,] after = mpr.CoronalView.Picture.Data;
+            bool changed = false;
+            for (int x = 0; x < after.GetLength(0) && x < before.GetLength(0); x++)
+                for (int y = 0; y < after.GetLength(1) && y < before.GetLength(1); y++)
+                    changed |= after[x, y] != before[x, y];
+            Assert.True(changed);
+
+            // a turn past 30 degrees about the axial axis is refused
+            Field<Quavinia._3DCT.Viewing.UI.Layers.AngleDelegate>(rotation, "BeforeAngleChanged")(25, ref valid);
+            Assert.False(valid);
+        }
+
+        [Fact]
+        public void AClickOnAGridCellsMarkSelectsItsFrame()
+        {
+            StudyView view = Open();
+            view.CurrentView = ViewType.Coronal;
+            ORView grid = Field<ORView>(view, "coronalView");
+            view.Columns = 4;
+            view.Pitch = 1.2f;
+            Application.DoEvents();
+            MethodInfo cellRect = typeof(ORView).GetMethod("CellRect", BindingFlags.Instance | BindingFlags.NonPublic);
+            var rect = (System.Drawing.Rectangle)cellRect.Invoke(grid, new object[] { 1 });
+            var mark = new System.Drawing.Point(rect.Right - 8, rect.Y + 8);
+            PanelHost.Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, mark.X, mark.Y, 0));
+            PanelHost.Raise(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, mark.X, mark.Y, 0));
+            Assert.Equal(1, view.Study.Selection.Count);
+            FrameDescriptor selected = view.Study.Selection.List[0];
+            Assert.Equal(SliceType.Coronal, selected.View);
+            Assert.Equal(4, selected.FrameNumber);
+
+            // a click elsewhere in the cell marks it
+            PanelHost.Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
+            PanelHost.Raise(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
+            Assert.Equal(4, grid.MarkedPicture);
         }
     }
 }
