@@ -21,7 +21,7 @@ namespace Tests.Model
             ROI roi = new ROI();
             roi.AddParam(RoiParams.MPRWindow, 2000);
             roi.AddParam(RoiParams.MPRAxialZoom, 1.5);
-            roi.AddParam(RoiParams.CurrentView, "MPR");
+            roi.AddParam(RoiParams.CurrentView, (int)ViewType.MPR);   // as StudyView writes it
 
             Regions regions = roi.Regions;
             Angle angle = new Angle(new Point(1, 2), new Point(3, 4), axial, "", RegionsTests.Pixel) { AngleMeasureUnit = AngleUnit.Grads };
