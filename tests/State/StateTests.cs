@@ -106,6 +106,14 @@ namespace Tests.State
             Pump();
             Assert.Equal(6f / ViewerTests.NZ, EngineState(view).SliceA, 3);
 
+            // a tilt of the MPR turns the 3-D volume
+            object rotation = ViewerTests.Field<object>(mpr.AxialView, "_rotation");
+            bool valid = true;
+            ViewerTests.Field<Quavinia._3DCT.Viewing.UI.Layers.AngleDelegate>(rotation, "BeforeAngleChanged")(10, ref valid);
+            ViewerTests.Field<BaseDelegate>(rotation, "AfterAngleChanged")();
+            Pump();
+            Assert.Equal(Math.PI / 18, EngineState(view).TiltZ, 4);
+
             // a click on the selection mark of the engine's window puts a snapshot in the selection
             _3DPic pic = ViewerTests.Field<_3DPic>(ViewerTests.Field<_3DView>(view, "view3D"), "pic3D");
             Control engine = Control.FromHandle(ViewerTests.Field<IntPtr>(pic, "_3DWindowHandle"));

@@ -2,11 +2,12 @@
  * The other half of _3DPic: the state it hands the 3-D engine. InitState starts a default state
  * (the three slices at the centre, the view's window/level, cube, letters and slices shown);
  * InitFromROI takes the state and palette saved in a region of interest; SetPreset takes a
- * preset's palette and window/level; the tilt (the MPR rotation matrix) and the rotation view
- * (a navigation preset such as "A" or "L") are kept for the engine with the state; Restore goes
- * back to the default state.
+ * preset's palette and window/level and tells PresetChanged; the tilt (the MPR rotation matrix)
+ * goes into the state as its angles; the rotation view (a navigation preset such as "A" or "L")
+ * is kept; Restore goes back to the default state.
  */
 using System;
+using System.Runtime.InteropServices;
 using Quavinia.Common.Declarations;
 using Quavinia._3DCT.Viewing.Entity._3D;
 using Quavinia._3DCT.Viewing.Entity.RegionOfInterest;
@@ -16,7 +17,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
     public partial class _3DPic
     {
         private string _cubeNames = "";
-        private double[] _tilt = new double[] { 1, 0, 0, 0, 1, 0, 0, 0, 1 };
         private string _rotationView = "";
 
         /// <summary>The six orientation letters written on the cube's faces (e.g. "SILRAP").</summary>
@@ -60,8 +60,15 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         public void InitTilt(double[] m9)
         {
-            if (m9 != null && m9.Length == 9)
-                _tilt = (double[])m9.Clone();
+            if (m9 == null || m9.Length != 9)
+                return;
+            double ax = 0, ay = 0, az = 0;
+            GCHandle matrix = GCHandle.Alloc(m9, GCHandleType.Pinned);
+            QuaviniaDeclarations.Mat2Angles(matrix.AddrOfPinnedObject(), ref ax, ref ay, ref az);
+            matrix.Free();
+            _currentState.TiltX = (float)ax;
+            _currentState.TiltY = (float)ay;
+            _currentState.TiltZ = (float)az;
         }
 
         public void InitRotationView(string preset)
@@ -71,7 +78,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         public void Restore()
         {
-            _tilt = new double[] { 1, 0, 0, 0, 1, 0, 0, 0, 1 };
             _rotationView = "";
             InitState();
             if (_3DWindowHandle != IntPtr.Zero)

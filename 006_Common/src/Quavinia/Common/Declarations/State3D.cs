@@ -1,6 +1,7 @@
 /*
  * State of the 3-D view as the rendering engine exchanges it: slice positions, HU window/level,
- * pixel transfer scale and bias, and the overlay flags (1 = shown). cbCount is the structure's
+ * pixel transfer scale and bias, the overlay flags (1 = shown) and the tilt of the volume (the MPR
+ * rotation as angles in radians about x, y and z). cbCount is the structure's
  * byte count the engine expects.
  */
 using System.Runtime.InteropServices;
@@ -22,5 +23,8 @@ namespace Quavinia.Common.Declarations
         public int bHidden;
         public int bLetters;
         public int bSlices;
+        public float TiltX;
+        public float TiltY;
+        public float TiltZ;
     }
 }
