@@ -195,7 +195,7 @@ namespace Quavinia._3DCT.Viewing.Declarations
                 for (int step = 1; step <= 2; step++)
                 {
                     Post(target, 1052, IntPtr.Zero, IntPtr.Zero);
-                    Post(target, 1054, IntPtr.Zero, new IntPtr(100));
+                    Post(target, 1054, IntPtr.Zero, new IntPtr(1000));   // tenths of a percent: the step is done
                     Post(target, 1053, IntPtr.Zero, IntPtr.Zero);
                 }
             }

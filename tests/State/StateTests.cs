@@ -87,6 +87,10 @@ namespace Tests.State
             view.CurrentView = ViewType._3D;
             Pump(() => view.IsDisplayed3D);
             Assert.True(view.IsDisplayed3D);
+            // the engine's progress messages went through the progress panel, which then gave way
+            var progress = ViewerTests.Field<Quavinia._3DCT.Viewing.UI.Panels.Progress3D>(ViewerTests.Field<_3DView>(view, "view3D"), "progCtl");
+            Assert.Equal(100, ViewerTests.Field<ProgressBar>(progress, "progress").Value);
+            Assert.False(progress.Visible);
 
             // a preset chosen in the palette combo reaches the engine with its window/level
             var palettes = ViewerTests.Field<Quavinia.Common.Controls.CustomControls.ComboBox>(ViewerTests.Field<_3DView>(view, "view3D"), "cbPalettes");
