@@ -130,6 +130,11 @@ namespace Tests.State
             Assert.Equal(SliceType._3D, snap.View);
             Bitmap bitmap = view.Study.Selection.Get3DPicture(snap.RegionID);
             Assert.Equal(new Size(300, 300), bitmap.Size);   // the snapshot window's size
+            view.CurrentView = ViewType.Selected;
+            Pump();
+            ORPicture cell = Assert.Single(ViewerTests.Field<System.Collections.IList>(ViewerTests.Field<ORView>(view, "selectedView"), "_cells").Cast<ORPicture>());
+            Assert.True(cell.Picture.Is3D);
+            Assert.Equal(new Size(300, 300), cell.Picture.Bitmap.Size);
 
             // the saved 3-D state and palette come back in a fresh viewer's engine
             StudyView again = Open(view.ROIXml, display3D: true);
@@ -141,6 +146,7 @@ namespace Tests.State
             Assert.Equal("Skin", shown.Name);
             Assert.Equal(700, EngineState(again).HUWindow);
             Assert.Equal(6f / ViewerTests.NZ, EngineState(again).SliceA, 3);
+            Assert.Equal(new Size(300, 300), again.Study.Selection.Get3DPicture(snap.RegionID).Size);
         }
     
         private static void Click(Control control, Point at)
