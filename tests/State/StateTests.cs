@@ -92,6 +92,11 @@ namespace Tests.State
             Assert.Equal(100, ViewerTests.Field<ProgressBar>(progress, "progress").Value);
             Assert.False(progress.Visible);
 
+            // a navigation button turns the volume to the face it names
+            var navigation = ViewerTests.Field<Control>(ViewerTests.Field<_3DPic>(ViewerTests.Field<_3DView>(view, "view3D"), "pic3D"), "ctrlNavigation");
+            PanelHost.Raise(ViewerTests.Field<Button>(navigation, "btnA"), "OnClick", EventArgs.Empty);
+            Assert.Equal("SILRAP".IndexOf('A'), EngineState(view).ViewFace);
+
             // a preset chosen in the palette combo reaches the engine with its window/level
             var palettes = ViewerTests.Field<Quavinia.Common.Controls.CustomControls.ComboBox>(ViewerTests.Field<_3DView>(view, "view3D"), "cbPalettes");
             palettes.SelectedIndex = 1;

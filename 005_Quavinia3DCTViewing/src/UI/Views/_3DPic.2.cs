@@ -3,8 +3,8 @@
  * (the three slices at the centre, the view's window/level, cube, letters and slices shown);
  * InitFromROI takes the state and palette saved in a region of interest; SetPreset takes a
  * preset's palette and window/level and tells PresetChanged; the tilt (the MPR rotation matrix)
- * goes into the state as its angles; the rotation view (a navigation preset such as "A" or "L")
- * is kept; Restore goes back to the default state.
+ * goes into the state as its angles, the rotation view (a navigation preset such as "A" or "L")
+ * as the cube face it names; Restore goes back to the default state.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -17,7 +17,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
     public partial class _3DPic
     {
         private string _cubeNames = "";
-        private string _rotationView = "";
 
         /// <summary>The six orientation letters written on the cube's faces (e.g. "SILRAP").</summary>
         public string CubeNames
@@ -73,12 +72,12 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         public void InitRotationView(string preset)
         {
-            _rotationView = preset ?? "";
+            // The navigation presets are the cube's face letters (S, I, L, R, A, P).
+            _currentState.ViewFace = Math.Max(0, _cubeNames.IndexOf(preset ?? "", StringComparison.Ordinal));
         }
 
         public void Restore()
         {
-            _rotationView = "";
             InitState();
             if (_3DWindowHandle != IntPtr.Zero)
                 SetState(false, -1, false);

@@ -1,7 +1,8 @@
 /*
  * State of the 3-D view as the rendering engine exchanges it: slice positions, HU window/level,
  * pixel transfer scale and bias, the overlay flags (1 = shown) and the tilt of the volume (the MPR
- * rotation as angles in radians about x, y and z). cbCount is the structure's
+ * rotation as angles in radians about x, y and z) and the face of the cube it is seen from (an index
+ * into the cube's six orientation letters). cbCount is the structure's
  * byte count the engine expects.
  */
 using System.Runtime.InteropServices;
@@ -26,5 +27,6 @@ namespace Quavinia.Common.Declarations
         public float TiltX;
         public float TiltY;
         public float TiltZ;
+        public int ViewFace;
     }
 }
