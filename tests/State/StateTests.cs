@@ -74,19 +74,25 @@ namespace Tests.State
             return state;
         }
 
+        /// <summary>Clicks the 3-D button of the main form's view bar and waits for the volume.</summary>
+        private static void Choose3D(StudyView view)
+        {
+            var bar = view.FindForm().Controls.OfType<Quavinia._3DCT.Viewing.UI.Panels.ViewBar>().Single();
+            bar.Controls.OfType<Quavinia.Common.Controls.CustomControls.ToggleButton>()
+                .Single(b => (ViewType)b.Tag == ViewType._3D).PerformClick();
+            Pump(() => view.IsDisplayed3D);
+        }
+
         [Fact]
         public void ThreeDViewRunsOnTheEngineStandIn()
         {
             StudyView view = Open(display3D: true);
-            const string palettes3D = "<Presets><Preset Name='Bone' Caption='Bone' Window='2000' Level='1500'>b</Preset>"
-                + "<Preset Name='Skin' Caption='Skin' Window='600' Level='-300'>s</Preset></Presets>";
-            view.Palettes3DString = palettes3D;
             Preset3D shown = null;
             view.Preset3DChanged += p => shown = p;
-            Assert.True(view.BeginDisplay3D());
-            view.CurrentView = ViewType._3D;
-            Pump(() => view.IsDisplayed3D);
+            Choose3D(view);
             Assert.True(view.IsDisplayed3D);
+            Assert.Equal(ViewType._3D, view.CurrentView);
+            Assert.Equal("Bone", shown.Name);   // the program's first preset
             // the engine's progress messages went through the progress panel, which then gave way
             var progress = ViewerTests.Field<Quavinia._3DCT.Viewing.UI.Panels.Progress3D>(ViewerTests.Field<_3DView>(view, "view3D"), "progCtl");
             Assert.Equal(100, ViewerTests.Field<ProgressBar>(progress, "progress").Value);
@@ -101,9 +107,10 @@ namespace Tests.State
             var palettes = ViewerTests.Field<Quavinia.Common.Controls.CustomControls.ComboBox>(ViewerTests.Field<_3DView>(view, "view3D"), "cbPalettes");
             palettes.SelectedIndex = 1;
             Pump();
-            Assert.Equal("Skin", shown.Name);
-            Assert.Equal(600, EngineState(view).HUWindow);
-            Assert.Equal(-300, EngineState(view).HULevel);
+            Preset3D skin = ((List<Preset3D>)palettes.DataSource)[1];
+            Assert.Same(skin, shown);
+            Assert.Equal(skin.Window, EngineState(view).HUWindow);
+            Assert.Equal(skin.Level, EngineState(view).HULevel);
 
             view.Set3DWindowLevel(700, 250);
             Assert.Equal(700, EngineState(view).HUWindow);
@@ -143,12 +150,10 @@ namespace Tests.State
 
             // the saved 3-D state and palette come back in a fresh viewer's engine
             StudyView again = Open(view.ROIXml, display3D: true);
-            again.Palettes3DString = palettes3D;
             again.Preset3DChanged += p => shown = p;
             shown = null;
-            Assert.True(again.BeginDisplay3D());
-            Pump(() => again.IsDisplayed3D);
-            Assert.Equal("Skin", shown.Name);
+            Choose3D(again);
+            Assert.Equal(skin.Name, shown.Name);
             Assert.Equal(700, EngineState(again).HUWindow);
             Assert.Equal(6f / ViewerTests.NZ, EngineState(again).SliceA, 3);
             Assert.Equal(new Size(300, 300), again.Study.Selection.Get3DPicture(snap.RegionID).Size);

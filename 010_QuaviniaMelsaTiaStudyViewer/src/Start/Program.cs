@@ -1,6 +1,6 @@
 /*
  * The study viewer program: configures log4net from the program's config file, opens the study
- * file named on the command line in the main form and runs it; with -server <address> <study name>
+ * file named on the command line in the main form, with the 3-D view on, and runs it; with -server <address> <study name>
  * it opens a study that the study server at that address holds.
  */
 using System;
@@ -18,6 +18,7 @@ namespace Quavinia.MelsaTia.StudyViewer.Start
             log4net.Config.XmlConfigurator.Configure();
             Application.EnableVisualStyles();
             ViewerForm form = new ViewerForm();
+            form.StudyView.Display3D = true;
             if (args.Length > 0)
             {
                 form.Show();

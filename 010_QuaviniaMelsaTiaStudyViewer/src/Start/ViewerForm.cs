@@ -3,7 +3,9 @@
  * (right) and the study view (the rest), joined as their events imply: the tool bar's tool is the
  * study view's current tool, the view bar's view its current view, and window/level goes both
  * ways. OpenStudy opens a study file through StudyView's own sequence (OpenStudy, StudyCreated,
- * Initialized) and offers the views and tools that study has.
+ * Initialized) and offers the views and tools that study has (the 3-D view when Display3D is on).
+ * The first time the study view shows the 3-D view, it is given its presets and starts displaying
+ * the volume.
  */
 using System;
 using System.Collections.Generic;
@@ -23,6 +25,11 @@ namespace Quavinia.MelsaTia.StudyViewer.Start
         private readonly ViewBar viewBar = new ViewBar();
         private readonly WLEdit wlEdit = new WLEdit();
         private readonly StudyView studyView = new StudyView();
+        private bool displaying3D;
+
+        /// <summary>The 3-D view's presets, in the form StudyView.Palettes3DString parses.</summary>
+        private const string Presets3D = "<Presets><Preset Name='Bone' Caption='Bone' Window='2000' Level='600'/>"
+            + "<Preset Name='Skin' Caption='Skin' Window='600' Level='-300'/></Presets>";
 
         public ViewerForm()
         {
@@ -43,7 +50,14 @@ namespace Quavinia.MelsaTia.StudyViewer.Start
             toolBar.ToolChanged += delegate(Tool tool) { studyView.CurrentTool = tool; };
             studyView.CurrentToolChanged += delegate { toolBar.CurrentTool = studyView.CurrentTool; };
             viewBar.ViewChanged += delegate(ViewType view) { studyView.CurrentView = view; };
-            studyView.ViewChanged += delegate { viewBar.CurrentView = studyView.CurrentView; };
+            studyView.ViewChanged += delegate
+            {
+                viewBar.CurrentView = studyView.CurrentView;
+                if (studyView.CurrentView != ViewType._3D || displaying3D) return;
+                studyView.Palettes3DString = Presets3D;
+                displaying3D = studyView.BeginDisplay3D();
+            };
+            studyView.Canceled3D += delegate { displaying3D = false; };
 
             wlEdit.WL2DChanged += delegate { studyView.SetWindowLevel(wlEdit.Window2D, wlEdit.Level2D); };
             wlEdit.Default2DClicked += delegate { studyView.SetDefault2DWindowLevel(); };
@@ -80,9 +94,11 @@ namespace Quavinia.MelsaTia.StudyViewer.Start
             studyView.Initialized();
 
             bool reconstructed = studyView.Study.IsReconstructed;
-            viewBar.AddViews(reconstructed
+            List<ViewType> views = reconstructed
                 ? new List<ViewType> { ViewType.MPR, ViewType.Axial, ViewType.Coronal, ViewType.Sagittal, ViewType.Selected }
-                : new List<ViewType> { ViewType.Frame, ViewType.RawFrame, ViewType.Selected });
+                : new List<ViewType> { ViewType.Frame, ViewType.RawFrame, ViewType.Selected };
+            if (reconstructed && studyView.Display3D) views.Add(ViewType._3D);
+            viewBar.AddViews(views);
             viewBar.SetButtonsPosition();
             viewBar.CurrentView = studyView.CurrentView;
             toolBar.AddTools(new List<Tool> { Tool.Pan, Tool.WindowLevel, Tool.Distance, Tool.Angle, Tool.Rectangle,
