@@ -33,26 +33,8 @@ namespace Tests.Model
 
         private string WriteVolume()
         {
-            string path = Path.Combine(_dir, "volume.dcm");
-            var writer = new QuaviniaStudyManager { FileName = path };
-            writer.SetParameter(StudyParameter.CompressionMethod, "None");
-            writer.SetParameter(StudyParameter.CubeSizeX, NX);
-            writer.SetParameter(StudyParameter.CubeSizeY, NY);
-            writer.SetParameter(StudyParameter.CubeSizeZ, NZ);
-            writer.SetParameter(StudyParameter.VoxelSizeX, 0.5f);
-            writer.SetParameter(StudyParameter.VoxelSizeY, 0.25f);
-            writer.SetParameter(StudyParameter.VoxelSizeZ, 0.5f);
-            Assert.True(writer.WriteHeader());
-            for (int z = 0; z < NZ; z++)
-            {
-                var slice = new ushort[NX, NY];
-                for (int x = 0; x < NX; x++)
-                    for (int y = 0; y < NY; y++)
-                        slice[x, y] = Voxel(x, y, z);
-                Assert.True(writer.WriteFrame(slice));
-            }
-            Assert.True(writer.CloseStudy());
-            return path;
+            return TestStudy.WriteVolume(Path.Combine(_dir, "volume.dcm"), NX, NY, NZ, 0.5f, 0.25f, 0.5f, Voxel,
+                StudyParameter.CompressionMethod, "None");
         }
 
         [Fact]

@@ -16,18 +16,9 @@ namespace Tests.Panels
         private static string MakeStudyFile()
         {
             string path = Path.Combine(Path.GetTempPath(), "details-" + Guid.NewGuid().ToString("N") + ".qvs");
-            var m = new QuaviniaStudyManager { FileName = path };
-            m.SetParameter(StudyParameter.CubeSizeX, 4);
-            m.SetParameter(StudyParameter.CubeSizeY, 3);
-            m.SetParameter(StudyParameter.CubeSizeZ, 2);
-            m.SetParameter(StudyParameter.StudyTitle, "Upper jaw");
-            m.SetParameter(StudyParameter.ReferringPhysiciansLastName, "Moreau");
-            m.SetParameter(StudyParameter.ReferringPhysiciansMiddleName, "J.");
-            m.SetParameter(StudyParameter.ReferringPhysiciansFirstName, "Anne");
-            Assert.True(m.WriteHeader());
-            for (int z = 0; z < 2; z++) Assert.True(m.WriteFrame(new ushort[4, 3]));
-            Assert.True(m.CloseStudy());
-            return path;
+            return TestStudy.WriteVolume(path, 4, 3, 2, 0f, 0f, 0f, (x, y, z) => 0,
+                StudyParameter.StudyTitle, "Upper jaw", StudyParameter.ReferringPhysiciansLastName, "Moreau",
+                StudyParameter.ReferringPhysiciansMiddleName, "J.", StudyParameter.ReferringPhysiciansFirstName, "Anne");
         }
 
         private static string Text(DataGridViewRow row) { return string.Join("|", row.Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value))); }

@@ -28,24 +28,8 @@ namespace Tests.Remote
         {
             Directory.CreateDirectory(Folder);
             string file = Path.Combine(Folder, "study.std");
-            QuaviniaStudyManager writer = new QuaviniaStudyManager { FileName = file };
-            writer.SetParameter(StudyParameter.CubeSizeX, X);
-            writer.SetParameter(StudyParameter.CubeSizeY, Y);
-            writer.SetParameter(StudyParameter.CubeSizeZ, Z);
-            writer.SetParameter(StudyParameter.VoxelSizeX, 0.5f);
-            writer.SetParameter(StudyParameter.VoxelSizeY, 0.5f);
-            writer.SetParameter(StudyParameter.VoxelSizeZ, 0.5f);
-            writer.SetParameter(StudyParameter.PatientsLastName, "Remote");
-            Assert.True(writer.WriteHeader());
-            for (int z = 0; z < Z; z++)
-            {
-                ushort[,] frame = new ushort[X, Y];
-                for (int x = 0; x < X; x++)
-                    for (int y = 0; y < Y; y++)
-                        frame[x, y] = (ushort)(1000 + 7 * x * y + 31 * z + (x ^ z) * 3);
-                Assert.True(writer.WriteFrame(frame));
-            }
-            Assert.True(writer.CloseStudy());
+            TestStudy.WriteVolume(file, X, Y, Z, 0.5f, 0.5f, 0.5f, (x, y, z) => (ushort)(1000 + 7 * x * y + 31 * z + (x ^ z) * 3),
+                StudyParameter.PatientsLastName, "Remote");
 
             Local = StudyManager.GetStudyManager(file);
             Assert.Equal(OpenStudyResult.Success, Local.OpenStudy());

@@ -17,24 +17,8 @@ namespace Tests.StudyFiles
 
         public NativePanoramicTests()
         {
-            var writer = new QuaviniaStudyManager { FileName = _path };
-            writer.SetParameter(StudyParameter.CompressionMethod, "None");
-            writer.SetParameter(StudyParameter.CubeSizeX, N);
-            writer.SetParameter(StudyParameter.CubeSizeY, N);
-            writer.SetParameter(StudyParameter.CubeSizeZ, NZ);
-            writer.SetParameter(StudyParameter.VoxelSizeX, 0.5f);
-            writer.SetParameter(StudyParameter.VoxelSizeY, 0.5f);
-            writer.SetParameter(StudyParameter.VoxelSizeZ, 0.5f);
-            Assert.True(writer.WriteHeader());
-            for (int z = 0; z < NZ; z++)
-            {
-                var slice = new ushort[N, N];
-                for (int x = 0; x < N; x++)
-                    for (int y = 0; y < N; y++)
-                        slice[x, y] = Voxel(x, y, z);
-                Assert.True(writer.WriteFrame(slice));
-            }
-            Assert.True(writer.CloseStudy());
+            TestStudy.WriteVolume(_path, N, N, NZ, 0.5f, 0.5f, 0.5f, (x, y, z) => Voxel(x, y, z),
+                StudyParameter.CompressionMethod, "None");
             _study = StudyManager.GetStudyManager(_path);
             Assert.Equal(OpenStudyResult.Success, _study.OpenStudy());
         }

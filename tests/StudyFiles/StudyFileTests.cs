@@ -34,24 +34,10 @@ namespace Tests.StudyFiles
 
         private string WriteVolume(string name, string compression)
         {
-            string path = Path.Combine(_dir, name);
-            var writer = new QuaviniaStudyManager { FileName = path };
-            writer.SetParameter(StudyParameter.CompressionMethod, compression);
-            writer.SetParameter(StudyParameter.CubeSizeX, NX);
-            writer.SetParameter(StudyParameter.CubeSizeY, NY);
-            writer.SetParameter(StudyParameter.CubeSizeZ, NZ);
-            writer.SetParameter(StudyParameter.VoxelSizeX, 0.5f);
-            writer.SetParameter(StudyParameter.VoxelSizeY, 0.25f);
-            writer.SetParameter(StudyParameter.VoxelSizeZ, 0.4f);
-            writer.SetParameter(StudyParameter.PatientsFirstName, "Anna");
-            writer.SetParameter(StudyParameter.PatientsLastName, "Berg");
-            writer.SetParameter(StudyParameter.PatientsBirthDate, (DateTime?)new DateTime(1961, 7, 3));
-            writer.SetParameter(StudyParameter.MaxValue, 4095);
-            Assert.True(writer.WriteHeader());
-            for (int z = 0; z < NZ; z++)
-                Assert.True(writer.WriteFrame(Slice(z)));
-            Assert.True(writer.CloseStudy());
-            return path;
+            return TestStudy.WriteVolume(Path.Combine(_dir, name), NX, NY, NZ, 0.5f, 0.25f, 0.4f, Voxel,
+                StudyParameter.CompressionMethod, compression, StudyParameter.PatientsFirstName, "Anna",
+                StudyParameter.PatientsLastName, "Berg", StudyParameter.PatientsBirthDate, (DateTime?)new DateTime(1961, 7, 3),
+                StudyParameter.MaxValue, 4095);
         }
 
         private static ushort[,] Projection(int n, int columns, int rows)

@@ -38,33 +38,10 @@ namespace Tests.Views
 
         internal static string WriteVolume(string dir)
         {
-            string path = Path.Combine(dir, "volume.dcm");
-            var writer = new QuaviniaStudyManager { FileName = path };
-            writer.SetParameter(StudyParameter.CompressionMethod, "None");
-            writer.SetParameter(StudyParameter.CubeSizeX, NX);
-            writer.SetParameter(StudyParameter.CubeSizeY, NY);
-            writer.SetParameter(StudyParameter.CubeSizeZ, NZ);
-            writer.SetParameter(StudyParameter.VoxelSizeX, 0.4f);
-            writer.SetParameter(StudyParameter.VoxelSizeY, 0.4f);
-            writer.SetParameter(StudyParameter.VoxelSizeZ, 0.4f);
-            writer.SetParameter(StudyParameter.MaxValue, 6000);
-            writer.SetParameter(StudyParameter.MinValue, 0);
-            writer.SetParameter(StudyParameter.PatientsFirstName, "Ada");
-            writer.SetParameter(StudyParameter.PatientsLastName, "Lovelace");
-            writer.SetParameter(StudyParameter.TubeVoltage, 90f);
-            writer.SetParameter(StudyParameter.TubeCurrent, 8f);
-            writer.SetParameter(StudyParameter.Exposure, 12f);
-            Assert.True(writer.WriteHeader());
-            for (int z = 0; z < NZ; z++)
-            {
-                var slice = new ushort[NX, NY];
-                for (int x = 0; x < NX; x++)
-                    for (int y = 0; y < NY; y++)
-                        slice[x, y] = Voxel(x, y, z);
-                Assert.True(writer.WriteFrame(slice));
-            }
-            Assert.True(writer.CloseStudy());
-            return path;
+            return TestStudy.WriteVolume(Path.Combine(dir, "volume.dcm"), NX, NY, NZ, 0.4f, 0.4f, 0.4f, Voxel,
+                StudyParameter.CompressionMethod, "None", StudyParameter.MaxValue, 6000, StudyParameter.MinValue, 0,
+                StudyParameter.PatientsFirstName, "Ada", StudyParameter.PatientsLastName, "Lovelace",
+                StudyParameter.TubeVoltage, 90f, StudyParameter.TubeCurrent, 8f, StudyParameter.Exposure, 12f);
         }
 
         internal static T Field<T>(object owner, string name)
