@@ -152,6 +152,15 @@ namespace Tests.StudyFiles
         }
 
         [Fact]
+        public void ZMaxAndZMinComeBackAsWritten()
+        {
+            StudyManager study = StudyManager.GetStudyManager(TestStudy.WriteVolume(Path.Combine(_dir, "z.dcm"), NX, NY, NZ, 0.5f, 0.25f, 0.4f, Voxel,
+                StudyParameter.ZMax, 9, StudyParameter.ZMin, 4));
+            Assert.Equal(9, study.GetParameter(StudyParameter.ZMax));
+            Assert.Equal(4, study.GetParameter(StudyParameter.ZMin));
+        }
+
+        [Fact]
         public void RawFramesBadFramesAndCoefficientsComeBack()
         {
             var coefficients = new float[3, 3, 8];

@@ -1275,11 +1275,11 @@ namespace DICOMLib
 					break;
 
 				case StudyParameter.ZMax:
-					_dicomZMin = Convert.ToInt32(value);
+					_dicomZMax = Convert.ToInt32(value);
 					break;
 
 				case StudyParameter.ZMin:
-					_dicomZMax = Convert.ToInt32(value);
+					_dicomZMin = Convert.ToInt32(value);
 					break;
 
 				case StudyParameter.CentralSlice:
