@@ -73,13 +73,15 @@ namespace Tests.Fetcher
             }
         }
 
-        /// <summary>Puts a study file on the storage server and tells the dispatcher where it lies.</summary>
-        public Guid AddStudy(string name, byte[] content)
+        /// <summary>Puts a study file on the storage server, in the given scanner's folder or the fixture's, and tells the dispatcher where it lies.</summary>
+        public Guid AddStudy(string name, byte[] content, Guid scanner = default(Guid))
         {
             Guid id = Guid.NewGuid();
-            File.WriteAllBytes(Path.Combine(Root, "srv", _scanner.ToString(), name), content);
+            if (scanner == Guid.Empty) scanner = _scanner;
+            Directory.CreateDirectory(Path.Combine(Root, "srv", scanner.ToString()));
+            File.WriteAllBytes(Path.Combine(Root, "srv", scanner.ToString(), name), content);
             Run("chmod", "-R a+rX " + Root + "/srv");
-            File.AppendAllText(Path.Combine(Root, "dispatcher.txt"), string.Format("study {0} test {1}\n", id, _scanner));
+            File.AppendAllText(Path.Combine(Root, "dispatcher.txt"), string.Format("study {0} test {1}\n", id, scanner));
             return id;
         }
 

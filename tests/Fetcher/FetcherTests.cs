@@ -44,6 +44,19 @@ namespace Tests.Fetcher
         }
 
         [Fact]
+        public void RepliesCarryTheScannerFolderTheDispatcherGaveForThatStudy()
+        {
+            foreach (Guid scanner in new[] { Guid.NewGuid(), Guid.NewGuid() })
+            {
+                StudyInfo ask = new StudyInfo { StudyId = _servers.AddStudy(scanner + ".std", Content(300000), scanner), Name = scanner + ".std" };
+                StudyInfo answer = null;
+                // Transferring and Transferred replies come after the dispatcher's answer for the study.
+                Assert.True(FetcherServers.Until(() => (answer = _servers.Client.GetStudy(ask)).TransferStatus >= peTransferStatus.Transferring, 30));
+                Assert.Equal(scanner, answer.ScannerID);
+            }
+        }
+
+        [Fact]
         public void OrderStudiesBringsEachIntoStudies()
         {
             byte[] first = Content(200000), second = Content(100000);

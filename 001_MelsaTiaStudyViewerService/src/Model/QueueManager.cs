@@ -227,7 +227,7 @@ namespace MelsaTia.StudyViewerService.Model
                 // constructor throws, the error is logged and the method returns the partly filled
                 // parameters.
                 string tempScannerID = sftpParam.RemoteFolder.Substring(sftpParam.RemoteFolder.LastIndexOf("/") + 1);
-                ScannerId = new Guid(tempScannerID);
+                stdInf.ScannerID = ScannerId = new Guid(tempScannerID);
             }
             catch (Exception ex)
             {
@@ -255,7 +255,6 @@ namespace MelsaTia.StudyViewerService.Model
                     if (stRes != null)
                     {
                         stRes.LocalTempPath = _localTempPath;
-                        stRes.ScannerID = ScannerId;
                         stRes.TransferStatus = peTransferStatus.InQueue;
                     }
                     else
@@ -264,7 +263,6 @@ namespace MelsaTia.StudyViewerService.Model
                         if (stRes != null)
                         {
                             stRes.LocalTempPath = _localTempPath;
-                            stRes.ScannerID = ScannerId;
                             stRes.TransferStatus = peTransferStatus.InQueue;
                         }
                     }
