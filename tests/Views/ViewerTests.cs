@@ -36,9 +36,9 @@ namespace Tests.Views
 
         internal static ushort Voxel(int x, int y, int z) { return (ushort)(1000 + 50 * z + 10 * z * z + 2 * x + y + x * y % 7); }
 
-        internal static string WriteVolume(string dir)
+        internal static string WriteVolume(string dir, Func<int, int, int, ushort> voxel = null)
         {
-            return TestStudy.WriteVolume(Path.Combine(dir, "volume.dcm"), NX, NY, NZ, 0.4f, 0.4f, 0.4f, Voxel,
+            return TestStudy.WriteVolume(Path.Combine(dir, "volume.dcm"), NX, NY, NZ, 0.4f, 0.4f, 0.4f, voxel ?? Voxel,
                 StudyParameter.CompressionMethod, "None", StudyParameter.MaxValue, 6000, StudyParameter.MinValue, 0,
                 StudyParameter.PatientsFirstName, "Ada", StudyParameter.PatientsLastName, "Lovelace",
                 StudyParameter.TubeVoltage, 90f, StudyParameter.TubeCurrent, 8f, StudyParameter.Exposure, 12f);
@@ -54,12 +54,12 @@ namespace Tests.Views
             throw new MissingFieldException(owner.GetType().Name, name);
         }
 
-        private StudyView Open()
+        private StudyView Open(Func<int, int, int, ushort> voxel = null)
         {
             _form = new ViewerForm();
             _form.Show();
             Application.DoEvents();
-            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(WriteVolume(_dir)));
+            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(WriteVolume(_dir, voxel)));
             Application.DoEvents();
             return _form.StudyView;
         }
@@ -413,6 +413,42 @@ namespace Tests.Views
             }
             Assert.Equal(new[] { "RectangleRegion", "Ellipse", "Angle", "Label", "Text" }, added);
             Assert.Equal(5, view.Study.Regions.List.Count);
+        }
+
+        // a rod along z through frames 3..16, brightest on its axis (10, 22) and brighter each frame
+        internal static ushort Rod(int x, int y, int z)
+        {
+            int r = (x - 10) * (x - 10) + (y - 22) * (y - 22);
+            return (ushort)(z >= 3 && z < 17 && r <= 9 ? 3000 + 10 * z - 50 * r : 1000 + x * y % 7);
+        }
+
+        [Fact]
+        public void RectangleAndEllipseMeasureThePixelsOfTheirOwnFrame()
+        {
+            StudyView view = Open(Rod);
+            // an ellipse on a cell of the axial grid, then a rectangle on the MPR pane at another frame
+            view.CurrentView = ViewType.Axial;
+            Application.DoEvents();
+            ORView grid = Field<ORView>(view, "axialView");
+            var cells = Field<System.Collections.Generic.List<ORPicture>>(grid, "_cells");
+            Tests.Model.RegionsTests.Draw(cells[3].RegLayer, Tool.Elipse, false, new System.Drawing.Point(6, 18), new System.Drawing.Point(15, 27));
+            grid.Refresh();
+            view.CurrentView = ViewType.MPR;
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            axial.FrameNumber = 10;
+            view.CurrentTool = Tool.Rectangle;
+            Mouse(axial, MouseButtons.Left, Client(axial, 6, 18), Client(axial, 15, 27));
+            axial.Refresh();
+
+            Assert.Equal(2, view.Study.Regions.List.Count);
+            foreach (Quavinia._3DCT.Viewing.Entity.Regions.ShapeRegion shape in view.Study.Regions.List)
+            {
+                float[,] under = shape.PointsWithinRegion();
+                ushort[,] frame = view.Study.Frame(shape.FrameDesc.FrameNumber, SliceType.Axial, false);
+                double sum = 0;
+                for (int i = 0; i < under.GetLength(0); i++) sum += frame[(int)under[i, 0], (int)under[i, 1]] - 1000;
+                Assert.Equal(sum / under.GetLength(0), shape.RegionAverageValue, 6);
+            }
         }
     }
 }

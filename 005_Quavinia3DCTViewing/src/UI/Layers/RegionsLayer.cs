@@ -413,7 +413,8 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
 
         private void OnPictureDataNeeded(Region reg, ref ushort[,] data)
         {
-            if (PictureDataNeeded != null) PictureDataNeeded(reg, ref data);
+            // the pixels a shape measures are those of its own frame's picture
+            if (PictureDataNeeded != null && reg.FrameDesc.IsEqual(_frameDesc)) PictureDataNeeded(reg, ref data);
         }
 
         private void OnPictureWidthNeeded(Region reg, ref int width)
