@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DICOMLib;
@@ -449,6 +450,29 @@ namespace Tests.Views
                 for (int i = 0; i < under.GetLength(0); i++) sum += frame[(int)under[i, 0], (int)under[i, 1]] - 1000;
                 Assert.Equal(sum / under.GetLength(0), shape.RegionAverageValue, 6);
             }
+        }
+
+        [Fact]
+        public void AnHUProfileMarkerOnTheRodGraphsTheRowOfItsFrame()
+        {
+            StudyView view = Open(Rod);
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            axial.FrameNumber = 10;
+            Field<Control>(_form, "toolBar").Controls.OfType<Quavinia.Common.Controls.CustomControls.ToggleButton>()
+                .Single(b => (Tool)b.Tag == Tool.HUProfile).PerformClick();
+            System.Drawing.Point rod = Client(axial, 10, 22);
+            Mouse(axial, MouseButtons.Left, rod, rod);
+            Assert.IsType<Quavinia._3DCT.Viewing.Entity.Regions.HUProfile>(Assert.Single(view.Study.Regions.List));
+
+            PanelHost.Raise(axial, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, rod.X, rod.Y, 0));
+            PanelHost.Raise(axial, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, rod.X, rod.Y, 0));
+            ClickMenuItem(axial, RegionManagingItem.HUProfileGraph);
+            var graph = Application.OpenForms.OfType<Quavinia._3DCT.Viewing.UI.Forms.HUProfileGraphForm>().Single();
+            int[] values = Field<int[]>(graph, "_values");
+            graph.Close();
+            Assert.Equal(NX, values.Length);
+            Assert.Equal(10, Array.IndexOf(values, values.Max()));
+            Assert.Equal(view.Study.Frame(10, SliceType.Axial, false)[10, 22] - 1000, values.Max());
         }
     }
 }

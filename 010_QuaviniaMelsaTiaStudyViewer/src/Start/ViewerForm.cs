@@ -102,7 +102,7 @@ namespace Quavinia.MelsaTia.StudyViewer.Start
             viewBar.SetButtonsPosition();
             viewBar.CurrentView = studyView.CurrentView;
             toolBar.AddTools(new List<Tool> { Tool.Pan, Tool.WindowLevel, Tool.Distance, Tool.Angle, Tool.Rectangle,
-                Tool.Elipse, Tool.Text, Tool.Label, Tool.Panoramic, Tool.Oblique, Tool.TMJ, Tool.Nerve });
+                Tool.Elipse, Tool.HUProfile, Tool.Text, Tool.Label, Tool.Panoramic, Tool.Oblique, Tool.TMJ, Tool.Nerve });
             toolBar.SetButtonsPosition();
             toolBar.CurrentTool = studyView.CurrentTool;
             wlEdit.Set2DWindowLevel(studyView.Window, studyView.Level);

@@ -261,6 +261,18 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             if (region != null && region is HUProfile)
             {
+                // the row through the marker on its own frame, valued as the pixel tooltip shows them
+                Picture pic = GetPicture(region.FrameDesc, GetViewState(region.FrameDesc));
+                if (pic == null) return;
+                Point pt = ((HUProfile)region).Points[0];
+                int[] values = new int[pic.Data.GetLength(0)];
+                for (int x = 0; x < values.Length; x++)
+                {
+                    values[x] = pic.GetPixelValue(x, pt.Y);
+                    if (region.FrameDesc.View == SliceType.Axial || region.FrameDesc.View == SliceType.Coronal || region.FrameDesc.View == SliceType.Sagittal)
+                        values[x] -= 1000;
+                }
+                new Quavinia._3DCT.Viewing.UI.Forms.HUProfileGraphForm(values, pt.X).Show(FindForm());
             }
         }
 
