@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DICOMLib;
@@ -36,9 +37,9 @@ namespace Tests.Views
 
         internal static ushort Voxel(int x, int y, int z) { return (ushort)(1000 + 50 * z + 10 * z * z + 2 * x + y + x * y % 7); }
 
-        internal static string WriteVolume(string dir)
+        internal static string WriteVolume(string dir, Func<int, int, int, ushort> voxel = null)
         {
-            return TestStudy.WriteVolume(Path.Combine(dir, "volume.dcm"), NX, NY, NZ, 0.4f, 0.4f, 0.4f, Voxel,
+            return TestStudy.WriteVolume(Path.Combine(dir, "volume.dcm"), NX, NY, NZ, 0.4f, 0.4f, 0.4f, voxel ?? Voxel,
                 StudyParameter.CompressionMethod, "None", StudyParameter.MaxValue, 6000, StudyParameter.MinValue, 0,
                 StudyParameter.PatientsFirstName, "Ada", StudyParameter.PatientsLastName, "Lovelace",
                 StudyParameter.TubeVoltage, 90f, StudyParameter.TubeCurrent, 8f, StudyParameter.Exposure, 12f);
@@ -54,12 +55,12 @@ namespace Tests.Views
             throw new MissingFieldException(owner.GetType().Name, name);
         }
 
-        private StudyView Open()
+        private StudyView Open(Func<int, int, int, ushort> voxel = null)
         {
             _form = new ViewerForm();
             _form.Show();
             Application.DoEvents();
-            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(WriteVolume(_dir)));
+            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(WriteVolume(_dir, voxel)));
             Application.DoEvents();
             return _form.StudyView;
         }
@@ -413,6 +414,65 @@ namespace Tests.Views
             }
             Assert.Equal(new[] { "RectangleRegion", "Ellipse", "Angle", "Label", "Text" }, added);
             Assert.Equal(5, view.Study.Regions.List.Count);
+        }
+
+        // a rod along z through frames 3..16, brightest on its axis (10, 22) and brighter each frame
+        internal static ushort Rod(int x, int y, int z)
+        {
+            int r = (x - 10) * (x - 10) + (y - 22) * (y - 22);
+            return (ushort)(z >= 3 && z < 17 && r <= 9 ? 3000 + 10 * z - 50 * r : 1000 + x * y % 7);
+        }
+
+        [Fact]
+        public void RectangleAndEllipseMeasureThePixelsOfTheirOwnFrame()
+        {
+            StudyView view = Open(Rod);
+            // an ellipse on a cell of the axial grid, then a rectangle on the MPR pane at another frame
+            view.CurrentView = ViewType.Axial;
+            Application.DoEvents();
+            ORView grid = Field<ORView>(view, "axialView");
+            var cells = Field<System.Collections.Generic.List<ORPicture>>(grid, "_cells");
+            Tests.Model.RegionsTests.Draw(cells[3].RegLayer, Tool.Elipse, false, new System.Drawing.Point(6, 18), new System.Drawing.Point(15, 27));
+            grid.Refresh();
+            view.CurrentView = ViewType.MPR;
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            axial.FrameNumber = 10;
+            view.CurrentTool = Tool.Rectangle;
+            Mouse(axial, MouseButtons.Left, Client(axial, 6, 18), Client(axial, 15, 27));
+            axial.Refresh();
+
+            Assert.Equal(2, view.Study.Regions.List.Count);
+            foreach (Quavinia._3DCT.Viewing.Entity.Regions.ShapeRegion shape in view.Study.Regions.List)
+            {
+                float[,] under = shape.PointsWithinRegion();
+                ushort[,] frame = view.Study.Frame(shape.FrameDesc.FrameNumber, SliceType.Axial, false);
+                double sum = 0;
+                for (int i = 0; i < under.GetLength(0); i++) sum += frame[(int)under[i, 0], (int)under[i, 1]] - 1000;
+                Assert.Equal(sum / under.GetLength(0), shape.RegionAverageValue, 6);
+            }
+        }
+
+        [Fact]
+        public void AnHUProfileMarkerOnTheRodGraphsTheRowOfItsFrame()
+        {
+            StudyView view = Open(Rod);
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            axial.FrameNumber = 10;
+            Field<Control>(_form, "toolBar").Controls.OfType<Quavinia.Common.Controls.CustomControls.ToggleButton>()
+                .Single(b => (Tool)b.Tag == Tool.HUProfile).PerformClick();
+            System.Drawing.Point rod = Client(axial, 10, 22);
+            Mouse(axial, MouseButtons.Left, rod, rod);
+            Assert.IsType<Quavinia._3DCT.Viewing.Entity.Regions.HUProfile>(Assert.Single(view.Study.Regions.List));
+
+            PanelHost.Raise(axial, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, rod.X, rod.Y, 0));
+            PanelHost.Raise(axial, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, rod.X, rod.Y, 0));
+            ClickMenuItem(axial, RegionManagingItem.HUProfileGraph);
+            var graph = Application.OpenForms.OfType<Quavinia._3DCT.Viewing.UI.Forms.HUProfileGraphForm>().Single();
+            int[] values = Field<int[]>(graph, "_values");
+            graph.Close();
+            Assert.Equal(NX, values.Length);
+            Assert.Equal(10, Array.IndexOf(values, values.Max()));
+            Assert.Equal(view.Study.Frame(10, SliceType.Axial, false)[10, 22] - 1000, values.Max());
         }
     }
 }
