@@ -234,10 +234,9 @@ namespace Quavinia._3DCT.Viewing.Declarations
                 using (Bitmap bmp = new Bitmap(width, height, PixelFormat.Format32bppArgb))
                 {
                     w.DrawToBitmap(bmp, new Rectangle(0, 0, width, height));
-                    bmp.RotateFlip(RotateFlipType.RotateNoneFlipY);
                     BitmapData data = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-                    for (int row = 0; row < height; row++)
-                        Marshal.Copy(data.Scan0 + row * data.Stride, dib, 40 + row * width * 4, width * 4);
+                    for (int row = 0; row < height; row++)   // a DIB's rows run bottom-up
+                        Marshal.Copy(data.Scan0 + (height - 1 - row) * data.Stride, dib, 40 + row * width * 4, width * 4);
                     bmp.UnlockBits(data);
                 }
                 Marshal.Copy(dib, 0, properties.pDib, dib.Length);

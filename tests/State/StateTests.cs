@@ -105,6 +105,7 @@ namespace Tests.State
 
             // a preset chosen in the palette combo reaches the engine with its window/level
             var palettes = ViewerTests.Field<Quavinia.Common.Controls.CustomControls.ComboBox>(ViewerTests.Field<_3DView>(view, "view3D"), "cbPalettes");
+            Assert.Equal(new[] { "Bone", "Skin" }, palettes.Items.Cast<object>().Select(palettes.GetItemText));
             palettes.SelectedIndex = 1;
             Pump();
             Preset3D skin = ((List<Preset3D>)palettes.DataSource)[1];
@@ -147,6 +148,10 @@ namespace Tests.State
             ORPicture cell = Assert.Single(ViewerTests.Field<System.Collections.IList>(ViewerTests.Field<ORView>(view, "selectedView"), "_cells").Cast<ORPicture>());
             Assert.True(cell.Picture.Is3D);
             Assert.Equal(new Size(300, 300), cell.Picture.Bitmap.Size);
+            // the right way up, as the engine's window: its state text in the top rows, none in the bottom rows
+            Predicate<int> text = y => Enumerable.Range(2, 296).Any(x => cell.Picture.Bitmap.GetPixel(x, y).R > 200);
+            Assert.Contains(Enumerable.Range(2, 20), text);
+            Assert.DoesNotContain(Enumerable.Range(278, 20), text);
 
             // the saved 3-D state and palette come back in a fresh viewer's engine
             StudyView again = Open(view.ROIXml, display3D: true);

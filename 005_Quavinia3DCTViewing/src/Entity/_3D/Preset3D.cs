@@ -10,5 +10,7 @@ namespace Quavinia._3DCT.Viewing.Entity._3D
         public string PaletteString;
         public int Window;
         public int Level;
+
+        public override string ToString() { return Caption; }
     }
 }
