@@ -292,6 +292,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 RegionsLayer layer = new RegionsLayer(cell.FrameDesc);
                 layer.Regions = _regions;
+                layer.Edited += reg => Invalidate();   // a region changed (e.g. a nerve's diameter): the cells draw it anew, as PictureView does
                 layer.PixelSize = pic != null ? pic.PixelSize : _pixelSize;
                 cell.RegLayer = layer;
                 cell.ParentRegionIDNeeded += new ParentRegionIDDelegate(cell_ParentRegionIDNeeded);
