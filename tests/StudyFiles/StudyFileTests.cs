@@ -37,7 +37,7 @@ namespace Tests.StudyFiles
             return TestStudy.WriteVolume(Path.Combine(_dir, name), NX, NY, NZ, 0.5f, 0.25f, 0.4f, Voxel,
                 StudyParameter.CompressionMethod, compression, StudyParameter.PatientsFirstName, "Anna",
                 StudyParameter.PatientsLastName, "Berg", StudyParameter.PatientsBirthDate, (DateTime?)new DateTime(1961, 7, 3),
-                StudyParameter.MaxValue, 4095);
+                StudyParameter.MaxValue, 4095, StudyParameter.FrameSizeX, 300, StudyParameter.FrameSizeY, 200);
         }
 
         private static ushort[,] Projection(int n, int columns, int rows)
@@ -123,6 +123,8 @@ namespace Tests.StudyFiles
             Assert.Equal("Berg", study.GetParameter(StudyParameter.PatientsLastName));
             Assert.Equal(new DateTime(1961, 7, 3), study.GetParameter(StudyParameter.PatientsBirthDate));
             Assert.Equal((ushort)4095, study.GetParameter(StudyParameter.MaxValue));
+            Assert.Equal(300, study.GetParameter(StudyParameter.FrameSizeX));   // the detector's columns
+            Assert.Equal(200, study.GetParameter(StudyParameter.FrameSizeY));
             Assert.Equal(OpenStudyResult.Success, study.OpenStudy());
             var cube = (ushort[][,])study.Cube;
             for (int z = 0; z < NZ; z++)

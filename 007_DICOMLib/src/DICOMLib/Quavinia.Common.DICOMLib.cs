@@ -759,11 +759,11 @@ namespace DICOMLib
 					break;
 
 				case StudyParameter.FrameSizeX:
-					retVal = _dicomDetectorRows;
+					retVal = _dicomDetectorColumns;
 					break;
 
 				case StudyParameter.FrameSizeY:
-					retVal = _dicomDetectorColumns;
+					retVal = _dicomDetectorRows;
 					break;
 
 				case StudyParameter.PixelSizeX:
