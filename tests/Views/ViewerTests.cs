@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DICOMLib;
@@ -298,6 +299,7 @@ namespace Tests.Views
             writer.SetParameter(StudyParameter.PixelSizeX, 0.25);
             writer.SetParameter(StudyParameter.PixelSizeY, 0.25);
             writer.SetParameter(StudyParameter.BadFrames, new byte[] { 0, 0, 0 });
+            writer.SetParameter(StudyParameter.MaxValue, 600);
             Assert.True(writer.WriteHeader());
             for (int n = 1; n <= 3; n++)
             {
@@ -314,23 +316,34 @@ namespace Tests.Views
             StudyView view = _form.StudyView;
             Assert.Equal(ViewType.Frame, view.CurrentView);
             PictureView frameView = Field<PictureView>(view, "frameView");
-            frameView.FrameNumber = 2;
+            // frame 1 at the study's default window/level, its window inside the study view's
+            Assert.Equal(100, frameView.Picture.Data[2, 1]);
+            Assert.Equal(new[] { 600, 300 }, new[] { view.Window, view.Level });
+            Assert.Equal(view.PointToScreen(System.Drawing.Point.Empty), frameView.PointToScreen(System.Drawing.Point.Empty));
+            Field<ScrollBar>(frameView, "scroll").Value = 2;
             Assert.Equal(200, frameView.Picture.Data[2, 1]);
 
-            view.CurrentView = ViewType.RawFrame;
+            // each view-bar button paints; the raw frames' one shows their grid
+            var bar = Field<ViewBar>(_form, "viewBar");
+            foreach (Control button in bar.Controls)
+                button.DrawToBitmap(new System.Drawing.Bitmap(button.Width, button.Height), new System.Drawing.Rectangle(0, 0, button.Width, button.Height));
+            bar.Controls.OfType<Quavinia.Common.Controls.CustomControls.ToggleButton>().Single(b => (ViewType)b.Tag == ViewType.RawFrame).PerformClick();
             Application.DoEvents();
+            Assert.Equal(ViewType.RawFrame, view.CurrentView);
             ORView grid = Field<ORView>(view, "rawFrameView");
             Assert.Equal(new[] { 1, 2, 3 }, grid.DisplayedPictures.ToArray());
             var cells = Field<System.Collections.Generic.List<ORPicture>>(grid, "_cells");
             Assert.Equal(300, cells[2].Picture.Data[2, 1]);
+            // shown at the same default window/level as the frame view
+            Assert.Equal(new[] { frameView.Picture.Offset, frameView.Picture.Scaling }, new[] { cells[2].Picture.Offset, cells[2].Picture.Scaling });
 
-            // frame 2 marked bad on the frame view's overlay, then kept when the study closes (answering Yes)
+            // frame 2 marked bad on the frame view's overlay, then kept when the program closes (answering Yes)
             view.CurrentView = ViewType.Frame;
             var overlay = Field<object>(frameView, "_overlay");
             Field<Quavinia._3DCT.Viewing.UI.Layers.SelectionDelegate>(overlay, "BadFrameClicked")();
             Assert.True(view.Study.IsBadFrame(2));
             Func<string> answered = PanelHost.AnswerNextDialog("btnYes");
-            view.CloseStudy();
+            _form.Close();
             Assert.NotNull(answered());
             var reopened = new Quavinia._3DCT.Viewing.Entity.Study();
             Assert.Equal(OpenStudyResult.Success, reopened.OpenStudy(path));

@@ -5,7 +5,7 @@
  * ways. OpenStudy opens a study file through StudyView's own sequence (OpenStudy, StudyCreated,
  * Initialized) and offers the views and tools that study has (the 3-D view when Display3D is on).
  * The first time the study view shows the 3-D view, it is given its presets and starts displaying
- * the volume.
+ * the volume. Closing the form closes the study (which asks to keep the bad frames marked).
  */
 using System;
 using System.Collections.Generic;
@@ -58,6 +58,7 @@ namespace Quavinia.MelsaTia.StudyViewer.Start
                 displaying3D = studyView.BeginDisplay3D();
             };
             studyView.Canceled3D += delegate { displaying3D = false; };
+            FormClosing += delegate { studyView.CloseStudy(); };
 
             wlEdit.WL2DChanged += delegate { studyView.SetWindowLevel(wlEdit.Window2D, wlEdit.Level2D); };
             wlEdit.Default2DClicked += delegate { studyView.SetDefault2DWindowLevel(); };

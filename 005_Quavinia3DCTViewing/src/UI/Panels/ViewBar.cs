@@ -120,6 +120,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
 					offs.Add("ViewMPROn" + suffix);
 					offs.Add("ViewMPROver" + suffix);
 					break;
+                case ViewType.RawFrame:
                 case ViewType.Frame:
                     offs.Add("ViewFrameOff" + suffix);
                     offs.Add("ViewFrameOn" + suffix);

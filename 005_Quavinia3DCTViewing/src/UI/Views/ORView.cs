@@ -620,15 +620,18 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         #region ROI
         /// <summary>
         /// Reads this view's window, level, columns, pitch, thickness and MIP from the ROI's
-        /// parameters of its view type; a missing value keeps the view's own.
+        /// parameters of its view type; a missing value keeps the view's own (window and level:
+        /// the default the view asks for).
         /// </summary>
         public void InitDisplay(ROI roi)
         {
             if (roi == null) return;
             RoiParams[] keys = RoiKeys();
             if (keys == null) return;
-            int window = Convert.ToInt32(roi.GetValue(keys[0], _viewStateDesc.Window));
-            int level = Convert.ToInt32(roi.GetValue(keys[1], _viewStateDesc.Level));
+            int window = _viewStateDesc.Window, level = _viewStateDesc.Level;
+            if (NeedDefaultWindowLevel != null) NeedDefaultWindowLevel(_viewStateDesc.VType, out window, out level);
+            window = Convert.ToInt32(roi.GetValue(keys[0], window));
+            level = Convert.ToInt32(roi.GetValue(keys[1], level));
             _columns = Math.Max(1, Convert.ToInt32(roi.GetValue(keys[2], _columns)));
             if (keys.Length > 3)
             {
@@ -636,8 +639,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 _thickness = Convert.ToSingle(roi.GetValue(keys[4], _thickness));
                 _viewStateDesc.Mip = Convert.ToBoolean(roi.GetValue(keys[5], _viewStateDesc.Mip));
             }
-            _viewStateDesc.Window = window;
-            _viewStateDesc.Level = level;
+            SetWindowLevel(window, level);
             Relayout();
         }
 

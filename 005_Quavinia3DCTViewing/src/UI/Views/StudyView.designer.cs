@@ -221,7 +221,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             this.mprView.View3D = null;
             this.mprView.Visible = false;
             // 
-            // frameView
+            // frameView (left visible: its window, made in its constructor, is placed in this one only if shown with it)
             // 
             this.frameView.Angle = 0;
             this.frameView.CurrentTool = Quavinia.Common.Logic.Entity.Viewing.Tool.Pan;
@@ -252,7 +252,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             this.frameView.TopMark = "";
             this.frameView.VerticalHairlinePosition = 0;
             this.frameView.View = DICOMLib.SliceType.Panoramic;
-            this.frameView.Visible = false;
             this.frameView.Zoom = 1;
             // 
             // rawFrameView
