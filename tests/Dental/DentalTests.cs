@@ -130,6 +130,8 @@ namespace Tests.Dental
             Assert.Equal(new[] { new Point(5, 20), new Point(20, 8), new Point(35, 20) }, pan.Points);
             OTPView otp = F<OTPView>(pv, "otpView");
             CSView cs = F<CSView>(pv, "csView");
+            // both open at the study's default window/level (6000 wide, level 3000 less 1000), as MPR does
+            Assert.Equal(new[] { 6000, 2000, 6000, 2000 }, new[] { otp.Window, otp.Level, cs.ViewStateDesc.Window, cs.ViewStateDesc.Level });
             float[,] curve;
             Assert.True(pan.GetRegionInterpolatedPoints(out curve));
             AssertFollowsCurve(otp.Picture.Data, curve);
@@ -212,8 +214,10 @@ namespace Tests.Dental
                 float[,] line;
                 Assert.True(tmj.GetRegionInterpolatedPoints(out line, side));
                 OTPView otp = F<OTPView>(tv, "otpView" + side);
+                CSView cs = F<CSView>(tv, "csView" + side);
+                Assert.Equal(new[] { 6000, 2000, 6000, 2000 }, new[] { otp.Window, otp.Level, cs.ViewStateDesc.Window, cs.ViewStateDesc.Level });
                 AssertFollowsCurve(otp.Picture.Data, line);
-                AssertCrossSectionsFollow(F<CSView>(tv, "csView" + side), line);
+                AssertCrossSectionsFollow(cs, line);
             }
 
             // each side has its own current cross-section, marked on its own line

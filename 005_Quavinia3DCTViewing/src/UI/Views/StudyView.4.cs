@@ -845,6 +845,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 		private void Regions_DefaultViewStateNeeded(ViewType vt, ref ViewState vs)
 		{
+			GetDefaultWindowLevel(vt, out vs.Window, out vs.Level);
 			if (DefaultViewStateNeeded != null)
 			{
 				DefaultViewStateNeeded(vt, ref vs);
