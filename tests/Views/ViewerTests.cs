@@ -134,6 +134,8 @@ namespace Tests.Views
             Assert.Equal(new[] { 1, 4, 7, 10 }, grid.DisplayedPictures.GetRange(0, 4).ToArray());
             ushort[,] expected = view.Study.Frame(4, SliceType.Coronal, false);
             Assert.Equal(expected[3, 2], cells[1].Picture.Data[3, 2]);
+            MethodInfo label = typeof(ORView).GetMethod("CellLabel", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.StartsWith("1.2 mm", (string)label.Invoke(grid, new object[] { 4, 1.0 }));   // three 0.4 mm voxels from frame 1
 
             view.Thickness = 2.0f;
             Application.DoEvents();

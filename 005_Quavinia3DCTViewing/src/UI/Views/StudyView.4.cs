@@ -699,14 +699,21 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				axialView.Pitch = _study.PixelSize.Width;
 				axialView.PixelSize = _study.PixelSize;
 				axialView.Thickness = _study.PixelSize.Width;
+				// The grids' cells are labelled with their frame's position, its index times the voxel pitch.
+				axialView.StartValue = 0;
+				axialView.Step = _study.PixelSize.Width;
 
 				coronalView.PixelSize = _study.PixelSize;
 				coronalView.Pitch = _study.PixelSize.Width;
 				coronalView.Thickness = _study.PixelSize.Width;
+				coronalView.StartValue = 0;
+				coronalView.Step = _study.PixelSize.Width;
 
 				sagittalView.PixelSize = _study.PixelSize;
 				sagittalView.Pitch = _study.PixelSize.Width;
 				sagittalView.Thickness = _study.PixelSize.Width;
+				sagittalView.StartValue = 0;
+				sagittalView.Step = _study.PixelSize.Width;
 
 				axialView.NumAllPictures = _study.NumFrames;
 				// Coronal slices are counted along the study width and sagittal slices along its
