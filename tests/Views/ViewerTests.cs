@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DICOMLib;
@@ -54,12 +55,12 @@ namespace Tests.Views
             throw new MissingFieldException(owner.GetType().Name, name);
         }
 
-        private StudyView Open()
+        private StudyView Open(string study = null)
         {
             _form = new ViewerForm();
             _form.Show();
             Application.DoEvents();
-            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(WriteVolume(_dir)));
+            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(study ?? WriteVolume(_dir)));
             Application.DoEvents();
             return _form.StudyView;
         }
@@ -396,6 +397,33 @@ namespace Tests.Views
             PanelHost.Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
             PanelHost.Raise(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
             Assert.Equal(4, grid.MarkedPicture);
+        }
+
+        [Fact]
+        public void AtA03MmVoxelThePictureItsRulerAndAClickMeetOnTheSameVoxel()
+        {
+            StudyView view = Open(TestStudy.WriteVolume(Path.Combine(_dir, "fine.dcm"), 120, 60, 4, 0.3f, 0.3f, 0.3f,
+                (x, y, z) => (ushort)(x == 100 && y == 40 ? 6000 : 0), StudyParameter.CompressionMethod, "None",
+                StudyParameter.MaxValue, 6000, StudyParameter.MinValue, 0));
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            axial.RestoreToFit();   // a voxel some pixels wide
+            var painted = new System.Drawing.Bitmap(axial.Width, axial.Height);
+            var ruler = new System.Drawing.Bitmap(axial.Width, axial.Height);
+            foreach (var layer in new[] { Tuple.Create((Layer)axial.Picture, painted), Tuple.Create(Field<Layer>(axial, "_verticalRuler"), ruler) })
+                using (var g = System.Drawing.Graphics.FromImage(layer.Item2))
+                    layer.Item1.Paint(g, Field<System.Drawing.Rectangle>(axial, "_drawRec"), axial.ViewStateDesc.Pan, axial.ViewStateDesc.Zoom);
+            System.Drawing.Point at = Client(axial, 100, 40);
+            at.Offset(1, 1);
+            Assert.True(painted.GetPixel(at.X, at.Y).R > 200, "voxel (100, 40) is not painted where the pane puts it");
+            int end = ruler.Height - 1;   // the mm ruler ends at the picture's bottom edge
+            while (end > 0 && !Enumerable.Range(0, ruler.Width).Any(x => ruler.GetPixel(x, end).A > 0)) end--;
+            Assert.InRange(end, Client(axial, 0, 60).Y - 1, Client(axial, 0, 60).Y + 1);
+
+            var added = new System.Collections.Generic.List<Region>();
+            view.RegionAdded += r => added.Add(r);
+            view.CurrentTool = Tool.Distance;
+            Mouse(axial, MouseButtons.Left, at, Client(axial, 110, 41));
+            Assert.Equal(new System.Drawing.Point(100, 40), ((Region2D)Assert.Single(added)).Points[0]);
         }
 
         [Fact]

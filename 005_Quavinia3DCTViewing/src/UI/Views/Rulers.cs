@@ -34,7 +34,13 @@ namespace Quavinia.Common.Logic.Entity.Drawing.Layers
     public abstract class Ruler : Layer
     {
         public Color ForeColor = Color.Yellow;
-        public SizeF PixelSize = new SizeF(Picture.OriginalPixelSize, Picture.OriginalPixelSize);
+        private SizeF _pixelSize = new SizeF(Picture.OriginalPixelSize, Picture.OriginalPixelSize);
+
+        public SizeF PixelSize
+        {
+            get { return _pixelSize; }
+            set { _pixelSize = value; VoxelSizeRatio = new SizeF(value.Width / Picture.OriginalPixelSize, value.Height / Picture.OriginalPixelSize); }
+        }
 
         protected const int TickLength = 4;
 

@@ -56,7 +56,7 @@ namespace Quavinia.Common.Logic.Entity.Drawing
         public SizeF PixelSize
         {
             get { return _pixelSize; }
-            set { _pixelSize = value; }
+            set { _pixelSize = value; VoxelSizeRatio = new SizeF(value.Width / OriginalPixelSize, value.Height / OriginalPixelSize); }
         }
 
         public bool Is3D
