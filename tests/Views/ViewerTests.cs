@@ -57,10 +57,15 @@ namespace Tests.Views
 
         private StudyView Open(Func<int, int, int, ushort> voxel = null)
         {
+            return Open(WriteVolume(_dir, voxel));
+        }
+
+        private StudyView Open(string path)
+        {
             _form = new ViewerForm();
             _form.Show();
             Application.DoEvents();
-            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(WriteVolume(_dir, voxel)));
+            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(path));
             Application.DoEvents();
             return _form.StudyView;
         }
@@ -135,6 +140,8 @@ namespace Tests.Views
             Assert.Equal(new[] { 1, 4, 7, 10 }, grid.DisplayedPictures.GetRange(0, 4).ToArray());
             ushort[,] expected = view.Study.Frame(4, SliceType.Coronal, false);
             Assert.Equal(expected[3, 2], cells[1].Picture.Data[3, 2]);
+            MethodInfo label = typeof(ORView).GetMethod("CellLabel", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.StartsWith("1.2 mm", (string)label.Invoke(grid, new object[] { 4, 1.0 }));   // three 0.4 mm voxels from frame 1
 
             view.Thickness = 2.0f;
             Application.DoEvents();
@@ -407,6 +414,33 @@ namespace Tests.Views
             PanelHost.Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
             PanelHost.Raise(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, rect.X + rect.Width / 2, rect.Y + rect.Height / 2, 0));
             Assert.Equal(4, grid.MarkedPicture);
+        }
+
+        [Fact]
+        public void AtA03MmVoxelThePictureItsRulerAndAClickMeetOnTheSameVoxel()
+        {
+            StudyView view = Open(TestStudy.WriteVolume(Path.Combine(_dir, "fine.dcm"), 120, 60, 4, 0.3f, 0.3f, 0.3f,
+                (x, y, z) => (ushort)(x == 100 && y == 40 ? 6000 : 0), StudyParameter.CompressionMethod, "None",
+                StudyParameter.MaxValue, 6000, StudyParameter.MinValue, 0));
+            PictureView axial = Field<MPRView>(view, "mprView").AxialView;
+            axial.RestoreToFit();   // a voxel some pixels wide
+            var painted = new System.Drawing.Bitmap(axial.Width, axial.Height);
+            var ruler = new System.Drawing.Bitmap(axial.Width, axial.Height);
+            foreach (var layer in new[] { Tuple.Create((Layer)axial.Picture, painted), Tuple.Create(Field<Layer>(axial, "_verticalRuler"), ruler) })
+                using (var g = System.Drawing.Graphics.FromImage(layer.Item2))
+                    layer.Item1.Paint(g, Field<System.Drawing.Rectangle>(axial, "_drawRec"), axial.ViewStateDesc.Pan, axial.ViewStateDesc.Zoom);
+            System.Drawing.Point at = Client(axial, 100, 40);
+            at.Offset(1, 1);
+            Assert.True(painted.GetPixel(at.X, at.Y).R > 200, "voxel (100, 40) is not painted where the pane puts it");
+            int end = ruler.Height - 1;   // the mm ruler ends at the picture's bottom edge
+            while (end > 0 && !Enumerable.Range(0, ruler.Width).Any(x => ruler.GetPixel(x, end).A > 0)) end--;
+            Assert.InRange(end, Client(axial, 0, 60).Y - 1, Client(axial, 0, 60).Y + 1);
+
+            var added = new System.Collections.Generic.List<Region>();
+            view.RegionAdded += r => added.Add(r);
+            view.CurrentTool = Tool.Distance;
+            Mouse(axial, MouseButtons.Left, at, Client(axial, 110, 41));
+            Assert.Equal(new System.Drawing.Point(100, 40), ((Region2D)Assert.Single(added)).Points[0]);
         }
 
         [Fact]
