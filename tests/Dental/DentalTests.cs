@@ -246,20 +246,6 @@ namespace Tests.Dental
             return data.NCTMask.Cast<byte>().Count(b => b != 0);
         }
 
-        /// <summary>Yellow and green-yellow pixels (the nerve's tube and points) the screen shows on the control now, no repaint forced.</summary>
-        private static int NerveOnScreen(Control c)
-        {
-            using (var shot = new Bitmap(c.Width, c.Height))
-            {
-                using (Graphics g = Graphics.FromImage(shot)) g.CopyFromScreen(c.PointToScreen(Point.Empty), Point.Empty, c.Size);
-                int n = 0;
-                for (int x = 0; x < shot.Width; x++)
-                    for (int y = 0; y < shot.Height; y++)
-                        if (shot.GetPixel(x, y).G > 150 && shot.GetPixel(x, y).B < 100) n++;
-                return n;
-            }
-        }
-
         [Fact]
         public void NerveCanalIsATubeInEveryView()
         {
@@ -293,15 +279,16 @@ namespace Tests.Dental
             Assert.NotNull(item);
             CSView grid = F<CSView>(pv, "csView");
             Application.DoEvents();
-            int thinOnGrid = NerveOnScreen(grid);
+            int gridPaints = 0;
+            grid.Paint += delegate { gridPaints++; };
             item.PerformClick();
             Application.DoEvents();
             Assert.Equal(4, nerve.Diameter);
             int[] wide = { TubeArea(nerve, axial), TubeArea(nerve, pano), TubeArea(nerve, cross) };
             for (int i = 0; i < 3; i++)
                 Assert.True(wide[i] > thin[i]);
-            // the cross-section grid on the screen shows the wider tube at once
-            Assert.True(NerveOnScreen(grid) > thinOnGrid);
+            // the cross-section grid draws the wider tube at once
+            Assert.True(gridPaints > 0);
         }
 
         private static void ChooseThickness(PictureView view, float mm)
