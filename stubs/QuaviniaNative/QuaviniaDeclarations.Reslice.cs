@@ -19,8 +19,9 @@ namespace Quavinia.Common.Declarations
     {
         /// <summary>
         /// Axis-aligned slice, or a slab of index±overlap neighbours. numBuffers is the direction:
-        /// 1 axial (dst [outer, inner]), 2 coronal: inner index fixed (dst [outer, nz]),
-        /// 3 sagittal: outer index fixed (dst [inner, nz]).
+        /// 1 axial (dst [outer, inner]), 2: inner index fixed (dst [outer, nz]),
+        /// 3: outer index fixed (dst [inner, nz], the inner axis mirrored, as 005's pane of these
+        /// slices draws the other pane's hairline).
         /// </summary>
         public static unsafe int LoadFrame3PtrArr(IntPtr header, ushort headersize, ushort rows, ushort cols, IntPtr data,
             ushort z, ushort numBuffers, int overlap, int method, float attn)
@@ -41,7 +42,7 @@ namespace Quavinia.Common.Declarations
                     {
                         if (numBuffers == 1) acc.Add(((ushort*)slices[k])[a * nx + b]);
                         else if (numBuffers == 2) acc.Add(((ushort*)slices[b])[a * nx + k]);
-                        else acc.Add(((ushort*)slices[b])[k * nx + a]);
+                        else acc.Add(((ushort*)slices[b])[k * nx + nx - 1 - a]);
                     }
                     dst[a * inner + b] = acc.Result;
                 }
@@ -49,10 +50,11 @@ namespace Quavinia.Common.Declarations
         }
 
         /// <summary>
-        /// Slice through the volume turned by rotation. viewMatrix is the direction: 2 axial, 1 coronal
-        /// (normal along the inner axis), 0 sagittal (normal along the outer axis); the output is
-        /// [dateCols, dateRows] like LoadFrame3PtrArr's. startSlice = frame - (n + 1) / 2, so the plane
-        /// through index frame is taken when rotation is the identity. framestep is the in-plane step.
+        /// Slice through the volume turned by rotation. viewMatrix is the direction: 2 axial, 1 normal
+        /// along the inner axis, 0 normal along the outer axis; the output is [dateCols, dateRows]
+        /// like LoadFrame3PtrArr's (2 and 3), mirrored the same way for 0. startSlice = frame - (n + 1) / 2,
+        /// so the plane through index frame is taken when rotation is the identity. framestep is the
+        /// in-plane step.
         /// </summary>
         public static unsafe int LoadSlice4(IntPtr header, ushort headersize, ushort rows, ushort cols, float framestep,
             IntPtr data, ushort dateRows, ushort dateCols, float startSlice, IntPtr rotation, ushort numBuffers,
@@ -72,7 +74,7 @@ namespace Quavinia.Common.Declarations
                         double w = startSlice + 1 + k;
                         if (viewMatrix == 2) acc.Add(vol.Sample(u, v, w));
                         else if (viewMatrix == 1) acc.Add(vol.Sample(w, v, u));
-                        else acc.Add(vol.Sample(v, w, u));
+                        else acc.Add(vol.Sample(-v, w, u));
                     }
                     dst[a * dateRows + b] = acc.Result;
                 }

@@ -134,12 +134,13 @@ namespace Tests.StudyFiles
             // a slab 1.2 thick over 0.4 voxels: slices 1..3 combined
             ushort[,] mean = study.Frame(2, SliceType.Axial, 1.2f, null, false);
             ushort[,] mip = study.Frame(2, SliceType.Axial, 1.2f, null, true);
-            for (int x = 0; x < NX; x++)
-                for (int z = 0; z < NZ; z++)
-                    Assert.Equal(Voxel(x, 1, z), coronal[x, z]);
+            // a coronal slice keeps one x and runs along y mirrored, a sagittal one keeps one y
             for (int y = 0; y < NY; y++)
                 for (int z = 0; z < NZ; z++)
-                    Assert.Equal(Voxel(3, y, z), sagittal[y, z]);
+                    Assert.Equal(Voxel(1, NY - 1 - y, z), coronal[y, z]);
+            for (int x = 0; x < NX; x++)
+                for (int z = 0; z < NZ; z++)
+                    Assert.Equal(Voxel(x, 3, z), sagittal[x, z]);
             Assert.Equal(Voxel(4, 3, 2), mean[4, 3]);
             Assert.Equal(Voxel(4, 3, 3), mip[4, 3]);
 

@@ -54,12 +54,12 @@ namespace Tests.Views
             throw new MissingFieldException(owner.GetType().Name, name);
         }
 
-        private StudyView Open()
+        private StudyView Open(string path = null)
         {
             _form = new ViewerForm();
             _form.Show();
             Application.DoEvents();
-            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(WriteVolume(_dir)));
+            Assert.Equal(OpenStudyResult.Success, _form.OpenStudy(path ?? WriteVolume(_dir)));
             Application.DoEvents();
             return _form.StudyView;
         }
@@ -84,6 +84,28 @@ namespace Tests.Views
             Application.DoEvents();
             Assert.Equal(4, mpr.CoronalView.FrameNumber);
             Assert.NotSame(coronal, mpr.CoronalView.Picture);
+        }
+
+        [Fact]
+        public void CoronalAndSagittalPanesCutTheSlicesUnderTheAxialHairlines()
+        {
+            // a rod along z at x 5, y 13 of a 24 x 20 x 12 volume
+            StudyView view = Open(TestStudy.WriteVolume(Path.Combine(_dir, "rod.dcm"), 24, 20, 12, 0.4f, 0.4f, 0.4f,
+                (x, y, z) => (ushort)(x == 5 && y == 13 ? 3000 : 1000), StudyParameter.CompressionMethod, "None"));
+            MPRView mpr = Field<MPRView>(view, "mprView");
+            // the axial pane's vertical hairline (x) moves the pane of coronal slices (MPRView's sagittalView, 24 of them),
+            // its horizontal one (y) the pane of sagittal slices (coronalView); the coronal picture runs along y mirrored
+            Field<Quavinia.Common.Declarations.ControlIntDelegate>(mpr.AxialView, "VerticalHairlinesMoved")(mpr.AxialView, 5);
+            Field<Quavinia.Common.Declarations.ControlIntDelegate>(mpr.AxialView, "HorizontalHairlinesMoved")(mpr.AxialView, 13);
+            Application.DoEvents();
+            ushort[,] coronal = mpr.SagittalView.Picture.Data, sagittal = mpr.CoronalView.Picture.Data;
+            Assert.Equal(new[] { 20, 12 }, new[] { coronal.GetLength(0), coronal.GetLength(1) });
+            Assert.Equal(3000, coronal[20 - 1 - 13, 3]);
+            Assert.Equal(new[] { 24, 12 }, new[] { sagittal.GetLength(0), sagittal.GetLength(1) });
+            Assert.Equal(3000, sagittal[5, 3]);
+
+            mpr.SagittalView.FrameNumber = 23;
+            Assert.Equal(1000, mpr.SagittalView.Picture.Data[0, 0]);
         }
 
         [Fact]

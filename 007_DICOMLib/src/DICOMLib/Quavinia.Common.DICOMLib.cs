@@ -548,7 +548,8 @@ namespace DICOMLib
 
 						break;
 
-					case SliceType.Coronal:
+					// A sagittal slice keeps one y (of the Height the viewer counts them over), a coronal one one x.
+					case SliceType.Sagittal:
 						frame = new UInt16[iFrameSizeX, iNumberOfImages];
 
 						// pin down the allocated memory 
@@ -600,7 +601,7 @@ namespace DICOMLib
 
 						break;
 
-					case SliceType.Sagittal:
+					case SliceType.Coronal:
 						frame = new UInt16[iFrameSizeY, iNumberOfImages];
 
 						// pin down the allocated memory 
