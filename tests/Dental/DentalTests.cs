@@ -130,6 +130,8 @@ namespace Tests.Dental
             Assert.Equal(new[] { new Point(5, 20), new Point(20, 8), new Point(35, 20) }, pan.Points);
             OTPView otp = F<OTPView>(pv, "otpView");
             CSView cs = F<CSView>(pv, "csView");
+            // both open at the study's default window/level (6000 wide, level 3000 less 1000), as MPR does
+            Assert.Equal(new[] { 6000, 2000, 6000, 2000 }, new[] { otp.Window, otp.Level, cs.ViewStateDesc.Window, cs.ViewStateDesc.Level });
             float[,] curve;
             Assert.True(pan.GetRegionInterpolatedPoints(out curve));
             AssertFollowsCurve(otp.Picture.Data, curve);
@@ -212,8 +214,10 @@ namespace Tests.Dental
                 float[,] line;
                 Assert.True(tmj.GetRegionInterpolatedPoints(out line, side));
                 OTPView otp = F<OTPView>(tv, "otpView" + side);
+                CSView cs = F<CSView>(tv, "csView" + side);
+                Assert.Equal(new[] { 6000, 2000, 6000, 2000 }, new[] { otp.Window, otp.Level, cs.ViewStateDesc.Window, cs.ViewStateDesc.Level });
                 AssertFollowsCurve(otp.Picture.Data, line);
-                AssertCrossSectionsFollow(F<CSView>(tv, "csView" + side), line);
+                AssertCrossSectionsFollow(cs, line);
             }
 
             // each side has its own current cross-section, marked on its own line
@@ -240,6 +244,20 @@ namespace Tests.Dental
             needed(nerve.RegionID, desc, nerve.ForeColor, out data);
             if (data == null || data.NCTMask == null) return 0;
             return data.NCTMask.Cast<byte>().Count(b => b != 0);
+        }
+
+        /// <summary>Yellow and green-yellow pixels (the nerve's tube and points) the screen shows on the control now, no repaint forced.</summary>
+        private static int NerveOnScreen(Control c)
+        {
+            using (var shot = new Bitmap(c.Width, c.Height))
+            {
+                using (Graphics g = Graphics.FromImage(shot)) g.CopyFromScreen(c.PointToScreen(Point.Empty), Point.Empty, c.Size);
+                int n = 0;
+                for (int x = 0; x < shot.Width; x++)
+                    for (int y = 0; y < shot.Height; y++)
+                        if (shot.GetPixel(x, y).G > 150 && shot.GetPixel(x, y).B < 100) n++;
+                return n;
+            }
         }
 
         [Fact]
@@ -273,11 +291,17 @@ namespace Tests.Dental
             ToolStripMenuItem item = Items(F<ContextMenuStrip>(F<Quavinia.Common.Controls.CustomControls.ContextMenu>(otp, "menuRegions"), "_strip").Items)
                 .FirstOrDefault(i => i.Text == "4 mm");
             Assert.NotNull(item);
+            CSView grid = F<CSView>(pv, "csView");
+            Application.DoEvents();
+            int thinOnGrid = NerveOnScreen(grid);
             item.PerformClick();
+            Application.DoEvents();
             Assert.Equal(4, nerve.Diameter);
             int[] wide = { TubeArea(nerve, axial), TubeArea(nerve, pano), TubeArea(nerve, cross) };
             for (int i = 0; i < 3; i++)
                 Assert.True(wide[i] > thin[i]);
+            // the cross-section grid on the screen shows the wider tube at once
+            Assert.True(NerveOnScreen(grid) > thinOnGrid);
         }
 
         private static void ChooseThickness(PictureView view, float mm)

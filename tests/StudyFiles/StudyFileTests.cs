@@ -37,7 +37,7 @@ namespace Tests.StudyFiles
             return TestStudy.WriteVolume(Path.Combine(_dir, name), NX, NY, NZ, 0.5f, 0.25f, 0.4f, Voxel,
                 StudyParameter.CompressionMethod, compression, StudyParameter.PatientsFirstName, "Anna",
                 StudyParameter.PatientsLastName, "Berg", StudyParameter.PatientsBirthDate, (DateTime?)new DateTime(1961, 7, 3),
-                StudyParameter.MaxValue, 4095);
+                StudyParameter.MaxValue, 4095, StudyParameter.FrameSizeX, 300, StudyParameter.FrameSizeY, 200);
         }
 
         private static ushort[,] Projection(int n, int columns, int rows)
@@ -123,6 +123,8 @@ namespace Tests.StudyFiles
             Assert.Equal("Berg", study.GetParameter(StudyParameter.PatientsLastName));
             Assert.Equal(new DateTime(1961, 7, 3), study.GetParameter(StudyParameter.PatientsBirthDate));
             Assert.Equal((ushort)4095, study.GetParameter(StudyParameter.MaxValue));
+            Assert.Equal(300, study.GetParameter(StudyParameter.FrameSizeX));   // the detector's columns
+            Assert.Equal(200, study.GetParameter(StudyParameter.FrameSizeY));
             Assert.Equal(OpenStudyResult.Success, study.OpenStudy());
             var cube = (ushort[][,])study.Cube;
             for (int z = 0; z < NZ; z++)
@@ -150,6 +152,15 @@ namespace Tests.StudyFiles
                 for (int y = 0; y < NY; y++)
                     Assert.Equal(Voxel(NX - 1 - x, NY - 1 - y, 2), oblique[x, y]);
             study.CloseStudy();
+        }
+
+        [Fact]
+        public void ZMaxAndZMinComeBackAsWritten()
+        {
+            StudyManager study = StudyManager.GetStudyManager(TestStudy.WriteVolume(Path.Combine(_dir, "z.dcm"), NX, NY, NZ, 0.5f, 0.25f, 0.4f, Voxel,
+                StudyParameter.ZMax, 9, StudyParameter.ZMin, 4));
+            Assert.Equal(9, study.GetParameter(StudyParameter.ZMax));
+            Assert.Equal(4, study.GetParameter(StudyParameter.ZMin));
         }
 
         [Fact]

@@ -760,11 +760,11 @@ namespace DICOMLib
 					break;
 
 				case StudyParameter.FrameSizeX:
-					retVal = _dicomDetectorRows;
+					retVal = _dicomDetectorColumns;
 					break;
 
 				case StudyParameter.FrameSizeY:
-					retVal = _dicomDetectorColumns;
+					retVal = _dicomDetectorRows;
 					break;
 
 				case StudyParameter.PixelSizeX:
@@ -1276,11 +1276,11 @@ namespace DICOMLib
 					break;
 
 				case StudyParameter.ZMax:
-					_dicomZMin = Convert.ToInt32(value);
+					_dicomZMax = Convert.ToInt32(value);
 					break;
 
 				case StudyParameter.ZMin:
-					_dicomZMax = Convert.ToInt32(value);
+					_dicomZMin = Convert.ToInt32(value);
 					break;
 
 				case StudyParameter.CentralSlice:
