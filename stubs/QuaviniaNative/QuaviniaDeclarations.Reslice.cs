@@ -18,7 +18,8 @@ namespace Quavinia.Common.Declarations
     public static partial class QuaviniaDeclarations
     {
         /// <summary>
-        /// Axis-aligned slice, or a slab of index±overlap neighbours. numBuffers is the direction:
+        /// Axis-aligned slice, or a slab of ±overlap neighbours, at frame z (1 for the first slice, as 005
+        /// counts frames). numBuffers is the direction:
         /// 1 axial (dst [outer, inner]), 2: inner index fixed (dst [outer, nz]),
         /// 3: outer index fixed (dst [inner, nz], the inner axis mirrored, as 005's pane of these
         /// slices draws the other pane's hairline).
@@ -28,11 +29,11 @@ namespace Quavinia.Common.Declarations
         {
             int nx = headersize, ny = rows, nz = cols;
             int fixedLen = numBuffers == 1 ? nz : numBuffers == 2 ? nx : numBuffers == 3 ? ny : 0;
-            if (header == IntPtr.Zero || data == IntPtr.Zero || nx == 0 || ny == 0 || fixedLen == 0 || z >= fixedLen)
+            if (header == IntPtr.Zero || data == IntPtr.Zero || nx == 0 || ny == 0 || fixedLen == 0 || z < 1 || z > fixedLen)
                 return 0;
             IntPtr* slices = (IntPtr*)header;
             ushort* dst = (ushort*)data;
-            int lo = Math.Max(0, z - Math.Max(0, overlap)), hi = Math.Min(fixedLen - 1, z + Math.Max(0, overlap));
+            int lo = Math.Max(0, z - 1 - Math.Max(0, overlap)), hi = Math.Min(fixedLen - 1, z - 1 + Math.Max(0, overlap));
             int outer = numBuffers == 3 ? nx : ny, inner = numBuffers == 1 ? nx : nz;
             for (int a = 0; a < outer; a++)
                 for (int b = 0; b < inner; b++)
@@ -52,9 +53,9 @@ namespace Quavinia.Common.Declarations
         /// <summary>
         /// Slice through the volume turned by rotation. viewMatrix is the direction: 2 axial, 1 normal
         /// along the inner axis, 0 normal along the outer axis; the output is [dateCols, dateRows]
-        /// like LoadFrame3PtrArr's (2 and 3), mirrored the same way for 0. startSlice = frame - (n + 1) / 2,
-        /// so the plane through index frame is taken when rotation is the identity. framestep is the
-        /// in-plane step.
+        /// like LoadFrame3PtrArr's (2 and 3), mirrored the same way for 0. startSlice = frame - (n + 1) / 2
+        /// is the plane's offset from the centre, so frame (1-based) gives LoadFrame3PtrArr's slice when
+        /// rotation is the identity. framestep is the in-plane step.
         /// </summary>
         public static unsafe int LoadSlice4(IntPtr header, ushort headersize, ushort rows, ushort cols, float framestep,
             IntPtr data, ushort dateRows, ushort dateCols, float startSlice, IntPtr rotation, ushort numBuffers,
@@ -71,7 +72,7 @@ namespace Quavinia.Common.Declarations
                     Accumulator acc = new Accumulator(method);
                     for (int k = -Math.Max(0, overlap); k <= Math.Max(0, overlap); k++)
                     {
-                        double w = startSlice + 1 + k;
+                        double w = startSlice + k;
                         if (viewMatrix == 2) acc.Add(vol.Sample(u, v, w));
                         else if (viewMatrix == 1) acc.Add(vol.Sample(w, v, u));
                         else acc.Add(vol.Sample(-v, w, u));

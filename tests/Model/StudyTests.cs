@@ -46,8 +46,9 @@ namespace Tests.Model
             Assert.True(study.IsReconstructed);
             Assert.Equal(new SizeF(0.5f, 0.25f), study.PixelSize);
 
+            // frames are counted from 1: axial frame 7 is slice 6
             ushort[,] axial = study.Frame(7, SliceType.Axial, false);
-            Assert.Equal(Voxel(12, 34, 7), axial[12, 34]);
+            Assert.Equal(Voxel(12, 34, 6), axial[12, 34]);
 
             // a straight curve along y = 20 from x = 10 to 50: the panoramic image runs along it,
             // one column a curve point, one row an axial frame

@@ -130,27 +130,28 @@ namespace Tests.StudyFiles
             for (int z = 0; z < NZ; z++)
                 Assert.Equal(Slice(z), cube[z]);
 
-            Assert.Equal(Slice(2), study.Frame(2, SliceType.Axial, 0, null, false));
+            // frames are counted from 1: frame 2 is slice 1
+            Assert.Equal(Slice(1), study.Frame(2, SliceType.Axial, 0, null, false));
             ushort[,] coronal = study.Frame(1, SliceType.Coronal, 0, null, false);
             ushort[,] sagittal = study.Frame(3, SliceType.Sagittal, 0, null, false);
-            // a slab 1.2 thick over 0.4 voxels: slices 1..3 combined
+            // a slab 1.2 thick over 0.4 voxels: slices 0..2 combined
             ushort[,] mean = study.Frame(2, SliceType.Axial, 1.2f, null, false);
             ushort[,] mip = study.Frame(2, SliceType.Axial, 1.2f, null, true);
             // a coronal slice keeps one x and runs along y mirrored, a sagittal one keeps one y
             for (int y = 0; y < NY; y++)
                 for (int z = 0; z < NZ; z++)
-                    Assert.Equal(Voxel(1, NY - 1 - y, z), coronal[y, z]);
+                    Assert.Equal(Voxel(0, NY - 1 - y, z), coronal[y, z]);
             for (int x = 0; x < NX; x++)
                 for (int z = 0; z < NZ; z++)
-                    Assert.Equal(Voxel(x, 3, z), sagittal[x, z]);
-            Assert.Equal(Voxel(4, 3, 2), mean[4, 3]);
-            Assert.Equal(Voxel(4, 3, 3), mip[4, 3]);
+                    Assert.Equal(Voxel(x, 2, z), sagittal[x, z]);
+            Assert.Equal(Voxel(4, 3, 1), mean[4, 3]);
+            Assert.Equal(Voxel(4, 3, 2), mip[4, 3]);
 
             // turned half a turn about the slice normal: the same slice, mirrored in both directions
             ushort[,] oblique = study.Frame(2, SliceType.Axial, 0, new double[] { -1, 0, 0, 0, -1, 0, 0, 0, 1 }, false);
             for (int x = 0; x < NX; x++)
                 for (int y = 0; y < NY; y++)
-                    Assert.Equal(Voxel(NX - 1 - x, NY - 1 - y, 2), oblique[x, y]);
+                    Assert.Equal(Voxel(NX - 1 - x, NY - 1 - y, 1), oblique[x, y]);
             study.CloseStudy();
         }
 

@@ -80,9 +80,9 @@ namespace Tests.Views
             Assert.NotNull(axial);
             Assert.NotNull(coronal);
             Assert.NotNull(sagittal);
-            // the axial pane shows its frame (the volume's z) with the slice's [x, y] layout
+            // the axial pane shows its frame (counted from 1 over the volume's z) with the slice's [x, y] layout
             int z = mpr.AxialView.FrameNumber;
-            Assert.Equal(Voxel(7, 5, z), axial.Data[7, 5]);
+            Assert.Equal(Voxel(7, 5, z - 1), axial.Data[7, 5]);
 
             // the axial pane's horizontal hairline dropped at 4 moves the coronal pane to frame 4
             var moved = Field<Quavinia.Common.Declarations.ControlIntDelegate>(mpr.AxialView, "HorizontalHairlinesMoved");
@@ -100,9 +100,10 @@ namespace Tests.Views
                 (x, y, z) => (ushort)(x == 5 && y == 13 ? 3000 : 1000), StudyParameter.CompressionMethod, "None"));
             MPRView mpr = Field<MPRView>(view, "mprView");
             // the axial pane's vertical hairline (x) moves the pane of coronal slices (MPRView's sagittalView, 24 of them),
-            // its horizontal one (y) the pane of sagittal slices (coronalView); the coronal picture runs along y mirrored
-            Field<Quavinia.Common.Declarations.ControlIntDelegate>(mpr.AxialView, "VerticalHairlinesMoved")(mpr.AxialView, 5);
-            Field<Quavinia.Common.Declarations.ControlIntDelegate>(mpr.AxialView, "HorizontalHairlinesMoved")(mpr.AxialView, 13);
+            // its horizontal one (y) the pane of sagittal slices (coronalView); the coronal picture runs along y mirrored.
+            // A hairline on pixel column c is at position (frame) c + 1: here on the rod's pixel (5, 13).
+            Field<Quavinia.Common.Declarations.ControlIntDelegate>(mpr.AxialView, "VerticalHairlinesMoved")(mpr.AxialView, 6);
+            Field<Quavinia.Common.Declarations.ControlIntDelegate>(mpr.AxialView, "HorizontalHairlinesMoved")(mpr.AxialView, 14);
             Application.DoEvents();
             ushort[,] coronal = mpr.SagittalView.Picture.Data, sagittal = mpr.CoronalView.Picture.Data;
             Assert.Equal(new[] { 20, 12 }, new[] { coronal.GetLength(0), coronal.GetLength(1) });
@@ -110,7 +111,8 @@ namespace Tests.Views
             Assert.Equal(new[] { 24, 12 }, new[] { sagittal.GetLength(0), sagittal.GetLength(1) });
             Assert.Equal(3000, sagittal[5, 3]);
 
-            mpr.SagittalView.FrameNumber = 23;
+            // the last of the 24 frames is the volume's edge slice, not a blank one
+            mpr.SagittalView.FrameNumber = 24;
             Assert.Equal(1000, mpr.SagittalView.Picture.Data[0, 0]);
         }
 
@@ -135,7 +137,7 @@ namespace Tests.Views
 
             view.Mip = true;
             Application.DoEvents();
-            Assert.Equal(Voxel(7, 5, z + 2), mpr.AxialView.Picture.Data[7, 5]);
+            Assert.Equal(Voxel(7, 5, z + 1), mpr.AxialView.Picture.Data[7, 5]);
         }
 
         [Fact]

@@ -427,7 +427,7 @@ namespace DICOMLib
 		/// Return the Raw Study data as array of ushort[,]
 		/// for Axial View
 		/// </summary>
-		/// <param name="frameNumber">zero-based frame number</param>
+		/// <param name="frameNumber">one-based frame number</param>
 		/// <param name="frame">OUT - Requested Frame</param>
 		/// <returns>bool - true if success</returns>
 		public override bool LoadFrameFromFile(Int32 frameNumber, out UInt16[,] frame)

@@ -632,7 +632,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // The 3D hairline coordinates are fractions of the volume from 0 to 1. Coronal is
             // counted from the opposite end, so the value 1 - z is used for it, which matches
             // GetHairlines. For example, x = 0.25 with 200 axial frames gives frame 50. A value of
-            // exactly 1 gives NumFrames, which is one past the last zero-based index.
+            // exactly 1 gives NumFrames, the last frame (frames are 1-based).
             mprView.AxialView.FrameNumber = (int)(x * mprView.AxialView.NumFrames);
             mprView.CoronalView.FrameNumber = (int)((1 - z) * mprView.CoronalView.NumFrames);
             mprView.SagittalView.FrameNumber = (int)(y * mprView.SagittalView.NumFrames);
