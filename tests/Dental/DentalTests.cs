@@ -304,6 +304,48 @@ namespace Tests.Dental
             Assert.True(NerveOnScreen(grid) > thinOnGrid);
         }
 
+        [Fact]
+        public void NerveShowsWhereItCrossesThePanesOfCoronalAndSagittalSlices()
+        {
+            StudyView view = Open();   // 40 x 30 x 20: the coronal picture (y mirrored, z) is narrower than the axial one
+            view.CurrentTool = Tool.Panoramic;
+            Draw(F<MPRView>(view, "mprView").AxialView, new PointF(5, 10), new PointF(20, 10), new PointF(35, 10));
+            view.CurrentTool = Tool.Nerve;
+            Draw(F<OTPView>(F<PanoramicView>(view, "panoramicView"), "otpView"), new PointF(5, 6), new PointF(15, 10), new PointF(25, 14));
+            Nerve nerve = (Nerve)view.Study.Regions.GetRegionByType("Nerve");
+            float x = nerve.Points[1, 0], y = nerve.Points[1, 1], z = nerve.Points[1, 2];
+            var needed = F<RegionNCTDisplayDataDelegate>(nerve, "NerveDisplayDataNeeded");
+            NCTDisplayData coronal, sagittal;
+            // a coronal slice keeps one x and shows the point at its mirrored y, a sagittal one keeps one y
+            needed(nerve.RegionID, new FrameDescriptor { View = SliceType.Coronal, FrameNumber = (int)Math.Round(x) }, nerve.ForeColor, out coronal);
+            Assert.Contains(new PointF(ViewerTests.NY - y + 1, z), coronal.NCTPoints);
+            needed(nerve.RegionID, new FrameDescriptor { View = SliceType.Sagittal, FrameNumber = (int)Math.Round(y) }, nerve.ForeColor, out sagittal);
+            Assert.Contains(new PointF(x, z), sagittal.NCTPoints);
+            // the tube is mirrored across the coronal picture's width
+            int width = 0;
+            F<RegionPictureWidthDelegate>(nerve, "PictureWidthNeeded")(nerve, ref width);
+            Assert.Equal(ViewerTests.NY, width);
+
+            // another colour redraws the sagittal tube as it was, not mirrored
+            Func<Bitmap, string> shape = b => string.Concat(Enumerable.Range(0, b.Width * b.Height).Select(i => b.GetPixel(i % b.Width, i / b.Width).A > 0 ? '#' : '.'));
+            string drawn = shape(sagittal.NCTBitmap);
+            nerve.ForeColor = Color.Orange;
+            needed(nerve.RegionID, new FrameDescriptor { View = SliceType.Sagittal, FrameNumber = (int)Math.Round(y) }, nerve.ForeColor, out sagittal);
+            Assert.Equal(drawn, shape(sagittal.NCTBitmap));
+        }
+
+        [Fact]
+        public void ANervePointPlacedOnThePaneOfCoronalSlicesLiesAtItsXAndMirroredY()
+        {
+            StudyView view = Open();
+            PictureView pane = F<MPRView>(view, "mprView").SagittalView;   // MPRView's sagittalView shows the coronal slices
+            pane.FrameNumber = 12;
+            view.CurrentTool = Tool.Nerve;
+            Draw(pane, new PointF(8, 5), new PointF(20, 15));
+            Nerve nerve = (Nerve)view.Study.Regions.GetRegionByType("Nerve");
+            Assert.Equal(new float[] { 12, ViewerTests.NY - 8, 5 }, new[] { nerve.Points[0, 0], nerve.Points[0, 1], nerve.Points[0, 2] });
+        }
+
         private static void ChooseThickness(PictureView view, float mm)
         {
             var combo = F<Quavinia.Common.Controls.CustomControls.ComboBox>(view, "cbSliceThickness");

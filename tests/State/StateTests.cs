@@ -227,6 +227,30 @@ namespace Tests.State
         }
     
         [Fact]
+        public void SelectedCoronalAndSagittalPicturesAreMarkedAtTheirHairlinesAndGoneTo()
+        {
+            StudyView view = Open();   // 40 x 30 x 20
+            MPRView mpr = ViewerTests.Field<MPRView>(view, "mprView");
+            // coronal frame 7 (one x; MPRView's sagittalView) and sagittal frame 9 (one y; its coronalView), selected
+            mpr.SagittalView.FrameNumber = 7;
+            mpr.CoronalView.FrameNumber = 9;
+            view.Study.SwitchSelection(new FrameDescriptor { View = SliceType.Coronal, FrameNumber = 7 });
+            view.Study.SwitchSelection(new FrameDescriptor { View = SliceType.Sagittal, FrameNumber = 9 });
+            Pump();
+            // each pane marks them where its hairlines for those frames are (the coronal picture runs along y mirrored)
+            Assert.Equal(new[] { mpr.AxialView.VerticalHairlinePosition }, mpr.AxialView.SelectionMarksLayer.HorizontalMarksList);
+            Assert.Equal(new[] { mpr.AxialView.HorizontalHairlinePosition }, mpr.AxialView.SelectionMarksLayer.VerticalMarksList);
+            Assert.Equal(new[] { mpr.CoronalView.VerticalHairlinePosition }, mpr.CoronalView.SelectionMarksLayer.HorizontalMarksList);
+            Assert.Equal(new[] { mpr.SagittalView.VerticalHairlinePosition }, mpr.SagittalView.SelectionMarksLayer.HorizontalMarksList);
+
+            mpr.SagittalView.FrameNumber = 1;
+            mpr.CoronalView.FrameNumber = 1;
+            view.GoToSelectedPicture(1);
+            view.GoToSelectedPicture(2);
+            Assert.Equal(new[] { 7, 9 }, new[] { mpr.SagittalView.FrameNumber, mpr.CoronalView.FrameNumber });
+        }
+
+        [Fact]
         public void ViewingStateComesBackInAFreshViewer()
         {
             StudyView view = Open();

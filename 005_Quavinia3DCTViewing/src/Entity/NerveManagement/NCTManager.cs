@@ -65,18 +65,18 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
                     pt3D[1] = pt.Y;
                     pt3D[2] = desc.FrameNumber;
                     break;
-                case SliceType.Coronal:
+                case SliceType.Sagittal:
                     pt3D[0] = pt.X;
                     pt3D[1] = desc.FrameNumber;
                     pt3D[2] = pt.Y;
                     break;
-                case SliceType.Sagittal:
+                case SliceType.Coronal:
                     int dim = 0;
                     if (StudyDimensionNeeded != null)
                         StudyDimensionNeeded(out dim, "y");
 
                     pt3D[0] = desc.FrameNumber;
-                    // The sagittal view is mirrored along Y, so the image X is counted back from
+                    // The coronal view is mirrored along Y, so the image X is counted back from
                     // the study's Y dimension. For example, with dim 400, image X 150 maps to
                     // volume Y 250.
                     pt3D[1] = dim - pt.X;
@@ -283,10 +283,12 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
                 case SliceType.Axial:
                     GetNerveDisplayForAxialView(ref nctData);
                     break;
-                case SliceType.Coronal:
+                // A coronal slice keeps one x and runs along y mirrored, as the builder named for
+                // sagittal draws it; a sagittal slice keeps one y.
+                case SliceType.Sagittal:
                     GetNerveDisplayForCoronalView(ref nctData);
                     break;
-                case SliceType.Sagittal:
+                case SliceType.Coronal:
                     GetNerveDisplayForSagittalView(ref nctData);
                     break;
                 case SliceType.Panoramic:

@@ -1075,7 +1075,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		{
 			if (_picture != null)
 			{
-				if (reg.FrameDesc.View == View)
+				// a nerve asks for the width of the coronal picture it is drawn mirrored across, wherever it was placed
+				if (reg is Quavinia._3DCT.Viewing.Entity.Regions.Nerve ? View == SliceType.Coronal : reg.FrameDesc.View == View)
 				{
 					PictureWidth = _picture.Size.Width;
 				}

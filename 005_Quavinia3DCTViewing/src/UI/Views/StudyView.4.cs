@@ -573,22 +573,22 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			switch (view)
 			{ 
 				case SliceType.Axial:
-					xMarks = GetSelectionMarksBySliceType(SliceType.Sagittal);
-					yMarks = GetSelectionMarksBySliceType(SliceType.Coronal);
-					break;
-				case DICOMLib.SliceType.Coronal:
-					xMarks = GetSelectionMarksBySliceType(SliceType.Sagittal);
-					yMarks = GetSelectionMarksBySliceType(SliceType.Axial);
+					xMarks = GetSelectionMarksBySliceType(SliceType.Coronal);
+					yMarks = GetSelectionMarksBySliceType(SliceType.Sagittal);
 					break;
 				case DICOMLib.SliceType.Sagittal:
 					xMarks = GetSelectionMarksBySliceType(SliceType.Coronal);
+					yMarks = GetSelectionMarksBySliceType(SliceType.Axial);
+					break;
+				case DICOMLib.SliceType.Coronal:
+					xMarks = GetSelectionMarksBySliceType(SliceType.Sagittal);
 					List<int> sagittal = new List<int>();
 					foreach(int m in xMarks)
 					{
-						// Sagittal x axis runs opposite to coronal frame numbering, so coronal
-						// marks are mirrored across the width. Example: with Width 400, coronal
+						// Coronal x axis runs opposite to sagittal frame numbering, so sagittal
+						// marks are mirrored across the height. Example: with Height 400, sagittal
 						// frame 10 becomes 391.
-						int corrected = _study.Width - m +1;
+						int corrected = _study.Height - m +1;
 						sagittal.Add(corrected);
 					}
 					xMarks = sagittal;

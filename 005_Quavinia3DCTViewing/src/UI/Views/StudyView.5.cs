@@ -98,12 +98,12 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 }
             }
 
-            // A null nctDisplayData from the manager would throw here; the Sagittal flip assumes
+            // A null nctDisplayData from the manager would throw here; the Coronal flip assumes
             // the manager always fills it.
             _NCTManager.GetNerveDisplay(nerveID, desc, regionID, axialFrame, width, height, foreColor, out nctDisplayData);
-            // Sagittal frames are drawn mirrored, so the nerve overlay is flipped to line up with
+            // Coronal frames are drawn mirrored, so the nerve overlay is flipped to line up with
             // the picture.
-            if (desc.View == SliceType.Sagittal)
+            if (desc.View == SliceType.Coronal)
                 nctDisplayData.Flip = true;
         }
 

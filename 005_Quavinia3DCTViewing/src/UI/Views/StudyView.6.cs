@@ -542,10 +542,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                         
                     if (desc.View == SliceType.Axial)
                         mprView.AxialView.FrameNumber = (int)desc.FrameNumber;
+                    // MPRView's sagittalView shows the coronal frames and its coronalView the sagittal ones.
                     else if (desc.View == SliceType.Coronal)
-                        mprView.CoronalView.FrameNumber = (int)desc.FrameNumber;
-                    else if (desc.View == SliceType.Sagittal)
                         mprView.SagittalView.FrameNumber = (int)desc.FrameNumber;
+                    else if (desc.View == SliceType.Sagittal)
+                        mprView.CoronalView.FrameNumber = (int)desc.FrameNumber;
                     break;
                 // Raw frames have no view to jump to, so they are left as they are.
                 case SliceType.Frame:
