@@ -18,20 +18,22 @@ namespace Quavinia.Common.Declarations
     public static partial class QuaviniaDeclarations
     {
         /// <summary>
-        /// Axis-aligned slice, or a slab of index±overlap neighbours. numBuffers is the direction:
-        /// 1 axial (dst [outer, inner]), 2 coronal: inner index fixed (dst [outer, nz]),
-        /// 3 sagittal: outer index fixed (dst [inner, nz]).
+        /// Axis-aligned slice, or a slab of ±overlap neighbours, at frame z (1 for the first slice, as 005
+        /// counts frames). numBuffers is the direction:
+        /// 1 axial (dst [outer, inner]), 2: inner index fixed (dst [outer, nz]),
+        /// 3: outer index fixed (dst [inner, nz], the inner axis mirrored, as 005's pane of these
+        /// slices draws the other pane's hairline).
         /// </summary>
         public static unsafe int LoadFrame3PtrArr(IntPtr header, ushort headersize, ushort rows, ushort cols, IntPtr data,
             ushort z, ushort numBuffers, int overlap, int method, float attn)
         {
             int nx = headersize, ny = rows, nz = cols;
             int fixedLen = numBuffers == 1 ? nz : numBuffers == 2 ? nx : numBuffers == 3 ? ny : 0;
-            if (header == IntPtr.Zero || data == IntPtr.Zero || nx == 0 || ny == 0 || fixedLen == 0 || z >= fixedLen)
+            if (header == IntPtr.Zero || data == IntPtr.Zero || nx == 0 || ny == 0 || fixedLen == 0 || z < 1 || z > fixedLen)
                 return 0;
             IntPtr* slices = (IntPtr*)header;
             ushort* dst = (ushort*)data;
-            int lo = Math.Max(0, z - Math.Max(0, overlap)), hi = Math.Min(fixedLen - 1, z + Math.Max(0, overlap));
+            int lo = Math.Max(0, z - 1 - Math.Max(0, overlap)), hi = Math.Min(fixedLen - 1, z - 1 + Math.Max(0, overlap));
             int outer = numBuffers == 3 ? nx : ny, inner = numBuffers == 1 ? nx : nz;
             for (int a = 0; a < outer; a++)
                 for (int b = 0; b < inner; b++)
@@ -41,7 +43,7 @@ namespace Quavinia.Common.Declarations
                     {
                         if (numBuffers == 1) acc.Add(((ushort*)slices[k])[a * nx + b]);
                         else if (numBuffers == 2) acc.Add(((ushort*)slices[b])[a * nx + k]);
-                        else acc.Add(((ushort*)slices[b])[k * nx + a]);
+                        else acc.Add(((ushort*)slices[b])[k * nx + nx - 1 - a]);
                     }
                     dst[a * inner + b] = acc.Result;
                 }
@@ -49,10 +51,11 @@ namespace Quavinia.Common.Declarations
         }
 
         /// <summary>
-        /// Slice through the volume turned by rotation. viewMatrix is the direction: 2 axial, 1 coronal
-        /// (normal along the inner axis), 0 sagittal (normal along the outer axis); the output is
-        /// [dateCols, dateRows] like LoadFrame3PtrArr's. startSlice = frame - (n + 1) / 2, so the plane
-        /// through index frame is taken when rotation is the identity. framestep is the in-plane step.
+        /// Slice through the volume turned by rotation. viewMatrix is the direction: 2 axial, 1 normal
+        /// along the inner axis, 0 normal along the outer axis; the output is [dateCols, dateRows]
+        /// like LoadFrame3PtrArr's (2 and 3), mirrored the same way for 0. startSlice = frame - (n + 1) / 2
+        /// is the plane's offset from the centre, so frame (1-based) gives LoadFrame3PtrArr's slice when
+        /// rotation is the identity. framestep is the in-plane step.
         /// </summary>
         public static unsafe int LoadSlice4(IntPtr header, ushort headersize, ushort rows, ushort cols, float framestep,
             IntPtr data, ushort dateRows, ushort dateCols, float startSlice, IntPtr rotation, ushort numBuffers,
@@ -69,10 +72,10 @@ namespace Quavinia.Common.Declarations
                     Accumulator acc = new Accumulator(method);
                     for (int k = -Math.Max(0, overlap); k <= Math.Max(0, overlap); k++)
                     {
-                        double w = startSlice + 1 + k;
+                        double w = startSlice + k;
                         if (viewMatrix == 2) acc.Add(vol.Sample(u, v, w));
                         else if (viewMatrix == 1) acc.Add(vol.Sample(w, v, u));
-                        else acc.Add(vol.Sample(v, w, u));
+                        else acc.Add(vol.Sample(-v, w, u));
                     }
                     dst[a * dateRows + b] = acc.Result;
                 }
