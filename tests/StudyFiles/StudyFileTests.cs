@@ -81,8 +81,8 @@ namespace Tests.StudyFiles
             writer.SetParameter(StudyParameter.FrameSizeY, 2);
             writer.SetParameter(StudyParameter.PixelSizeX, 0.2);
             Assert.True(writer.WriteHeader());
-            Assert.True(writer.WriteFrame(new ushort[,] { { 1, 2, 3 }, { 4, 5, 60000 } }));
-            Assert.True(writer.WriteFrame(new ushort[,] { { 7, 8, 9 }, { 10, 11, 12 } }));
+            Assert.True(writer.WriteFrame(new ushort[,] { { 1, 2 }, { 3, 4 }, { 5, 60000 } }));
+            Assert.True(writer.WriteFrame(new ushort[,] { { 7, 8 }, { 9, 10 }, { 11, 12 } }));
             Assert.True(writer.CloseStudy());
             return path;
         }
@@ -288,10 +288,49 @@ namespace Tests.StudyFiles
             Assert.Equal(OpenStudyResult.Success, study.OpenStudy());
             ushort[,] frame;
             Assert.True(study.LoadFrameFromFile(1, out frame));
-            Assert.Equal(new ushort[,] { { 1, 2, 3 }, { 4, 5, 60000 } }, frame);
-            Assert.True(study.LoadFrameFromFile(2, out frame));
-            Assert.Equal(new ushort[,] { { 7, 8, 9 }, { 10, 11, 12 } }, frame);
+            Assert.Equal(new ushort[,] { { 1, 2 }, { 3, 4 }, { 5, 60000 } }, frame);
+            Assert.Equal(new ushort[,] { { 7, 8 }, { 9, 10 }, { 11, 12 } }, study.Frame(2, SliceType.Frame, 0, null, false));
             Assert.False(study.LoadFrameFromFile(3, out frame));
+            study.CloseStudy();
+        }
+
+        [Fact]
+        public void GaldarelVolumeIsCutAsA007VolumeOfTheSameVoxels()
+        {
+            var writer = new GaldarelStudyManager { FileName = Path.Combine(_dir, "volume.gal") };
+            writer.SetParameter(StudyParameter.CubeSizeX, NX);
+            writer.SetParameter(StudyParameter.CubeSizeY, NY);
+            writer.SetParameter(StudyParameter.CubeSizeZ, NZ);
+            writer.SetParameter(StudyParameter.VoxelSizeX, 0.4);
+            writer.SetParameter(StudyParameter.VoxelSizeZ, 0.4);
+            Assert.True(writer.WriteHeader());
+            for (int z = 0; z < NZ; z++)
+                Assert.True(writer.WriteFrame(Slice(z)));
+            Assert.True(writer.CloseStudy());
+            // the manager writes every study as type 1 (raw): the driver marks this one reconstructed
+            string path = writer.FileName;
+            object key = "StudyType", type = 4;
+            var driver = new StdImport2.StdImportClass();
+            driver.OpenStudy(ref path);
+            driver.set_Parameter(ref key, ref type);
+            Assert.True(driver.WriteHeader());
+            StudyManager ours = StudyManager.GetStudyManager(WriteVolume("volume.dcm", "None"));
+            StudyManager study = StudyManager.GetStudyManager(path);
+            Assert.Equal(OpenStudyResult.Success, ours.OpenStudy());
+            Assert.Equal(OpenStudyResult.Success, study.OpenStudy());
+            Assert.Equal(NX, study.ImageSizeX);
+
+            // frames come back [x, y] as written; coronal keeps one x (y mirrored), sagittal one y, turned ones alike
+            var turn = new double[] { 0, -1, 0, 1, 0, 0, 0, 0, 1 };
+            for (int z = 1; z <= NZ; z++)
+                Assert.Equal(Slice(z - 1), study.Frame(z, SliceType.Axial, 0, null, false));
+            for (int f = 1; f <= NX; f++)
+                Assert.Equal(ours.Frame(f, SliceType.Coronal, 0, null, false), study.Frame(f, SliceType.Coronal, 0, null, false));
+            for (int f = 1; f <= NY; f++)
+                Assert.Equal(ours.Frame(f, SliceType.Sagittal, 0, null, false), study.Frame(f, SliceType.Sagittal, 0, null, false));
+            foreach (SliceType view in new[] { SliceType.Axial, SliceType.Coronal, SliceType.Sagittal })
+                Assert.Equal(ours.Frame(2, view, 0, turn, false), study.Frame(2, view, 0, turn, false));
+            ours.CloseStudy();
             study.CloseStudy();
         }
     }

@@ -1044,19 +1044,13 @@ namespace DICOMLib
                 retVal = loadFrameExitCode == -1;
                 if (retVal)
                 {
-                    // The driver array is indexed [x, y]. The managed frame is built as [y, x], so
-                    // dimX becomes the column count. Both dimensions are cast to ushort, so sizes
-                    // above 65535 would wrap.
+                    // The driver array is indexed [x, y], as the managed frame is (the viewer and
+                    // the other managers take GetLength(0) as the width). Both dimensions are cast
+                    // to ushort, so sizes above 65535 would wrap.
                     ushort dimX = (ushort)phFrame.GetLength(0);
                     ushort dimY = (ushort)phFrame.GetLength(1);
-                    frame = new ushort[dimY, dimX];
-                    // The source array is pinned for the whole native transpose so its address
-                    // cannot move while the native code reads it. The handle is released right
-                    // after.
-                    GCHandle hDest = GCHandle.Alloc(phFrame, GCHandleType.Pinned);
-                    IntPtr pSrc = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(phFrame, 0);
-                    Quavinia.Common.Declarations.QuaviniaDeclarations.Transpose(pSrc, dimX, dimY, ref frame[0, 0]);
-                    hDest.Free();
+                    frame = new ushort[dimX, dimY];
+                    Buffer.BlockCopy(phFrame, 0, frame, 0, dimX * dimY * sizeof(ushort));
                 }
             }
             return retVal;
@@ -1130,7 +1124,7 @@ namespace DICOMLib
                 switch (view)
                 {
                     case SliceType.Axial:
-                        retVal = new ushort[cubeY, cubeX];
+                        retVal = new ushort[cubeX, cubeY];
                         dstHandle = GCHandle.Alloc(retVal, GCHandleType.Pinned);
                         dstPtr = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(retVal, 0);
                         if (thickness >= 0)
@@ -1149,13 +1143,13 @@ namespace DICOMLib
 
                             // Calculate which stack we are over and tell the overlay code to reslice the dataset with a certain thickness
                             row = frameNumber - (cubeZ + 1) / 2.0f;
-                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(cubePtr, (ushort)cubeX, (ushort)cubeY, (ushort)cubeZ
-                                , pixelSize, dstPtr, (ushort)cubeX, (ushort)cubeY
-                                , row, rotationPtr, 0, 1, 2 /*nDir = 1: coronal, nDir = 2: axial*/, slicesPerImage, sumMethod, attn);
+                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
+                                , pixelSize, dstPtr, (ushort)cubeY, (ushort)cubeX
+                                , row, rotationPtr, 0, 1, 2 /*nDir = 2: axial*/, slicesPerImage, sumMethod, attn);
                         }
                         else
                         {
-                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadFrame3PtrArr(cubePtr, (ushort)cubeX, (ushort)cubeY, (ushort)cubeZ
+                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadFrame3PtrArr(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
                                          , dstPtr, (ushort)frameNumber, 1, slicesPerImage
                                          , sumMethod, attn);
                         }
@@ -1177,14 +1171,14 @@ namespace DICOMLib
                             // and frame 256 give 256 - 256.5 = -0.5.
                             row = frameNumber - (cubeX + 1) / 2.0f;
 
-                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(cubePtr, (ushort)cubeX, (ushort)cubeY, (ushort)cubeZ
+                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
                                 , pixelSize, dstPtr, (ushort)cubeZ, (ushort)cubeY
-                                , row, rotationPtr, 0, 1, 1 /*nDir = 1: coronal, nDir = 2: axial*/, slicesPerImage, sumMethod, attn);
+                                , row, rotationPtr, 0, 1, 0 /*nDir = 0: coronal, one x, nDir = 2: axial*/, slicesPerImage, sumMethod, attn);
                         }
                         else
                         {
-                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadFrame3PtrArr(cubePtr, (ushort)cubeX, (ushort)cubeY, (ushort)cubeZ
-                                         , dstPtr, (ushort)frameNumber, 2, slicesPerImage
+                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadFrame3PtrArr(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
+                                         , dstPtr, (ushort)frameNumber, 3, slicesPerImage
                                          , sumMethod, attn);
                         }
                         break;
@@ -1203,14 +1197,14 @@ namespace DICOMLib
                         {
                             // The sagittal centre offset is taken along Y.
                             row = frameNumber - (cubeY + 1) / 2.0f;
-                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(cubePtr, (ushort)cubeX, (ushort)cubeY, (ushort)cubeZ
+                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
                                 , pixelSize, dstPtr, (ushort)cubeZ, (ushort)cubeX
-                                , row, rotationPtr, 0, 1, 0 /*nDir = 0: sagittal, nDir = 2: axial*/, slicesPerImage, sumMethod, attn);
+                                , row, rotationPtr, 0, 1, 1 /*nDir = 1: sagittal, one y, nDir = 2: axial*/, slicesPerImage, sumMethod, attn);
                         }
                         else
                         {
-                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadFrame3PtrArr(cubePtr, (ushort)cubeX, (ushort)cubeY, (ushort)cubeZ
-                                         , dstPtr, (ushort)frameNumber, 3, slicesPerImage
+                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadFrame3PtrArr(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
+                                         , dstPtr, (ushort)frameNumber, 2, slicesPerImage
                                          , sumMethod, attn);
                         }
                         break;
@@ -1266,12 +1260,11 @@ namespace DICOMLib
             int minVal = 0;
 
             Array data;
-            // The temporary buffer is allocated with swapped dimensions so that a frame of rows ×
-            // columns is handed to the driver as columns × rows.
-            short[,] tmp = new short[frame.GetLength(1), frame.GetLength(0)];
-            for (int y = 0; y < frame.GetLength(0); y++)
-                for (int x = 0; x < frame.GetLength(1); x++)
-                    tmp[x, y] = (frame[y, x] > Int16.MaxValue) ? (short)((int)frame[y, x] - (int)UInt16.MaxValue - 1) : ((short)frame[y, x]);
+            // The frame [x, y] is handed to the driver as the [x, y] array of 16-bit values it takes.
+            short[,] tmp = new short[frame.GetLength(0), frame.GetLength(1)];
+            for (int x = 0; x < frame.GetLength(0); x++)
+                for (int y = 0; y < frame.GetLength(1); y++)
+                    tmp[x, y] = (frame[x, y] > Int16.MaxValue) ? (short)((int)frame[x, y] - (int)UInt16.MaxValue - 1) : ((short)frame[x, y]);
             data = tmp;
 
             // hFrame, maxVal and minVal are passed in as zero. The return values are never
