@@ -72,6 +72,22 @@ namespace Tests.Fetcher
         }
 
         [Fact]
+        public void FailedDownloadIsRetriedOnceTheFileIsThere()
+        {
+            byte[] content = Content(5000);
+            Guid scanner = Guid.NewGuid();
+            StudyInfo ask = new StudyInfo { StudyId = _servers.AddStudy("late.std", content, scanner), Name = "late.std" };
+            string remote = Path.Combine(_servers.Root, "srv", scanner.ToString(), "late.std");
+            File.Move(remote, remote + ".away");
+            Assert.False(_servers.Client.GetStudy(ask).IsAvailable);
+            // A failed download goes back to the queue and is asked for again.
+            Assert.True(FetcherServers.Until(() => _servers.DispatcherCalls(ask.StudyId) > 1, 10));
+            File.Move(remote + ".away", remote);
+            Assert.True(FetcherServers.Until(() => _servers.Client.GetStudy(ask).IsAvailable, 30));
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(_servers.Studies, "late.std")));
+        }
+
+        [Fact]
         public void UnknownStudyStaysUnavailableWithoutSpinningTheQueue()
         {
             StudyInfo unknown = new StudyInfo { StudyId = Guid.NewGuid(), Name = "unknown.std" };

@@ -161,6 +161,9 @@ namespace MelsaTia.StudyViewerService.Model
             catch (Exception ex)
             {
                 Logger.Log.Error(ex);
+                this.SFTPDisconnect();
+                if (this.Error != null)
+                    this.Error(this, ex.Message);
             }
         }
 
