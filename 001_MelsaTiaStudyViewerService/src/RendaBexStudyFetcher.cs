@@ -36,16 +36,15 @@ namespace MelsaTia.StudyViewerService
                 serviceHost.Close();
             }
 
+            // Configuration is read before the host is opened, so the first requests see it set up.
+            initialize();
+
             // Create the ServiceHost.
             serviceHost = new ServiceHost(typeof(StudyInfoService));
 
             // Open the ServiceHostBase to create listeners and start listening for messages.
             serviceHost.Open();
             Logger.Log.InfoFormat("Study viewer service is started at {0}", DateTime.Now);
-
-            // Configuration is read after the host is open, so early requests may see empty paths
-            // and the default thread count.
-            initialize();
 
         }
  
@@ -116,9 +115,10 @@ namespace MelsaTia.StudyViewerService
             }
             catch (Exception ex)
             {
-                // Any failure here is logged and swallowed, so the service keeps running with
-                // whatever values were set before the exception.
+                // Any failure here is logged and rethrown, so the service does not start with
+                // incomplete configuration.
                 Logger.Log.ErrorFormat("Error initializing Configuration " + ex.Message, DateTime.Now);
+                throw;
              
             }
  

@@ -62,8 +62,8 @@ namespace Tests.Fetcher
                 Start("mono-service", "--no-daemon -l:" + Root + "/svc.lock -d:" + svc + " MelsaTia.StudyViewerService.exe", null, null);
 
                 Client = new ChannelFactory<IStudyInfo>(new BasicHttpBinding(), address).CreateChannel();
-                // The service opens its endpoint before it reads its settings; an empty order is answered
-                // once both are done.
+                // The service reads its settings before it opens its endpoint; an empty order is answered
+                // once it listens.
                 Until(() => { try { Client.OrderStudies(new List<MelsaTia.StudyViewerService.Model.StudyInfo>()); return true; } catch (CommunicationException) { return false; } }, 20);
             }
             catch
