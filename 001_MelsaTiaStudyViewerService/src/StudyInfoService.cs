@@ -12,9 +12,8 @@ namespace MelsaTia.StudyViewerService
             // Returns a clone so that the WCF reply does not share the queued object that the
             // download threads keep updating.
             StudyInfo stdInfo = RendaBexStudyFetcher.QueueMng.GetStudy(study).Clone() as StudyInfo;
-            // This result message logs the fields of the request, not the fields of the returned
-            // clone.
-            msg = string.Format("Get study result: StudyId={0}, ScannerId={1}, StudyName={2}, LocalPath={3}", study.StudyId, study.ScannerID, study.Name, study.LocalPath);
+            // This result message logs the fields of the returned clone.
+            msg = string.Format("Get study result: StudyId={0}, ScannerId={1}, StudyName={2}, LocalPath={3}", stdInfo.StudyId, stdInfo.ScannerID, stdInfo.Name, stdInfo.LocalPath);
             Logger.Log.Info(msg);
             return stdInfo;
         }
