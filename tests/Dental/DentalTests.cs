@@ -305,7 +305,7 @@ namespace Tests.Dental
             NCTDisplayData coronal, sagittal;
             // a coronal slice keeps one x and shows the point at its mirrored y, a sagittal one keeps one y
             needed(nerve.RegionID, new FrameDescriptor { View = SliceType.Coronal, FrameNumber = (int)Math.Round(x) }, nerve.ForeColor, out coronal);
-            Assert.Contains(new PointF(ViewerTests.NY - y + 1, z), coronal.NCTPoints);
+            Assert.Contains(new PointF(ViewerTests.NY - y, z), coronal.NCTPoints);
             needed(nerve.RegionID, new FrameDescriptor { View = SliceType.Sagittal, FrameNumber = (int)Math.Round(y) }, nerve.ForeColor, out sagittal);
             Assert.Contains(new PointF(x, z), sagittal.NCTPoints);
             // the tube is mirrored across the coronal picture's width

@@ -89,6 +89,8 @@ namespace Tests.Model
             nct.CrossSectionPointsNeeded += (SliceType view, string id, float distance, out float[,] pts) => pan.GetRegionCrossSectionPoints(out pts, distance, 10f);
             NCTDisplayData cross;
             nct.GetNerveDisplay(nerve.RegionID, new FrameDescriptor { View = SliceType.CrossSection, FrameNumber = 40, RegionID = pan.RegionID }, pan.RegionID, 20, 10f, 20f, Color.Yellow, out cross);
+            // the straight curve's cross-sections are vertical lines: the nerve's points still fall on them
+            Assert.Contains(cross.NCTInterpolatedPoints, p => p.X > -1000);
             mask = cross.NCTMask;
             Assert.Equal(40, mask.GetLength(0));
             Assert.True(Marked(mask) > 0);

@@ -779,8 +779,8 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
                 if (Math.Abs(nctData.FrameDesc.FrameNumber - nX) <= 0.5)
                 {
                     // Y is mirrored to match the sagittal image orientation. For example, with
-                    // dimY 400, volume Y 150 becomes column 251.
-                    nctData.NCTPoints[ii].X = dimY - nY + 1;
+                    // dimY 400, volume Y 150 becomes column 250.
+                    nctData.NCTPoints[ii].X = dimY - nY;
                     nctData.NCTPoints[ii].Y = nN;
                 }
             }
@@ -792,7 +792,7 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
                 float nN = reducedInterpolatedPoints[ii, 2];
                 if (Math.Abs(nctData.FrameDesc.FrameNumber - nX) <= 0.5)
                 {
-                    nctData.NCTInterpolatedPoints[ii].X = dimY - nY + 1;
+                    nctData.NCTInterpolatedPoints[ii].X = dimY - nY;
                     nctData.NCTInterpolatedPoints[ii].Y = nN;
                 }
                 else
@@ -1147,10 +1147,10 @@ namespace Quavinia._3DCT.Viewing.Entity.NerveManagement
         /// </summary>
         private static PointF ProjectPointToLine(PointF line1, PointF line2, PointF point)
         {
-            PointF projPoint = new PointF(0, 0);
-            // A vertical line has no slope in this form, and (0, 0) is returned instead.
+            // A vertical line has no slope in this form, so the foot is taken straight across at
+            // the line's X.
             if (line2.X - line1.X == 0)
-                return projPoint;
+                return new PointF(line1.X, point.Y);
             float m = (line2.Y - line1.Y) / (line2.X - line1.X);
             float b = line1.Y - m * line1.X;
 
