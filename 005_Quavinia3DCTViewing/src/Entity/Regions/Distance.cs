@@ -101,14 +101,18 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
             bt[2] = 1; // lineto
             bt[3] = 1; // lineto	  
 
-            GraphicsPath gP = new GraphicsPath();
-            gP.AddPolygon(Pts);
+            using (GraphicsPath gP = new GraphicsPath())
+            {
+                gP.AddPolygon(Pts);
 
-            System.Drawing.Region rgion = new System.Drawing.Region(gP);
-            if (rgion.IsVisible(pt))
-                return true;
-            else
-                return false;
+                using (System.Drawing.Region rgion = new System.Drawing.Region(gP))
+                {
+                    if (rgion.IsVisible(pt))
+                        return true;
+                    else
+                        return false;
+                }
+            }
         }
 
 
