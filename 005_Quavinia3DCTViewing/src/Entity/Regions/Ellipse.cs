@@ -35,7 +35,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
             if (this.BackColor != Color.Transparent)
             {
                 SolidBrush b = new SolidBrush(BackColor);
-                gr.FillRectangle(b, posRect);
+                gr.FillEllipse(b, posRect);
                 b.Dispose();
             }
 
