@@ -86,9 +86,11 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 		private void DrawRegionText(Graphics gr, Rectangle clientRectangle, Point pan, double zoom)
 		{
 			// The caption font grows with zoom up to 1.4 times, so 10 pt reaches at most 14 pt.
-			// Only the brush is disposed here, so the font object created on each paint is not
-			// released.
-			_textFont = new Font("Arial", (float)(10 * Math.Min(1.4, zoom)));
+			// A new font is made only when the zoom changes its size; the old one is not disposed,
+			// as the caption editor may still hold it (PictureView.DisplayRegionText).
+			float fontSize = (float)(10 * Math.Min(1.4, zoom));
+			if (_textFont.Size != fontSize)
+				_textFont = new Font("Arial", fontSize);
 			SolidBrush textBrush = new SolidBrush(this.ForeColor);
 
 			// This also refreshes _labelPoints, which IsOverLabel uses for hit testing. Hit
@@ -243,12 +245,16 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 			bt[2] = 1; // lineto
 			bt[3] = 1; // lineto	  
 
-			GraphicsPath gP = new GraphicsPath();
-			gP.AddPolygon(Pts);
+			using (GraphicsPath gP = new GraphicsPath())
+			{
+				gP.AddPolygon(Pts);
 
-			System.Drawing.Region rgion = new System.Drawing.Region(gP);
-			if (rgion.IsVisible(pt))
-				return true;
+				using (System.Drawing.Region rgion = new System.Drawing.Region(gP))
+				{
+					if (rgion.IsVisible(pt))
+						return true;
+				}
+			}
 									   
 			// A point that misses the line band may still fall on the caption's hit box.
 			return IsOverLabel(pt);
