@@ -148,11 +148,13 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 						{
 							Pen pen = new Pen(c);
 							gr.DrawEllipse(pen, rect);
+							pen.Dispose();
 						}
 						else
 						{
 							SolidBrush brush = new SolidBrush(c);
 							gr.FillEllipse(brush, rect);
+							brush.Dispose();
 						}
 					}
 				}
@@ -366,10 +368,10 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
                 else if (size == 1)
                     newSize = 1;
                 else
-                    newSize = (int)((size - 1 - nn) / step - 0.5) + 1 + nn;
+                    newSize = (size - nn + step - 1) / step + nn;
 
                 int p = 0;
-                rp = new float[newSize, 2];
+                rp = new float[newSize, 3];
                 // When includeLast is set the last sample is skipped in the loop and written into
                 // the final slot instead.
                 for (int i = 0; i < size - nn; i += step)
@@ -592,7 +594,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 				projection[i] = start;
 			}
 			projection[size - 1] = numberOfInterPoints;
-			_regionProjectionPoints = projection;
+			_regionProjectionPointsAxial = projection;
 		}
 
         public override bool IsOver2DPoint(Point mousePosition, double zoom, out int ptIndex, FrameDescriptor desc)
