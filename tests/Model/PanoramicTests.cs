@@ -105,6 +105,30 @@ namespace Tests.Model
         }
 
         [Fact]
+        public void SettingsReloadUnderADecimalComma()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Panoramic pan = new Panoramic(Arch[0], Arch[4], new FrameDescriptor { View = SliceType.Axial }, RegionsTests.Pixel);
+                pan.CrossSectionCurrent = 12.5f;
+                pan.PanoramicSettings = new PanoramicSettingsDescriptor { ObliqueThickness = 2.5f };
+                var doc = new System.Xml.XmlDocument();
+                var node = doc.CreateElement("Region");
+                pan.WriteToXml(doc, node);
+                Panoramic back = new Panoramic { PixelSize = RegionsTests.Pixel };
+                back.LoadFromXml(node);
+                Assert.Equal(12.5f, back.CrossSectionCurrent);
+                Assert.Equal(2.5f, back.PanoramicSettings.ObliqueThickness);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void ObliqueIsAStraightTwoPointCurveAndTmjGetsTwoLines()
         {
             Regions regions = new Regions();

@@ -462,7 +462,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
                 int l;
                 if (n == 0) l = 0;
                 else if (n == 1) l = 1;
-                else l = ((int)((n - 1 - dif) / step - 0.5) + 1 + dif);
+                else l = (n - dif + step - 1) / step + dif;
                 int j = 0;
                 rp = new Point[l];
                 for (int i = 0; i < n - dif; i += step)
@@ -608,7 +608,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
             _offsetCurvePoints1 = offsetCurvePoints1;
             _offsetCurvePoints2 = offsetCurvePoints2;
             _halfThickness = halfThickness;
-            return true;
+            return ok;
         }
         
         protected override void ReverseRegionPointsIfNecessary()
@@ -794,12 +794,12 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 					node.Attributes.Append(attr);
 	
 	                attr = (XmlAttribute) doc.CreateNode(XmlNodeType.Attribute, "PanoramicCrossSectionCurrent", null);
-	                attr.Value = CrossSectionCurrent.ToString();
+	                attr.Value = CrossSectionCurrent.ToString(Invariant);
 	                node.Attributes.Append(attr);
 	                if (PanoramicSettings != null)
 					{
 						attr = (XmlAttribute) doc.CreateNode(XmlNodeType.Attribute, "ObliqueThickness", null);
-						attr.Value = PanoramicSettings.ObliqueThickness.ToString();
+						attr.Value = PanoramicSettings.ObliqueThickness.ToString(Invariant);
 						node.Attributes.Append(attr);
 	                    attr = (XmlAttribute) doc.CreateNode(XmlNodeType.Attribute, "CrossSectionSelection", null);
 	                    csList = PanoramicSettings.CrossSectionSelection;
@@ -856,25 +856,25 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 								// Pixel steps are converted back to physical units, the inverse of
 								// the division done on load.
 								valorPixelesMilimetros = PanoramicSettings.PanoramicStateDescriptor.csViewState.SliceThicknessStep * PixelSize.Width;
-								attr.Value = valorPixelesMilimetros.ToString();
+								attr.Value = valorPixelesMilimetros.ToString(Invariant);
 								node.Attributes.Append(attr);
 							
 								attr = (XmlAttribute) doc.CreateNode(XmlNodeType.Attribute, "CrossSectionWidth", null);
-								attr.Value = PanoramicSettings.PanoramicStateDescriptor.csViewState.Width.ToString();
+								attr.Value = PanoramicSettings.PanoramicStateDescriptor.csViewState.Width.ToString(Invariant);
 								node.Attributes.Append(attr);
 							
 								attr = (XmlAttribute) doc.CreateNode(XmlNodeType.Attribute, "CrossSectionHeight", null);
-								attr.Value = PanoramicSettings.PanoramicStateDescriptor.csViewState.Height.ToString();
+								attr.Value = PanoramicSettings.PanoramicStateDescriptor.csViewState.Height.ToString(Invariant);
 								node.Attributes.Append(attr);
 							
 								attr = (XmlAttribute) doc.CreateNode(XmlNodeType.Attribute, "CrossSectionStep", null);
 								valorPixelesMilimetros = PanoramicSettings.PanoramicStateDescriptor.csViewState.PitchStep * PixelSize.Width;
-								attr.Value = valorPixelesMilimetros.ToString();
+								attr.Value = valorPixelesMilimetros.ToString(Invariant);
 								node.Attributes.Append(attr);
 							
 								attr = (XmlAttribute) doc.CreateNode(XmlNodeType.Attribute, "CrossSectionPitch", null);
 								valorPixelesMilimetros = PanoramicSettings.PanoramicStateDescriptor.csViewState.Pitch;
-								attr.Value = valorPixelesMilimetros.ToString();
+								attr.Value = valorPixelesMilimetros.ToString(Invariant);
 								node.Attributes.Append(attr);
 							}
 						}	                
