@@ -447,10 +447,12 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions {
           Point[] offsetPoints = new Point[4];
           GetRegOffsetPoints(offsetPoints, tmjPoints);
           byte[] types = { 1, 1, 1, 1 };
-          GraphicsPath gp = new GraphicsPath();
-          gp.AddPolygon(offsetPoints);
-          System.Drawing.Region rg = new System.Drawing.Region(gp);
-          if (rg.IsVisible(pt)) return true;
+          using (GraphicsPath gp = new GraphicsPath()) {
+             gp.AddPolygon(offsetPoints);
+             using (System.Drawing.Region rg = new System.Drawing.Region(gp)) {
+                if (rg.IsVisible(pt)) return true;
+             }
+          }
           return false;
        }
 
