@@ -39,8 +39,11 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
                     texttemp.Height);
             }
             // The font size is 10 times the zoom, capped at 1.4, so it grows only up to 14 points.
-            // For example, zoom 0.5 gives 5 points and zoom 3 gives 14.
-            _textFont = new Font("Arial", (float)(10 * Math.Min(1.4, zoom)));
+            // For example, zoom 0.5 gives 5 points and zoom 3 gives 14. A new font is made only when
+            // the size changes; the old one is not disposed, as the caption editor may still hold it.
+            float fontSize = (float)(10 * Math.Min(1.4, zoom));
+            if (_textFont.Size != fontSize)
+                _textFont = new Font("Arial", fontSize);
             SolidBrush sb = new SolidBrush(ForeColor);
             string textToPrint = Caption;
             PointF p = new PointF(Math.Min(p1.X, p2.X),
