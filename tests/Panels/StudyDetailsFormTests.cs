@@ -67,5 +67,39 @@ namespace Tests.Panels
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void SavingKeepsTheStoredSliceThickness()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "details-" + Guid.NewGuid().ToString("N") + ".qvs");
+            TestStudy.WriteVolume(path, 4, 3, 2, 0.3f, 0.3f, 0.3f, (x, y, z) => 0, StudyParameter.StudyTitle, "Upper jaw");
+            try
+            {
+                var form = new StudyDetailsForm();
+                form.Study = new Study { StudyFolder = Path.GetDirectoryName(path), FileName = Path.GetFileName(path) };
+                form.Patient = new Patient { PatientID = 7, FirstName = "Ada", LastName = "Byron" };
+                form.Manager = StudyManager.GetStudyManager(path);
+                form.XmlDefinition = "<StudyDetails><Group Name='Study' Value='Study'>"
+                    + "<Parameter Name='StudyTitle' Value='Title' Editable='true' />"
+                    + "<Parameter Name='VoxelSizeZ' Value='Slice thickness' Editable='true' /></Group></StudyDetails>";
+                form.Show();
+                Application.DoEvents();
+                DataGridView view = PanelHost.Field<GridViewExtender>(form, "grdData").View;
+                MethodInfo doubleClick = typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic);
+                doubleClick.Invoke(view, new object[] { new DataGridViewCellEventArgs(1, 1) });
+                view.EditingControl.Text = "Lower jaw";
+                Assert.True(view.EndEdit());
+                var question = PanelHost.AnswerNextDialog("btnYes");
+                form.Close();
+                Assert.NotNull(question());
+                StudyManager saved = StudyManager.GetStudyManager(path);
+                Assert.Equal("Lower jaw", saved.GetParameter(StudyParameter.StudyTitle));
+                Assert.Equal(0.3f, Convert.ToSingle(saved.GetParameter(StudyParameter.VoxelSizeZ)), 4);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }

@@ -623,7 +623,7 @@ namespace Quavinia._3DCT.Viewing.UI.Forms
                         {
                             // Patient and file rows are never written back to the header, even
                             // when the XML marks them as editable.
-                            switch (item.GroupID.ToLower())
+                            switch (item.GroupID.TrimStart("0123456789".ToCharArray()).ToLower())
                             {
                                 case "patientdata":
                                     continue;
@@ -639,10 +639,14 @@ namespace Quavinia._3DCT.Viewing.UI.Forms
                                 object newValue = item.Value;
                                 object orgValue = _manager.GetParameter(studyParameter);
 
-                                // Both sides are parsed to float here, so an edited value is
-                                // compared as it was entered, with no halving. They are then
-                                // boxed, and the != below compares the boxed references, not the
-                                // numbers.
+                                // Dates are held in the grid as formatted text, so the stored
+                                // date is formatted the same way before the comparison.
+                                if (orgValue is DateTime)
+                                    orgValue = ViewParams.CurrentDataParser.FormatDateTime((DateTime)orgValue);
+
+                                // Both sides are parsed to float here. The grid holds half of the
+                                // stored value, so the edited value is doubled before it is
+                                // compared and written back.
                                 if (studyParameter == StudyParameter.VoxelSizeZ)
                                 {
                                     float v1 = 0;
@@ -653,14 +657,13 @@ namespace Quavinia._3DCT.Viewing.UI.Forms
                                     if (orgValue != null) 
                                         float.TryParse(orgValue.ToString(), out v2);
                                     
-                                    newValue = v1;
+                                    newValue = v1 * 2;
                                     orgValue = v2;
                                 }
 
-                                // newValue and orgValue are typed as object, so != is a reference
-                                // comparison. Two boxed values or two separate strings with the
-                                // same content still count as different.
-                                if (newValue != orgValue)
+                                // newValue and orgValue are compared as text, so two values with
+                                // the same content count as equal.
+                                if (Convert.ToString(newValue) != Convert.ToString(orgValue))
                                 {
                                     _manager.SetParameter(studyParameter, newValue);
                                     somethingToSave = true;
