@@ -147,7 +147,8 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
 				// The horizontal line spans the full width in vertical-frame units, so the two
 				// frame counts act as image width and height.
 				_rightPoint = GetClient(new PointF(_verticalFrames, _horizontalPosition), clientRectangle, pan, zoom);
-				gr.DrawLine(new Pen(_horizontalColor, delt), _leftPoint, _rightPoint);
+				using (Pen pen = new Pen(_horizontalColor, delt))
+					gr.DrawLine(pen, _leftPoint, _rightPoint);
 
 				if (_showHairlineHeight)
 				{
@@ -188,7 +189,8 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
 			{
 				_topPoint = GetClient(new PointF(_verticalPosition, 0f), clientRectangle, pan, zoom);
 				_bottomPoint = GetClient(new PointF(_verticalPosition, _horizontalFrames), clientRectangle, pan, zoom);
-				gr.DrawLine(new Pen(_verticalColor, delt), _topPoint, _bottomPoint);
+				using (Pen pen = new Pen(_verticalColor, delt))
+					gr.DrawLine(pen, _topPoint, _bottomPoint);
 			}
 		}
 
