@@ -157,7 +157,8 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
                     // that font, not on the Unicode meaning of the character.
                     s = System.Convert.ToString('ü');
                     sz = gr.MeasureString(s, font);
-                    gr.DrawString(s, font, new SolidBrush(Color.Black), new PointF(r.Left + (r.Width - sz.Width) / 2f, r.Top + (r.Height - sz.Height) / 2f));
+                    gr.DrawString(s, font, Brushes.Black, new PointF(r.Left + (r.Width - sz.Width) / 2f, r.Top + (r.Height - sz.Height) / 2f));
+                    font.Dispose();
                 }
 			}
 
@@ -178,9 +179,10 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
 				if (ff == true)
 				{
 					gr.FillRectangle(forecolor, r);
-					brush = new SolidBrush(Color.Black);
+					brush = Brushes.Black;
 				}
 				gr.DrawString("X", font, brush, new PointF(r.Left + (_width - sz.Width) / 2f, r.Top + (_width - sz.Height) / 2f));
+				font.Dispose();
 			}
 
 			sz = gr.MeasureString(infotop, _font);
@@ -217,16 +219,16 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
             {
                 // Black text one pixel down-right of the white text gives a drop shadow readable
                 // on light and dark image areas.
-                gr.DrawString(_infoLeft, _fontInfo, new SolidBrush(Color.Black), 16f, 14f);
-                gr.DrawString(_infoLeft, _fontInfo, new SolidBrush(Color.White), 15f, 15f);
+                gr.DrawString(_infoLeft, _fontInfo, Brushes.Black, 16f, 14f);
+                gr.DrawString(_infoLeft, _fontInfo, Brushes.White, 15f, 15f);
             }
             float left, top;
             if (_infoRight != "")
             {
                 left = STleft;
                 top = STComboRectangle.Top + STComboRectangle.Height;
-                gr.DrawString(_infoRight, _fontInfo, new SolidBrush(Color.Black), left, top);
-                gr.DrawString(_infoRight, _fontInfo, new SolidBrush(Color.White), left - 1f, top + 1f);
+                gr.DrawString(_infoRight, _fontInfo, Brushes.Black, left, top);
+                gr.DrawString(_infoRight, _fontInfo, Brushes.White, left - 1f, top + 1f);
             }
             if (_disclaimer != "")
             {
@@ -235,9 +237,11 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
                 // the disclaimer to be centred.
                 left = (_overlayWidth - sz.Width) / 2f;
                 top = STComboRectangle.Top;
-                gr.DrawString(_disclaimer, _disclaimerFontInfo, new SolidBrush(Color.Black), left, top);
-                gr.DrawString(_disclaimer, _disclaimerFontInfo, new SolidBrush(Color.Red), left - 1f, top + 1f);
+                gr.DrawString(_disclaimer, _disclaimerFontInfo, Brushes.Black, left, top);
+                gr.DrawString(_disclaimer, _disclaimerFontInfo, Brushes.Red, left - 1f, top + 1f);
             }
+            forecolorwithtr.Dispose();
+            forecolor.Dispose();
 		}
 
 		/// <summary>
@@ -257,7 +261,7 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
 		{
 			// The hit box is the marker square grown upward by _borderWidth, matching the area
 			// used in HandleMouseDown.
-			if (GetCustomRectangle(clientRectangle, 0, -_borderWidth, 0, _borderWidth).Contains(pt))
+			if (_showSelection && GetCustomRectangle(clientRectangle, 0, -_borderWidth, 0, _borderWidth).Contains(pt))
 			{
 				mousePos = CursorPosition.OverSelection;
 				return true;
@@ -280,7 +284,7 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
 
 		public bool HandleMouseDown(Rectangle clientRectangle, System.Windows.Forms.MouseEventArgs e)
 		{
-			if ((GetCustomRectangleF(clientRectangle, 0f, -_borderWidth, 0f, _borderWidth).Contains(new PointF(e.X, e.Y))))
+			if (_showSelection && (GetCustomRectangleF(clientRectangle, 0f, -_borderWidth, 0f, _borderWidth).Contains(new PointF(e.X, e.Y))))
 			{
 				if (SelectionClicked != null)
 					SelectionClicked();
