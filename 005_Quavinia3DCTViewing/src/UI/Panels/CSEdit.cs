@@ -283,6 +283,8 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
                 _roundCSThicknessDisplay = value;
                 FillPitch();
                 FillST();
+                SetupSliceThickness();
+                SetupPitch();
             }
             get { return _roundCSThicknessDisplay; }
         }
