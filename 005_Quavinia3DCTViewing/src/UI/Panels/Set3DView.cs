@@ -250,6 +250,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
             }
 
             Region r = new Region(p);
+            p.Dispose();
 
             b.Region = r;
             // Text is cleared so only the image and region show.
