@@ -43,6 +43,24 @@ namespace Tests.Panels
         }
 
         [Fact]
+        public void ToolBarLaysOutItsButtonsBeforeItsFormIsShown()
+        {
+            using (var form = new System.Windows.Forms.Form())
+            {
+                var bar = new ToolBar { Width = 120 };
+                form.Controls.Add(bar);
+                bar.AddTools(new List<Tool> { Tool.Pan, Tool.Distance, Tool.Angle });
+                List<ToggleButton> toggles = bar.Controls.OfType<ToggleButton>().ToList();
+                Assert.Equal(toggles[0].Top, toggles[1].Top);
+                Assert.True(toggles[1].Left > toggles[0].Right);
+                Assert.True(toggles[2].Top > toggles[0].Bottom);
+                bar.SetVisible(new List<Tool> { Tool.Pan, Tool.Angle });
+                Assert.Equal(toggles[0].Top, toggles[2].Top);
+                Assert.Equal(toggles[2].Bottom + bar.TopOffset, bar.Height);
+            }
+        }
+
+        [Fact]
         public void ViewBarReportsTheChosenView()
         {
             var bar = new ViewBar { Width = 300 };

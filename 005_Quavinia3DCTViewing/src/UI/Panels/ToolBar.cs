@@ -50,6 +50,11 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
         private List<Button> _ddButtons = new List<Button>();
 
         /// <summary>
+        /// Tool buttons hidden by the last SetVisible call; layout skips these.
+        /// </summary>
+        private List<ToggleButton> _hiddenButtons = new List<ToggleButton>();
+
+        /// <summary>
         /// This default is overwritten with 34x34 or 43x43 by CreateImageList whenever AddTools
         /// runs.
         /// </summary>
@@ -110,7 +115,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
             for (int i = 0; i < _buttons.Count; i++)
             {
                 // Hidden buttons take no cell, so the visible ones pack together with no gaps.
-                if (!_buttons[i].Visible) continue;
+                if (_hiddenButtons.Contains(_buttons[i])) continue;
                 _buttons[i].Location = new Point(left + (_buttonSize.Width + _distance.Width) * c, top + (_buttonSize.Height + _distance.Height) * r);
 
                 c++;
@@ -142,6 +147,8 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
                     ToggleButton btn = (ToggleButton) ctrl;
                     bool visible = tools.Contains((Tool) btn.Tag);
                     ctrl.Visible = visible;
+                    _hiddenButtons.Remove(btn);
+                    if (!visible) _hiddenButtons.Add(btn);
                 }
                 if (ctrl is Button)
                 {
@@ -316,6 +323,19 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
             // Replaces any earlier set of tools entirely, dropping their buttons and event wiring
             // with them.
             Controls.Clear();
+            foreach (ToggleButton b in _buttons)
+            {
+                ImageList il = b.ImageList;
+                b.Dispose();
+                if (il != null) il.Dispose();
+            }
+            foreach (Button b in _ddButtons)
+            {
+                ImageList il = b.ImageList;
+                b.Dispose();
+                if (il != null) il.Dispose();
+            }
+            _hiddenButtons.Clear();
             _buttons = new List<ToggleButton>();
             _ddButtons.Clear();
             foreach (Tool tool in tools)
