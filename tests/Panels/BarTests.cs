@@ -75,6 +75,11 @@ namespace Tests.Panels
                 Assert.Equal(ViewType.Axial, Assert.Single(changes));
                 Assert.Equal(ViewType.Axial, bar.CurrentView);
                 Assert.Single(bar.Controls.OfType<ToggleButton>(), b => b.Checked);
+
+                // set away and back through the property: still one button checked, the view's
+                bar.CurrentView = ViewType.MPR;
+                bar.CurrentView = ViewType.Axial;
+                Assert.Equal(ViewType.Axial, (ViewType)Assert.Single(bar.Controls.OfType<ToggleButton>(), b => b.Checked).Tag);
             }
         }
     }

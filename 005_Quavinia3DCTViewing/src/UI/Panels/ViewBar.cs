@@ -179,6 +179,13 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
 		{
 			// This drops every child control, not only the toggle buttons, before the list is
 			// rebuilt.
+			foreach (ToggleButton oldBtn in _buttons)
+			{
+				ImageList oldList = oldBtn.ImageList;
+				oldBtn.Dispose();
+				if (oldList != null)
+					oldList.Dispose();
+			}
 			Controls.Clear();
 			_buttons = new List<ToggleButton>();
 			ToggleButton btn;
@@ -296,8 +303,8 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
 					if ((_buttons != null) && (_buttons.Count != 0))
 					{
                         // A new value leaves exactly that button checked; the same value only
-                        // re-checks its button and unchecks nothing. The setter never updates
-                        // _currentView itself.
+                        // re-checks its button and unchecks nothing. The setter then remembers
+                        // the value in _currentView.
                         if (_currentView != value)
                         {
                             ToggleButton btn;
@@ -317,6 +324,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
                                     btn.Checked = true;
                             }
                         }
+                        _currentView = value;
 					}
 				}
 			}
@@ -344,6 +352,10 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
 			{
 				_buttons.Remove(Ctrl);
 				Controls.Remove(Ctrl);
+				ImageList ctrlList = Ctrl.ImageList;
+				Ctrl.Dispose();
+				if (ctrlList != null)
+					ctrlList.Dispose();
 			}
 			this.Refresh();
 		}
