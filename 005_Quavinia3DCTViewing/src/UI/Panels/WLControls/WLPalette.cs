@@ -71,6 +71,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels.WLControls
                 RectangleF rect = new RectangleF(i * localWidth, 0, localWidth, height);
 
                 g.FillRectangle(brush, rect);
+                brush.Dispose();
             }
 
             if (_mouseOver)
@@ -80,6 +81,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels.WLControls
                 // Repainted after the bands so the gold frame lies on top of them; Invalidate in
                 // the mouse handlers keeps the frame in step with _mouseOver.
                 g.DrawRectangle(pen, 0, 0, this.Width, this.Height);
+                pen.Dispose();
             }
         }
 
