@@ -420,10 +420,12 @@ namespace Quavinia._3DCT.Viewing.UI.Panels.WLControls
             // the max slider with the end colour.
             RectangleF rect1 = new RectangleF(0, 0, picSliderMin.Left, this.Height);
             e.Graphics.FillRectangle(brush1, rect1);
+            brush1.Dispose();
 
             brush1 = new SolidBrush(_endColor);
             rect1 = new RectangleF(picSliderMax.Left + picSliderMax.Width, 0, this.Width, this.Height);
             e.Graphics.FillRectangle(brush1, rect1);
+            brush1.Dispose();
 
 
             base.OnPaint(e);
