@@ -114,6 +114,11 @@ namespace Tests.Views
             // the last of the 24 frames is the volume's edge slice, not a blank one
             mpr.SagittalView.FrameNumber = 24;
             Assert.Equal(1000, mpr.SagittalView.Picture.Data[0, 0]);
+
+            // both hairlines dragged at once on the pane of coronal slices mirror y as one alone does
+            Field<Quavinia.Common.Declarations.ControlInt2Delegate>(mpr.SagittalView, "BothHairlinesMoved")(mpr.SagittalView, 3, 5);
+            Assert.Equal(20 - 5 + 1, mpr.CoronalView.FrameNumber);
+            Assert.Equal(3, mpr.AxialView.FrameNumber);
         }
 
         [Fact]

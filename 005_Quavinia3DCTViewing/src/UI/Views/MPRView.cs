@@ -785,7 +785,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     // The Coronal-type view mirrors its vertical hairline the same way as in
                     // view_VerticalHairlinesMoved. With NumFrames = 100 and vert = 1, slice1 is
                     // 100.
-                    slice1 = Math.Max(1, Math.Min(sagittalView.NumFrames - vert + 1, coronalView.NumFrames));
+                    slice1 = Math.Max(1, Math.Min(coronalView.NumFrames - vert + 1, coronalView.NumFrames));
                     if (redoFrames)
                     {
                         axialView.FrameNumber = slice3;
