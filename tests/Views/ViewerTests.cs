@@ -301,6 +301,13 @@ namespace Tests.Views
             PanelHost.Raise(axial, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 0));
             // shown one-based, in HU (stored value less 1000)
             Assert.Equal("X: 8, Y: 6, Value: " + (axial.Picture.Data[7, 5] - 1000), Field<string>(axial, "_lastTooltip"));
+
+            // the host's pixel info reports the value of the pixel under the mouse
+            int[] info = null;
+            view.Info += (vt, x, y, v) => info = new[] { x, y, v };
+            at = Client(axial, 9, 6);
+            PanelHost.Raise(axial, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 0));
+            Assert.Equal(new[] { 9, 6, (int)axial.Picture.Data[9, 6] }, info);
         }
 
         [Fact]

@@ -1231,6 +1231,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				currRegName = dlgName.InputText;
 				region.Name = currRegName;
 			}
+			dlgName.Dispose();
 		}
 
 		private void regionMenuItem_Click(object sender, System.EventArgs e)
@@ -1482,6 +1483,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 					txtRegionTBox.Font = _currentRegion.TextFont;
                     Graphics g = Graphics.FromHwnd(this.Handle);
 					SizeF fsz = g.MeasureString(caption, _currentRegion.TextFont);
+					g.Dispose();
 					// Label boxes are sized to the measured caption plus 20 pixels. Text boxes
 					// cover the region's own span plus 1.5 picture pixels, scaled by zoom and
 					// voxel ratio.
@@ -1588,8 +1590,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 					// is the overlay border plus width. The clip is reset afterwards for the
 					// remaining layers.
 					newRect.Height -= _overlay.Border + _overlay.Width;
-					e.Graphics.Clip = new System.Drawing.Region(newRect);
-					_verticalRuler.Paint(e.Graphics, _drawRec, _viewStateDesc.Pan, _viewStateDesc.Zoom);
+					using (System.Drawing.Region clipRegion = new System.Drawing.Region(newRect))
+					{
+						e.Graphics.Clip = clipRegion;
+						_verticalRuler.Paint(e.Graphics, _drawRec, _viewStateDesc.Pan, _viewStateDesc.Zoom);
+					}
 				}
 				e.Graphics.Clip = _drawRegion;
 				if (_showRotation && _showOverlay) _rotation.Paint(e.Graphics, _drawRec, _viewStateDesc.Pan, _viewStateDesc.Zoom);
@@ -1622,6 +1627,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			p.Width = _borderWidth;
 			// The border is drawn with the fore color, _border pixels inside the drawing area.
 			gr.DrawRectangle(p, _drawRec.Left + _border, _drawRec.Top + _border, _drawRec.Width - 2 * _border, _drawRec.Height - 2 * _border);
+			p.Dispose();
 		}
 		#endregion
 
@@ -1633,6 +1639,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			// that reason scroll_VisibleChanged recalculates sizes.
 			if (scroll.Visible) w = scroll.Width;
 			_drawRec = new Rectangle(0, 0, this.ClientRectangle.Width - w, this.ClientRectangle.Height);
+			_drawRegion.Dispose();
 			_drawRegion = new System.Drawing.Region(_drawRec);
 			_horizontalRuler.ParentHeight = Height;
 			// The horizontal ruler keeps clear of the overlay strip and the border.
@@ -1879,7 +1886,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				PointF real = GetRealFromClient(new Point(e.X, e.Y));
 				int x = (int)real.X;
 				int y = (int)real.Y;
-				int value = _picture.GetPixelValue(x - 1, y - 1);
+				int value = _picture.GetPixelValue(x, y);
 				Info(View, x, y, value);
 			}
 		}
@@ -2220,7 +2227,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			if (this._regions == null)
 				return;
 
-			Point pt = new Point((int)((e.X - _drawRec.X - _viewStateDesc.Pan.X) / _viewStateDesc.Zoom), (int)((e.Y - _drawRec.Y - _viewStateDesc.Pan.Y) / _viewStateDesc.Zoom));
+			PointF ptf = GetRealFromClient(new Point(e.X, e.Y));
+			Point pt = new Point((int)ptf.X, (int)ptf.Y);
 			this._regions.HandleMouseUp(pt, e.Button, this._currentTool);
 			Refresh();
 		}
