@@ -122,6 +122,8 @@ namespace Tests.Dental
         public void PanoramicCurveOpensTheReconstructionAndItsCrossSections()
         {
             StudyView view = Open();
+            // no curve yet: the cross-sections of a panoramic the study doesn't hold are none
+            Assert.Empty(view.GetPicturesList(new FrameDescriptor { View = SliceType.CrossSection, RegionID = "none", FrameNumber = 1 }));
             MPRView mpr = F<MPRView>(view, "mprView");
             PanoramicView pv = DrawPanoramic(view);
             Assert.Equal(ViewType.Panoramic, view.CurrentView);

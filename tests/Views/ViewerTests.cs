@@ -214,6 +214,14 @@ namespace Tests.Views
             Application.DoEvents();
             Assert.Equal(defaultWindow, view.Window);
             Assert.Equal(defaultLevel, view.Level);
+
+            // a change on the coronal grid reaches the sagittal grid
+            view.CurrentView = ViewType.Coronal;
+            Application.DoEvents();
+            ORView coronal = Field<ORView>(view, "coronalView"), sagittal = Field<ORView>(view, "sagittalView");
+            coronal.SetWindowLevel(700, 300);
+            Field<Quavinia.Common.Declarations.BaseDelegate>(coronal, "WindowLevelChanged")();
+            Assert.Equal(new[] { 700, 300 }, new[] { sagittal.ViewStateDesc.Window, sagittal.ViewStateDesc.Level });
         }
 
         private static System.Drawing.Point Client(PictureView pane, int x, int y)

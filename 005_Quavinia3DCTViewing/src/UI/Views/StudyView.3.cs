@@ -51,10 +51,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 case SliceType.CrossSection:
                 case SliceType.CrossSectionOblique:
                     {
-                        // This branch casts without a null check, unlike the vertical cases. The
+                        // A missing region leaves the selection empty, as in the vertical cases. The
                         // region ID must resolve to a Panoramic here.
                         Panoramic pan = (Panoramic)r;
-                        cs = pan.DisplayedCrossSections;
+                        if (pan != null)
+                            cs = pan.DisplayedCrossSections;
                         sTypeOut = desc.View;
 
                         break;
@@ -579,9 +580,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         private void coronalView_WindowLevelChanged()
         {
-            // The coronal view is also set to its own values here, where the sagittal and axial
-            // handlers skip their source view.
-            this.coronalView.SetWindowLevel(this.coronalView.ViewStateDesc.Window, this.coronalView.ViewStateDesc.Level);
+            // Like the sagittal and axial handlers, this skips its source view.
+            this.sagittalView.SetWindowLevel(this.coronalView.ViewStateDesc.Window, this.coronalView.ViewStateDesc.Level);
             this.axialView.SetWindowLevel(this.coronalView.ViewStateDesc.Window, this.coronalView.ViewStateDesc.Level);
             this.mprView.SetWindowLevel(this.coronalView.ViewStateDesc.Window, this.coronalView.ViewStateDesc.Level);
 
