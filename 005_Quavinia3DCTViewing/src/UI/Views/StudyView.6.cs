@@ -299,6 +299,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 regionName = dlg.InputText;
                 region.Name = regionName;
             }
+            dlg.Dispose();
         }
 
 		public void HandleRegionChangeAngleMeasureUnit(Region reg, AngleUnit au)
@@ -778,7 +779,7 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
                         point0 = this.GetClient(new PointF(i, -5), clientRectangle, pan, zoom);
                         point1 = this.GetClient(new PointF(i, (-2)), clientRectangle, pan, zoom);
 
-                        gr.DrawLine(new Pen(_horizontalColor, lineWidth), point0, point1);
+                        using (Pen pen = new Pen(_horizontalColor, lineWidth)) gr.DrawLine(pen, point0, point1);
                     }
                 }
 
@@ -791,7 +792,7 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
                         pointY0 = this.GetClient(new PointF(-5, i), clientRectangle, pan, zoom);
                         pointY1 = this.GetClient(new PointF((-2), i), clientRectangle, pan, zoom);
 
-                        gr.DrawLine(new Pen(_verticalColor, lineWidth), pointY0, pointY1);
+                        using (Pen pen = new Pen(_verticalColor, lineWidth)) gr.DrawLine(pen, pointY0, pointY1);
                     }
                 }
             }
@@ -845,20 +846,19 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
                 {
                     PointF point = this.GetClient(new PointF(bb[i].x, bb[i].y), clientRectangle, pan, zoom);
 
-                    // Zoom exactly 0.6 falls through to the last branch, as does zoom exactly 1.6.
-                    // Below 0.6 the ellipse is offset by a full diameter, so the dot sits up and
-                    // left of the point rather than centred.
+                    // Zoom exactly 1.6 falls through to the last branch.
+                    // Below 0.6 the ellipse is centred on the point.
                     if (zoom < 0.6)
                     {
-                        gr.DrawEllipse(new Pen(Color.Purple, 1), point.X - (float)(thicknessPoints * _voxelSizeRatio.Width * zoom), point.Y - (float)(thicknessPoints * _voxelSizeRatio.Height * zoom), (float)(thicknessPoints * _voxelSizeRatio.Width * zoom), (float)(thicknessPoints * _voxelSizeRatio.Height * zoom));
-                        gr.FillEllipse(Brushes.Red, point.X - (float)(thicknessPoints * _voxelSizeRatio.Width * zoom), point.Y - (float)(thicknessPoints * _voxelSizeRatio.Height * zoom), (float)(thicknessPoints * _voxelSizeRatio.Width * zoom), (float)(thicknessPoints * _voxelSizeRatio.Height * zoom));
+                        using (Pen pen = new Pen(Color.Purple, 1)) gr.DrawEllipse(pen, point.X - (float)(thicknessPoints * _voxelSizeRatio.Width * zoom / 2), point.Y - (float)(thicknessPoints * _voxelSizeRatio.Height * zoom / 2), (float)(thicknessPoints * _voxelSizeRatio.Width * zoom), (float)(thicknessPoints * _voxelSizeRatio.Height * zoom));
+                        gr.FillEllipse(Brushes.Red, point.X - (float)(thicknessPoints * _voxelSizeRatio.Width * zoom / 2), point.Y - (float)(thicknessPoints * _voxelSizeRatio.Height * zoom / 2), (float)(thicknessPoints * _voxelSizeRatio.Width * zoom), (float)(thicknessPoints * _voxelSizeRatio.Height * zoom));
                     }
-                    else if (zoom > 0.6 && zoom < 1.6)
+                    else if (zoom >= 0.6 && zoom < 1.6)
                     {
                         // thicknessPoints / 2 is integer division, so for an odd count such as 5
                         // the offset is 2 while the diameter is 5, leaving the ellipse half a
                         // point off centre.
-                        gr.DrawEllipse(new Pen(Color.Purple, 1), point.X - (float)((thicknessPoints / 2) * _voxelSizeRatio.Width*zoom), point.Y - (float)((thicknessPoints / 2) * _voxelSizeRatio.Height*zoom), (float)(thicknessPoints * _voxelSizeRatio.Width*zoom), (float)(thicknessPoints * _voxelSizeRatio.Height*zoom));
+                        using (Pen pen = new Pen(Color.Purple, 1)) gr.DrawEllipse(pen, point.X - (float)((thicknessPoints / 2) * _voxelSizeRatio.Width*zoom), point.Y - (float)((thicknessPoints / 2) * _voxelSizeRatio.Height*zoom), (float)(thicknessPoints * _voxelSizeRatio.Width*zoom), (float)(thicknessPoints * _voxelSizeRatio.Height*zoom));
                         gr.FillEllipse(Brushes.Red, point.X - (float)((thicknessPoints / 2) * _voxelSizeRatio.Width*zoom), point.Y - (float)((thicknessPoints / 2) * _voxelSizeRatio.Height*zoom), (float)(thicknessPoints * _voxelSizeRatio.Width*zoom), (float)(thicknessPoints * _voxelSizeRatio.Height*zoom));
                     }
                     else
@@ -866,7 +866,7 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
                         // At high zoom the diameter grows to thicknessPoints + 1 while the offset
                         // stays at thicknessPoints / 2. With 4 points that is an offset of 2 and a
                         // diameter of 5.
-                        gr.DrawEllipse(new Pen(Color.Purple, 1), point.X - (float)((thicknessPoints / 2) * _voxelSizeRatio.Width*zoom), point.Y - (float)((thicknessPoints / 2) * _voxelSizeRatio.Height*zoom), (float)((thicknessPoints + 1) * _voxelSizeRatio.Width*zoom), (float)((thicknessPoints + 1) * _voxelSizeRatio.Height*zoom));
+                        using (Pen pen = new Pen(Color.Purple, 1)) gr.DrawEllipse(pen, point.X - (float)((thicknessPoints / 2) * _voxelSizeRatio.Width*zoom), point.Y - (float)((thicknessPoints / 2) * _voxelSizeRatio.Height*zoom), (float)((thicknessPoints + 1) * _voxelSizeRatio.Width*zoom), (float)((thicknessPoints + 1) * _voxelSizeRatio.Height*zoom));
                         gr.FillEllipse(Brushes.Red, point.X - (float)((thicknessPoints / 2) * _voxelSizeRatio.Width*zoom), point.Y - (float)((thicknessPoints / 2) * _voxelSizeRatio.Height*zoom), (float)((thicknessPoints + 1) * _voxelSizeRatio.Width*zoom), (float)((thicknessPoints + 1) * _voxelSizeRatio.Height*zoom));
                     }
                 }
