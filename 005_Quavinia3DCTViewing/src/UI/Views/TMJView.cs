@@ -1732,9 +1732,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                      vertSplitLeft.Width), horSplit.Top);
 
             ctlEditCSRight.Location = new Point(otpViewRight.Left, horSplit.Top + horSplit.Height);
-            // The editor height is read from csViewRight.Height, which the lines below then derive
-            // from the editor height.
-            ctlEditCSRight.Size = new System.Drawing.Size(Width - otpViewRight.Left, csViewRight.Height);
+            // The editor keeps its own height, from which the lines below derive the cross-section
+            // grid heights.
+            ctlEditCSRight.Size = new System.Drawing.Size(Width - otpViewRight.Left, ctlEditCSRight.Height);
 
                         csViewRight.Location = new System.Drawing.Point(otpViewRight.Left,
                             horSplit.Top +  horSplit.Height + ctlEditCSRight.Height);
