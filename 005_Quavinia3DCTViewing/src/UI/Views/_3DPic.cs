@@ -471,7 +471,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			// preview false and resets it. Otherwise a fresh snapshot is started.
 			if (_isSelected)
 			{
-				PictureSelected(_selectingState, false);
+				if (PictureSelected != null)
+					PictureSelected(_selectingState, false);
 				IsSelected = false;
 			}
 			else
@@ -647,11 +648,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 			if (res != 0)
 			{
-				// Estimates memory in MB: a term from maxTextureSize plus x/1024 * (y/1024) * z *
-				// 2; for 1024x1024x300 the volume term is 1*1*300*2 = 600. The advanced value 4 is
+				// Estimates memory in MB: a term from maxTextureSize plus x * y * z * 2 bytes in
+				// MB; for 1024x1024x300 the volume term is 600. The advanced value 4 is
 				// used only if free virtual memory is larger than the estimate, otherwise 0.
 				int cubeSize = properties.maxTextureSize / 1024 / 1024 * 15 / 8;
-				int needed = cubeSize + x / 1024 * (y / 1024) * z * 2;
+				int needed = cubeSize + (int)((long)x * y * z * 2 / 1024 / 1024);
 
 				int cubeMemory = Convert.ToInt32(Quavinia.Common.Data.MemoryManager.GetAvailableVirtualMemory() / 1024 / 1024);
 
@@ -929,22 +930,28 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 		private void DrawPreset(Graphics gr, Size size)
 		{
-			Font f = new Font("Tahoma", 9, FontStyle.Bold);
+			using (Font f = new Font("Tahoma", 9, FontStyle.Bold))
+			using (SolidBrush textBrush = new SolidBrush(_foreColor))
+			{
 			SizeF presetSize = gr.MeasureString(_paletteName, f);
 			// The palette name is left-aligned and centred vertically in the combo box area.
-			gr.DrawString(_paletteName, f, new SolidBrush(_foreColor),
+			gr.DrawString(_paletteName, f, textBrush,
 				new PointF(0, (size.Height - presetSize.Height) / 2));
+			}
 		}
 
 		private void DrawPresetLabel(Graphics gr, Size size)
 		{
 			string presetLabel = "Pal:";
-			Font f = new Font("Tahoma", 9, FontStyle.Bold);
+			using (Font f = new Font("Tahoma", 9, FontStyle.Bold))
+			using (SolidBrush textBrush = new SolidBrush(_foreColor))
+			{
 			SizeF presetSize = gr.MeasureString(presetLabel, f);
 			// The label is right-aligned inside its 40-pixel box, so it ends next to the palette
 			// name.
-			gr.DrawString(presetLabel, f, new SolidBrush(_foreColor),
+			gr.DrawString(presetLabel, f, textBrush,
 				new PointF(size.Width - presetSize.Width, (size.Height - presetSize.Height) / 2));
+			}
 		}
 
 		public bool IsSelected
@@ -978,11 +985,14 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				RectangleF rect = new RectangleF(0, 0, _selectionWidth, _selectionWidth);
 				gr.FillRectangle(brush, rect);
 
-				Font f = new Font("Wingdings", 8, FontStyle.Bold, GraphicsUnit.Point, 1);
+				using (Font f = new Font("Wingdings", 8, FontStyle.Bold, GraphicsUnit.Point, 1))
+				using (SolidBrush glyphBrush = new SolidBrush(Color.Black))
+				{
 				string str = Convert.ToString('\u00FC');
 				SizeF strSize = gr.MeasureString(str, f);
-				gr.DrawString(str, f, new SolidBrush(Color.Black),
+				gr.DrawString(str, f, glyphBrush,
 					new PointF(rect.Left + (rect.Width - strSize.Width) / 2, rect.Top + (rect.Height - strSize.Height) / 2));
+				}
                 
 			}
 			else
@@ -994,6 +1004,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 				gr.FillPolygon(brush, pts);
 			}
+			brush.Dispose();
 		}
 
 		private void IgnoreMouse(bool ignore)
@@ -1155,6 +1166,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				if (_loadState == LoadingState.Downsampling || _loadState == LoadingState.None)
 				{
 					Wait(LoadingState.Downsampling);
+					// Loading may have run to its end while waiting; then there is nothing to stop.
+					if (_loadState != LoadingState.Downsampling)
+						return;
 					_loadState = LoadingState.StoppingDownsampling;
 					Declarations3D.glvBreakDatasetCreation(_datasetID);
 					Wait(LoadingState.DownsamplingStopped);
@@ -1212,9 +1226,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				uint returnValue = 1;
 				while (returnValue != 0)
 				{
-					// The event is set on any pass where _loadState differs from the requested
-					// state.
-					if (state != _loadState)
+					// The event is set on any pass where _loadState has reached the requested
+					// state or passed it, as one pass can handle several engine messages.
+					if (_loadState >= state)
 					{
 						WindowsDeclarations.SetEvent(newEvent);
 					}
