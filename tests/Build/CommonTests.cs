@@ -128,6 +128,7 @@ namespace Tests.Build
         public void TraceFormShowsTracedText()
         {
             TraceForm.AddTrace("opens the window");
+            TraceForm.AddTrace("right after opening");
             Form form = null;
             for (int i = 0; i < 200 && form == null; i++)
             {
@@ -140,8 +141,8 @@ namespace Tests.Build
             {
                 TraceForm.AddTrace("first line");
                 TraceForm.AddTrace("second line");
-                Assert.Equal(new object[] { "first line", "second line" }, list.Items.Cast<object>().ToArray());
-                Assert.Equal(1, (int)form.Invoke((Func<int>)(() => list.SelectedIndex)));
+                Assert.Equal(new object[] { "right after opening", "first line", "second line" }, list.Items.Cast<object>().ToArray());
+                Assert.Equal(2, (int)form.Invoke((Func<int>)(() => list.SelectedIndex)));
             }
             finally { form.Invoke((Action)form.Close); }
         }

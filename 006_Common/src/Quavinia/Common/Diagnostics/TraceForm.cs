@@ -17,6 +17,7 @@ namespace Quavinia.Common.Diagnostics
         // WM_APP + 1: Mono's Windows Forms uses WM_USER + 1 itself (mouse enter), so that id never reaches DefWndProc there.
         private static int _textMessage = 0x8000 + 1;
         private static string _currentMessage = "";
+        private static readonly object _messageLock = new object();
 
         public TraceForm()
         {
@@ -52,6 +53,7 @@ namespace Quavinia.Common.Diagnostics
             
             _currentForm.Dispose();
             _currentForm = null;
+            _currentHandle = IntPtr.Zero;
             formThread = null;
         }
 
@@ -71,13 +73,20 @@ namespace Quavinia.Common.Diagnostics
             }
             else
             {
-                if (formThread.IsBusy != true)
+                System.ComponentModel.BackgroundWorker worker = formThread;
+                if (worker.IsBusy != true)
                     return;
 
-                _currentMessage = text;
+                lock (_messageLock)
+                {
+                    // Waits until the window has its handle, or until it has closed.
+                    System.Threading.SpinWait.SpinUntil(() => _currentHandle != IntPtr.Zero || formThread != worker || !worker.IsBusy);
 
-                // Bounce message off message queue to avoid logging issues.
-                Declarations.WindowsDeclarations.SendMessage(_currentHandle, _textMessage, IntPtr.Zero, IntPtr.Zero);
+                    _currentMessage = text;
+
+                    // Bounce message off message queue to avoid logging issues.
+                    Declarations.WindowsDeclarations.SendMessage(_currentHandle, _textMessage, IntPtr.Zero, IntPtr.Zero);
+                }
             }
         }
 
