@@ -42,7 +42,8 @@ namespace Tests.Build
             Assert.Equal(0d, dp.GetDouble("abc"));
             Assert.Null(dp.GetNullableDate("not a date"));
             Assert.False(dp.IsValidEntry("abc", TypeCode.Double));
-            Assert.False(dp.IsValidEntry("3000000000", TypeCode.Int64));
+            Assert.True(dp.IsValidEntry("3000000000", TypeCode.Int64));
+            Assert.False(dp.IsValidEntry("40000", TypeCode.Int16));
             Assert.True(dp.IsValidEntry("anything", TypeCode.String));
             Assert.Equal("1/1/1753 12:00 AM", dp.FormatDateTimeForDatabase(new DateTime(1200, 1, 1), false));
             Assert.Equal("1/1/1200 12:00 AM", dp.FormatDateTimeForDatabase(new DateTime(1200, 1, 1), true));

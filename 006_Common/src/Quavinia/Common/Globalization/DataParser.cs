@@ -317,12 +317,18 @@ namespace Quavinia.Common.Globalization
                     float f;
                     outVal =  System.Single.TryParse(entry, NumberStyles.Any, _numberFormat, out f);
                     break;
+                // Each integer code is checked against its own range.
                 case TypeCode.Int16:
-                // All three integer codes are checked against the Int32 range.
+                    Int16 s;
+                    outVal = System.Int16.TryParse(entry, out s);
+                    break;
                 case TypeCode.Int32:
-                case TypeCode.Int64:
                     Int32 i;
                     outVal = System.Int32.TryParse(entry, out i);
+                    break;
+                case TypeCode.Int64:
+                    Int64 l;
+                    outVal = System.Int64.TryParse(entry, out l);
                     break;
             }
 
