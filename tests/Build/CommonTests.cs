@@ -88,7 +88,7 @@ namespace Tests.Build
             Assert.Null(s.GetNodesArray("Nothing", "Name", TypeCode.String, ""));
 
             Assert.True(s.SetNodesArray("List", "Item", new object[,,] { { { "N", 1 }, { "W", 0.5 } }, { { "N", 2 }, { "W", 1.5 } } }));
-            Assert.Equal(new object[,] { { "2", 1.5 } }, s.GetNodesArray("List/Item[@N='2']", "N", TypeCode.Int32, 0, "W", TypeCode.Double, 0.0));
+            Assert.Equal(new object[,] { { 2, 1.5 } }, s.GetNodesArray("List/Item[@N='2']", "N", TypeCode.Int32, 0, "W", TypeCode.Double, 0.0));
 
             s.DeleteNode("Group");
             Assert.Equal("B", s.GetCustomValue("//Group", "Name"));

@@ -161,10 +161,16 @@ namespace Quavinia.Common.XML
 
                 XmlWriter writer = XmlWriter.Create(_documentPath, xmlSettings);
 
-                _settingsDoc.Save(writer);
-                // Close flushes the buffered output and releases the file; until then the file may
-                // be incomplete.
-                writer.Close();
+                try
+                {
+                    _settingsDoc.Save(writer);
+                }
+                finally
+                {
+                    // Close flushes the buffered output and releases the file; until then the file may
+                    // be incomplete.
+                    writer.Close();
+                }
                 return true;
             }
             return true;
@@ -441,8 +447,14 @@ namespace Quavinia.Common.XML
                         outVal = (inValue.ToLower() == "true");
                         break;
                     case TypeCode.Byte:
+                        outVal = Convert.ToByte(inValue, System.Globalization.CultureInfo.InvariantCulture);
+                        break;
                     case TypeCode.Int16:
+                        outVal = Convert.ToInt16(inValue, System.Globalization.CultureInfo.InvariantCulture);
+                        break;
                     case TypeCode.Int32:
+                        outVal = Convert.ToInt32(inValue, System.Globalization.CultureInfo.InvariantCulture);
+                        break;
                     case TypeCode.String:
                         outVal = inValue;
                         break;
