@@ -104,6 +104,7 @@ namespace Tests.Build
             Assert.Equal(12.5, XML.GetParamValue(root, "Size", TypeCode.Double));
             Assert.Equal(true, XML.GetParamValue(root, "On", TypeCode.Boolean));
             Assert.Equal(0, XML.GetParamValue(root, "Bad", TypeCode.Int32));
+            Assert.Equal((short)0, (short)XML.GetParamValue(root, "Bad", TypeCode.Int16));
             Assert.Equal(7, XML.GetParamValue(root, "Missing", TypeCode.Int32, 7));
             Assert.Equal("", XML.SafeAttributeValue(null, "Value"));
             Assert.Null(XML.SafeElementNode(root, "[[bad"));

@@ -149,7 +149,7 @@ namespace Quavinia.Common.XML
                         }
                         else
                         {
-                            output = 0; 
+                            output = (short)0; 
                         }
                         break;
                     case TypeCode.Int32:
