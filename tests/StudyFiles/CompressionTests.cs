@@ -64,6 +64,29 @@ namespace Tests.StudyFiles
             Array.Resize(ref rle, rle.Length - 1);
             back = new ushort[7, 45];
             Assert.Equal(0, Compression.UncompressFrame(rle, ref back, CompressionMethod.RLE, 0));
+
+            byte[] jpeg;
+            Compression.CompressFrame(frame, out jpeg, CompressionMethod.JPEG13Bit, 20);
+            Array.Resize(ref jpeg, jpeg.Length - 2);
+            back = new ushort[7, 45];
+            Assert.Equal(0, Compression.UncompressFrame(jpeg, ref back, CompressionMethod.JPEG13Bit, 20));
+        }
+
+        [Fact]
+        public void RleFramesCompressedAtOnceComeBackWhole()
+        {
+            System.Threading.Tasks.Parallel.For(0, 400, n =>
+            {
+                var frame = new ushort[64, 64];
+                for (int i = 0; i < 64; i++)
+                    for (int j = 0; j < 64; j++)
+                        frame[i, j] = (ushort)(n * 7 + i * (n % 5) + j);
+                byte[] rle;
+                Compression.CompressFrame(frame, out rle, CompressionMethod.RLE, 0);
+                var back = new ushort[64, 64];
+                Assert.Equal(frame.Length * 2, Compression.UncompressFrame(rle, ref back, CompressionMethod.RLE, 0));
+                Assert.Equal(frame, back);
+            });
         }
     }
 }

@@ -247,9 +247,13 @@ namespace DICOMLib
 
             compressedFrame = new byte[buffSize];
 
-            // The return code is not checked. compLen is trusted as the number of valid bytes in
-            // the buffer.
+            // A zero return code means failure, and compLen must lie within the buffer.
             Int32 ret = XCJ12bCompressImage(ref frame[0, 0], imagW, imagH, quality, ref compressedFrame[0], buffSize, out compLen, scaler);
+            if (ret == 0 || compLen <= 0 || compLen > buffSize)
+            {
+                compressedFrame = new byte[0];
+                return 0;
+            }
 
             // Copying to an exact-length array keeps the padding of the oversized work buffer out
             // of the result.
@@ -292,6 +296,7 @@ namespace DICOMLib
             Int32 compLen = compressedFrame.Length;
 
             Int16 ret = XCJ12bDecompressImage(ref compressedFrame[0], compLen, ref frame[0, 0], ref imagW, ref imagH, scaler);
+            if (ret == 0) return 0;
 
             // This returns the compressed input length, not the number of decoded bytes.
             return compLen;
@@ -407,8 +412,10 @@ namespace DICOMLib
                 Xs = Convert.ToInt16(imageX),
                 Ys = Convert.ToInt16(imageY)
             };
-            // The shared static scratch buffer of 2000000 bytes is used without locking, so
-            // concurrent RLE compression calls would overwrite each other's output.
+            // The shared static scratch buffer of 2000000 bytes is locked for the whole call, so
+            // concurrent RLE compression calls cannot overwrite each other's output.
+            lock (CompressedFrameTmp)
+            {
             Int32 res = RLECompress(ref frame[0, 0], ref CompressedFrameTmp[0], ref header);
             // A nonpositive return or size from the native encoder counts as failure.
             if (res <= 0 || header.Size <= 0) return 0;
@@ -427,6 +434,7 @@ namespace DICOMLib
             Buffer.BlockCopy(CompressedFrameTmp,    16, compressedFrame, 16, header.Size);
 
             return header.Size + 16;
+            }
         }
 
 
