@@ -292,6 +292,8 @@ namespace Tests.StudyFiles
             Assert.Equal(new ushort[,] { { 7, 8 }, { 9, 10 }, { 11, 12 } }, study.Frame(2, SliceType.Frame, 0, null, false));
             Assert.False(study.LoadFrameFromFile(3, out frame));
             study.CloseStudy();
+            // a header the driver can't write is reported
+            Assert.False(new GaldarelStudyManager { FileName = "" }.WriteHeader());
         }
 
         [Fact]
@@ -319,6 +321,12 @@ namespace Tests.StudyFiles
             Assert.Equal(OpenStudyResult.Success, ours.OpenStudy());
             Assert.Equal(OpenStudyResult.Success, study.OpenStudy());
             Assert.Equal(NX, study.ImageSizeX);
+            // a panoramic image before any other frame: the slices are pinned from the open on
+            LoadFrameStatus s1, s2;
+            float[,] curve = { { 0, 0 }, { 1, 1 } };
+            Assert.Equal(ours.PanoramicFrame(curve, null, null, 0, 0, NZ, null, true, false, out s1),
+                study.PanoramicFrame(curve, null, null, 0, 0, NZ, null, true, false, out s2));
+            Assert.Equal(LoadFrameStatus.OK, s2);
 
             // frames come back [x, y] as written; coronal keeps one x (y mirrored), sagittal one y, turned ones alike
             var turn = new double[] { 0, -1, 0, 1, 0, 0, 0, 0, 1 };
@@ -332,6 +340,13 @@ namespace Tests.StudyFiles
                 Assert.Equal(ours.Frame(2, view, 0, turn, false), study.Frame(2, view, 0, turn, false));
             ours.CloseStudy();
             study.CloseStudy();
+
+            // an open cancelled before its first slice gives no frame
+            StudyManager cancelled = StudyManager.GetStudyManager(path);
+            cancelled.IsCanceled += (ref bool cancel) => cancel = true;
+            cancelled.OpenStudy();
+            Assert.Null(cancelled.Frame(1, SliceType.Axial, 0, null, false));
+            cancelled.CloseStudy();
         }
     }
 }

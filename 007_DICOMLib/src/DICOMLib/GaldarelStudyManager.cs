@@ -11,6 +11,7 @@ namespace DICOMLib
     public class GaldarelStudyManager : StudyManager
     {
         private IStdImport.IStdImportDriver _driver;
+        private GCHandle[] _cubeHandles;
         private AccessMode _accessMode;
 
         /// <summary>
@@ -784,9 +785,10 @@ namespace DICOMLib
             }
             catch (System.Exception e)
             {
-                // Write failures are logged and swallowed. The caller gets no indication that a
-                // value was not stored.
+                // Write failures are logged and passed on to the caller, so a value that was not
+                // stored is reported.
                 Console.WriteLine("ERROR READING PARAMETER " + param);
+                throw;
             }
 
             return;
@@ -940,6 +942,17 @@ namespace DICOMLib
 
                     }
                     retVal = OpenStudyResult.Success;
+                    // The slices and their pointer table stay pinned until CloseStudy, as the native
+                    // reslicing of Frame and PanoramicFrame is handed their addresses.
+                    _cubeHandles = new GCHandle[_numberOfImages + 1];
+                    _cubePtrs = new IntPtr[_numberOfImages];
+                    for (int i = 0; i < _numberOfImages; i++)
+                    {
+                        if (_cube[i] == null) continue;
+                        _cubeHandles[i] = GCHandle.Alloc(_cube[i], GCHandleType.Pinned);
+                        _cubePtrs[i] = Marshal.UnsafeAddrOfPinnedArrayElement(_cube[i], 0);
+                    }
+                    _cubeHandles[_numberOfImages] = GCHandle.Alloc(_cubePtrs, GCHandleType.Pinned);
                 }
                 catch (System.Exception e)
                 {
@@ -1091,8 +1104,12 @@ namespace DICOMLib
             int cubeY = (int)GetParameter(StudyParameter.CubeSizeY);
             int cubeZ = (int)GetParameter(StudyParameter.CubeSizeZ);
 
+            GCHandle dstHandle = new GCHandle();
+            GCHandle rotationHandle = new GCHandle();
             try
             {
+                // A cube that is not (fully) loaded, e.g. after a cancelled open, gives no frame.
+                if (_cube == null || Array.IndexOf(_cube, null) >= 0) return null;
                 int sumMethod = GetSumMethod(isMip);
                 float attn = CalcAttn(sumMethod);
 
@@ -1107,9 +1124,7 @@ namespace DICOMLib
                 }
                 IntPtr cubePtr = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(_cubePtrs, 0);
 
-                GCHandle dstHandle = new GCHandle();
                 IntPtr dstPtr;
-                GCHandle rotationHandle = new GCHandle();
                 IntPtr rotationPtr = IntPtr.Zero;
                 if (HasRotation(rotation))
                 {
@@ -1219,6 +1234,14 @@ namespace DICOMLib
             }
             catch (Exception)
             {
+                // A failed reslice is logged and gives null, which callers take as no frame.
+                Console.WriteLine("ERROR RESLICING FRAME " + frameNumber);
+                retVal = null;
+            }
+            finally
+            {
+                if (dstHandle.IsAllocated) dstHandle.Free();
+                if (rotationHandle.IsAllocated) rotationHandle.Free();
             }
 
             return retVal;
@@ -1234,6 +1257,11 @@ namespace DICOMLib
             // _driver is cleared even when the driver's close fails. Every driver call after this
             // needs a new driver, for example through IsValid.
             _driver = null;
+            if (_cubeHandles != null)
+                foreach (GCHandle handle in _cubeHandles)
+                    if (handle.IsAllocated) handle.Free();
+            _cubeHandles = null;
+            _cubePtrs = null;
 
             return base.CloseStudy();
         }
@@ -1244,13 +1272,13 @@ namespace DICOMLib
             bool opened = false;
 
             // The study is opened with the current file name before FileName is set, and the
-            // header is then written by the driver. True is returned whatever WriteHeader reports.
+            // header is then written by the driver. The result of WriteHeader is returned.
             if (!opened)
                 _driver.OpenStudy(ref _fileName);
 
             _driver.FileName = _fileName;
             opened = _driver.WriteHeader();
-            return true;
+            return opened;
         }
 
         public override bool WriteFrame(ushort[,] frame)
