@@ -73,6 +73,15 @@ namespace Tests.StudyFiles
         }
 
         [Fact]
+        public void EncapsulatedPixelDataHoldsOnlyTheFragmentBytes()
+        {
+            byte[] data = { 0xFE, 0xFF, 0x00, 0xE0, 4, 0, 0, 0, 1, 2, 3, 4, 0xFE, 0xFF, 0x00, 0xE0, 2, 0, 0, 0, 5, 6 };
+            var image = new Image(true);
+            Assert.True(image.LoadFromArray(data, 0, data.Length));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, image.Value);
+        }
+
+        [Fact]
         public void RleFramesCompressedAtOnceComeBackWhole()
         {
             System.Threading.Tasks.Parallel.For(0, 400, n =>

@@ -62,7 +62,7 @@ namespace DICOMLib
 
 		/// <summary>
 		/// The getter joins every fragment's Length bytes, in list order, into one buffer sized by
-		/// TotalLength. The setter replaces all fragments with a single fragment holding the given
+		/// the sum of those Lengths. The setter replaces all fragments with a single fragment holding the given
 		/// bytes.
 		/// </summary>
 		public byte[] Value
@@ -72,9 +72,11 @@ namespace DICOMLib
                 if (_refreshValue)
                 {
                     int length = 0;
-                    // The buffer is sized from TotalLength, while each copy below advances by the
-                    // fragment's Length.
-                    _valueProvided = new byte[TotalLength];
+                    // The buffer is sized from the sum of fragment Lengths, matching how each copy
+                    // below advances by the fragment's Length.
+                    int size = 0;
+                    for (int i = 0; i < _fragments.Count; i++) size += _fragments[i].Length;
+                    _valueProvided = new byte[size];
 
                     for (int i = 0; i < _fragments.Count; i++)
                     {
@@ -208,7 +210,7 @@ namespace DICOMLib
                         return false;
                     }
 
-                    if( itemLength <= 0 )
+                    if( itemLength <= 0 && System.Diagnostics.Debugger.IsAttached )
                         System.Diagnostics.Debugger.Break();
 
                     totalReadBytes += 8 + itemLength;
