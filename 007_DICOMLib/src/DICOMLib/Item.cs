@@ -351,6 +351,7 @@ namespace DICOMLib
 					// length and save use the value instead of the groups.
 					Value = new byte[lngEndByte - lngStartByte + 1];
 					Buffer.BlockCopy(rabytArray, lngStartByte, Value, 0, lngEndByte - lngStartByte + 1);
+					blnResult = true;
 				}
 			}
 			// A zero-length item leaves the result false, so an empty item fails to load.
