@@ -58,6 +58,7 @@ namespace Tests.StudyFiles
             writer.SetParameter(StudyParameter.FrameSizeX, 6);
             writer.SetParameter(StudyParameter.FrameSizeY, 3);
             writer.SetParameter(StudyParameter.PixelSizeX, 0.125);
+            writer.SetParameter(StudyParameter.StudyDescription, "Lower arch");
             var bad = new byte[frames];
             bad[1] = 1;
             writer.SetParameter(StudyParameter.BadFrames, bad);
@@ -175,6 +176,7 @@ namespace Tests.StudyFiles
                 StudyManager study = StudyManager.GetStudyManager(WriteRaw("raw-" + compression, compression, 3, coefficients));
                 Assert.Equal(3, study.NumFrames);
                 Assert.Equal(0.125, study.GetParameter(StudyParameter.PixelSizeX));
+                Assert.Equal("Lower arch", study.GetParameter(StudyParameter.StudyDescription));
                 Assert.Equal(new byte[] { 0, 1, 0 }, study.GetParameter(StudyParameter.BadFrames));
                 for (int n = 1; n <= 3; n++)
                 {

@@ -586,7 +586,7 @@ namespace DICOMLib
                     value = _dicomStationName;
                     break;
                 case StudyParameter.StudyDescription:
-                    value = null;
+                    value = _dicomStudyDescription;
                     break;
                 case StudyParameter.OtherPatientsID:
                     value = _dicomOtherPatientIDs;
@@ -1459,7 +1459,7 @@ namespace DICOMLib
                 if (BitConverter.ToInt32(tmp, 0) != unchecked((int)0xE000FFFE)) return result;
                 int num = BitConverter.ToInt32(tmp, 4);
                 if (num < 0) return result;
-                FireGetExternalData(frameOffs + 8, num, out frame);
+                if (!FireGetExternalData(frameOffs + 8, num, out frame) || frame == null || frame.Length < num) return result;
             }
             else
             {
