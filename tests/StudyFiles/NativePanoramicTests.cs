@@ -49,6 +49,15 @@ namespace Tests.StudyFiles
             for (int i = 0; i < 4; i++)
                 for (int h = 0; h < 3; h++)
                     Assert.Equal(Voxel(Curve[i, 0], Curve[i, 1], 1 + h), image[i, h]);
+
+            // arguments it can't cut from give their status and no image
+            Assert.Null(_study.PanoramicFrame(null, null, null, 0, 1, 3, null, true, false, out status));
+            Assert.Equal(LoadFrameStatus.PanoramicPointsNull, status);
+            Assert.Null(_study.PanoramicFrame(Curve, null, null, 0, 1, -1, null, true, false, out status));
+            Assert.Equal(LoadFrameStatus.InvalidPictureHeight, status);
+            double[] identity = { 1, 0, 0, 0, 1, 0, 0, 0, 1 };
+            Assert.Null(_study.PanoramicFrame(Curve, Shift(Curve, -1f), Shift(Curve, 1f), 1.5f, -1, 3, identity, false, false, out status));
+            Assert.Equal(LoadFrameStatus.InvalidTopMargin, status);
         }
 
         [Fact]

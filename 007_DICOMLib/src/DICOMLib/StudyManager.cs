@@ -672,6 +672,8 @@ namespace DICOMLib
                     }
                 }
 
+                if (loadResult == LoadFrameStatus.None)
+                {
                 // Address of the pointer array element at offset. This is only valid while
                 // _cubePtrs stays pinned.
                 IntPtr srcData = Marshal.UnsafeAddrOfPinnedArrayElement(_cubePtrs, offset);
@@ -684,11 +686,15 @@ namespace DICOMLib
                 IntPtr sliceData = Marshal.UnsafeAddrOfPinnedArrayElement(frame, 0);
 
                 Int32 result = 0;
+                try
+                {
                 // With zero thickness, the panoramic curve itself is passed as both curve
                 // arguments.
                 if (sliceThickness == 0)
                 {
                     GCHandle panoramicPointsPtr = GCHandle.Alloc(panoramicPoints, GCHandleType.Pinned);
+                    try
+                    {
                     IntPtr panorPoints = Marshal.UnsafeAddrOfPinnedArrayElement(panoramicPoints, 0);
                     // The original-orientation routine takes no matrix. The other branch pins
                     // rotationMatrix and passes the full depth sz, the explicit top margin and the
@@ -704,6 +710,8 @@ namespace DICOMLib
                     else
                     {
                         GCHandle transformationMatrixPtr = GCHandle.Alloc(rotationMatrix, GCHandleType.Pinned);
+                        try
+                        {
                         IntPtr transfMatrix = Marshal.UnsafeAddrOfPinnedArrayElement(rotationMatrix, 0);
                         result = QuaviniaDeclarations.LoadPanoramicSlice4(srcData, sy, sx, sz,
                                                                         panorPoints, panorPoints, pointsNumber,
@@ -714,9 +722,17 @@ namespace DICOMLib
                                                                         sumMethod, attenuation);
                         // Freed right after the native call returns. Each Alloc in this method is
                         // matched by one Free, so arrays are not left pinned in the managed heap.
+                        }
+                        finally
+                        {
                         transformationMatrixPtr.Free();
+                        }
                     }
+                    }
+                    finally
+                    {
                     panoramicPointsPtr.Free();
+                    }
                 }
                 else
                 {
@@ -735,8 +751,12 @@ namespace DICOMLib
                     if (loadResult != LoadFrameStatus.CurveOffsetPointNull)
                     {
                         GCHandle offsetPoints1 = GCHandle.Alloc(offsetCurvePoints1, GCHandleType.Pinned);
+                        try
+                        {
                         IntPtr offsetPts1 = Marshal.UnsafeAddrOfPinnedArrayElement(offsetCurvePoints1, 0);
                         GCHandle offsetPoints2 = GCHandle.Alloc(offsetCurvePoints2, GCHandleType.Pinned);
+                        try
+                        {
                         IntPtr offsetPts2 = Marshal.UnsafeAddrOfPinnedArrayElement(offsetCurvePoints2, 0);
                         if (isOriginalRotMatrix)
                         {
@@ -758,11 +778,14 @@ namespace DICOMLib
                                 loadResult = LoadFrameStatus.InvalidTopMargin;
                             }
                             GCHandle transfMatrix = GCHandle.Alloc(rotationMatrix, GCHandleType.Pinned);
+                            try
+                            {
                             IntPtr transformationMatrix = Marshal.UnsafeAddrOfPinnedArrayElement(rotationMatrix, 0);
                             if (voxelRatio <= 0)
                             {
                                 loadResult = LoadFrameStatus.InvalidVoxelRatio;
                             }
+                            if (loadResult == LoadFrameStatus.None)
                             result = QuaviniaDeclarations.LoadPanoramicSlice4(srcData, sy, sx, sz,
                                                                             offsetPts1, offsetPts2,
                                                                             pointsNumber,
@@ -771,21 +794,38 @@ namespace DICOMLib
                                                                             (UInt16) height,
                                                                             (UInt16) topMargin, voxelRatio,
                                                                             sumMethod, attenuation);
+                            }
+                            finally
+                            {
                             transfMatrix.Free();
+                            }
 
                         }
-                        offsetPoints1.Free();
+                        }
+                        finally
+                        {
                         offsetPoints2.Free();
+                        }
+                        }
+                        finally
+                        {
+                        offsetPoints1.Free();
+                        }
                     }
                 }
+                }
+                finally
+                {
                 // The output can be unpinned now because the native routines have returned.
                 frame_ptr.Free();
+                }
 
                 // A zero native result returns null. The status can still be OK when no check
                 // failed, so callers should test the returned array as well.
                 if (result != 0)
                 {
                     frameData = frame;
+                }
                 }
             }
             else
