@@ -171,7 +171,7 @@ namespace DICOMLib
 			{
 				if (URL == "")
 				{
-					Document.Save(Document.BaseURI);
+					Document.Save(new Uri(Document.BaseURI).LocalPath);
 				}
 				else
 				{
@@ -232,14 +232,16 @@ namespace DICOMLib
 		{
 			string functionReturnValue = "";
 			int I = 0;
+			int Position = 0;
 			XmlNodeList siblings = null;
 
 			if (Node.NodeType == XmlNodeType.Attribute)
 			{
-				functionReturnValue = "@" + functionReturnValue;
+				functionReturnValue = "@" + Node.Name;
 				return functionReturnValue;
 			}
 
+			functionReturnValue = Node.Name;
 			if (Parent != null)
 			{
 				if (Parent.ChildNodes.Count > 1)
@@ -252,11 +254,15 @@ namespace DICOMLib
 						{
 							break;
 						}
+						if (siblings[I].NodeType == Node.NodeType && siblings[I].Name == Node.Name)
+						{
+							Position ++;
+						}
 					}
-					if (I > 0)
+					if (I < siblings.Count && Position > 0)
 					{
 						// 1 based
-						functionReturnValue = functionReturnValue + "[" + (I + 1) + "]";
+						functionReturnValue = functionReturnValue + "[" + (Position + 1) + "]";
 					}
 				}
 			}
