@@ -94,7 +94,7 @@ namespace Quavinia.Data
                         }
                         else
                         {
-                            if (!value.StartsWith("'")) value = string.Format("'{0}'", value);
+                            value = string.Format("'{0}'", value);
                         }
                     }
                 }

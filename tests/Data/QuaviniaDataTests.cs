@@ -35,6 +35,8 @@ namespace Tests.Data
             {
                 var text = new Column(table, new ColumnProperties("C", type)) { Value = "O'Brien" };
                 Assert.Equal("'O''Brien'", text.Value);
+                text.Value = "'Brien";
+                Assert.Equal("'''Brien'", text.Value);
                 text.Value = "";
                 Assert.Equal("''", text.Value);
             }
