@@ -121,6 +121,14 @@ namespace Tests.Model
                 back.LoadFromXml(node);
                 Assert.Equal(12.5f, back.CrossSectionCurrent);
                 Assert.Equal(2.5f, back.PanoramicSettings.ObliqueThickness);
+
+                TMJ tmj = new TMJ(new Point(30, 40), new Point(50, 90), new FrameDescriptor { View = SliceType.Axial }, RegionsTests.Pixel);
+                tmj.SetCrossSectionCurrent(12.5f, TMJPoints.Left);
+                node = doc.CreateElement("Region");
+                tmj.WriteToXml(doc, node);
+                TMJ tmjBack = new TMJ(new Point(30, 40), new Point(50, 90), new FrameDescriptor { View = SliceType.Axial }, RegionsTests.Pixel);
+                tmjBack.LoadFromXml(node);
+                Assert.Equal(12.5f, tmjBack.GetCrossSectionCurrent(TMJPoints.Left));
             }
             finally
             {

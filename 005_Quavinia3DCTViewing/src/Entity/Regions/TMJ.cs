@@ -902,12 +902,12 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions {
           // The current positions are written even when the settings are null, so they always
           // round-trip.
           XmlAttribute xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJCrossSectionCurrentLeft", null);
-          xmlAttr.Value = GetCrossSectionCurrent(TMJPoints.Left).ToString();
+          xmlAttr.Value = GetCrossSectionCurrent(TMJPoints.Left).ToString(Invariant);
           node.Attributes.Append(xmlAttr);
 
           if (_panoramicSettingsLeft != null) {
              xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJObliqueThicknessLeft", null);
-             xmlAttr.Value = _panoramicSettingsLeft.ObliqueThickness.ToString();
+             xmlAttr.Value = _panoramicSettingsLeft.ObliqueThickness.ToString(Invariant);
              node.Attributes.Append(xmlAttr);
 
              string selString = "";
@@ -961,33 +961,33 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions {
                    // The thickness and step are written in physical units, step times pixel width,
                    // to match the division done on load.
                    float val = _panoramicSettingsLeft.PanoramicStateDescriptor.csViewState.SliceThicknessStep * PixelSize.Width;
-                   xmlAttr.Value = val.ToString();
+                   xmlAttr.Value = val.ToString(Invariant);
                    node.Attributes.Append(xmlAttr);
                    xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJCrossSectionWidthLeft", null);
-                   xmlAttr.Value = _panoramicSettingsLeft.PanoramicStateDescriptor.csViewState.Width.ToString();
+                   xmlAttr.Value = _panoramicSettingsLeft.PanoramicStateDescriptor.csViewState.Width.ToString(Invariant);
                    node.Attributes.Append(xmlAttr);
                    xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJCrossSectionHeightLeft", null);
-                   xmlAttr.Value = _panoramicSettingsLeft.PanoramicStateDescriptor.csViewState.Height.ToString();
+                   xmlAttr.Value = _panoramicSettingsLeft.PanoramicStateDescriptor.csViewState.Height.ToString(Invariant);
                    node.Attributes.Append(xmlAttr);
                    xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJCrossSectionStepLeft", null);
                    val = _panoramicSettingsLeft.PanoramicStateDescriptor.csViewState.PitchStep * PixelSize.Width;
-                   xmlAttr.Value = val.ToString();
+                   xmlAttr.Value = val.ToString(Invariant);
                    node.Attributes.Append(xmlAttr);
                    xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJCrossSectionPitchLeft", null);
                    val = _panoramicSettingsLeft.PanoramicStateDescriptor.csViewState.Pitch;
-                   xmlAttr.Value = val.ToString();
+                   xmlAttr.Value = val.ToString(Invariant);
                    node.Attributes.Append(xmlAttr);
                 }
              }
           }
 
           xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJCrossSectionCurrentRight", null);
-          xmlAttr.Value = GetCrossSectionCurrent(TMJPoints.Right).ToString();
+          xmlAttr.Value = GetCrossSectionCurrent(TMJPoints.Right).ToString(Invariant);
           node.Attributes.Append(xmlAttr);
 
           if (_panoramicSettingsRight != null) {
              xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJObliqueThicknessRight", null);
-             xmlAttr.Value = _panoramicSettingsRight.ObliqueThickness.ToString();
+             xmlAttr.Value = _panoramicSettingsRight.ObliqueThickness.ToString(Invariant);
              node.Attributes.Append(xmlAttr);
 
              string selString = "";
@@ -1032,21 +1032,21 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions {
                    node.Attributes.Append(xmlAttr);
                    xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJCrossSectionThicknessRight", null);
                    float val = _panoramicSettingsRight.PanoramicStateDescriptor.csViewState.SliceThicknessStep * PixelSize.Width;
-                   xmlAttr.Value = val.ToString();
+                   xmlAttr.Value = val.ToString(Invariant);
                    node.Attributes.Append(xmlAttr);
                    xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJCrossSectionWidthRight", null);
-                   xmlAttr.Value = _panoramicSettingsRight.PanoramicStateDescriptor.csViewState.Width.ToString();
+                   xmlAttr.Value = _panoramicSettingsRight.PanoramicStateDescriptor.csViewState.Width.ToString(Invariant);
                    node.Attributes.Append(xmlAttr);
                    xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJCrossSectionHeightRight", null);
-                   xmlAttr.Value = _panoramicSettingsRight.PanoramicStateDescriptor.csViewState.Height.ToString();
+                   xmlAttr.Value = _panoramicSettingsRight.PanoramicStateDescriptor.csViewState.Height.ToString(Invariant);
                    node.Attributes.Append(xmlAttr);
                    xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJCrossSectionStepRight", null);
                    val = _panoramicSettingsRight.PanoramicStateDescriptor.csViewState.PitchStep * PixelSize.Width;
-                   xmlAttr.Value = val.ToString();
+                   xmlAttr.Value = val.ToString(Invariant);
                    node.Attributes.Append(xmlAttr);
                    xmlAttr = (XmlAttribute)doc.CreateNode(XmlNodeType.Attribute, "TMJCrossSectionPitchRight", null);
                    val = _panoramicSettingsRight.PanoramicStateDescriptor.csViewState.Pitch;
-                   xmlAttr.Value = val.ToString();
+                   xmlAttr.Value = val.ToString(Invariant);
                    node.Attributes.Append(xmlAttr);
                 }
              }
