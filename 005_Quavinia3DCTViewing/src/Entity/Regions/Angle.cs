@@ -245,15 +245,17 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 
             // Hit testing uses the filled triangle formed by the three points, in image
             // coordinates, so a click inside the angle selects it. It needs all three points.
-            GraphicsPath p = new GraphicsPath();
-            p.StartFigure();
-            p.AddLine(_points[0].X, _points[0].Y, _points[1].X, _points[1].Y);
-            p.AddLine(_points[1].X, _points[1].Y, _points[2].X, _points[2].Y);
-            p.AddLine(_points[2].X, _points[2].Y, _points[0].X, _points[0].Y);
-            p.CloseFigure();
+            using (GraphicsPath p = new GraphicsPath())
+            {
+                p.StartFigure();
+                p.AddLine(_points[0].X, _points[0].Y, _points[1].X, _points[1].Y);
+                p.AddLine(_points[1].X, _points[1].Y, _points[2].X, _points[2].Y);
+                p.AddLine(_points[2].X, _points[2].Y, _points[0].X, _points[0].Y);
+                p.CloseFigure();
 
-            System.Drawing.Region myReg = new System.Drawing.Region(p);
-            return myReg.IsVisible(pt);
+                using (System.Drawing.Region myReg = new System.Drawing.Region(p))
+                    return myReg.IsVisible(pt);
+            }
         }       
         private PointF GetLabelPoint(Graphics gr, Rectangle clientRectangle, Point pan, double zoom, string drawText, Font drawFont)
         {
