@@ -112,6 +112,19 @@ namespace Tests.Build
             Assert.Empty(XML.SafeElementNodeList(root, "Nothing"));
             Assert.Null(XML.SafeAttributeNode(root.FirstChild, "Missing"));
             Assert.False(XML.SafeSaveDocument(ref doc, "", false));
+
+            // a document loaded from a file is saved back to it
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "<R/>");
+                var loaded = new XmlDocument();
+                loaded.Load(path);
+                loaded.DocumentElement.SetAttribute("A", "1");
+                Assert.True(XML.SafeSaveDocument(ref loaded, "", false));
+                Assert.Contains("A=\"1\"", File.ReadAllText(path));
+            }
+            finally { File.Delete(path); }
         }
 
         [Fact]

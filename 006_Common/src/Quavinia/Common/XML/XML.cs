@@ -329,7 +329,7 @@ namespace Quavinia.Common.XML
                     IndentDocument(document);
 
                 if (url == "")
-                    document.Save(document.BaseURI);
+                    document.Save(new Uri(document.BaseURI).LocalPath);
                 else
                     document.Save(url);
 
