@@ -1432,7 +1432,7 @@ namespace DICOMLib
             if (GetFrame(frameNumber, out compressedFrame))
             {
                 int num = Compression.UncompressFrame(compressedFrame, ref frame, _compressionMethod, 20);
-                result = true;
+                result = num > 0;
             }
             return result;
         }
