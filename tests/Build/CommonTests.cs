@@ -42,7 +42,8 @@ namespace Tests.Build
             Assert.Equal(0d, dp.GetDouble("abc"));
             Assert.Null(dp.GetNullableDate("not a date"));
             Assert.False(dp.IsValidEntry("abc", TypeCode.Double));
-            Assert.False(dp.IsValidEntry("3000000000", TypeCode.Int64));
+            Assert.True(dp.IsValidEntry("3000000000", TypeCode.Int64));
+            Assert.False(dp.IsValidEntry("40000", TypeCode.Int16));
             Assert.True(dp.IsValidEntry("anything", TypeCode.String));
             Assert.Equal("1/1/1753 12:00 AM", dp.FormatDateTimeForDatabase(new DateTime(1200, 1, 1), false));
             Assert.Equal("1/1/1200 12:00 AM", dp.FormatDateTimeForDatabase(new DateTime(1200, 1, 1), true));
@@ -87,7 +88,7 @@ namespace Tests.Build
             Assert.Null(s.GetNodesArray("Nothing", "Name", TypeCode.String, ""));
 
             Assert.True(s.SetNodesArray("List", "Item", new object[,,] { { { "N", 1 }, { "W", 0.5 } }, { { "N", 2 }, { "W", 1.5 } } }));
-            Assert.Equal(new object[,] { { "2", 1.5 } }, s.GetNodesArray("List/Item[@N='2']", "N", TypeCode.Int32, 0, "W", TypeCode.Double, 0.0));
+            Assert.Equal(new object[,] { { 2, 1.5 } }, s.GetNodesArray("List/Item[@N='2']", "N", TypeCode.Int32, 0, "W", TypeCode.Double, 0.0));
 
             s.DeleteNode("Group");
             Assert.Equal("B", s.GetCustomValue("//Group", "Name"));
@@ -103,6 +104,7 @@ namespace Tests.Build
             Assert.Equal(12.5, XML.GetParamValue(root, "Size", TypeCode.Double));
             Assert.Equal(true, XML.GetParamValue(root, "On", TypeCode.Boolean));
             Assert.Equal(0, XML.GetParamValue(root, "Bad", TypeCode.Int32));
+            Assert.Equal((short)0, (short)XML.GetParamValue(root, "Bad", TypeCode.Int16));
             Assert.Equal(7, XML.GetParamValue(root, "Missing", TypeCode.Int32, 7));
             Assert.Equal("", XML.SafeAttributeValue(null, "Value"));
             Assert.Null(XML.SafeElementNode(root, "[[bad"));
@@ -110,6 +112,19 @@ namespace Tests.Build
             Assert.Empty(XML.SafeElementNodeList(root, "Nothing"));
             Assert.Null(XML.SafeAttributeNode(root.FirstChild, "Missing"));
             Assert.False(XML.SafeSaveDocument(ref doc, "", false));
+
+            // a document loaded from a file is saved back to it
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "<R/>");
+                var loaded = new XmlDocument();
+                loaded.Load(path);
+                loaded.DocumentElement.SetAttribute("A", "1");
+                Assert.True(XML.SafeSaveDocument(ref loaded, "", false));
+                Assert.Contains("A=\"1\"", File.ReadAllText(path));
+            }
+            finally { File.Delete(path); }
         }
 
         [Fact]
@@ -128,6 +143,7 @@ namespace Tests.Build
         public void TraceFormShowsTracedText()
         {
             TraceForm.AddTrace("opens the window");
+            TraceForm.AddTrace("right after opening");
             Form form = null;
             for (int i = 0; i < 200 && form == null; i++)
             {
@@ -140,8 +156,8 @@ namespace Tests.Build
             {
                 TraceForm.AddTrace("first line");
                 TraceForm.AddTrace("second line");
-                Assert.Equal(new object[] { "first line", "second line" }, list.Items.Cast<object>().ToArray());
-                Assert.Equal(1, (int)form.Invoke((Func<int>)(() => list.SelectedIndex)));
+                Assert.Equal(new object[] { "right after opening", "first line", "second line" }, list.Items.Cast<object>().ToArray());
+                Assert.Equal(2, (int)form.Invoke((Func<int>)(() => list.SelectedIndex)));
             }
             finally { form.Invoke((Action)form.Close); }
         }

@@ -58,6 +58,7 @@ namespace Tests.StudyFiles
             writer.SetParameter(StudyParameter.FrameSizeX, 6);
             writer.SetParameter(StudyParameter.FrameSizeY, 3);
             writer.SetParameter(StudyParameter.PixelSizeX, 0.125);
+            writer.SetParameter(StudyParameter.StudyDescription, "Lower arch");
             var bad = new byte[frames];
             bad[1] = 1;
             writer.SetParameter(StudyParameter.BadFrames, bad);
@@ -175,6 +176,7 @@ namespace Tests.StudyFiles
                 StudyManager study = StudyManager.GetStudyManager(WriteRaw("raw-" + compression, compression, 3, coefficients));
                 Assert.Equal(3, study.NumFrames);
                 Assert.Equal(0.125, study.GetParameter(StudyParameter.PixelSizeX));
+                Assert.Equal("Lower arch", study.GetParameter(StudyParameter.StudyDescription));
                 Assert.Equal(new byte[] { 0, 1, 0 }, study.GetParameter(StudyParameter.BadFrames));
                 for (int n = 1; n <= 3; n++)
                 {
@@ -292,6 +294,8 @@ namespace Tests.StudyFiles
             Assert.Equal(new ushort[,] { { 7, 8 }, { 9, 10 }, { 11, 12 } }, study.Frame(2, SliceType.Frame, 0, null, false));
             Assert.False(study.LoadFrameFromFile(3, out frame));
             study.CloseStudy();
+            // a header the driver can't write is reported
+            Assert.False(new GaldarelStudyManager { FileName = "" }.WriteHeader());
         }
 
         [Fact]
@@ -319,6 +323,12 @@ namespace Tests.StudyFiles
             Assert.Equal(OpenStudyResult.Success, ours.OpenStudy());
             Assert.Equal(OpenStudyResult.Success, study.OpenStudy());
             Assert.Equal(NX, study.ImageSizeX);
+            // a panoramic image before any other frame: the slices are pinned from the open on
+            LoadFrameStatus s1, s2;
+            float[,] curve = { { 0, 0 }, { 1, 1 } };
+            Assert.Equal(ours.PanoramicFrame(curve, null, null, 0, 0, NZ, null, true, false, out s1),
+                study.PanoramicFrame(curve, null, null, 0, 0, NZ, null, true, false, out s2));
+            Assert.Equal(LoadFrameStatus.OK, s2);
 
             // frames come back [x, y] as written; coronal keeps one x (y mirrored), sagittal one y, turned ones alike
             var turn = new double[] { 0, -1, 0, 1, 0, 0, 0, 0, 1 };
@@ -332,6 +342,13 @@ namespace Tests.StudyFiles
                 Assert.Equal(ours.Frame(2, view, 0, turn, false), study.Frame(2, view, 0, turn, false));
             ours.CloseStudy();
             study.CloseStudy();
+
+            // an open cancelled before its first slice gives no frame
+            StudyManager cancelled = StudyManager.GetStudyManager(path);
+            cancelled.IsCanceled += (ref bool cancel) => cancel = true;
+            cancelled.OpenStudy();
+            Assert.Null(cancelled.Frame(1, SliceType.Axial, 0, null, false));
+            cancelled.CloseStudy();
         }
     }
 }

@@ -114,6 +114,11 @@ namespace Tests.Views
             // the last of the 24 frames is the volume's edge slice, not a blank one
             mpr.SagittalView.FrameNumber = 24;
             Assert.Equal(1000, mpr.SagittalView.Picture.Data[0, 0]);
+
+            // both hairlines dragged at once on the pane of coronal slices mirror y as one alone does
+            Field<Quavinia.Common.Declarations.ControlInt2Delegate>(mpr.SagittalView, "BothHairlinesMoved")(mpr.SagittalView, 3, 5);
+            Assert.Equal(20 - 5 + 1, mpr.CoronalView.FrameNumber);
+            Assert.Equal(3, mpr.AxialView.FrameNumber);
         }
 
         [Fact]
@@ -209,6 +214,14 @@ namespace Tests.Views
             Application.DoEvents();
             Assert.Equal(defaultWindow, view.Window);
             Assert.Equal(defaultLevel, view.Level);
+
+            // a change on the coronal grid reaches the sagittal grid
+            view.CurrentView = ViewType.Coronal;
+            Application.DoEvents();
+            ORView coronal = Field<ORView>(view, "coronalView"), sagittal = Field<ORView>(view, "sagittalView");
+            coronal.SetWindowLevel(700, 300);
+            Field<Quavinia.Common.Declarations.BaseDelegate>(coronal, "WindowLevelChanged")();
+            Assert.Equal(new[] { 700, 300 }, new[] { sagittal.ViewStateDesc.Window, sagittal.ViewStateDesc.Level });
         }
 
         private static System.Drawing.Point Client(PictureView pane, int x, int y)
@@ -296,6 +309,13 @@ namespace Tests.Views
             PanelHost.Raise(axial, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 0));
             // shown one-based, in HU (stored value less 1000)
             Assert.Equal("X: 8, Y: 6, Value: " + (axial.Picture.Data[7, 5] - 1000), Field<string>(axial, "_lastTooltip"));
+
+            // the host's pixel info reports the value of the pixel under the mouse
+            int[] info = null;
+            view.Info += (vt, x, y, v) => info = new[] { x, y, v };
+            at = Client(axial, 9, 6);
+            PanelHost.Raise(axial, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 0));
+            Assert.Equal(new[] { 9, 6, (int)axial.Picture.Data[9, 6] }, info);
         }
 
         [Fact]
