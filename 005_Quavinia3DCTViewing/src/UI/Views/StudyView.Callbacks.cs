@@ -31,18 +31,18 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 case SliceType.CrossSectionOblique:
                 case SliceType.CrossSectionSelectionOblique:
-                    Panoramic panPan = panoramicView.CurrentRegion as Panoramic;
+                    Panoramic oblique = panoramicView.CurrentRegion as Panoramic;
                     // For the oblique views, the region currently in the panoramic view is used
                     // only when it is an Oblique. Otherwise the study's first "Oblique" region is
                     // taken instead. The result is null when no cross-section selection list
                     // exists.
-                    if (panPan == null)
-                        panPan = (Panoramic)this.Study.Regions.GetRegionByType("Oblique");
-                    else if (!(panPan is Oblique))
-                        panPan = (Panoramic)this.Study.Regions.GetRegionByType("Oblique");
-                    if (panPan != null)
+                    if (oblique == null)
+                        oblique = (Panoramic)this.Study.Regions.GetRegionByType("Oblique");
+                    else if (!(oblique is Oblique))
+                        oblique = (Panoramic)this.Study.Regions.GetRegionByType("Oblique");
+                    if (oblique != null)
                     {
-                        List<int> lNumFrames = panPan.PanoramicSettings.CrossSectionSelection;
+                        List<int> lNumFrames = oblique.PanoramicSettings.CrossSectionSelection;
                         if (lNumFrames != null)
                         {
                             res = new List<FrameDescriptor>();
@@ -52,11 +52,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                                 FrameDescriptor fDesc = new FrameDescriptor();
                                 fDesc.View = SliceType.CrossSectionOblique;
                                 fDesc.FrameNumber = iNumFrame;
-                                fDesc.RegionID = panPan.RegionID;
+                                fDesc.RegionID = oblique.RegionID;
                                 res.Add(fDesc);
                             }
                         }
-                        panPan = null;
+                        oblique = null;
                     }
                     return res;
 
@@ -451,8 +451,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         public string PatientID
         {
-            get { return extraInfo; }
-            set { extraInfo = value; }
+            get { return _patientID; }
+            set { _patientID = value; }
         }
 
         #endregion

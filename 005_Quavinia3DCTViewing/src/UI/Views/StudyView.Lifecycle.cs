@@ -510,15 +510,15 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         public bool BeginDisplay3D()
         {
             Array data = (Array)Study.Cube;
-            float azimuth, pitch, roll;
+            float coronal, sagittal, axial;
 
             view3D.ShowOverlay = _showOverlay;
             view3D.InitView(_regionOfInterest);
 
             // Init hair lines
-            GetHairlines(out azimuth, out pitch, out roll);
+            GetHairlines(out coronal, out sagittal, out axial);
 
-            view3D.InitHairlines(roll, azimuth, pitch);
+            view3D.InitHairlines(axial, coronal, sagittal);
             view3D.InitTilt(mprView.RotationMatrix);
             // The cube is passed by ref together with its size in pixels and frames and its pixel
             // spacing, all read from the study parameters.
@@ -962,9 +962,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             // frameData stays null when no host handles the request.
             frameData = null;
-            if (ia != null)
+            if (_remoteCrossSectionFrameNeeded != null)
             {
-                ia(panoramicPoints,
+                _remoteCrossSectionFrameNeeded(panoramicPoints,
                     offsetCurvePoints1, offsetCurvePoints2, 
                     thickness, axFrameNumber, height, rotationMatrix,
                     isOriginalRotMatrix, mip, out frameData);
@@ -976,9 +976,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             float thickness, double[] rotationMatrix, bool isOriginalRotMatrix, bool mip, out ushort[,] frameData)
         {
             frameData = null;
-            if (hz != null)
+            if (_remotePanoramicFrameNeeded != null)
             {
-                hz(panoramicPoints,
+                _remotePanoramicFrameNeeded(panoramicPoints,
                     offsetCurvePoints1, offsetCurvePoints2,
                     thickness, rotationMatrix, isOriginalRotMatrix, mip, out frameData);
             }

@@ -439,11 +439,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 // Subscribers are stored in a private delegate field rather than in a field-like
                 // event.
-                hz += value;
+                _remotePanoramicFrameNeeded += value;
             }
             remove
             {
-                hz -= value;
+                _remotePanoramicFrameNeeded -= value;
             }
         }
 
@@ -453,11 +453,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 // Subscribers are stored in a private delegate field rather than in a field-like
                 // event.
-                ia += value;
+                _remoteCrossSectionFrameNeeded += value;
             }
             remove
             {
-                ia -= value;
+                _remoteCrossSectionFrameNeeded -= value;
             }
         }
 

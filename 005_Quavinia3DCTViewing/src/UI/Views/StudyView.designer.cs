@@ -391,9 +391,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         public event VTypeViewStateNeededDelegate DefaultViewStateNeeded;
         public event RemoteFrameNeededDelegate RemoteFrameNeeded;
 
-        private Quavinia._3DCT.Viewing.Entity.RemotePanoramicFrameNeededDelegate hz;
-        private Quavinia._3DCT.Viewing.Entity.RemoteCrossSectionFrameNeededDelegate ia;
+        private Quavinia._3DCT.Viewing.Entity.RemotePanoramicFrameNeededDelegate _remotePanoramicFrameNeeded;
+        private Quavinia._3DCT.Viewing.Entity.RemoteCrossSectionFrameNeededDelegate _remoteCrossSectionFrameNeeded;
 
-        private string extraInfo;
+        private string _patientID;
     }
 }
