@@ -22,18 +22,18 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
         /// Backing delegate for CSCurrentChanged. The add and remove accessors are synchronized, so
         /// subscribing from several threads does not lose handlers.
         /// </summary>
-        private PanoramicRegionCSDisplayDelegate gd;
+        private PanoramicRegionCSDisplayDelegate _csCurrentChanged;
         public event PanoramicRegionCSDisplayDelegate CSCurrentChanged
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                gd += value;
+                _csCurrentChanged += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                gd -= value;
+                _csCurrentChanged -= value;
             }
         }
         #endregion events
