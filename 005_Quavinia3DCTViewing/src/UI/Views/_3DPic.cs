@@ -667,7 +667,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		public bool OpenStudy(ref Array cube, int x, int y, int z, float voxX, float voxY, float voxZ, bool cubeAlloc)
 		{
             _downStep = 0;
-			bool anyWay = false;
+			bool opened = false;
 			int res = 0;
             // The address is taken without pinning, so the caller must keep cube pinned for as
             // long as the engine uses the dataset.
@@ -735,7 +735,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 							}
 							// A missing selection window doesn't fail the load; only snapshots
 							// become unavailable.
-							anyWay = true;
+							opened = true;
 						}
 					}
 				}
@@ -745,7 +745,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				Quavinia.Common.Diagnostics.Log.Write("glvWndCreate failed");
 			}
 
-            return anyWay;
+            return opened;
 		}
 
 		private bool CreateSelectionHandle()
