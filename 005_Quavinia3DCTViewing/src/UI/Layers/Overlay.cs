@@ -165,7 +165,7 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
 			// рисуем иконку плохого кадра
 			if (_showBadFrame)
 			{
-				bool ff = false;
+				bool isBadFrame = false;
 				// One marker width plus the border width to the left of the selection marker, so
 				// the two markers sit side by side.
 				r = GetCustomRectangleF(clientRectangle, -_width - _borderWidth, 0f, 0f, 0f);
@@ -173,10 +173,10 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
 				Brush brush = forecolor;
 				sz = gr.MeasureString("X", font);
 				if (CheckBadFrame != null)
-					CheckBadFrame(out ff);
+					CheckBadFrame(out isBadFrame);
 				// A rejected frame gets a filled box with a black X; otherwise only the X is drawn
 				// in the fore colour.
-				if (ff == true)
+				if (isBadFrame == true)
 				{
 					gr.FillRectangle(forecolor, r);
 					brush = Brushes.Black;
