@@ -333,7 +333,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 if (_viewStateDesc.VType != ViewType.RawFrame && _viewStateDesc.VType != ViewType.Frame)
                     level += 1000;
                 double offset, scaling;
-                WinLev.GetOffsetScaling(window, level, 256L, out offset, out scaling);
+                WinLev.GetOffsetScaling(window, level, Palette.NumColors, out offset, out scaling);
                 foreach (ORPicture cell in _cells)
                 {
                     if (cell.Picture == null || cell.Picture.Is3D) continue;

@@ -2435,7 +2435,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 					double scale = 0.0;
                     // The offset and scale map the window/level pair onto a 256-value output
                     // range.
-                    WinLev.GetOffsetScaling(window, level, 256L, out offset, out scale);
+                    WinLev.GetOffsetScaling(window, level, Palette.NumColors, out offset, out scale);
 
 					Picture.Offset = offset;
 					Picture.Scaling = scale;

@@ -517,7 +517,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 								// Maps window and level onto a 256-step display range. The
 								// resulting offset and scaling are applied to the picture below.
-								WinLev.GetOffsetScaling(vs.Window, level, 256L, out offset, out scaling);
+								WinLev.GetOffsetScaling(vs.Window, level, Palette.NumColors, out offset, out scaling);
 
                 if (pic != null)
                 {

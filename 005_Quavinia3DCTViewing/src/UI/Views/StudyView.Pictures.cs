@@ -496,7 +496,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				double offset, scaling;
 				// Unlike GetPictureFromFrameData, no 1000 shift is applied to level here, and the
 				// filter is applied again to data already on the picture.
-				Quavinia._3DCT.Viewing.Entity.Drawing.WinLev.GetOffsetScaling(vs.Window, vs.Level, 256, out offset, out scaling);
+				Quavinia._3DCT.Viewing.Entity.Drawing.WinLev.GetOffsetScaling(vs.Window, vs.Level, Palette.NumColors, out offset, out scaling);
 
 				ushort[,] data = pic.Data;
 
@@ -528,7 +528,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 			// Maps the window/level onto 256 display steps as an offset and a scale stored on the
 			// picture.
-			Quavinia._3DCT.Viewing.Entity.Drawing.WinLev.GetOffsetScaling(window, level, 256, out offset, out scaling);
+			Quavinia._3DCT.Viewing.Entity.Drawing.WinLev.GetOffsetScaling(window, level, Palette.NumColors, out offset, out scaling);
 			
 			Picture res = new Picture();
 			if(_study!=null)
