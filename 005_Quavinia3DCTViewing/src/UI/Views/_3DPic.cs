@@ -845,7 +845,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 					position = new Point(_palComboPosition.X - size.Width - 5, _palComboPosition.Y);
 					break;
 				case ObjectType.Selection:
-					size = new Size(20, 20);
+					size = new Size(_selectionWidth, _selectionWidth);
 					position = new Point(Width - size.Width, Height - size.Height);
 					break;
 			}
@@ -1342,8 +1342,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         private IntPtr _selectionWndHandle = IntPtr.Zero;
         private IntPtr _selectionHandle = IntPtr.Zero;
         /// <summary>
-        /// Size of the snapshot marker and its hot area; GetObjSizePos uses a literal 20 for the
-        /// same square.
+        /// Size of the snapshot marker and its hot area.
         /// </summary>
         private int _selectionWidth = 20;
         private bool _showOverlay = true;
