@@ -527,9 +527,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                         // location to the TMJ panel.
                         if (desc.AxialLocation == AxialPanelLocation.Panoramic ||
                             desc.AxialLocation == AxialPanelLocation.Oblique)
-                            panoramicView.AxialView.FrameNumber = (int)desc.FrameNumber;
+                            panoramicView.AxialView.FrameNumber = desc.FrameNumber;
                         else
-                            tmjView.AxialView.FrameNumber = (int)desc.FrameNumber;
+                            tmjView.AxialView.FrameNumber = desc.FrameNumber;
 
                         return;
                     
@@ -542,12 +542,12 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     }
                         
                     if (desc.View == SliceType.Axial)
-                        mprView.AxialView.FrameNumber = (int)desc.FrameNumber;
+                        mprView.AxialView.FrameNumber = desc.FrameNumber;
                     // MPRView's sagittalView shows the coronal frames and its coronalView the sagittal ones.
                     else if (desc.View == SliceType.Coronal)
-                        mprView.SagittalView.FrameNumber = (int)desc.FrameNumber;
+                        mprView.SagittalView.FrameNumber = desc.FrameNumber;
                     else if (desc.View == SliceType.Sagittal)
-                        mprView.CoronalView.FrameNumber = (int)desc.FrameNumber;
+                        mprView.CoronalView.FrameNumber = desc.FrameNumber;
                     break;
                 // Raw frames have no view to jump to, so they are left as they are.
                 case SliceType.Frame:

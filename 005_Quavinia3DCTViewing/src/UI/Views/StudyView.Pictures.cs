@@ -504,7 +504,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				pic.Offset = offset;
 				pic.Scaling = scaling;
 				pic.Data = data;
-				((Layer)pic).Refresh();
+				pic.Refresh();
 			}
 
 			return pic;
@@ -539,7 +539,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 			res.Data = frameData;
 
-			((Layer)res).Refresh();
+			res.Refresh();
 
 			return res;
 		}
