@@ -322,7 +322,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		{
 			// Only the reply to the current snapshot request from the selection window is handled;
 			// replies to the main window's SetState calls fall through.
-			if ((requestID == _selectingState.RequestID) && (wndHandle.ToInt32() == ((IntPtr)_selectionHandle).ToInt32()))
+			if ((requestID == _selectingState.RequestID) && (wndHandle.ToInt32() == _selectionHandle.ToInt32()))
 			{
 				// The selection window is drawn once with the snapshot state, read back, and
 				// disconnected from the dataset whether or not the read worked.
@@ -585,8 +585,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 							// Each pixel moves window or level by 5 HU, and dragging up raises
 							// level. Starting at 400/1200, a move of +10 in x and -4 in y gives
 							// window 450 and level 1220, clamped to 1..8192 and -1000..7192.
-							int window = _windowStart + (int)(x - _mouseDown.X) * 5;
-							int level = _levelStart - (int)(y - _mouseDown.Y) * 5;
+							int window = _windowStart + (x - _mouseDown.X) * 5;
+							int level = _levelStart - (y - _mouseDown.Y) * 5;
 
 							window = Math.Min(Math.Max(window, 1), 8192);
 							level = Math.Min(Math.Max(level, -1000), 7192);
