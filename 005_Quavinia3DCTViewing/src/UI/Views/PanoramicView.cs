@@ -1228,30 +1228,30 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 SaveState();
        
 			// Panoramic pan and zoom are always saved.
-			regOfInterest.AddParam(RoiParams.PanoramicZoom, (object)otpView.Zoom);
-			regOfInterest.AddParam(RoiParams.PanoramicPanX, (object)otpView.Pan.X);
-			regOfInterest.AddParam(RoiParams.PanoramicPanY,(object) otpView.Pan.Y);
+			regOfInterest.AddParam(RoiParams.PanoramicZoom, otpView.Zoom);
+			regOfInterest.AddParam(RoiParams.PanoramicPanX, otpView.Pan.X);
+			regOfInterest.AddParam(RoiParams.PanoramicPanY, otpView.Pan.Y);
 			// Axial pan and zoom are written only after they have been captured or restored.
 			if (_axialPicStateSet)
 			{
-				regOfInterest.AddParam(RoiParams.PanoramicAxialPanX, (object)_axialPan.X);
-				regOfInterest.AddParam(RoiParams.PanoramicAxialPanY,(object) _axialPan.Y);
-				regOfInterest.AddParam(RoiParams.PanoramicAxialZoom,(object) _axialZoom);
+				regOfInterest.AddParam(RoiParams.PanoramicAxialPanX, _axialPan.X);
+				regOfInterest.AddParam(RoiParams.PanoramicAxialPanY, _axialPan.Y);
+				regOfInterest.AddParam(RoiParams.PanoramicAxialZoom, _axialZoom);
 			}
 			// Splitter positions are saved as fractions of the usable width and height, so the
 			// layout carries over to a different control size. Example: X 300 with Width 605 and
 			// splitter width 5 gives 0.5.
 			double vertSplit = (double)this.vertSplit.Location.X/(double)(this.Width - this.vertSplit.Width);
-			regOfInterest.AddParam(RoiParams.PanoramicVerticalSplit, (object)vertSplit);
+			regOfInterest.AddParam(RoiParams.PanoramicVerticalSplit, vertSplit);
 
 			double horSplit = (double)this.horSplit.Location.Y/(double)(this.Height - this.horSplit.Height);
-			regOfInterest.AddParam(RoiParams.PanoramicHorizontalSplit, (object)horSplit);
+			regOfInterest.AddParam(RoiParams.PanoramicHorizontalSplit, horSplit);
 		}
 
 		public void InitSplitters(ROI regOfInterest)
 		{
-            double vertSplit = Convert.ToSingle(regOfInterest.GetValue(RoiParams.PanoramicVerticalSplit, (object)0.5));
-            double horSplit = Convert.ToSingle(regOfInterest.GetValue(RoiParams.PanoramicHorizontalSplit, (object)0.5));
+            double vertSplit = Convert.ToSingle(regOfInterest.GetValue(RoiParams.PanoramicVerticalSplit, 0.5));
+            double horSplit = Convert.ToSingle(regOfInterest.GetValue(RoiParams.PanoramicHorizontalSplit, 0.5));
 
 			// Restored fractions are clamped to 0.1..0.9 so no pane can collapse.
 			vertSplit = Math.Min(0.9, Math.Max(0.1, vertSplit));
@@ -1280,9 +1280,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 !regOfInterest.IsMissing(RoiParams.PanoramicAxialPanY) ||
                 !regOfInterest.IsMissing(RoiParams.PanoramicAxialZoom))
 			{
-                _axialPan = new PointF(Convert.ToSingle(regOfInterest.GetValue(RoiParams.PanoramicAxialPanX, (object)0f)),
-                    Convert.ToSingle(regOfInterest.GetValue(RoiParams.PanoramicAxialPanY, (object)0f)));
-                _axialZoom = Convert.ToDouble(regOfInterest.GetValue(RoiParams.PanoramicAxialZoom, (object)1d));
+                _axialPan = new PointF(Convert.ToSingle(regOfInterest.GetValue(RoiParams.PanoramicAxialPanX, 0f)),
+                    Convert.ToSingle(regOfInterest.GetValue(RoiParams.PanoramicAxialPanY, 0f)));
+                _axialZoom = Convert.ToDouble(regOfInterest.GetValue(RoiParams.PanoramicAxialZoom, 1d));
 				if (AxialView != null)
 				{
 					AxialView.Pan = _axialPan;
@@ -1293,9 +1293,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				_axialPicStateSet = true;
             }
             if (!regOfInterest.IsMissing(RoiParams.ShowRuler))
-                ShowRuler = (bool)regOfInterest.GetValue(RoiParams.ShowRuler, (object)true);
+                ShowRuler = (bool)regOfInterest.GetValue(RoiParams.ShowRuler, true);
             if (!regOfInterest.IsMissing(RoiParams.ShowOverlay))
-                ShowOverlay = (bool)regOfInterest.GetValue(RoiParams.ShowOverlay, (object)true);
+                ShowOverlay = (bool)regOfInterest.GetValue(RoiParams.ShowOverlay, true);
 			RefreshAll();
 			
 		}

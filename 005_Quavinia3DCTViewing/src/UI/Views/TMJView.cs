@@ -1824,11 +1824,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         {
             // Missing entries fall back to 0.33, 0.66 and 0.5. Every fraction is then clamped to
             // 0.1..0.9, so a stored value of 0 or 1 cannot hide a pane.
-            double leftS = Convert.ToSingle(regOfInterest.GetValue(RoiParams.TMJLeftVerticalSplit, (object)0.33));
+            double leftS = Convert.ToSingle(regOfInterest.GetValue(RoiParams.TMJLeftVerticalSplit, 0.33));
             double rightS = Convert.ToSingle(regOfInterest.GetValue(
-                RoiParams.TMJRightVerticalSplit, (object)0.66));
+                RoiParams.TMJRightVerticalSplit, 0.66));
 
-            double horS = Convert.ToSingle(regOfInterest.GetValue(RoiParams.TMJHorizontalSplit, (object)0.5));
+            double horS = Convert.ToSingle(regOfInterest.GetValue(RoiParams.TMJHorizontalSplit, 0.5));
             leftS = Math.Min(0.9, Math.Max(0.1, leftS));
             rightS = Math.Min(0.9, Math.Max(0.1, rightS));
             horS = Math.Min(0.9, Math.Max(0.1, horS));
@@ -1874,11 +1874,11 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                 !regOfInterest.IsMissing(RoiParams.TMJAxialZoom))
             {
                 _axialPan = new PointF(Convert.ToSingle(regOfInterest.GetValue(
-                    RoiParams.TMJAxialPanX, (object)0f)),
+                    RoiParams.TMJAxialPanX, 0f)),
                         Convert.ToSingle(regOfInterest.GetValue(
-                        RoiParams.TMJAxialPanY, (object)0f)));
+                        RoiParams.TMJAxialPanY, 0f)));
                 _axialZoom = Convert.ToDouble(regOfInterest.GetValue(
-                    RoiParams.TMJAxialZoom, (object)1.0));
+                    RoiParams.TMJAxialZoom, 1.0));
                 if (AxialView != null)
                 {
                     AxialView.Pan = _axialPan;
