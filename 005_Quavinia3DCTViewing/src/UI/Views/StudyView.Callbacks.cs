@@ -48,10 +48,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                             res = new List<FrameDescriptor>();
                             foreach (int m in lNumFrames)
                             {
-                                int iNumFrame = m;
                                 FrameDescriptor fDesc = new FrameDescriptor();
                                 fDesc.View = SliceType.CrossSectionOblique;
-                                fDesc.FrameNumber = iNumFrame;
+                                fDesc.FrameNumber = m;
                                 fDesc.RegionID = oblique.RegionID;
                                 res.Add(fDesc);
                             }
@@ -77,10 +76,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                             res = new List<FrameDescriptor>();
                             foreach (int m in lNumFrames)
                             {
-                                int iNumFrame = m;
                                 FrameDescriptor fDesc = new FrameDescriptor();
                                 fDesc.View = SliceType.CrossSection;
-                                fDesc.FrameNumber = iNumFrame;
+                                fDesc.FrameNumber = m;
                                 fDesc.RegionID = pan.RegionID;
                                 res.Add(fDesc);
                             }
@@ -115,7 +113,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
                             foreach (int m in lNumFrames)
                             {
-                                int iNumFrame = m;
                                 FrameDescriptor fDesc = new FrameDescriptor();
                                 // Both TMJ slice types for a side, including the PanoCs variants,
                                 // are reported as the plain TMJ left or right cross-section view.
@@ -123,7 +120,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                                     fDesc.View = SliceType.CrossSectionTMJLeft;
                                 else
                                     fDesc.View = SliceType.CrossSectionTMJRight;
-                                fDesc.FrameNumber = iNumFrame;
+                                fDesc.FrameNumber = m;
                                 fDesc.RegionID = tmjReg.RegionID;
                                 res.Add(fDesc);
                             }
@@ -459,9 +456,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         private void HandleViewNeedInfo(SliceType vt, ref string value1, ref string value2)
         {
-            string filterString = CurrentFilter;
-
-            filterString = _currentFilter;
+            string filterString = _currentFilter;
 
 
             // An empty filter and the filter name "None" both produce no FLT line in the overlay.

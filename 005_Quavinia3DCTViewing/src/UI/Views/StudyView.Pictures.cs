@@ -354,7 +354,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			if (myFilter == null || myFilter.Name == "" || myFilter.Name == "None")
 				return;
 
-			ushort[,] pMask = null;
+			ushort[,] pMask;
 			ushort pWidth = 0;
 			double pFactor = 0;
 
@@ -893,8 +893,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 		private void Regions_ConvertPtTo3D(System.Drawing.PointF pt, FrameDescriptor desc, out float[] pt3D)
 		{
-			// pt3D is set first so the out parameter is assigned before the manager call.
-			pt3D = null;
 			_NCTManager.ConvertPointTo3D(pt, desc, out pt3D);
 		}
 	}

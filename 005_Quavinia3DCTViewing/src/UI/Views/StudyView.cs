@@ -325,7 +325,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         private void selectedView_FrameDescAndViewStateNeeded(int ordinalNumber, out FrameDescriptor desc, out ViewState vs)
         {
             desc = new FrameDescriptor();
-            vs = new ViewState();
             // The ordinal number is 1-based, but the selection index is 0-based. For example,
             // ordinal 1 reads selection entry 0. The slice handlers below use the ordinal as the
             // frame number directly, with no offset.
@@ -339,7 +338,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // The frame number is the ordinal as given, and the view is fixed to raw frames.
             desc.FrameNumber = ordinalNumber;
             desc.View = DICOMLib.SliceType.Frame;
-            vs = new ViewState();
             vs = GetViewState(desc);
         }
 
@@ -348,7 +346,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             desc = new FrameDescriptor();
             desc.FrameNumber = ordinalNumber;
             desc.View = DICOMLib.SliceType.Sagittal;
-            vs = new ViewState();
             vs = GetViewState(desc);
         }
 
@@ -357,7 +354,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             desc = new FrameDescriptor();
             desc.FrameNumber = ordinalNumber;
             desc.View = DICOMLib.SliceType.Coronal;
-            vs = new ViewState();
             vs = GetViewState(desc);
         }
 
@@ -366,7 +362,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             desc = new FrameDescriptor();
             desc.FrameNumber = ordinalNumber;
             desc.View = DICOMLib.SliceType.Axial;
-            vs = new ViewState();
             vs = GetViewState(desc);
         }
 
