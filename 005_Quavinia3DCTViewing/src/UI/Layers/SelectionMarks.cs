@@ -75,13 +75,11 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
                 }
                 lineWidth /= 2;
                 PointF point0, point1;
-                int i;
                 // Null lists are allowed and simply draw nothing.
                 if (_horizontalMarksList != null)
                 {
-                    foreach (int idx in _horizontalMarksList)
+                    foreach (int i in _horizontalMarksList)
                     {
-                        i = idx;
                         // The tick runs from 5 to 2 picture units above the top edge, so it stays
                         // clear of the image.
                         point0 = this.GetClient(new PointF(i, -5), clientRectangle, pan, zoom);
@@ -94,9 +92,8 @@ namespace Quavinia._3DCT.Viewing.UI.Layers
                 PointF pointY0, pointY1;
                 if (_verticalMarksList != null)
                 {
-                    foreach (int idx in _verticalMarksList)
+                    foreach (int i in _verticalMarksList)
                     {
-                        i = idx;
                         pointY0 = this.GetClient(new PointF(-5, i), clientRectangle, pan, zoom);
                         pointY1 = this.GetClient(new PointF((-2), i), clientRectangle, pan, zoom);
 
