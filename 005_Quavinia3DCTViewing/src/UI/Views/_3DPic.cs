@@ -203,13 +203,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // Stays true until action 5 in MouseActionEnded clears it, so every incoming hairline
             // position is ignored during the drag.
             _movingHairline = true;
-
-			// value arrives as lParam / 1000, so lParam 500 gives 0.5, and ival becomes 50.
-			int ival = (int)(value * 100);
-			IntPtr index = new IntPtr(ival);
-
-			int hairlineType = (int)type;
-			IntPtr ht = new IntPtr(hairlineType);
 		}
 
 		private void MouseActionEnded(int action)
