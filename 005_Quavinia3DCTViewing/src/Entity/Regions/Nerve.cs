@@ -672,7 +672,7 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 		{
 			ptIndex = -1;
 
-			float[,] regionInterpolatedPoints = null;
+			float[,] regionInterpolatedPoints;
 			bool success = GetRegionInterpolatedPoints(out regionInterpolatedPoints);
 
 			GCHandle hPointFrom1 = GCHandle.Alloc(pt, GCHandleType.Pinned);

@@ -284,8 +284,6 @@ namespace Quavinia._3DCT.Viewing.Entity.Regions
 
         void reg_ConverPtTo3D(PointF pt, FrameDescriptor desc, out float[] pt3D)
         {
-            pt3D = null;
-
             ConvertPointTo3D(pt, desc, out pt3D);
         }
 
