@@ -373,7 +373,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			
 			pic3D.InitState();
 			pic3D.InitFromROI(roi);
-			// Uloha 1690: pic3D and cbPalettes should be synchronized
+			// pic3D and cbPalettes should be synchronized
 			Preset3D prNow = CurrentPreset;
 			if (prNow != null)
 			{
