@@ -77,7 +77,7 @@ namespace DICOMLib
 		private double _dicomRescaleIntercept = -1024;
 		private string _dicomPlaneOrientationSequence = "0.00000\\-1.00000\\0.00000\\1.00000\\0.00000\\0.00000";
 		private string _dicomNotes="";
-		private const String MEDIA_STORAGE_DIRECTORY_STORAGE = "1.2.840.10008.5.1.4.1.1.2.1";
+		private const String ENHANCED_CT_IMAGE_STORAGE = "1.2.840.10008.5.1.4.1.1.2.1";
         private const String QUAVINIA_UID_ROOT = "1.2.826.0.1.3680043.8.882";
 
         private const String TRANSFER_SYNTAX_UID_JPEG_EXTENDED =
@@ -1528,7 +1528,7 @@ namespace DICOMLib
 			_manager.SetDataElement(
 				group: 0x0002,
 				element: 0x0002,
-				obj: MEDIA_STORAGE_DIRECTORY_STORAGE);
+				obj: ENHANCED_CT_IMAGE_STORAGE);
 
 			_manager.SetDataElement(
 				group: 0x0002,

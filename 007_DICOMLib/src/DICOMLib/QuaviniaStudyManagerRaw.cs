@@ -25,7 +25,7 @@ namespace DICOMLib
         private string _patientsLastName = "";
         private string _dicomMediaStorageSOPInstanceUID = "";
         private string _dicomImplementationClassUID = "";
-        private const string MEDIA_STORAGE_DIRECTORY_STORAGE = "1.2.840.10008.5.1.4.1.1.2.1";
+        private const string ENHANCED_CT_IMAGE_STORAGE = "1.2.840.10008.5.1.4.1.1.2.1";
         private const string TRANSFER_SYNTAX_UID = "1.2.840.10008.1.2.1";
         private const ushort PIXEL_DATA_GROUP_TAG = 0x8101;
         private const ushort PIXEL_DATA_TAG = 0x0010;
@@ -1008,7 +1008,7 @@ namespace DICOMLib
         public override bool WriteHeader()
         {
             _manager.SetDataElement(0x0002, 0x0001, new byte[] { 0, 1 }); //File Meta Information Group Length
-            _manager.SetDataElement(0x0002, 0x0002, MEDIA_STORAGE_DIRECTORY_STORAGE);
+            _manager.SetDataElement(0x0002, 0x0002, ENHANCED_CT_IMAGE_STORAGE);
             _manager.SetDataElement(0x0002, 0x0003, _dicomMediaStorageSOPInstanceUID);
             _manager.SetDataElement(0x0002, 0x0010, TRANSFER_SYNTAX_UID);
             _manager.SetDataElement(0x0002, 0x0012, _dicomImplementationClassUID);
