@@ -1283,9 +1283,9 @@ namespace DICOMLib
 
         public override bool WriteFrame(ushort[,] frame)
         {
-            int hFrame = 0;
-            int maxVal = 0;
-            int minVal = 0;
+            int offset = 0;
+            int startCol = 0;
+            int endCol = 0;
 
             Array data;
             // The frame [x, y] is handed to the driver as the [x, y] array of 16-bit values it takes.
@@ -1295,9 +1295,9 @@ namespace DICOMLib
                     tmp[x, y] = (frame[x, y] > Int16.MaxValue) ? (short)((int)frame[x, y] - (int)UInt16.MaxValue - 1) : ((short)frame[x, y]);
             data = tmp;
 
-            // hFrame, maxVal and minVal are passed in as zero. The return values are never
+            // offset, startCol and endCol are passed in as zero. The return values are never
             // checked, and the method reports true whatever the driver does.
-            _driver.WriteFrame(ref data, ref hFrame, ref maxVal, ref minVal);
+            _driver.WriteFrame(ref data, ref offset, ref startCol, ref endCol);
 
             return true;
         }
