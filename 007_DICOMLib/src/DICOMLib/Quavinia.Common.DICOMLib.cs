@@ -476,7 +476,7 @@ namespace DICOMLib
 				int SumMethod = GetSumMethod(isMip);
 				float Attn = CalcAttn(SumMethod);
 
-				Int32 z = 0;
+				Int32 overlap = 0;
 				Int32 retCode = 0;
 				GCHandle handleData = new GCHandle();
 				IntPtr ptrData = IntPtr.Zero;
@@ -507,7 +507,7 @@ namespace DICOMLib
 
 						if (thickness >= 0)
 						{
-							z = Convert.ToInt32(Math.Max(0d, ((thickness / _imagePixelSizeZ) - 1d) / 2d));
+							overlap = Convert.ToInt32(Math.Max(0d, ((thickness / _imagePixelSizeZ) - 1d) / 2d));
 						}
 
 						if (HasRotation(rotation))
@@ -527,7 +527,7 @@ namespace DICOMLib
 								numBuffers: (UInt16)0,
 								bufferSize: (UInt16)1,
 								viewMatrix: 2,
-								overlap: z,
+								overlap: overlap,
 								method: SumMethod,
 								attn: Attn);
 						}
@@ -541,7 +541,7 @@ namespace DICOMLib
 								data: ptrData,
 								z: (UInt16)frameNumber,
 								numBuffers: (UInt16)1,
-								overlap: z,
+								overlap: overlap,
 								method: SumMethod,
 								attn: Attn);
 						}
@@ -559,7 +559,7 @@ namespace DICOMLib
 
 						if (thickness >= 0)
 						{
-							z = Convert.ToInt32(Math.Max(0d, ((thickness / _imagePixelSizeY) - 1d) / 2d));
+							overlap = Convert.ToInt32(Math.Max(0d, ((thickness / _imagePixelSizeY) - 1d) / 2d));
 						}
 
 						if (HasRotation(rotation))
@@ -580,7 +580,7 @@ namespace DICOMLib
 								 numBuffers: (UInt16)0,
 								 bufferSize: (UInt16)1,
 								 viewMatrix: 1,
-								 overlap: z,
+								 overlap: overlap,
 								 method: SumMethod,
 								 attn: Attn);
 						}
@@ -594,7 +594,7 @@ namespace DICOMLib
 								ptrData,
 								(UInt16)frameNumber,
 								2,
-								z,
+								overlap,
 								SumMethod,
 								Attn);
 						}
@@ -611,7 +611,7 @@ namespace DICOMLib
 
 						if (thickness >= 0)
 						{
-							z = Convert.ToInt32(Math.Max(0d, ((thickness / _imagePixelSizeX) - 1d) / 2d));
+							overlap = Convert.ToInt32(Math.Max(0d, ((thickness / _imagePixelSizeX) - 1d) / 2d));
 						}
 
 						if (HasRotation(rotation))
@@ -632,7 +632,7 @@ namespace DICOMLib
 								 numBuffers: (UInt16)0,
 								 bufferSize: (UInt16)1,
 								 viewMatrix: 0,
-								 overlap: z,
+								 overlap: overlap,
 								 method: SumMethod,
 								 attn: Attn);
 						}
@@ -646,7 +646,7 @@ namespace DICOMLib
 								ptrData,
 								(UInt16)frameNumber,
 								3,
-								z,
+								overlap,
 								SumMethod,
 								Attn);
 						}
