@@ -656,16 +656,16 @@ namespace DICOMLib
 
             Single d;
             Double h;
-            string j;
+            string text;
 
 
-            Int16[] a = new Int16[] { };
-            int[] o = new int[] { };
-            float[] t = new float[] { };
-            double[] u = new double[] { };
-            string[] v = new string[] { };
+            Int16[] shortValues = new Int16[] { };
+            int[] intValues = new int[] { };
+            float[] floatValues = new float[] { };
+            double[] doubleValues = new double[] { };
+            string[] stringValues = new string[] { };
 
-            int start, end, j1;
+            int start, end, index;
             Boolean blnMutipleValues = false;
 
             if (Util.SafeArrayRank(byteArray) == 0)
@@ -674,62 +674,62 @@ namespace DICOMLib
             end = byteArray.Length;
 
             // First check if string contains more than one value.
-            string[] jarray;
+            string[] parts;
             UTF8Encoding UTF8;
-            Int16 t2, length;
+            Int16 valueSize, length;
             if (canContainMultipleValues == 1)
             {
                 UTF8 = new UTF8Encoding();
-                j = UTF8.GetString(byteArray);
+                text = UTF8.GetString(byteArray);
                 // A single backslash anywhere switches to array output. Text with no backslash
                 // falls through to the single-value branch below, which decodes it as binary
                 // unless mainType is string.
-                blnMutipleValues = (j.IndexOf(@"\") + 1) > 0;
+                blnMutipleValues = (text.IndexOf(@"\") + 1) > 0;
                 if (blnMutipleValues)
                 {
                     // Truncate right-sided padding chars.
-                    j1 = j.Length;
+                    index = text.Length;
                     // Trailing padding bytes are trimmed before the split, so the last value
                     // parses cleanly. If the text is all padding, end keeps the full length and
                     // nothing is trimmed.
-                    while (j1 >= 1)
+                    while (index >= 1)
                     {
-                        if (Convert.ToByte(j.Substring(j1 - 1).ToCharArray()[0]) != paddingChar)
+                        if (Convert.ToByte(text.Substring(index - 1).ToCharArray()[0]) != paddingChar)
                         {
-                            end = j1;
+                            end = index;
                             break;
                         };
-                        j1--;
+                        index--;
                     }
 
-                    j = j.Substring(0, end);
+                    text = text.Substring(0, end);
 
-                    jarray = j.Split('\\');
+                    parts = text.Split('\\');
 
                     if (mainType == typeof(Int16))
                     {
-                        a = new Int16[jarray.Length];
-                        value = (Int16[])a;
+                        shortValues = new Int16[parts.Length];
+                        value = (Int16[])shortValues;
                     }
                     else if (mainType == typeof(Int32))
                     {
-                        o = new int[jarray.Length];
-                        value = (Int32[])o;
+                        intValues = new int[parts.Length];
+                        value = (Int32[])intValues;
                     }
                     else if (mainType == typeof(Single))
                     {
-                        t = new float[jarray.Length];
-                        value = (Single[])t;
+                        floatValues = new float[parts.Length];
+                        value = (Single[])floatValues;
                     }
                     else if (mainType == typeof(Double))
                     {
-                        u = new double[jarray.Length];
-                        value = (Double[])u;
+                        doubleValues = new double[parts.Length];
+                        value = (Double[])doubleValues;
                     }
                     else if (mainType == typeof(string))
                     {
-                        v = new string[jarray.Length];
-                        value = (string[])v;
+                        stringValues = new string[parts.Length];
+                        value = (string[])stringValues;
                     }
                     else
                     {
@@ -737,18 +737,18 @@ namespace DICOMLib
                     }
 
                     // Convert values
-                    for (j1 = 0; j1 < jarray.Length; j1++)
+                    for (index = 0; index < parts.Length; index++)
                     {
                         if (mainType == typeof(Int16))
-                            a[j1] = Int16.Parse(jarray[j1]);
+                            shortValues[index] = Int16.Parse(parts[index]);
                         else if (mainType == typeof(Int32))
-                            o[j1] = Int32.Parse(jarray[j1]);
+                            intValues[index] = Int32.Parse(parts[index]);
                         else if (mainType == typeof(Single))
-                            t[j1] = Single.Parse(jarray[j1]);
+                            floatValues[index] = Single.Parse(parts[index]);
                         else if (mainType == typeof(Double))
-                            u[j1] = Double.Parse(jarray[j1]);
+                            doubleValues[index] = Double.Parse(parts[index]);
                         else if (mainType == typeof(string))
-                            v[j1] = jarray[j1];
+                            stringValues[index] = parts[index];
                         else
                             return false;
                     }
@@ -760,20 +760,20 @@ namespace DICOMLib
             else if (canContainMultipleValues == 2)
             {
                 if (mainType == typeof(Int16))
-                    t2 = 2;
+                    valueSize = 2;
                 else if (mainType == typeof(Int32))
-                    t2 = 4;
+                    valueSize = 4;
                 else if (mainType == typeof(Single))
-                    t2 = 4;
+                    valueSize = 4;
                 else if (mainType == typeof(Double))
-                    t2 = 8;
+                    valueSize = 8;
                 else
                     return false;
 
                 // Integer division drops any trailing partial value. For example, 10 bytes of
                 // Int32 give two values and the last 2 bytes are ignored. Exactly one value falls
                 // through to the single-value branch.
-                length = (Int16)(end / t2);
+                length = (Int16)(end / valueSize);
 
                 blnMutipleValues = (length) > 1;
 
@@ -781,51 +781,51 @@ namespace DICOMLib
                 {
                     if (mainType == typeof(Int16))
                     {
-                        a = new Int16[length];
-                        value = (Int16[])a;
+                        shortValues = new Int16[length];
+                        value = (Int16[])shortValues;
                     }
                     else if (mainType == typeof(Int32))
                     {
-                        o = new int[length];
-                        value = (Int32[])o;
+                        intValues = new int[length];
+                        value = (Int32[])intValues;
                     }
                     else if (mainType == typeof(Single))
                     {
-                        t = new float[length];
-                        value = (Single[])t;
+                        floatValues = new float[length];
+                        value = (Single[])floatValues;
                     }
 
                     else if (mainType == typeof(Double))
                     {
-                        u = new double[length];
-                        value = (Double[])u;
+                        doubleValues = new double[length];
+                        value = (Double[])doubleValues;
                     }
                     else
                         return false;
 
-                    for (j1 = 0; j1 <= length - 1; j1++)
+                    for (index = 0; index <= length - 1; index++)
                     {
                         if (mainType == typeof(Int16))
                         {
-                            s = BitConverter.ToInt16(byteArray, j1 * 2);
-                            a[j1] = s;
+                            s = BitConverter.ToInt16(byteArray, index * 2);
+                            shortValues[index] = s;
 
                         }
                         else if (mainType == typeof(Int32))
                         {
-                            i = BitConverter.ToInt32(byteArray, j1 * 4);
-                            o[j1] = i;
+                            i = BitConverter.ToInt32(byteArray, index * 4);
+                            intValues[index] = i;
                         }
                         else if (mainType == typeof(Single))
                         {
-                            d = BitConverter.ToSingle(byteArray, j1 * 4);
-                            t[j1] = d;
+                            d = BitConverter.ToSingle(byteArray, index * 4);
+                            floatValues[index] = d;
 
                         }
                         else if (mainType == typeof(Double))
                         {
-                            h = BitConverter.ToDouble(byteArray, j1 * 8);
-                            u[j1] = h;
+                            h = BitConverter.ToDouble(byteArray, index * 8);
+                            doubleValues[index] = h;
 
                         }
                         else
@@ -881,21 +881,21 @@ namespace DICOMLib
                     start = 0;
                     // Trailing padding is stripped by scanning from the end. If every byte is
                     // padding, start stays 0 and the result is an empty string.
-                    j1 = byteArray.Length - 1;
-                    while (j1 >= 0)
+                    index = byteArray.Length - 1;
+                    while (index >= 0)
                     {
-                        if (byteArray[j1] != paddingChar)
+                        if (byteArray[index] != paddingChar)
                         {
-                            start = j1 + 1;
+                            start = index + 1;
                             break;
                         }
                         ;
-                        j1--;
+                        index--;
                     }
 
                     UTF8 = new UTF8Encoding();
-                    j = UTF8.GetString(byteArray, 0, start);
-                    value = (string)j;
+                    text = UTF8.GetString(byteArray, 0, start);
+                    value = (string)text;
                 }
                 else if (mainType == typeof(Byte[]))
                 {
@@ -930,11 +930,11 @@ namespace DICOMLib
             bool blnResult = false;
             string[] strArray;
 
-            Int16[] a = new Int16[] { };
-            int[] o = new int[] { };
-            float[] t = new float[] { };
-            double[] u = new double[] { };
-            string[] v = new string[] { };
+            Int16[] shortValues = new Int16[] { };
+            int[] intValues = new int[] { };
+            float[] floatValues = new float[] { };
+            double[] doubleValues = new double[] { };
+            string[] stringValues = new string[] { };
 
             outValue = null;
 
@@ -950,28 +950,28 @@ namespace DICOMLib
                 // Create array for value.
                 if (mainType == typeof(Int16))
                 {
-                    a = new Int16[strArray.Length];
-                    outValue = (Int16[])a;
+                    shortValues = new Int16[strArray.Length];
+                    outValue = (Int16[])shortValues;
                 }
                 else if (mainType == typeof(Int32))
                 {
-                    o = new int[strArray.Length];
-                    outValue = (Int32[])o;
+                    intValues = new int[strArray.Length];
+                    outValue = (Int32[])intValues;
                 }
                 else if (mainType == typeof(Single))
                 {
-                    t = new float[strArray.Length];
-                    outValue = (Single[])t;
+                    floatValues = new float[strArray.Length];
+                    outValue = (Single[])floatValues;
                 }
                 else if (mainType == typeof(Double))
                 {
-                    u = new double[strArray.Length];
-                    outValue = (Double[])u;
+                    doubleValues = new double[strArray.Length];
+                    outValue = (Double[])doubleValues;
                 }
                 else if (mainType == typeof(string))
                 {
-                    v = new string[strArray.Length];
-                    outValue = (string[])v;
+                    stringValues = new string[strArray.Length];
+                    outValue = (string[])stringValues;
                 }
                 else
                     return false;
@@ -980,15 +980,15 @@ namespace DICOMLib
                 for (int i = 0; i < strArray.Length; i++)
                 {
                     if (mainType == typeof(Int16))
-                        a[i] = Int16.Parse(strArray[i]);
+                        shortValues[i] = Int16.Parse(strArray[i]);
                     else if (mainType == typeof(Int32))
-                        o[i] = Int32.Parse(strArray[i]);
+                        intValues[i] = Int32.Parse(strArray[i]);
                     else if (mainType == typeof(Single))
-                        t[i] = Single.Parse(strArray[i]);
+                        floatValues[i] = Single.Parse(strArray[i]);
                     else if (mainType == typeof(Double))
-                        u[i] = Double.Parse(strArray[i]);
+                        doubleValues[i] = Double.Parse(strArray[i]);
                     else if (mainType == typeof(string))
-                        v[i] = strArray[i];
+                        stringValues[i] = strArray[i];
                     else
                         return false;
                 }
