@@ -1046,21 +1046,20 @@ namespace DICOMLib
 
             ident = ident.Replace("-", string.Empty);
 
-            string newValue1 = ParseThis(ident, 0).ToString();
-            string newValue2 = ParseThis(ident, 8).ToString();
-            string newValue3 = ParseThis(ident, 16).ToString();
+            string newValue1 = ParseHexUInt32(ident, 0).ToString();
+            string newValue2 = ParseHexUInt32(ident, 8).ToString();
+            string newValue3 = ParseHexUInt32(ident, 16).ToString();
             // This fourth part is computed but is not part of the result.
-            string newValue4 = ParseThis(ident, 24).ToString();
+            string newValue4 = ParseHexUInt32(ident, 24).ToString();
 
             return root + string.Format("{0}.{1}.{2}", newValue1, newValue2, newValue3);
         }
 
-        private static uint ParseThis(string s, int start)
+        private static uint ParseHexUInt32(string s, int start)
         {
             // Requires s to have at least start + 8 characters. The 32-digit GUID text without
             // dashes gives exactly four such parts.
-            string blah = s.Substring(start, 8);
-            return uint.Parse(blah, System.Globalization.NumberStyles.AllowHexSpecifier);
+            return uint.Parse(s.Substring(start, 8), System.Globalization.NumberStyles.AllowHexSpecifier);
         }
 
         /// <summary>
