@@ -261,7 +261,7 @@ namespace DICOMLib
         /// <returns>Returns false if the study doesn't have the expected format.</returns>
         private bool ValidateStudy(byte[] header)
         {
-            bool isHeaderLoaded = _manager.LoadFromArray(header, out bool isBigEndian, out bool isExplicit, PIXEL_DATA_GROUP_TAG, out int imageOffset);
+            bool isHeaderLoaded = _manager.LoadFromArray(header, out bool result, out bool needToSwitchEndian, PIXEL_DATA_GROUP_TAG, out int imageOffset);
             if (!isHeaderLoaded)
             {
                 return false;
@@ -1407,8 +1407,8 @@ namespace DICOMLib
 
         public override ushort[,] Frame(int frameNumber, SliceType vType, float thickness, double[] rotation, bool isMip)
         {
-            LoadFrameFromFile(frameNumber, out ushort[,] ky, vType);
-            return ky;
+            LoadFrameFromFile(frameNumber, out ushort[,] frame, vType);
+            return frame;
         }
 
 
