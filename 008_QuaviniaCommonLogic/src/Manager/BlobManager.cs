@@ -79,11 +79,11 @@ namespace Quavinia.Common.Logic.Manager
     {
       // Writes through the .WRITE clause, which replaces length bytes starting at the 0-based
       // offset with the parameter value.
-      string update = string.Format(".WRITE(?, {0}, {1})", offset, length);
-      string where = string.Format("UPDATE {0} SET {1}{2} WHERE StudyID = {3}", StudyTable.Name, StudyTable.FileContentColumn.Name, update, studyId);
+      string writeClause = string.Format(".WRITE(?, {0}, {1})", offset, length);
+      string sql = string.Format("UPDATE {0} SET {1}{2} WHERE StudyID = {3}", StudyTable.Name, StudyTable.FileContentColumn.Name, writeClause, studyId);
       DbParameter param = GetBinaryOleDbParameter(StudyTable.FileContentColumn, bytes);
 
-      Result result = Update(where, param);
+      Result result = Update(sql, param);
 
       return result;
     }
