@@ -67,12 +67,12 @@ namespace Quavinia.StudyServer.Transfer
     {
       ServerFrame inputObject = (ServerFrame)Deserialize(inputBytes);
 
-      ushort[,] tyArray = new ushort [inputObject.SizeX, inputObject.SizeY];
+      ushort[,] frame = new ushort [inputObject.SizeX, inputObject.SizeY];
 
-      int length = DICOMLib.Compression.UncompressFrame(inputObject.CompressedFrame, ref tyArray,
+      int length = DICOMLib.Compression.UncompressFrame(inputObject.CompressedFrame, ref frame,
         inputObject.CompMethod, inputObject.CompressionQuality);
 
-      inputObject.FrameResult     = tyArray;
+      inputObject.FrameResult     = frame;
       inputObject.CompressedFrame = null;
 
       return inputObject;
