@@ -108,7 +108,7 @@ namespace DICOMLib
             {
                 // This writes as a little-endian Int32, so the bytes on disk are FE FF 00 E0, the
                 // group FFFE followed by the element E000.
-                bw.Write(unchecked((int)0xE000FFFE)); // Item tag (FFFE,E000)
+                bw.Write(DICOM.CItemTag); // Item tag (FFFE,E000)
                 // The item length is taken once before writing, so the header matches the data
                 // that follows.
                 bw.Write(length);
@@ -142,7 +142,7 @@ namespace DICOMLib
             {
                 // This writes the same item header as Save, so the stream and array outputs stay
                 // byte-identical.
-                DICOM.ExpandArray(ref rabytArray, ref rlngUsedBytes, unchecked((int)0xE000FFFE)); // Item tag (FFFE,E000)
+                DICOM.ExpandArray(ref rabytArray, ref rlngUsedBytes, DICOM.CItemTag); // Item tag (FFFE,E000)
                 DICOM.ExpandArray(ref rabytArray, ref rlngUsedBytes, Length);
             }
 

@@ -299,9 +299,9 @@ namespace DICOMLib
 						int vrField = reader.ReadInt32();
 						if (vrField == 0x424F)
 						{
-							if (reader.ReadInt32() != -1)
+							if (reader.ReadInt32() != DICOM.CUndefinedLength)
 								break;
-							if (reader.ReadInt32() != -536805378)
+							if (reader.ReadInt32() != DICOM.CItemTag)
 								break;
 							if (reader.ReadInt32() != (Int16)sizeof(Int32) * _numberOfImages)
 								break;
@@ -357,12 +357,12 @@ namespace DICOMLib
 								break;
 							}
 							if (BitConverter.ToInt32(
-								vrBytes, 0) != -1)
+								vrBytes, 0) != DICOM.CUndefinedLength)
 							{
 								break;
 							}
 							if (BitConverter.ToInt32(
-								vrBytes, 4) != -536805378)
+								vrBytes, 4) != DICOM.CItemTag)
 							{
 								break;
 							}
@@ -1789,7 +1789,7 @@ namespace DICOMLib
 				element: 0x9221,
 				obj: _dicomDimensionOrganizationSequence,
 				vr: "SQ", 
-				dataSize: -1, 
+				dataSize: DICOM.CUndefinedLength, 
 				dataOffsetOverride: 0);
 
 			_manager.SetDataElement(
@@ -1797,7 +1797,7 @@ namespace DICOMLib
 				element: 0x9222,
 				obj: _dicomDimensionIndexSequence,
 				vr: "SQ", 
-				dataSize: -1, 
+				dataSize: DICOM.CUndefinedLength, 
 				dataOffsetOverride: 0);
 
 			_manager.SetDataElement(
@@ -1890,7 +1890,7 @@ namespace DICOMLib
 				element: 0x0555,
 				obj: _dicomAcquisitionContextSequence,
 				vr: "SQ", 
-				dataSize: -1, 
+				dataSize: DICOM.CUndefinedLength, 
 				dataOffsetOverride: 0);
 
 			_manager.SetDataElement(
@@ -1903,7 +1903,7 @@ namespace DICOMLib
 				element: 0x9229,
 				obj: null,
 				vr: "SQ",
-				dataSize: -1,
+				dataSize: DICOM.CUndefinedLength,
 				dataOffsetOverride: 0);
 
 			DataElement shared_functional_sequence =
@@ -2309,7 +2309,7 @@ namespace DICOMLib
 				element: 0x9230,
 				obj: null,
 				vr: "SQ",
-				dataSize: -1,
+				dataSize: DICOM.CUndefinedLength,
 				dataOffsetOverride: 0);
 
 			DataElement perFrameFunctionalGroupsSequence =
@@ -2908,7 +2908,7 @@ namespace DICOMLib
 					_bw.BaseStream.Position = _headerSize + (2 * sizeof(ushort)) + sizeof(Int32) + (3 * sizeof(Int32)) + _currentFrame * sizeof(Int32);
 					_bw.Write(_totalBytes);
 					_bw.Seek(0, SeekOrigin.End);
-					_bw.Write(-536805378);
+					_bw.Write(DICOM.CItemTag);
 					_bw.Write(tempData.Length);
 					_bw.Write(tempData);
 					_bw.Flush();
@@ -2962,7 +2962,7 @@ namespace DICOMLib
                         {
 							if (_compressionMethod == CompressionMethod.JPEG13Bit)
 							{
-								_bw.Write(-522321922);			// 0xE0DD FFFF
+								_bw.Write(DICOM.CSequenceDelimitationTag);			// 0xE0DD FFFF
 								_bw.Write(0);					// no length
 								_bw.Flush();
 							}
@@ -3367,7 +3367,7 @@ namespace DICOMLib
 							// make sure offset is right
 							reader.BaseStream.Position = offset;
 							// Check rather item is sq-delim-item == FFFE E0DD
-							if (reader.ReadInt32() != -536805378)
+							if (reader.ReadInt32() != DICOM.CItemTag)
 							{
 								retVal = OpenStudyResult.InvalidStudyFile;
 								break;
@@ -3385,7 +3385,7 @@ namespace DICOMLib
 								retVal = OpenStudyResult.InvalidStudyFile;
 								break;
 							}
-							if (BitConverter.ToInt32(data, 0) != -536805378)
+							if (BitConverter.ToInt32(data, 0) != DICOM.CItemTag)
 							{
 								retVal = OpenStudyResult.InvalidStudyFile;
 								break;

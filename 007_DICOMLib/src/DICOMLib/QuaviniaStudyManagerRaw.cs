@@ -285,8 +285,8 @@ namespace DICOMLib
                 if (_br.ReadUInt16() != PIXEL_DATA_GROUP_TAG) return false;
                 if (_br.ReadUInt16() != PIXEL_DATA_TAG) return false;
                 if (_br.ReadInt32() != 0x0000424F) return false;
-                if (_br.ReadInt32() != -1) return false;
-                if (_br.ReadInt32() != unchecked((int)0xE000FFFE)) return false;
+                if (_br.ReadInt32() != DICOM.CUndefinedLength) return false;
+                if (_br.ReadInt32() != DICOM.CItemTag) return false;
                 if (_br.ReadInt32() != 8192) return false;
                 Buffer.BlockCopy(_br.ReadBytes(8192), 0, _imageOffsetArray, 0, 8192);
             }
@@ -296,8 +296,8 @@ namespace DICOMLib
                 if (BitConverter.ToUInt16(header, 0) != PIXEL_DATA_GROUP_TAG) return false;
                 if (BitConverter.ToUInt16(header, 2) != PIXEL_DATA_TAG) return false;
                 if (BitConverter.ToInt32(header, 4) != 0x0000424F) return false;
-                if (BitConverter.ToInt32(header, 8) != -1) return false;
-                if (BitConverter.ToInt32(header, 12) != unchecked((int)0xE000FFFE)) return false;
+                if (BitConverter.ToInt32(header, 8) != DICOM.CUndefinedLength) return false;
+                if (BitConverter.ToInt32(header, 12) != DICOM.CItemTag) return false;
                 if (BitConverter.ToInt32(header, 16) != 8192) return false;
                 Buffer.BlockCopy(header, 20, _imageOffsetArray, 0, 8192);
             }
@@ -1077,7 +1077,7 @@ namespace DICOMLib
 
             _manager.SetDataElement(0x0032, 0x1032, _dicomRequestingPhysiciansName);
 
-            _manager.SetDataElement(0x0040, 0x0555, _dicomAcquisitionContextSequence, "SQ", -1, 0);
+            _manager.SetDataElement(0x0040, 0x0555, _dicomAcquisitionContextSequence, "SQ", DICOM.CUndefinedLength, 0);
 
 
             _manager.SetDataElement(0x0019, 0x0009, _headerSize);
@@ -1282,7 +1282,7 @@ namespace DICOMLib
             _bw.BaseStream.Position = _headerSize + 20 + (_currentFrame * 4);
             _bw.Write(_totalBytes);
             _bw.Seek(0, SeekOrigin.End);
-            _bw.Write(unchecked((int)0xE000FFFE));
+            _bw.Write(DICOM.CItemTag);
             _bw.Write(buff.Length);
             _bw.Write(buff);
             _bw.Flush();
@@ -1352,7 +1352,7 @@ namespace DICOMLib
                 {
                     if (_bw != null && _outStream != null && _outStream.CanWrite)
                     {
-                        _bw.Write(unchecked((int)0xE0DDFFFE));
+                        _bw.Write(DICOM.CSequenceDelimitationTag);
                         _bw.Write(0);
                         _bw.Flush();
                         _bw.Close();
@@ -1456,7 +1456,7 @@ namespace DICOMLib
             if (_externalData)
             {
                 if (!FireGetExternalData(frameOffs, 8, out byte[] tmp) || tmp == null || tmp.Length < 8) return result;
-                if (BitConverter.ToInt32(tmp, 0) != unchecked((int)0xE000FFFE)) return result;
+                if (BitConverter.ToInt32(tmp, 0) != DICOM.CItemTag) return result;
                 int num = BitConverter.ToInt32(tmp, 4);
                 if (num < 0) return result;
                 if (!FireGetExternalData(frameOffs + 8, num, out frame) || frame == null || frame.Length < num) return result;
@@ -1472,7 +1472,7 @@ namespace DICOMLib
                 // Position of the file pointer set to the beginning of the frame data
                 _br.BaseStream.Position = frameOffs;
                 // Checks if the specified by transfer syntax delimiter is in place.
-                if (_br.ReadInt32() != unchecked((int)0xE000FFFE)) return result;
+                if (_br.ReadInt32() != DICOM.CItemTag) return result;
                 // Reads the number of bytes in the frame of the image
 
                 int num = _br.ReadInt32();

@@ -1085,8 +1085,8 @@ namespace DICOMLib
             // Bytes 4 and 5 get a fixed two-byte code and bytes 6 and 7 stay zero.
             Buffer.BlockCopy(new byte[2] { 0x4F, 0x42 }, 0, img, 4, 2);
             // -1 fills bytes 8 to 11 with 0xFF. Bytes 12 to 15 get a fixed 32-bit value.
-            Buffer.BlockCopy(BitConverter.GetBytes(-1), 0, img, 8, 4);
-            Buffer.BlockCopy(BitConverter.GetBytes(-536805378), 0, img, 12, 4);
+            Buffer.BlockCopy(BitConverter.GetBytes(DICOM.CUndefinedLength), 0, img, 8, 4);
+            Buffer.BlockCopy(BitConverter.GetBytes(DICOM.CItemTag), 0, img, 12, 4);
             Buffer.BlockCopy(BitConverter.GetBytes(4 * numFrames), 0, img, 16, 4);
             return img;
         }
