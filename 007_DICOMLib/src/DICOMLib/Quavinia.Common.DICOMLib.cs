@@ -1899,7 +1899,7 @@ namespace DICOMLib
 				obj: _dicomPresentationLUTShape);
 
 			_manager.SetDataElement(
-				group: 0x5200,
+				group: GROUP_5200_TAG,
 				element: 0x9229,
 				obj: null,
 				vr: "SQ",
@@ -1908,7 +1908,7 @@ namespace DICOMLib
 
 			DataElement shared_functional_sequence =
 				_manager.GetDataElement(
-					group: 0x5200,
+					group: GROUP_5200_TAG,
 					element: 0x9229);
 			shared_functional_sequence.SetDataElement(
 				group: 0x0018,
@@ -2305,7 +2305,7 @@ namespace DICOMLib
 				dataOffsetOverride: 0);
 
 			_manager.SetDataElement(
-				group: 0x5200,
+				group: GROUP_5200_TAG,
 				element: 0x9230,
 				obj: null,
 				vr: "SQ",
@@ -2314,7 +2314,7 @@ namespace DICOMLib
 
 			DataElement perFrameFunctionalGroupsSequence =
 				_manager.GetDataElement(
-					group: 0x5200,
+					group: GROUP_5200_TAG,
 					element: 0x9230);
 
 			for (Int32 ctr = 0; ctr < _dicomNumberOfImages; ctr++)
