@@ -635,9 +635,9 @@ namespace DICOMLib
         ///<param name="comp">Compression method.</param>
         public static bool IsLossyCompression(CompressionMethod comp)
         {
-            // The rule depends on enum order: values 4 and above count as lossy, and the lossless
-            // methods have to stay below 4.
-            return ((int)comp >= 4);
+            // The rule depends on enum order: JPEG13Bit (4) and above count as lossy, and the
+            // lossless methods have to stay below it.
+            return (comp >= CompressionMethod.JPEG13Bit);
         }
 
 
