@@ -513,7 +513,7 @@ namespace DICOMLib
 						if (HasRotation(rotation))
 						{
 							Single StartSlice = frameNumber - (iNumberOfImages + 1) / 2.0f;
-							retCode = (Int32)Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(
+							retCode = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(
 								header: _cubeData,
 								headersize: (UInt16)iFrameSizeY,
 								rows: (UInt16)iFrameSizeX,
@@ -533,7 +533,7 @@ namespace DICOMLib
 						}
 						else
 						{
-							retCode = (Int32)QuaviniaDeclarations.LoadFrame3PtrArr(
+							retCode = QuaviniaDeclarations.LoadFrame3PtrArr(
 								header: _cubeData,
 								headersize: (UInt16)iFrameSizeY,
 								rows: (UInt16)iFrameSizeX,
@@ -566,7 +566,7 @@ namespace DICOMLib
 						{
 							Single StartSlice = frameNumber - (iFrameSizeY + 1) / 2.0f;
 
-							retCode = (Int32)QuaviniaDeclarations.LoadSlice4(
+							retCode = QuaviniaDeclarations.LoadSlice4(
 								 header: _cubeData,
 								 headersize: (UInt16)iFrameSizeY,
 								 rows: (UInt16)iFrameSizeX,
@@ -586,7 +586,7 @@ namespace DICOMLib
 						}
 						else
 						{
-							retCode = (Int32)QuaviniaDeclarations.LoadFrame3PtrArr(
+							retCode = QuaviniaDeclarations.LoadFrame3PtrArr(
 								_cubeData,
 								(UInt16)iFrameSizeY,
 								(UInt16)iFrameSizeX,
@@ -618,7 +618,7 @@ namespace DICOMLib
 						{
 							Single StartSlice = frameNumber - (iFrameSizeX + 1) / 2.0F;
 
-							retCode = (Int32)QuaviniaDeclarations.LoadSlice4(
+							retCode = QuaviniaDeclarations.LoadSlice4(
 								 header: _cubeData,
 								 headersize: (UInt16)iFrameSizeY,
 								 rows: (UInt16)iFrameSizeX,
@@ -638,7 +638,7 @@ namespace DICOMLib
 						}
 						else
 						{
-							retCode = (Int32)QuaviniaDeclarations.LoadFrame3PtrArr(
+							retCode = QuaviniaDeclarations.LoadFrame3PtrArr(
 								_cubeData,
 								(UInt16)iFrameSizeY,
 								(UInt16)iFrameSizeX,
