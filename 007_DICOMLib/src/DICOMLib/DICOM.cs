@@ -390,7 +390,7 @@ namespace DICOMLib
             {
                 hex = Convert.ToString(tag, 16).ToUpperInvariant().PadLeft(2 * 2, '0');
 
-                if ((object)(groupsOrElements[hex]) == null) { isFound = true; } else { tag = (ushort)(tag + 1); }
+                if (groupsOrElements[hex] == null) { isFound = true; } else { tag = (ushort)(tag + 1); }
             }
 
             ushort tagOut = (isFound ? tag : (ushort)0);
@@ -709,27 +709,27 @@ namespace DICOMLib
                     if (mainType == typeof(Int16))
                     {
                         shortValues = new Int16[parts.Length];
-                        value = (Int16[])shortValues;
+                        value = shortValues;
                     }
                     else if (mainType == typeof(Int32))
                     {
                         intValues = new int[parts.Length];
-                        value = (Int32[])intValues;
+                        value = intValues;
                     }
                     else if (mainType == typeof(Single))
                     {
                         floatValues = new float[parts.Length];
-                        value = (Single[])floatValues;
+                        value = floatValues;
                     }
                     else if (mainType == typeof(Double))
                     {
                         doubleValues = new double[parts.Length];
-                        value = (Double[])doubleValues;
+                        value = doubleValues;
                     }
                     else if (mainType == typeof(string))
                     {
                         stringValues = new string[parts.Length];
-                        value = (string[])stringValues;
+                        value = stringValues;
                     }
                     else
                     {
@@ -782,23 +782,23 @@ namespace DICOMLib
                     if (mainType == typeof(Int16))
                     {
                         shortValues = new Int16[length];
-                        value = (Int16[])shortValues;
+                        value = shortValues;
                     }
                     else if (mainType == typeof(Int32))
                     {
                         intValues = new int[length];
-                        value = (Int32[])intValues;
+                        value = intValues;
                     }
                     else if (mainType == typeof(Single))
                     {
                         floatValues = new float[length];
-                        value = (Single[])floatValues;
+                        value = floatValues;
                     }
 
                     else if (mainType == typeof(Double))
                     {
                         doubleValues = new double[length];
-                        value = (Double[])doubleValues;
+                        value = doubleValues;
                     }
                     else
                         return false;
@@ -895,12 +895,12 @@ namespace DICOMLib
 
                     UTF8 = new UTF8Encoding();
                     text = UTF8.GetString(byteArray, 0, start);
-                    value = (string)text;
+                    value = text;
                 }
                 else if (mainType == typeof(Byte[]))
                 {
                     // The caller's array itself is returned, not a copy.
-                    value = (byte[])byteArray;
+                    value = byteArray;
                 }
                 else if (mainType == typeof(Int16[]))
                 {
@@ -951,27 +951,27 @@ namespace DICOMLib
                 if (mainType == typeof(Int16))
                 {
                     shortValues = new Int16[strArray.Length];
-                    outValue = (Int16[])shortValues;
+                    outValue = shortValues;
                 }
                 else if (mainType == typeof(Int32))
                 {
                     intValues = new int[strArray.Length];
-                    outValue = (Int32[])intValues;
+                    outValue = intValues;
                 }
                 else if (mainType == typeof(Single))
                 {
                     floatValues = new float[strArray.Length];
-                    outValue = (Single[])floatValues;
+                    outValue = floatValues;
                 }
                 else if (mainType == typeof(Double))
                 {
                     doubleValues = new double[strArray.Length];
-                    outValue = (Double[])doubleValues;
+                    outValue = doubleValues;
                 }
                 else if (mainType == typeof(string))
                 {
                     stringValues = new string[strArray.Length];
-                    outValue = (string[])stringValues;
+                    outValue = stringValues;
                 }
                 else
                     return false;
