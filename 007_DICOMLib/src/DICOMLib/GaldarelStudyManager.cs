@@ -1002,7 +1002,7 @@ namespace DICOMLib
                     // the first differing value, and a last value of zero counts nothing.
                     for (i = _numberOfImages; i > 0; i--)
                     {
-                        backNew = ((float[])helicalData)[i];
+                        backNew = segInfo[i];
                         if (backNew == minPeakHere && back)
                             acceptable++;
                         else
