@@ -477,7 +477,6 @@ namespace DICOMLib
 				float Attn = CalcAttn(SumMethod);
 
 				Int32 overlap = 0;
-				Int32 retCode = 0;
 				GCHandle handleData = new GCHandle();
 				IntPtr ptrData = IntPtr.Zero;
 				GCHandle handleRotation = new GCHandle();
@@ -513,7 +512,7 @@ namespace DICOMLib
 						if (HasRotation(rotation))
 						{
 							Single StartSlice = frameNumber - (iNumberOfImages + 1) / 2.0f;
-							retCode = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(
+							Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(
 								header: _cubeData,
 								headersize: (UInt16)iFrameSizeY,
 								rows: (UInt16)iFrameSizeX,
@@ -533,7 +532,7 @@ namespace DICOMLib
 						}
 						else
 						{
-							retCode = QuaviniaDeclarations.LoadFrame3PtrArr(
+							QuaviniaDeclarations.LoadFrame3PtrArr(
 								header: _cubeData,
 								headersize: (UInt16)iFrameSizeY,
 								rows: (UInt16)iFrameSizeX,
@@ -566,7 +565,7 @@ namespace DICOMLib
 						{
 							Single StartSlice = frameNumber - (iFrameSizeY + 1) / 2.0f;
 
-							retCode = QuaviniaDeclarations.LoadSlice4(
+							QuaviniaDeclarations.LoadSlice4(
 								 header: _cubeData,
 								 headersize: (UInt16)iFrameSizeY,
 								 rows: (UInt16)iFrameSizeX,
@@ -586,7 +585,7 @@ namespace DICOMLib
 						}
 						else
 						{
-							retCode = QuaviniaDeclarations.LoadFrame3PtrArr(
+							QuaviniaDeclarations.LoadFrame3PtrArr(
 								_cubeData,
 								(UInt16)iFrameSizeY,
 								(UInt16)iFrameSizeX,
@@ -618,7 +617,7 @@ namespace DICOMLib
 						{
 							Single StartSlice = frameNumber - (iFrameSizeX + 1) / 2.0F;
 
-							retCode = QuaviniaDeclarations.LoadSlice4(
+							QuaviniaDeclarations.LoadSlice4(
 								 header: _cubeData,
 								 headersize: (UInt16)iFrameSizeY,
 								 rows: (UInt16)iFrameSizeX,
@@ -638,7 +637,7 @@ namespace DICOMLib
 						}
 						else
 						{
-							retCode = QuaviniaDeclarations.LoadFrame3PtrArr(
+							QuaviniaDeclarations.LoadFrame3PtrArr(
 								_cubeData,
 								(UInt16)iFrameSizeY,
 								(UInt16)iFrameSizeX,
