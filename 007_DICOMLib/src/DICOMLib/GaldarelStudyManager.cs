@@ -1131,7 +1131,6 @@ namespace DICOMLib
                     rotationHandle = GCHandle.Alloc(rotation, GCHandleType.Pinned);
                     rotationPtr = Marshal.UnsafeAddrOfPinnedArrayElement(rotation, 0);
                 }
-                int rv;
                 // The reslice runs at one voxel per output pixel, so the output size equals the
                 // cube dimensions for the chosen view.
                 const float pixelSize = 1;
@@ -1158,13 +1157,13 @@ namespace DICOMLib
 
                             // Calculate which stack we are over and tell the overlay code to reslice the dataset with a certain thickness
                             row = frameNumber - (cubeZ + 1) / 2.0f;
-                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
+                            Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
                                 , pixelSize, dstPtr, (ushort)cubeY, (ushort)cubeX
                                 , row, rotationPtr, 0, 1, 2 /*nDir = 2: axial*/, slicesPerImage, sumMethod, attn);
                         }
                         else
                         {
-                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadFrame3PtrArr(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
+                            Quavinia.Common.Declarations.QuaviniaDeclarations.LoadFrame3PtrArr(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
                                          , dstPtr, (ushort)frameNumber, 1, slicesPerImage
                                          , sumMethod, attn);
                         }
@@ -1186,13 +1185,13 @@ namespace DICOMLib
                             // and frame 256 give 256 - 256.5 = -0.5.
                             row = frameNumber - (cubeX + 1) / 2.0f;
 
-                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
+                            Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
                                 , pixelSize, dstPtr, (ushort)cubeZ, (ushort)cubeY
                                 , row, rotationPtr, 0, 1, 0 /*nDir = 0: coronal, one x, nDir = 2: axial*/, slicesPerImage, sumMethod, attn);
                         }
                         else
                         {
-                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadFrame3PtrArr(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
+                            Quavinia.Common.Declarations.QuaviniaDeclarations.LoadFrame3PtrArr(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
                                          , dstPtr, (ushort)frameNumber, 3, slicesPerImage
                                          , sumMethod, attn);
                         }
@@ -1212,13 +1211,13 @@ namespace DICOMLib
                         {
                             // The sagittal centre offset is taken along Y.
                             row = frameNumber - (cubeY + 1) / 2.0f;
-                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
+                            Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
                                 , pixelSize, dstPtr, (ushort)cubeZ, (ushort)cubeX
                                 , row, rotationPtr, 0, 1, 1 /*nDir = 1: sagittal, one y, nDir = 2: axial*/, slicesPerImage, sumMethod, attn);
                         }
                         else
                         {
-                            rv = Quavinia.Common.Declarations.QuaviniaDeclarations.LoadFrame3PtrArr(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
+                            Quavinia.Common.Declarations.QuaviniaDeclarations.LoadFrame3PtrArr(cubePtr, (ushort)cubeY, (ushort)cubeX, (ushort)cubeZ
                                          , dstPtr, (ushort)frameNumber, 2, slicesPerImage
                                          , sumMethod, attn);
                         }
