@@ -1049,8 +1049,6 @@ namespace DICOMLib
             string newValue1 = ParseHexUInt32(ident, 0).ToString();
             string newValue2 = ParseHexUInt32(ident, 8).ToString();
             string newValue3 = ParseHexUInt32(ident, 16).ToString();
-            // This fourth part is computed but is not part of the result.
-            string newValue4 = ParseHexUInt32(ident, 24).ToString();
 
             return root + string.Format("{0}.{1}.{2}", newValue1, newValue2, newValue3);
         }
