@@ -77,7 +77,7 @@ namespace DICOMLib
 		private double _dicomRescaleIntercept = -1024;
 		private string _dicomPlaneOrientationSequence = "0.00000\\-1.00000\\0.00000\\1.00000\\0.00000\\0.00000";
 		private string _dicomNotes="";
-		private const String MEDIA_STORAGE_DIRECTORY_STORAGE = "1.2.840.10008.5.1.4.1.1.2.1";
+		private const String ENHANCED_CT_IMAGE_STORAGE = "1.2.840.10008.5.1.4.1.1.2.1";
         private const String QUAVINIA_UID_ROOT = "1.2.826.0.1.3680043.8.882";
 
         private const String TRANSFER_SYNTAX_UID_JPEG_EXTENDED =
@@ -299,9 +299,9 @@ namespace DICOMLib
 						int vrField = reader.ReadInt32();
 						if (vrField == 0x424F)
 						{
-							if (reader.ReadInt32() != -1)
+							if (reader.ReadInt32() != DICOM.CUndefinedLength)
 								break;
-							if (reader.ReadInt32() != -536805378)
+							if (reader.ReadInt32() != DICOM.CItemTag)
 								break;
 							if (reader.ReadInt32() != (Int16)sizeof(Int32) * _numberOfImages)
 								break;
@@ -357,12 +357,12 @@ namespace DICOMLib
 								break;
 							}
 							if (BitConverter.ToInt32(
-								vrBytes, 0) != -1)
+								vrBytes, 0) != DICOM.CUndefinedLength)
 							{
 								break;
 							}
 							if (BitConverter.ToInt32(
-								vrBytes, 4) != -536805378)
+								vrBytes, 4) != DICOM.CItemTag)
 							{
 								break;
 							}
@@ -476,8 +476,7 @@ namespace DICOMLib
 				int SumMethod = GetSumMethod(isMip);
 				float Attn = CalcAttn(SumMethod);
 
-				Int32 z = 0;
-				Int32 retCode = 0;
+				Int32 overlap = 0;
 				GCHandle handleData = new GCHandle();
 				IntPtr ptrData = IntPtr.Zero;
 				GCHandle handleRotation = new GCHandle();
@@ -507,13 +506,13 @@ namespace DICOMLib
 
 						if (thickness >= 0)
 						{
-							z = Convert.ToInt32(Math.Max(0d, ((thickness / _imagePixelSizeZ) - 1d) / 2d));
+							overlap = Convert.ToInt32(Math.Max(0d, ((thickness / _imagePixelSizeZ) - 1d) / 2d));
 						}
 
 						if (HasRotation(rotation))
 						{
 							Single StartSlice = frameNumber - (iNumberOfImages + 1) / 2.0f;
-							retCode = (Int32)Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(
+							Quavinia.Common.Declarations.QuaviniaDeclarations.LoadSlice4(
 								header: _cubeData,
 								headersize: (UInt16)iFrameSizeY,
 								rows: (UInt16)iFrameSizeX,
@@ -527,13 +526,13 @@ namespace DICOMLib
 								numBuffers: (UInt16)0,
 								bufferSize: (UInt16)1,
 								viewMatrix: 2,
-								overlap: z,
+								overlap: overlap,
 								method: SumMethod,
 								attn: Attn);
 						}
 						else
 						{
-							retCode = (Int32)QuaviniaDeclarations.LoadFrame3PtrArr(
+							QuaviniaDeclarations.LoadFrame3PtrArr(
 								header: _cubeData,
 								headersize: (UInt16)iFrameSizeY,
 								rows: (UInt16)iFrameSizeX,
@@ -541,7 +540,7 @@ namespace DICOMLib
 								data: ptrData,
 								z: (UInt16)frameNumber,
 								numBuffers: (UInt16)1,
-								overlap: z,
+								overlap: overlap,
 								method: SumMethod,
 								attn: Attn);
 						}
@@ -559,14 +558,14 @@ namespace DICOMLib
 
 						if (thickness >= 0)
 						{
-							z = Convert.ToInt32(Math.Max(0d, ((thickness / _imagePixelSizeY) - 1d) / 2d));
+							overlap = Convert.ToInt32(Math.Max(0d, ((thickness / _imagePixelSizeY) - 1d) / 2d));
 						}
 
 						if (HasRotation(rotation))
 						{
 							Single StartSlice = frameNumber - (iFrameSizeY + 1) / 2.0f;
 
-							retCode = (Int32)QuaviniaDeclarations.LoadSlice4(
+							QuaviniaDeclarations.LoadSlice4(
 								 header: _cubeData,
 								 headersize: (UInt16)iFrameSizeY,
 								 rows: (UInt16)iFrameSizeX,
@@ -580,13 +579,13 @@ namespace DICOMLib
 								 numBuffers: (UInt16)0,
 								 bufferSize: (UInt16)1,
 								 viewMatrix: 1,
-								 overlap: z,
+								 overlap: overlap,
 								 method: SumMethod,
 								 attn: Attn);
 						}
 						else
 						{
-							retCode = (Int32)QuaviniaDeclarations.LoadFrame3PtrArr(
+							QuaviniaDeclarations.LoadFrame3PtrArr(
 								_cubeData,
 								(UInt16)iFrameSizeY,
 								(UInt16)iFrameSizeX,
@@ -594,7 +593,7 @@ namespace DICOMLib
 								ptrData,
 								(UInt16)frameNumber,
 								2,
-								z,
+								overlap,
 								SumMethod,
 								Attn);
 						}
@@ -611,14 +610,14 @@ namespace DICOMLib
 
 						if (thickness >= 0)
 						{
-							z = Convert.ToInt32(Math.Max(0d, ((thickness / _imagePixelSizeX) - 1d) / 2d));
+							overlap = Convert.ToInt32(Math.Max(0d, ((thickness / _imagePixelSizeX) - 1d) / 2d));
 						}
 
 						if (HasRotation(rotation))
 						{
 							Single StartSlice = frameNumber - (iFrameSizeX + 1) / 2.0F;
 
-							retCode = (Int32)QuaviniaDeclarations.LoadSlice4(
+							QuaviniaDeclarations.LoadSlice4(
 								 header: _cubeData,
 								 headersize: (UInt16)iFrameSizeY,
 								 rows: (UInt16)iFrameSizeX,
@@ -632,13 +631,13 @@ namespace DICOMLib
 								 numBuffers: (UInt16)0,
 								 bufferSize: (UInt16)1,
 								 viewMatrix: 0,
-								 overlap: z,
+								 overlap: overlap,
 								 method: SumMethod,
 								 attn: Attn);
 						}
 						else
 						{
-							retCode = (Int32)QuaviniaDeclarations.LoadFrame3PtrArr(
+							QuaviniaDeclarations.LoadFrame3PtrArr(
 								_cubeData,
 								(UInt16)iFrameSizeY,
 								(UInt16)iFrameSizeX,
@@ -646,7 +645,7 @@ namespace DICOMLib
 								ptrData,
 								(UInt16)frameNumber,
 								3,
-								z,
+								overlap,
 								SumMethod,
 								Attn);
 						}
@@ -1528,7 +1527,7 @@ namespace DICOMLib
 			_manager.SetDataElement(
 				group: 0x0002,
 				element: 0x0002,
-				obj: MEDIA_STORAGE_DIRECTORY_STORAGE);
+				obj: ENHANCED_CT_IMAGE_STORAGE);
 
 			_manager.SetDataElement(
 				group: 0x0002,
@@ -1789,7 +1788,7 @@ namespace DICOMLib
 				element: 0x9221,
 				obj: _dicomDimensionOrganizationSequence,
 				vr: "SQ", 
-				dataSize: -1, 
+				dataSize: DICOM.CUndefinedLength, 
 				dataOffsetOverride: 0);
 
 			_manager.SetDataElement(
@@ -1797,7 +1796,7 @@ namespace DICOMLib
 				element: 0x9222,
 				obj: _dicomDimensionIndexSequence,
 				vr: "SQ", 
-				dataSize: -1, 
+				dataSize: DICOM.CUndefinedLength, 
 				dataOffsetOverride: 0);
 
 			_manager.SetDataElement(
@@ -1890,7 +1889,7 @@ namespace DICOMLib
 				element: 0x0555,
 				obj: _dicomAcquisitionContextSequence,
 				vr: "SQ", 
-				dataSize: -1, 
+				dataSize: DICOM.CUndefinedLength, 
 				dataOffsetOverride: 0);
 
 			_manager.SetDataElement(
@@ -1899,16 +1898,16 @@ namespace DICOMLib
 				obj: _dicomPresentationLUTShape);
 
 			_manager.SetDataElement(
-				group: 0x5200,
+				group: GROUP_5200_TAG,
 				element: 0x9229,
 				obj: null,
 				vr: "SQ",
-				dataSize: -1,
+				dataSize: DICOM.CUndefinedLength,
 				dataOffsetOverride: 0);
 
 			DataElement shared_functional_sequence =
 				_manager.GetDataElement(
-					group: 0x5200,
+					group: GROUP_5200_TAG,
 					element: 0x9229);
 			shared_functional_sequence.SetDataElement(
 				group: 0x0018,
@@ -2305,16 +2304,16 @@ namespace DICOMLib
 				dataOffsetOverride: 0);
 
 			_manager.SetDataElement(
-				group: 0x5200,
+				group: GROUP_5200_TAG,
 				element: 0x9230,
 				obj: null,
 				vr: "SQ",
-				dataSize: -1,
+				dataSize: DICOM.CUndefinedLength,
 				dataOffsetOverride: 0);
 
 			DataElement perFrameFunctionalGroupsSequence =
 				_manager.GetDataElement(
-					group: 0x5200,
+					group: GROUP_5200_TAG,
 					element: 0x9230);
 
 			for (Int32 ctr = 0; ctr < _dicomNumberOfImages; ctr++)
@@ -2908,7 +2907,7 @@ namespace DICOMLib
 					_bw.BaseStream.Position = _headerSize + (2 * sizeof(ushort)) + sizeof(Int32) + (3 * sizeof(Int32)) + _currentFrame * sizeof(Int32);
 					_bw.Write(_totalBytes);
 					_bw.Seek(0, SeekOrigin.End);
-					_bw.Write(-536805378);
+					_bw.Write(DICOM.CItemTag);
 					_bw.Write(tempData.Length);
 					_bw.Write(tempData);
 					_bw.Flush();
@@ -2962,7 +2961,7 @@ namespace DICOMLib
                         {
 							if (_compressionMethod == CompressionMethod.JPEG13Bit)
 							{
-								_bw.Write(-522321922);			// 0xE0DD FFFF
+								_bw.Write(DICOM.CSequenceDelimitationTag);			// 0xE0DD FFFF
 								_bw.Write(0);					// no length
 								_bw.Flush();
 							}
@@ -3367,7 +3366,7 @@ namespace DICOMLib
 							// make sure offset is right
 							reader.BaseStream.Position = offset;
 							// Check rather item is sq-delim-item == FFFE E0DD
-							if (reader.ReadInt32() != -536805378)
+							if (reader.ReadInt32() != DICOM.CItemTag)
 							{
 								retVal = OpenStudyResult.InvalidStudyFile;
 								break;
@@ -3385,7 +3384,7 @@ namespace DICOMLib
 								retVal = OpenStudyResult.InvalidStudyFile;
 								break;
 							}
-							if (BitConverter.ToInt32(data, 0) != -536805378)
+							if (BitConverter.ToInt32(data, 0) != DICOM.CItemTag)
 							{
 								retVal = OpenStudyResult.InvalidStudyFile;
 								break;

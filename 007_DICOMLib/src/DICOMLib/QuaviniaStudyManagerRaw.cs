@@ -25,7 +25,7 @@ namespace DICOMLib
         private string _patientsLastName = "";
         private string _dicomMediaStorageSOPInstanceUID = "";
         private string _dicomImplementationClassUID = "";
-        private const string MEDIA_STORAGE_DIRECTORY_STORAGE = "1.2.840.10008.5.1.4.1.1.2.1";
+        private const string ENHANCED_CT_IMAGE_STORAGE = "1.2.840.10008.5.1.4.1.1.2.1";
         private const string TRANSFER_SYNTAX_UID = "1.2.840.10008.1.2.1";
         private const ushort PIXEL_DATA_GROUP_TAG = 0x8101;
         private const ushort PIXEL_DATA_TAG = 0x0010;
@@ -261,7 +261,7 @@ namespace DICOMLib
         /// <returns>Returns false if the study doesn't have the expected format.</returns>
         private bool ValidateStudy(byte[] header)
         {
-            bool isHeaderLoaded = _manager.LoadFromArray(header, out bool isBigEndian, out bool isExplicit, PIXEL_DATA_GROUP_TAG, out int imageOffset);
+            bool isHeaderLoaded = _manager.LoadFromArray(header, out bool result, out bool needToSwitchEndian, PIXEL_DATA_GROUP_TAG, out int imageOffset);
             if (!isHeaderLoaded)
             {
                 return false;
@@ -285,8 +285,8 @@ namespace DICOMLib
                 if (_br.ReadUInt16() != PIXEL_DATA_GROUP_TAG) return false;
                 if (_br.ReadUInt16() != PIXEL_DATA_TAG) return false;
                 if (_br.ReadInt32() != 0x0000424F) return false;
-                if (_br.ReadInt32() != -1) return false;
-                if (_br.ReadInt32() != unchecked((int)0xE000FFFE)) return false;
+                if (_br.ReadInt32() != DICOM.CUndefinedLength) return false;
+                if (_br.ReadInt32() != DICOM.CItemTag) return false;
                 if (_br.ReadInt32() != 8192) return false;
                 Buffer.BlockCopy(_br.ReadBytes(8192), 0, _imageOffsetArray, 0, 8192);
             }
@@ -296,8 +296,8 @@ namespace DICOMLib
                 if (BitConverter.ToUInt16(header, 0) != PIXEL_DATA_GROUP_TAG) return false;
                 if (BitConverter.ToUInt16(header, 2) != PIXEL_DATA_TAG) return false;
                 if (BitConverter.ToInt32(header, 4) != 0x0000424F) return false;
-                if (BitConverter.ToInt32(header, 8) != -1) return false;
-                if (BitConverter.ToInt32(header, 12) != unchecked((int)0xE000FFFE)) return false;
+                if (BitConverter.ToInt32(header, 8) != DICOM.CUndefinedLength) return false;
+                if (BitConverter.ToInt32(header, 12) != DICOM.CItemTag) return false;
                 if (BitConverter.ToInt32(header, 16) != 8192) return false;
                 Buffer.BlockCopy(header, 20, _imageOffsetArray, 0, 8192);
             }
@@ -1008,7 +1008,7 @@ namespace DICOMLib
         public override bool WriteHeader()
         {
             _manager.SetDataElement(0x0002, 0x0001, new byte[] { 0, 1 }); //File Meta Information Group Length
-            _manager.SetDataElement(0x0002, 0x0002, MEDIA_STORAGE_DIRECTORY_STORAGE);
+            _manager.SetDataElement(0x0002, 0x0002, ENHANCED_CT_IMAGE_STORAGE);
             _manager.SetDataElement(0x0002, 0x0003, _dicomMediaStorageSOPInstanceUID);
             _manager.SetDataElement(0x0002, 0x0010, TRANSFER_SYNTAX_UID);
             _manager.SetDataElement(0x0002, 0x0012, _dicomImplementationClassUID);
@@ -1077,7 +1077,7 @@ namespace DICOMLib
 
             _manager.SetDataElement(0x0032, 0x1032, _dicomRequestingPhysiciansName);
 
-            _manager.SetDataElement(0x0040, 0x0555, _dicomAcquisitionContextSequence, "SQ", -1, 0);
+            _manager.SetDataElement(0x0040, 0x0555, _dicomAcquisitionContextSequence, "SQ", DICOM.CUndefinedLength, 0);
 
 
             _manager.SetDataElement(0x0019, 0x0009, _headerSize);
@@ -1282,7 +1282,7 @@ namespace DICOMLib
             _bw.BaseStream.Position = _headerSize + 20 + (_currentFrame * 4);
             _bw.Write(_totalBytes);
             _bw.Seek(0, SeekOrigin.End);
-            _bw.Write(unchecked((int)0xE000FFFE));
+            _bw.Write(DICOM.CItemTag);
             _bw.Write(buff.Length);
             _bw.Write(buff);
             _bw.Flush();
@@ -1352,7 +1352,7 @@ namespace DICOMLib
                 {
                     if (_bw != null && _outStream != null && _outStream.CanWrite)
                     {
-                        _bw.Write(unchecked((int)0xE0DDFFFE));
+                        _bw.Write(DICOM.CSequenceDelimitationTag);
                         _bw.Write(0);
                         _bw.Flush();
                         _bw.Close();
@@ -1407,8 +1407,8 @@ namespace DICOMLib
 
         public override ushort[,] Frame(int frameNumber, SliceType vType, float thickness, double[] rotation, bool isMip)
         {
-            LoadFrameFromFile(frameNumber, out ushort[,] ky, vType);
-            return ky;
+            LoadFrameFromFile(frameNumber, out ushort[,] frame, vType);
+            return frame;
         }
 
 
@@ -1456,7 +1456,7 @@ namespace DICOMLib
             if (_externalData)
             {
                 if (!FireGetExternalData(frameOffs, 8, out byte[] tmp) || tmp == null || tmp.Length < 8) return result;
-                if (BitConverter.ToInt32(tmp, 0) != unchecked((int)0xE000FFFE)) return result;
+                if (BitConverter.ToInt32(tmp, 0) != DICOM.CItemTag) return result;
                 int num = BitConverter.ToInt32(tmp, 4);
                 if (num < 0) return result;
                 if (!FireGetExternalData(frameOffs + 8, num, out frame) || frame == null || frame.Length < num) return result;
@@ -1472,7 +1472,7 @@ namespace DICOMLib
                 // Position of the file pointer set to the beginning of the frame data
                 _br.BaseStream.Position = frameOffs;
                 // Checks if the specified by transfer syntax delimiter is in place.
-                if (_br.ReadInt32() != unchecked((int)0xE000FFFE)) return result;
+                if (_br.ReadInt32() != DICOM.CItemTag) return result;
                 // Reads the number of bytes in the frame of the image
 
                 int num = _br.ReadInt32();

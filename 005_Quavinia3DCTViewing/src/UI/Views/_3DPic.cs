@@ -203,13 +203,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             // Stays true until action 5 in MouseActionEnded clears it, so every incoming hairline
             // position is ignored during the drag.
             _movingHairline = true;
-
-			// value arrives as lParam / 1000, so lParam 500 gives 0.5, and ival becomes 50.
-			int ival = (int)(value * 100);
-			IntPtr index = new IntPtr(ival);
-
-			int hairlineType = (int)type;
-			IntPtr ht = new IntPtr(hairlineType);
 		}
 
 		private void MouseActionEnded(int action)
@@ -322,7 +315,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		{
 			// Only the reply to the current snapshot request from the selection window is handled;
 			// replies to the main window's SetState calls fall through.
-			if ((requestID == _selectingState.RequestID) && (wndHandle.ToInt32() == ((IntPtr)_selectionHandle).ToInt32()))
+			if ((requestID == _selectingState.RequestID) && (wndHandle.ToInt32() == _selectionHandle.ToInt32()))
 			{
 				// The selection window is drawn once with the snapshot state, read back, and
 				// disconnected from the dataset whether or not the read worked.
@@ -585,8 +578,8 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 							// Each pixel moves window or level by 5 HU, and dragging up raises
 							// level. Starting at 400/1200, a move of +10 in x and -4 in y gives
 							// window 450 and level 1220, clamped to 1..8192 and -1000..7192.
-							int window = _windowStart + (int)(x - _mouseDown.X) * 5;
-							int level = _levelStart - (int)(y - _mouseDown.Y) * 5;
+							int window = _windowStart + (x - _mouseDown.X) * 5;
+							int level = _levelStart - (y - _mouseDown.Y) * 5;
 
 							window = Math.Min(Math.Max(window, 1), 8192);
 							level = Math.Min(Math.Max(level, -1000), 7192);
@@ -667,7 +660,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 		public bool OpenStudy(ref Array cube, int x, int y, int z, float voxX, float voxY, float voxZ, bool cubeAlloc)
 		{
             _downStep = 0;
-			bool anyWay = false;
+			bool opened = false;
 			int res = 0;
             // The address is taken without pinning, so the caller must keep cube pinned for as
             // long as the engine uses the dataset.
@@ -735,7 +728,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 							}
 							// A missing selection window doesn't fail the load; only snapshots
 							// become unavailable.
-							anyWay = true;
+							opened = true;
 						}
 					}
 				}
@@ -745,7 +738,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				Quavinia.Common.Diagnostics.Log.Write("glvWndCreate failed");
 			}
 
-            return anyWay;
+            return opened;
 		}
 
 		private bool CreateSelectionHandle()
@@ -845,7 +838,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 					position = new Point(_palComboPosition.X - size.Width - 5, _palComboPosition.Y);
 					break;
 				case ObjectType.Selection:
-					size = new Size(20, 20);
+					size = new Size(_selectionWidth, _selectionWidth);
 					position = new Point(Width - size.Width, Height - size.Height);
 					break;
 			}
@@ -1342,8 +1335,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         private IntPtr _selectionWndHandle = IntPtr.Zero;
         private IntPtr _selectionHandle = IntPtr.Zero;
         /// <summary>
-        /// Size of the snapshot marker and its hot area; GetObjSizePos uses a literal 20 for the
-        /// same square.
+        /// Size of the snapshot marker and its hot area.
         /// </summary>
         private int _selectionWidth = 20;
         private bool _showOverlay = true;

@@ -354,7 +354,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			if (myFilter == null || myFilter.Name == "" || myFilter.Name == "None")
 				return;
 
-			ushort[,] pMask = null;
+			ushort[,] pMask;
 			ushort pWidth = 0;
 			double pFactor = 0;
 
@@ -496,7 +496,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				double offset, scaling;
 				// Unlike GetPictureFromFrameData, no 1000 shift is applied to level here, and the
 				// filter is applied again to data already on the picture.
-				Quavinia._3DCT.Viewing.Entity.Drawing.WinLev.GetOffsetScaling(vs.Window, vs.Level, 256, out offset, out scaling);
+				Quavinia._3DCT.Viewing.Entity.Drawing.WinLev.GetOffsetScaling(vs.Window, vs.Level, Palette.NumColors, out offset, out scaling);
 
 				ushort[,] data = pic.Data;
 
@@ -504,7 +504,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 				pic.Offset = offset;
 				pic.Scaling = scaling;
 				pic.Data = data;
-				((Layer)pic).Refresh();
+				pic.Refresh();
 			}
 
 			return pic;
@@ -528,7 +528,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 			// Maps the window/level onto 256 display steps as an offset and a scale stored on the
 			// picture.
-			Quavinia._3DCT.Viewing.Entity.Drawing.WinLev.GetOffsetScaling(window, level, 256, out offset, out scaling);
+			Quavinia._3DCT.Viewing.Entity.Drawing.WinLev.GetOffsetScaling(window, level, Palette.NumColors, out offset, out scaling);
 			
 			Picture res = new Picture();
 			if(_study!=null)
@@ -539,7 +539,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 			res.Data = frameData;
 
-			((Layer)res).Refresh();
+			res.Refresh();
 
 			return res;
 		}
@@ -893,8 +893,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
 		private void Regions_ConvertPtTo3D(System.Drawing.PointF pt, FrameDescriptor desc, out float[] pt3D)
 		{
-			// pt3D is set first so the out parameter is assigned before the manager call.
-			pt3D = null;
 			_NCTManager.ConvertPointTo3D(pt, desc, out pt3D);
 		}
 	}

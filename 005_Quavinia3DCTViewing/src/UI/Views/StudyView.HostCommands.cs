@@ -527,9 +527,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                         // location to the TMJ panel.
                         if (desc.AxialLocation == AxialPanelLocation.Panoramic ||
                             desc.AxialLocation == AxialPanelLocation.Oblique)
-                            panoramicView.AxialView.FrameNumber = (int)desc.FrameNumber;
+                            panoramicView.AxialView.FrameNumber = desc.FrameNumber;
                         else
-                            tmjView.AxialView.FrameNumber = (int)desc.FrameNumber;
+                            tmjView.AxialView.FrameNumber = desc.FrameNumber;
 
                         return;
                     
@@ -542,12 +542,12 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                     }
                         
                     if (desc.View == SliceType.Axial)
-                        mprView.AxialView.FrameNumber = (int)desc.FrameNumber;
+                        mprView.AxialView.FrameNumber = desc.FrameNumber;
                     // MPRView's sagittalView shows the coronal frames and its coronalView the sagittal ones.
                     else if (desc.View == SliceType.Coronal)
-                        mprView.SagittalView.FrameNumber = (int)desc.FrameNumber;
+                        mprView.SagittalView.FrameNumber = desc.FrameNumber;
                     else if (desc.View == SliceType.Sagittal)
-                        mprView.CoronalView.FrameNumber = (int)desc.FrameNumber;
+                        mprView.CoronalView.FrameNumber = desc.FrameNumber;
                     break;
                 // Raw frames have no view to jump to, so they are left as they are.
                 case SliceType.Frame:
@@ -692,185 +692,4 @@ namespace Quavinia._3DCT.Viewing.UI.Views
         }
         #endregion
     }
-}
-
-namespace Quavinia._3DCT.Viewing.UI.Layers
-{
-        /// <summary>
-        /// Draws short tick marks just outside the picture's top and left edges, at the given
-        /// picture coordinates. Horizontal marks use the X position and vertical marks use the Y
-        /// position.
-        /// </summary>
-        public class SelectionMarks : Layer
-        {
-            #region Private Members
-            private List<int> _horizontalMarksList = new List<int>();
-            private List<int> _verticalMarksList = new List<int>();
-
-            private System.Drawing.Color _horizontalColor = System.Drawing.Color.Blue;
-            private System.Drawing.Color _verticalColor = System.Drawing.Color.Red;
-            private Size _pictureSize;
-            #endregion
-            #region Public Properties
-            public List<int> HorizontalMarksList
-            {
-                get { return _horizontalMarksList; }
-                set
-                {
-                    _horizontalMarksList = value;
-                }
-            }
-
-            public List<int> VerticalMarksList
-            {
-                get { return _verticalMarksList; }
-                set
-                {
-                    _verticalMarksList = value;
-                }
-            }
-
-            public Size PictureSize
-            {
-                get { return _pictureSize; }
-                set
-                {
-                    _pictureSize = value;
-                }
-            }
-
-            public Color HorizontalColor
-            {
-                get { return _horizontalColor; }
-                set { _horizontalColor = value; }
-            }
-
-            public Color VerticalColor
-            {
-                get { return _verticalColor; }
-                set { _verticalColor = value; }
-            }
-
-
-            #endregion            
-            
-            #region Public Methods
-	        
-            public override void Paint(System.Drawing.Graphics gr, System.Drawing.Rectangle clientRectangle, PointF pan, double zoom)
-	        {
-                // The line is 1 below zoom 0.6, 2 up to 1.8 and 3 above that, then halved, so the
-                // drawn width ranges from 0.5 to 1.5.
-                float lineWidth = 1;
-                if (zoom > 0.6)
-                {
-                    if (zoom < 1.8) lineWidth = 2; else lineWidth = 3;
-                }
-                lineWidth /= 2;
-                PointF point0, point1;
-                int i;
-                // Null lists are allowed and simply draw nothing.
-                if (_horizontalMarksList != null)
-                {
-                    foreach (int idx in _horizontalMarksList)
-                    {
-                        i = idx;
-                        // The tick runs from 5 to 2 picture units above the top edge, so it stays
-                        // clear of the image.
-                        point0 = this.GetClient(new PointF(i, -5), clientRectangle, pan, zoom);
-                        point1 = this.GetClient(new PointF(i, (-2)), clientRectangle, pan, zoom);
-
-                        using (Pen pen = new Pen(_horizontalColor, lineWidth)) gr.DrawLine(pen, point0, point1);
-                    }
-                }
-
-                PointF pointY0, pointY1;
-                if (_verticalMarksList != null)
-                {
-                    foreach (int idx in _verticalMarksList)
-                    {
-                        i = idx;
-                        pointY0 = this.GetClient(new PointF(-5, i), clientRectangle, pan, zoom);
-                        pointY1 = this.GetClient(new PointF((-2), i), clientRectangle, pan, zoom);
-
-                        using (Pen pen = new Pen(_verticalColor, lineWidth)) gr.DrawLine(pen, pointY0, pointY1);
-                    }
-                }
-            }
-
-            #endregion
-        }
-
-        /// <summary>
-        /// Draws a dot for each point supplied by the NeedBBInfo handler for the current frame. Its
-        /// size is the thickness in points scaled by the voxel ratio and the zoom.
-        /// </summary>
-        public class BBLayer : Layer
-        {
-            #region Private Members
-            int _frameNuumber = 0;
-            #endregion
-            #region Public Members
-            public event BBInfoDelegate NeedBBInfo;
-            #endregion
-            #region Public Properties
-            public int FrameNumber
-            {
-                get { return _frameNuumber; }
-                set { _frameNuumber = value; }
-            }
-
-            private SizeF _voxelSizeRatio;
-            public SizeF VoxelSizeRatio
-            {
-                get { return _voxelSizeRatio; }
-                set { _voxelSizeRatio = value; }
-            }
-            #endregion
-            #region Public Methods
-            public override void Paint(System.Drawing.Graphics gr, System.Drawing.Rectangle clientRectangle, PointF pan, double zoom)
-            {
-                COORD_SINGLE[] bb = new COORD_SINGLE[0];
-                int thicknessPoints = 0;
-                // With no handler attached, the empty array and zero thickness make the method
-                // return without drawing.
-                if (NeedBBInfo != null) NeedBBInfo(ref bb, ref thicknessPoints, _frameNuumber);
-                // Index 0 of the array is never drawn, so an array of upper bound 0 holds no
-                // points; an empty array (upper bound -1) passes this check and the loop below
-                // simply does not run.
-                if (bb.GetUpperBound(0) == 0) return;
-                if (thicknessPoints == 0) return;
-
-                // Starts at 1, not 0: the first entry of the array is skipped and only entries
-                // 1..upper bound are painted.
-                for (int i = 1; i <= bb.GetUpperBound(0); i++)
-                {
-                    PointF point = this.GetClient(new PointF(bb[i].x, bb[i].y), clientRectangle, pan, zoom);
-
-                    // Zoom exactly 1.6 falls through to the last branch.
-                    // Below 0.6 the ellipse is centred on the point.
-                    if (zoom < 0.6)
-                    {
-                        using (Pen pen = new Pen(Color.Purple, 1)) gr.DrawEllipse(pen, point.X - (float)(thicknessPoints * _voxelSizeRatio.Width * zoom / 2), point.Y - (float)(thicknessPoints * _voxelSizeRatio.Height * zoom / 2), (float)(thicknessPoints * _voxelSizeRatio.Width * zoom), (float)(thicknessPoints * _voxelSizeRatio.Height * zoom));
-                        gr.FillEllipse(Brushes.Red, point.X - (float)(thicknessPoints * _voxelSizeRatio.Width * zoom / 2), point.Y - (float)(thicknessPoints * _voxelSizeRatio.Height * zoom / 2), (float)(thicknessPoints * _voxelSizeRatio.Width * zoom), (float)(thicknessPoints * _voxelSizeRatio.Height * zoom));
-                    }
-                    else if (zoom >= 0.6 && zoom < 1.6)
-                    {
-                        // thicknessPoints / 2 is integer division, so for an odd count such as 5
-                        // the offset is 2 while the diameter is 5, leaving the ellipse half a
-                        // point off centre.
-                        using (Pen pen = new Pen(Color.Purple, 1)) gr.DrawEllipse(pen, point.X - (float)((thicknessPoints / 2) * _voxelSizeRatio.Width*zoom), point.Y - (float)((thicknessPoints / 2) * _voxelSizeRatio.Height*zoom), (float)(thicknessPoints * _voxelSizeRatio.Width*zoom), (float)(thicknessPoints * _voxelSizeRatio.Height*zoom));
-                        gr.FillEllipse(Brushes.Red, point.X - (float)((thicknessPoints / 2) * _voxelSizeRatio.Width*zoom), point.Y - (float)((thicknessPoints / 2) * _voxelSizeRatio.Height*zoom), (float)(thicknessPoints * _voxelSizeRatio.Width*zoom), (float)(thicknessPoints * _voxelSizeRatio.Height*zoom));
-                    }
-                    else
-                    {
-                        // At high zoom the diameter grows to thicknessPoints + 1 while the offset
-                        // stays at thicknessPoints / 2. With 4 points that is an offset of 2 and a
-                        // diameter of 5.
-                        using (Pen pen = new Pen(Color.Purple, 1)) gr.DrawEllipse(pen, point.X - (float)((thicknessPoints / 2) * _voxelSizeRatio.Width*zoom), point.Y - (float)((thicknessPoints / 2) * _voxelSizeRatio.Height*zoom), (float)((thicknessPoints + 1) * _voxelSizeRatio.Width*zoom), (float)((thicknessPoints + 1) * _voxelSizeRatio.Height*zoom));
-                        gr.FillEllipse(Brushes.Red, point.X - (float)((thicknessPoints / 2) * _voxelSizeRatio.Width*zoom), point.Y - (float)((thicknessPoints / 2) * _voxelSizeRatio.Height*zoom), (float)((thicknessPoints + 1) * _voxelSizeRatio.Width*zoom), (float)((thicknessPoints + 1) * _voxelSizeRatio.Height*zoom));
-                    }
-                }
-            }
-            #endregion
-        }
 }

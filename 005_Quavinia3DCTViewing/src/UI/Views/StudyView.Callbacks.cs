@@ -31,32 +31,31 @@ namespace Quavinia._3DCT.Viewing.UI.Views
             {
                 case SliceType.CrossSectionOblique:
                 case SliceType.CrossSectionSelectionOblique:
-                    Panoramic panPan = panoramicView.CurrentRegion as Panoramic;
+                    Panoramic oblique = panoramicView.CurrentRegion as Panoramic;
                     // For the oblique views, the region currently in the panoramic view is used
                     // only when it is an Oblique. Otherwise the study's first "Oblique" region is
                     // taken instead. The result is null when no cross-section selection list
                     // exists.
-                    if (panPan == null)
-                        panPan = (Panoramic)this.Study.Regions.GetRegionByType("Oblique");
-                    else if (!(panPan is Oblique))
-                        panPan = (Panoramic)this.Study.Regions.GetRegionByType("Oblique");
-                    if (panPan != null)
+                    if (oblique == null)
+                        oblique = (Panoramic)this.Study.Regions.GetRegionByType("Oblique");
+                    else if (!(oblique is Oblique))
+                        oblique = (Panoramic)this.Study.Regions.GetRegionByType("Oblique");
+                    if (oblique != null)
                     {
-                        List<int> lNumFrames = panPan.PanoramicSettings.CrossSectionSelection;
+                        List<int> lNumFrames = oblique.PanoramicSettings.CrossSectionSelection;
                         if (lNumFrames != null)
                         {
                             res = new List<FrameDescriptor>();
                             foreach (int m in lNumFrames)
                             {
-                                int iNumFrame = m;
                                 FrameDescriptor fDesc = new FrameDescriptor();
                                 fDesc.View = SliceType.CrossSectionOblique;
-                                fDesc.FrameNumber = iNumFrame;
-                                fDesc.RegionID = panPan.RegionID;
+                                fDesc.FrameNumber = m;
+                                fDesc.RegionID = oblique.RegionID;
                                 res.Add(fDesc);
                             }
                         }
-                        panPan = null;
+                        oblique = null;
                     }
                     return res;
 
@@ -77,10 +76,9 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                             res = new List<FrameDescriptor>();
                             foreach (int m in lNumFrames)
                             {
-                                int iNumFrame = m;
                                 FrameDescriptor fDesc = new FrameDescriptor();
                                 fDesc.View = SliceType.CrossSection;
-                                fDesc.FrameNumber = iNumFrame;
+                                fDesc.FrameNumber = m;
                                 fDesc.RegionID = pan.RegionID;
                                 res.Add(fDesc);
                             }
@@ -115,7 +113,6 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
                             foreach (int m in lNumFrames)
                             {
-                                int iNumFrame = m;
                                 FrameDescriptor fDesc = new FrameDescriptor();
                                 // Both TMJ slice types for a side, including the PanoCs variants,
                                 // are reported as the plain TMJ left or right cross-section view.
@@ -123,7 +120,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
                                     fDesc.View = SliceType.CrossSectionTMJLeft;
                                 else
                                     fDesc.View = SliceType.CrossSectionTMJRight;
-                                fDesc.FrameNumber = iNumFrame;
+                                fDesc.FrameNumber = m;
                                 fDesc.RegionID = tmjReg.RegionID;
                                 res.Add(fDesc);
                             }
@@ -451,17 +448,15 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 
         public string PatientID
         {
-            get { return extraInfo; }
-            set { extraInfo = value; }
+            get { return _patientID; }
+            set { _patientID = value; }
         }
 
         #endregion
 
         private void HandleViewNeedInfo(SliceType vt, ref string value1, ref string value2)
         {
-            string filterString = CurrentFilter;
-
-            filterString = _currentFilter;
+            string filterString = _currentFilter;
 
 
             // An empty filter and the filter name "None" both produce no FLT line in the overlay.
