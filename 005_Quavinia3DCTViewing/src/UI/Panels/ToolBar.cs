@@ -8,6 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using Quavinia.Common.Controls.CustomControls;
@@ -323,13 +324,7 @@ namespace Quavinia._3DCT.Viewing.UI.Panels
             // Replaces any earlier set of tools entirely, dropping their buttons and event wiring
             // with them.
             Controls.Clear();
-            foreach (ToggleButton b in _buttons)
-            {
-                ImageList il = b.ImageList;
-                b.Dispose();
-                if (il != null) il.Dispose();
-            }
-            foreach (Button b in _ddButtons)
+            foreach (System.Windows.Forms.Button b in _buttons.Concat<System.Windows.Forms.Button>(_ddButtons))
             {
                 ImageList il = b.ImageList;
                 b.Dispose();
