@@ -122,6 +122,15 @@ namespace Tests.Views
         }
 
         [Fact]
+        public void ASlicesReconstructedStudyGivesItsRegionsToTheMprPanes()
+        {
+            StudyView view = Open(TestStudy.WriteVolume(Path.Combine(_dir, "slices.dcm"), 24, 20, 12, 0.4f, 0.4f, 0.4f,
+                Voxel, StudyParameter.CompressionMethod, "None", StudyParameter.StudyType, "SlicesReconstructed"));
+            Assert.Equal(ViewType.MPR, view.CurrentView);
+            Assert.Same(view.Study.Regions, Field<MPRView>(view, "mprView").AxialView.Regions);
+        }
+
+        [Fact]
         public void SlabThicknessAndMipChangeTheMprPixels()
         {
             StudyView view = Open();

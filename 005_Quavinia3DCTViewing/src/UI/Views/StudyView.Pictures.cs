@@ -828,7 +828,7 @@ namespace Quavinia._3DCT.Viewing.UI.Views
 			_study.Regions.DefaultViewStateNeeded += new VTypeViewStateNeededDelegate(Regions_DefaultViewStateNeeded);
 			//de fiecare data trebuie curatat si recompletat
 
-			if (_study.StudyType == StudyType.Reconstructed)
+			if (StudyManager.IsReconstructed(_study.StudyType))
 			{
 				mprView.Regions = _study.Regions;
 				axialView.Regions = _study.Regions;
