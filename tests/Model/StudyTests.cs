@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using DICOMLib;
 using Quavinia._3DCT.Viewing.Entity.PanoramicManagement;
 using Quavinia._3DCT.Viewing.Entity.Regions;
 using Quavinia.Common.Logic.Entity.Drawing;
+using Quavinia.Common.CustomData;
 using Quavinia.Common.Logic.Entity.Viewing;
 using Xunit;
 using Study = Quavinia._3DCT.Viewing.Entity.Study;
@@ -108,6 +110,12 @@ namespace Tests.Model
             Assert.False(study.IsBadFrame(3));
             // unchanged marks close without asking
             study.CloseStudy();
+
+            // a remote raw study holds no bad-frame data: a frame clicked bad stays unmarked
+            Study remote = new Study { IsRemote = true };
+            remote.SetRemoteStudyParameters(new List<NameValue> { new NameValue("StudyType", StudyType.Raw), new NameValue("NumberOfFrames", 3) });
+            remote.SetBadFrame(new FrameDescriptor { FrameNumber = 2 });
+            Assert.False(remote.IsBadFrame(2));
         }
     }
 }

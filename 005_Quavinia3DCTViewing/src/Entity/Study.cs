@@ -618,7 +618,9 @@ namespace Quavinia._3DCT.Viewing.Entity
         public void SetBadFrame(FrameDescriptor desc)
         {
             // Toggles the flag between 0 and 1 for the 1-based frame number. The flag must already
-            // be 0 or 1 for the toggle to stay in that range.
+            // be 0 or 1 for the toggle to stay in that range. With no bad-frame data nothing is marked.
+            if (_badFrames == null)
+                return;
             _badFrames[desc.FrameNumber - 1] = (byte)(1 - _badFrames[desc.FrameNumber - 1]);
         }
 
