@@ -304,6 +304,11 @@ namespace Quavinia._3DCT.Viewing.Entity
 
         private void _backGroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                _openResult = OpenStudyResult.Failed;
+                return;
+            }
             if (AfterStudyOpen != null)
                 AfterStudyOpen();
         }
