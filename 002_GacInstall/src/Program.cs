@@ -15,8 +15,8 @@ namespace GacInstall
         /// <param name="args">Params used by the program.</param>
         private static void Main(string[] args)
         {
-            // Missing arguments and any failure from Publish land in the empty catch below, so the
-            // tool exits silently in every error case.
+            // Missing arguments and any failure from Publish land in the catch below, so the tool
+            // exits with code 1 in every error case.
             try
             {
                 string file = string.Empty;
@@ -39,7 +39,7 @@ namespace GacInstall
             }
             catch (Exception)
             {
-                // No op.
+                Environment.ExitCode = 1;
             }
         }
 

@@ -10,10 +10,10 @@ namespace Tests.Build
 {
     public class GacInstallTests
     {
-        static void Run(string dir, params string[] args)
+        static int Run(string dir, params string[] args)
         {
             var info = new ProcessStartInfo("mono", "GacInstall.exe " + string.Join(" ", args)) { WorkingDirectory = dir, UseShellExecute = false };
-            using (var p = Process.Start(info)) { Assert.True(p.WaitForExit(60000)); }
+            using (var p = Process.Start(info)) { Assert.True(p.WaitForExit(60000)); return p.ExitCode; }
         }
 
         [Fact]
@@ -36,12 +36,16 @@ namespace Tests.Build
                 ab.DefineDynamicModule("GacProbe", "GacProbe.dll");
                 ab.Save("GacProbe.dll");
 
-                Run(dir, "GacProbe.dll");
+                Assert.Equal(0, Run(dir, "GacProbe.dll"));
                 string installed = Path.Combine(gac, "mono", "gac", "GacProbe");
                 Assert.Single(Directory.GetFiles(installed, "GacProbe.dll", SearchOption.AllDirectories));
 
                 Run(dir, "/u", "GacProbe.dll");
                 Assert.False(Directory.Exists(installed) && Directory.GetFiles(installed, "*", SearchOption.AllDirectories).Length > 0);
+
+                // no argument, or an assembly that isn't there, fails with exit code 1
+                Assert.Equal(1, Run(dir));
+                Assert.Equal(1, Run(dir, "Missing.dll"));
             }
             finally
             {
