@@ -115,7 +115,11 @@ namespace MelsaTia.StudyViewerService.Model
         {
             // Takes a copy of the list so that studies can be removed from the queue inside the
             // loop.
-            List<StudyInfo> transferredStudies = _studyQueue.Where(std => std.TransferStatus == peTransferStatus.Transferred).ToList();
+            List<StudyInfo> transferredStudies;
+            lock (_studyQueue)
+            {
+                transferredStudies = _studyQueue.Where(std => std.TransferStatus == peTransferStatus.Transferred).ToList();
+            }
             bool hasError = false;
             foreach (StudyInfo stdInfo in transferredStudies)
             {
@@ -125,7 +129,10 @@ namespace MelsaTia.StudyViewerService.Model
                     string newPath = _pathInFolder(RendaBexStudyFetcher.StudiesFolderPath, stdInfo.Name);
                     Logger.Log.Info(" before move " + newPath);
                     fi.MoveTo(newPath);
-                    _studyQueue.Remove(stdInfo);
+                    lock (_studyQueue)
+                    {
+                        _studyQueue.Remove(stdInfo);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -162,17 +169,20 @@ namespace MelsaTia.StudyViewerService.Model
                     // The same StudyId is never queued twice. An existing entry takes the caller's
                     // on-demand flag and is returned through ref, so the caller sees its status
                     // and progress.
-                    StudyInfo studyInQueue = _studyQueue.Find(st => st.StudyId == refStd.StudyId);
-                    if (studyInQueue != null)
+                    lock (_studyQueue)
                     {
-                        studyInQueue.IsOnDemandTransfer = stdInfo.IsOnDemandTransfer;
-                        stdInfo = studyInQueue;
-                    }
-                    else
-                    {
-                        Logger.Log.Info("Study Added to Queue");
-                        _studyQueue.Add(stdInfo);
-                        _timAddToQueue.Enabled = true;
+                        StudyInfo studyInQueue = _studyQueue.Find(st => st.StudyId == refStd.StudyId);
+                        if (studyInQueue != null)
+                        {
+                            studyInQueue.IsOnDemandTransfer = stdInfo.IsOnDemandTransfer;
+                            stdInfo = studyInQueue;
+                        }
+                        else
+                        {
+                            Logger.Log.Info("Study Added to Queue");
+                            _studyQueue.Add(stdInfo);
+                            _timAddToQueue.Enabled = true;
+                        }
                     }
                 }
             }
@@ -243,27 +253,30 @@ namespace MelsaTia.StudyViewerService.Model
             StudyInfo stRes = null;
             try
             {
-                List<StudyInfo> allInQueueLst = _studyQueue.FindAll(std => 
-                    std.TransferStatus == peTransferStatus.InQueue || std.TransferStatus == peTransferStatus.Transferring);
-                // Studies that are InQueue or Transferring count against the limit on concurrent
-                // downloads. When the limit is reached, nothing is taken.
-                if (allInQueueLst.Count < RendaBexStudyFetcher.NumberOfConcurrentThreads)
+                lock (_studyQueue)
                 {
-                    // On-demand requests go first, and among them the most recently added
-                    // (FindLast). Other studies are taken in the order they were added (Find).
-                    stRes = _studyQueue.FindLast(stInf => stInf.IsOnDemandTransfer && stInf.TransferStatus == peTransferStatus.None);
-                    if (stRes != null)
+                    List<StudyInfo> allInQueueLst = _studyQueue.FindAll(std => 
+                        std.TransferStatus == peTransferStatus.InQueue || std.TransferStatus == peTransferStatus.Transferring);
+                    // Studies that are InQueue or Transferring count against the limit on concurrent
+                    // downloads. When the limit is reached, nothing is taken.
+                    if (allInQueueLst.Count < RendaBexStudyFetcher.NumberOfConcurrentThreads)
                     {
-                        stRes.LocalTempPath = _localTempPath;
-                        stRes.TransferStatus = peTransferStatus.InQueue;
-                    }
-                    else
-                    {
-                        stRes = _studyQueue.Find(stInf => !stInf.IsOnDemandTransfer && stInf.TransferStatus == peTransferStatus.None);
+                        // On-demand requests go first, and among them the most recently added
+                        // (FindLast). Other studies are taken in the order they were added (Find).
+                        stRes = _studyQueue.FindLast(stInf => stInf.IsOnDemandTransfer && stInf.TransferStatus == peTransferStatus.None);
                         if (stRes != null)
                         {
                             stRes.LocalTempPath = _localTempPath;
                             stRes.TransferStatus = peTransferStatus.InQueue;
+                        }
+                        else
+                        {
+                            stRes = _studyQueue.Find(stInf => !stInf.IsOnDemandTransfer && stInf.TransferStatus == peTransferStatus.None);
+                            if (stRes != null)
+                            {
+                                stRes.LocalTempPath = _localTempPath;
+                                stRes.TransferStatus = peTransferStatus.InQueue;
+                            }
                         }
                     }
                 }
@@ -366,7 +379,11 @@ namespace MelsaTia.StudyViewerService.Model
                 StudyInfo std = sender.studyInfo;
                 if (std != null)
                 {
-                    var stdInfo = _studyQueue.Find(study => study.StudyId == std.StudyId);
+                    StudyInfo stdInfo;
+                    lock (_studyQueue)
+                    {
+                        stdInfo = _studyQueue.Find(study => study.StudyId == std.StudyId);
+                    }
                     stdInfo.TransferStatus = peTransferStatus.Transferring;
                     // A total of zero would divide by zero, so the percentage is left unchanged.
                     // For example, 512 of 2048 bytes gives 25.
@@ -390,7 +407,11 @@ namespace MelsaTia.StudyViewerService.Model
                 StudyInfo std = sender.studyInfo;
                 if (std != null)
                 {
-                    var stdInfo = _studyQueue.Find(study => study.StudyId == std.StudyId);
+                    StudyInfo stdInfo;
+                    lock (_studyQueue)
+                    {
+                        stdInfo = _studyQueue.Find(study => study.StudyId == std.StudyId);
+                    }
                     if (stdInfo != null)
                         stdInfo.TransferStatus = peTransferStatus.Transferring;
                 }
@@ -414,7 +435,11 @@ namespace MelsaTia.StudyViewerService.Model
                 StudyInfo std = sender.studyInfo;
                 if (std != null)
                 {
-                    var stdInfo = _studyQueue.Find(study => study.StudyId == std.StudyId);
+                    StudyInfo stdInfo;
+                    lock (_studyQueue)
+                    {
+                        stdInfo = _studyQueue.Find(study => study.StudyId == std.StudyId);
+                    }
                     if (stdInfo != null)
                     {
                         stdInfo.TransferStatus = peTransferStatus.Transferred;
@@ -439,7 +464,11 @@ namespace MelsaTia.StudyViewerService.Model
                 StudyInfo std = sender.studyInfo;
                 if (std != null)
                 {
-                    var stdInfo = _studyQueue.Find(study => study.StudyId == std.StudyId);
+                    StudyInfo stdInfo;
+                    lock (_studyQueue)
+                    {
+                        stdInfo = _studyQueue.Find(study => study.StudyId == std.StudyId);
+                    }
                     if (stdInfo != null)
                         stdInfo.TransferStatus = peTransferStatus.None;
                     _timAddToQueue.Enabled = true;
