@@ -88,6 +88,23 @@ namespace Tests.Fetcher
         }
 
         [Fact]
+        public void StudyWhoseServerRefusesTheLoginIsRetriedOnceItLetsIn()
+        {
+            byte[] content = Content(5000);
+            Guid scanner = Guid.NewGuid();
+            StudyInfo ask = new StudyInfo { StudyId = _servers.AddStudy("refused.std", content, scanner), Name = "refused.std" };
+            // The study's storage line names a wrong password, so the connect in StudyDownload's constructor fails.
+            string data = Path.Combine(_servers.Root, "dispatcher.txt");
+            string right = File.ReadAllText(data);
+            File.WriteAllText(data, right.Replace(" test " + scanner, " refusing " + scanner) + right.Split('\n')[0].Replace(" test ", " refusing ").Replace(" studystore studystore ", " studystore wrong ") + "\n");
+            Assert.False(_servers.Client.GetStudy(ask).IsAvailable);
+            Assert.True(FetcherServers.Until(() => _servers.DispatcherCalls(ask.StudyId) > 1, 10));
+            File.WriteAllText(data, right);
+            Assert.True(FetcherServers.Until(() => _servers.Client.GetStudy(ask).IsAvailable, 30));
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(_servers.Studies, "refused.std")));
+        }
+
+        [Fact]
         public void UnknownStudyStaysUnavailableWithoutSpinningTheQueue()
         {
             StudyInfo unknown = new StudyInfo { StudyId = Guid.NewGuid(), Name = "unknown.std" };
