@@ -1,5 +1,8 @@
+using System;
+using System.Drawing;
 using System.IO;
 
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using DICOMLib;
@@ -25,6 +28,7 @@ namespace Quavinia.StudyServer.Transfer
     public static object Deserialize(byte[] bytesToDeserialize)
     {
       BinaryFormatter formatter = new BinaryFormatter();
+      formatter.Binder = new PayloadBinder();
 
       using (Stream bytes = new MemoryStream(bytesToDeserialize))
       {
@@ -79,6 +83,31 @@ namespace Quavinia.StudyServer.Transfer
     }
 
     #endregion
+
+    /// <summary>
+    /// The bytes come from the other side of the connection, so only the types the payloads are
+    /// made of are rebuilt; any other type is refused with a SerializationException. A KeyValue
+    /// holds a study parameter: a primitive, string, DateTime or byte array (these need no binding),
+    /// a StudyType or a CompressionMethod.
+    /// </summary>
+    private class PayloadBinder : SerializationBinder
+    {
+      private static readonly Type[] _payloadTypes =
+      {
+        typeof(ClientIdentity), typeof(OpenParameters), typeof(OpenResult), typeof(KeyValue), typeof(XMLParameters),
+        typeof(ServerFrameParameters), typeof(ServerFrameParameters2), typeof(ServerCSFrameParameters),
+        typeof(ServerFrame), typeof(ServerFrame2), typeof(CompressionMethod), typeof(StudyType), typeof(Guid), typeof(Bitmap)
+      };
+
+      public override Type BindToType(string assemblyName, string typeName)
+      {
+        foreach (Type type in _payloadTypes)
+          if (type.FullName == typeName)
+            return type;
+
+        throw new SerializationException("Not a payload type: " + typeName);
+      }
+    }
 
   }
 }

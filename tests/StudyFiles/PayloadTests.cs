@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Drawing;
+using System.Runtime.Serialization;
 using DICOMLib;
 using Quavinia.StudyServer.Transfer;
 using Xunit;
@@ -71,6 +73,14 @@ namespace Tests.StudyFiles
             received = (ServerFrame)PayloadConverter.DeserializeAndDecompress(bytes);
             Assert.Equal(CompressionMethod.ZLib, received.CompMethod);
             Assert.Equal(pixels, received.FrameResult);
+        }
+
+        [Fact]
+        public void TypesOutsideThePayloadsAreRefused()
+        {
+            Assert.Throws<SerializationException>(() => PayloadConverter.Deserialize(PayloadConverter.Serialize(new Version(1, 2))));
+            var result = new OpenResult { StudyParameters = new[] { new KeyValue { Key = "List", Value = new ArrayList { 1 } } } };
+            Assert.Throws<SerializationException>(() => PayloadConverter.Deserialize(PayloadConverter.Serialize(result)));
         }
     }
 }
