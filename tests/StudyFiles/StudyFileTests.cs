@@ -166,6 +166,20 @@ namespace Tests.StudyFiles
         }
 
         [Fact]
+        public void CTReconstructionSequenceHoldsTheReconstructionDiameter()
+        {
+            string path = TestStudy.WriteVolume(Path.Combine(_dir, "d.dcm"), NX, NY, NZ, 0.5f, 0.25f, 0.4f, Voxel,
+                StudyParameter.ReconstructionDiameter, 80.0, StudyParameter.OrbitAngle, 360.0);
+            var header = new Root();
+            bool read, swap;
+            int stop;
+            Assert.True(header.LoadFromArray(File.ReadAllBytes(path), out read, out swap, 0x7FE0, out stop));
+            DataElement reconstruction = header.GetDataElement(0x5200, 0x9229).GetDataElement(0x0018, 0x9314, 0);
+            Assert.Equal(80.0, Convert.ToDouble(reconstruction.GetDataElement(0x0018, 0x1100, 0).Value));
+            Assert.Equal(360.0, Convert.ToDouble(reconstruction.GetDataElement(0x0018, 0x9319, 0).Value));
+        }
+
+        [Fact]
         public void RawFramesBadFramesAndCoefficientsComeBack()
         {
             var coefficients = new float[3, 3, 8];

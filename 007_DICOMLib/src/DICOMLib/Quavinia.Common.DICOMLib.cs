@@ -2031,7 +2031,7 @@ namespace DICOMLib
 			de1.SetDataElement(
 				group: 0x0018,
 				element: 0x1100,
-				obj: _dicomOrbitAngle,
+				obj: _dicomReconstructionDiameter,
 				dataOffsetOverride: 0);
 			de1.SetDataElement(
 				group: 0x0018,
