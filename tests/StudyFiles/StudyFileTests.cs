@@ -145,6 +145,12 @@ namespace Tests.StudyFiles
             for (int x = 0; x < NX; x++)
                 for (int z = 0; z < NZ; z++)
                     Assert.Equal(Voxel(x, 2, z), sagittal[x, z]);
+            // the view overload of LoadFrameFromFile cuts the view it is given
+            ushort[,] loaded;
+            Assert.True(study.LoadFrameFromFile(1, out loaded, SliceType.Coronal));
+            Assert.Equal(coronal, loaded);
+            Assert.True(study.LoadFrameFromFile(3, out loaded, SliceType.Sagittal));
+            Assert.Equal(sagittal, loaded);
             Assert.Equal(Voxel(4, 3, 1), mean[4, 3]);
             Assert.Equal(Voxel(4, 3, 2), mip[4, 3]);
 

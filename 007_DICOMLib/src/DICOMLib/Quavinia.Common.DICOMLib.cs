@@ -445,7 +445,7 @@ namespace DICOMLib
 			bool success = true;
 
 			// Get each image from file
-			frame = Frame(frameNumber, SliceType.Axial, 0f, null, false);
+			frame = Frame(frameNumber, view, 0f, null, false);
 
 			if (frame == null)
 			{
