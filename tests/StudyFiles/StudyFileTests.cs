@@ -370,5 +370,14 @@ namespace Tests.StudyFiles
             Assert.Null(cancelled.Frame(1, SliceType.Axial, 0, null, false));
             cancelled.CloseStudy();
         }
+
+        [Fact]
+        public void TextIsAppendedWithAllItsUtf8Bytes()
+        {
+            byte[] buffer = new byte[0];
+            int used = 0;
+            DICOM.ExpandArray(ref buffer, ref used, "M\u00fcller^Jos\u00e9");
+            Assert.Equal("M\u00fcller^Jos\u00e9", System.Text.Encoding.UTF8.GetString(buffer, 0, used));
+        }
     }
 }

@@ -620,9 +620,8 @@ namespace DICOMLib
         }
         public static void ExpandArray(ref byte[] baseArray, ref int usedBytes, string appendBytes)
         {
-            // addLength is the number of chars, and the same count is used as the byte count for
-            // the UTF-8 bytes that are copied.
-            int addLength = appendBytes.Length;
+            // addLength is the number of UTF-8 bytes, which exceeds the char count for non-ASCII text.
+            int addLength = Encoding.UTF8.GetByteCount(appendBytes);
             int origLength = baseArray.Length;
 
             int totalBytes = usedBytes + addLength;
