@@ -379,5 +379,24 @@ namespace Tests.StudyFiles
             DICOM.ExpandArray(ref buffer, ref used, "M\u00fcller^Jos\u00e9");
             Assert.Equal("M\u00fcller^Jos\u00e9", System.Text.Encoding.UTF8.GetString(buffer, 0, used));
         }
+
+        [Fact]
+        public void DecimalStringsAreReadWithAPointUnderAnyCulture()
+        {
+            var saved = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                object value;
+                Assert.True(DICOM.ConvertStringToMainType("0.25", typeof(double), out value, 1));
+                Assert.Equal(0.25, value);
+                Assert.True(DICOM.ConvertStringToMainType("0.5\\1.25", typeof(float), out value, 1));
+                Assert.Equal(new[] { 0.5f, 1.25f }, value);
+                byte[] text = System.Text.Encoding.ASCII.GetBytes("0.5\\1.25 ");
+                Assert.True(DICOM.ConvertByteArrayToMainType(ref text, typeof(double), ref value, 0x20, 1));
+                Assert.Equal(new[] { 0.5, 1.25 }, value);
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = saved; }
+        }
     }
 }

@@ -743,9 +743,9 @@ namespace DICOMLib
                         else if (mainType == typeof(Int32))
                             intValues[index] = Int32.Parse(parts[index]);
                         else if (mainType == typeof(Single))
-                            floatValues[index] = Single.Parse(parts[index]);
+                            floatValues[index] = Single.Parse(parts[index], CultureInfo.InvariantCulture);
                         else if (mainType == typeof(Double))
-                            doubleValues[index] = Double.Parse(parts[index]);
+                            doubleValues[index] = Double.Parse(parts[index], CultureInfo.InvariantCulture);
                         else if (mainType == typeof(string))
                             stringValues[index] = parts[index];
                         else
@@ -983,9 +983,9 @@ namespace DICOMLib
                     else if (mainType == typeof(Int32))
                         intValues[i] = Int32.Parse(strArray[i]);
                     else if (mainType == typeof(Single))
-                        floatValues[i] = Single.Parse(strArray[i]);
+                        floatValues[i] = Single.Parse(strArray[i], CultureInfo.InvariantCulture);
                     else if (mainType == typeof(Double))
-                        doubleValues[i] = Double.Parse(strArray[i]);
+                        doubleValues[i] = Double.Parse(strArray[i], CultureInfo.InvariantCulture);
                     else if (mainType == typeof(string))
                         stringValues[i] = strArray[i];
                     else
@@ -1000,9 +1000,9 @@ namespace DICOMLib
                 else if (mainType == typeof(Int32))
                     outValue = Int32.Parse(value);
                 else if (mainType == typeof(Single))
-                    outValue = Single.Parse(value);
+                    outValue = Single.Parse(value, CultureInfo.InvariantCulture);
                 else if (mainType == typeof(Double))
-                    outValue = Double.Parse(value);
+                    outValue = Double.Parse(value, CultureInfo.InvariantCulture);
                 else if (mainType == typeof(string))
                     outValue = value;
                 else
