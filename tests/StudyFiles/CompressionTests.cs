@@ -82,6 +82,22 @@ namespace Tests.StudyFiles
         }
 
         [Fact]
+        public void LargeNoisyFrameComesBackFromRle()
+        {
+            // 1024 by 1024 of noise does not compress: the encoder's output passes 2 MiB
+            var random = new Random(5);
+            var frame = new ushort[1024, 1024];
+            for (int i = 0; i < 1024; i++)
+                for (int j = 0; j < 1024; j++)
+                    frame[i, j] = (ushort)random.Next(0, 65536);
+            byte[] rle;
+            Assert.True(Compression.CompressFrame(frame, out rle, CompressionMethod.RLE, 0) > frame.Length * 2);
+            var back = new ushort[1024, 1024];
+            Assert.Equal(frame.Length * 2, Compression.UncompressFrame(rle, ref back, CompressionMethod.RLE, 0));
+            Assert.Equal(frame, back);
+        }
+
+        [Fact]
         public void RleFramesCompressedAtOnceComeBackWhole()
         {
             System.Threading.Tasks.Parallel.For(0, 400, n =>

@@ -39,7 +39,7 @@ namespace DICOMLib
         [DllImport("QuaviniaRLE.dll")]
         public static extern Int32 RLEDecompress(ref byte inputBuffer, ref UInt16 outputBuffer, ref RLEHeader header);
 
-        // Temporal buffer for compressed frames
+        // Locked around each RLE compression, so the native encoder runs on one frame at a time
         private static readonly byte[] CompressedFrameTmp = new byte[2000000]; 
 
         #endregion
@@ -412,11 +412,12 @@ namespace DICOMLib
                 Xs = Convert.ToInt16(imageX),
                 Ys = Convert.ToInt16(imageY)
             };
-            // The shared static scratch buffer of 2000000 bytes is locked for the whole call, so
-            // concurrent RLE compression calls cannot overwrite each other's output.
+            // The scratch buffer is sized from the frame for the encoder's worst case: 16 header
+            // bytes, then every pixel a literal of two bytes and a control byte per 128 pixels.
+            byte[] scratch = new byte[16 + frame.Length * 2 + frame.Length / 128 + 1];
             lock (CompressedFrameTmp)
             {
-            Int32 res = RLECompress(ref frame[0, 0], ref CompressedFrameTmp[0], ref header);
+            Int32 res = RLECompress(ref frame[0, 0], ref scratch[0], ref header);
             // A nonpositive return or size from the native encoder counts as failure.
             if (res <= 0 || header.Size <= 0) return 0;
 
@@ -431,7 +432,7 @@ namespace DICOMLib
             Buffer.BlockCopy(BitConverter.GetBytes(header.Size), 0, compressedFrame, 12, 4); // Compressed size
             // The copy starts at offset 16 of the scratch buffer, so the native encoder's payload
             // is taken from there and its first 16 bytes are replaced by the header built above.
-            Buffer.BlockCopy(CompressedFrameTmp,    16, compressedFrame, 16, header.Size);
+            Buffer.BlockCopy(scratch,    16, compressedFrame, 16, header.Size);
 
             return header.Size + 16;
             }
