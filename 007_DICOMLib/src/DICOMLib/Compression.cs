@@ -39,9 +39,6 @@ namespace DICOMLib
         [DllImport("QuaviniaRLE.dll")]
         public static extern Int32 RLEDecompress(ref byte inputBuffer, ref UInt16 outputBuffer, ref RLEHeader header);
 
-        // Locked around each RLE compression, so the native encoder runs on one frame at a time
-        private static readonly byte[] CompressedFrameTmp = new byte[2000000]; 
-
         #endregion
 
         #region Public methods
@@ -415,8 +412,6 @@ namespace DICOMLib
             // The scratch buffer is sized from the frame for the encoder's worst case: 16 header
             // bytes, then every pixel a literal of two bytes and a control byte per 128 pixels.
             byte[] scratch = new byte[16 + frame.Length * 2 + frame.Length / 128 + 1];
-            lock (CompressedFrameTmp)
-            {
             Int32 res = RLECompress(ref frame[0, 0], ref scratch[0], ref header);
             // A nonpositive return or size from the native encoder counts as failure.
             if (res <= 0 || header.Size <= 0) return 0;
@@ -435,7 +430,6 @@ namespace DICOMLib
             Buffer.BlockCopy(scratch,    16, compressedFrame, 16, header.Size);
 
             return header.Size + 16;
-            }
         }
 
 
